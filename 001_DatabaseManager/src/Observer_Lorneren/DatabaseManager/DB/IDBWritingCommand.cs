@@ -1,0 +1,15 @@
+using System;
+using System.Threading.Tasks;
+using System.Collections.Generic;
+
+namespace DatabaseManager.DB
+{
+    public interface IDBWritingCommand : IDBGenerics
+    {
+        void InsertWritingCommand(string CommandType, byte[] Command);
+        Task<Boolean> InsertWritingCommand(string CommandType, Object Command);
+        Task<List<CommandDBObject>> GetCommandFIFO();
+        void DeleteCommand(CommandDBObject cmd);
+        void SetCommandToErrorStatus(CommandDBObject cmd, string message);
+    }
+}

@@ -1,0 +1,11 @@
+using rides.protocol;
+using System.Threading.Tasks;
+
+namespace Briteria.BusinessLogic.Repositories
+{
+    public interface IPlcRepository
+    {
+        Task<Plc> GetPLcInfo(int plcId);
+
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Briteria.DataLogic
+{
+    public interface IUtCdate
+    {
+        Task<DateTime> GetUtCdate(Briteria.WebServiceBKGround.DeviceServiceClientBKG1 deviceService = null);
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Threading.Tasks;
+using rides.protocol;
+using UIentities;
+using Briteria.Utils;
+
+namespace Briteria.DataLogic
+{
+    public class RRPlc : IPlc
+    {
+        public async Task<Plc> GetPlcInfo(int _plcId)
+        {
+            CmdGetPlcInfo cmd = new CmdGetPlcInfo { Token = RRConfig.SessionToken, PlcId = _plcId };
+            ResBase res = await RRWebService.RRBaseTask(cmd);
+            switch (res)
+            {
+                case ResException _:
+                    break;
+                case ResGetPlcInfo re:
+                    return re.Plc;
+            }
+            return null;
+        }
+    }
+}

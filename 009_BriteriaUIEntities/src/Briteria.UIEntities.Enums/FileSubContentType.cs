@@ -1,0 +1,12 @@
+namespace Briteria.UIEntities.Enums
+{
+    public enum FileSubContentType
+    {
+        None,
+        Pdf, 
+        Doc, 
+        Excel,
+        Html,
+        Generic,
+    }
+}

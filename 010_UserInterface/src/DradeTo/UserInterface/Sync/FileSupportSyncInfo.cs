@@ -1,0 +1,50 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Briteria.UserInterface.Sync
+{
+    [Serializable]
+    public class FileSupportSyncInfo : SyncInfo, ICloneable
+    {
+        private DbSyncSupportPhase _currPhase;
+
+        [XmlIgnore]
+        public DbSyncSupportPhase CurrPhase
+        {
+            get
+            {
+                return _currPhase;
+            }
+
+            set
+            {
+                _currPhase = value;
+                CurrPhaseNumProcessedItems = 0;
+            }
+        }
+
+        [XmlIgnore]
+        public int CurrPhaseNumProcessedItems { get; private set; }
+
+        [XmlIgnore]
+        public int CurrPhaseTotItems { get; set; }
+
+        public void AddItemsDone(int n)
+        {
+            CurrPhaseNumProcessedItems += n;
+        }
+
+        public override void Reset()
+        {
+            base.Reset();
+            CurrPhase = DbSyncSupportPhase.None;
+            CurrPhaseTotItems = 0;
+        }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
+        }
+
+    }
+}

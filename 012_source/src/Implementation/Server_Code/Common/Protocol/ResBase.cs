@@ -1,0 +1,12 @@
+using System;
+
+namespace rides.protocol
+{
+    [Serializable]
+    public class ResBase
+    {
+        public ResBase()
+        {
+        }
+    }
+}
