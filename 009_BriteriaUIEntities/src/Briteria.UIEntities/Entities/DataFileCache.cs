@@ -1,4 +1,5 @@
 using Briteria.UIEntities.Enums;
+using Briteria.UIEntities.Entities.Enum;
 using System;
 
 namespace Briteria.UIEntities.Entities

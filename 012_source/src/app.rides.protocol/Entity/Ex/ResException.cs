@@ -14,7 +14,7 @@ namespace rides.protocol
         {
             get
             {
-                if (_dwec != ProtocolException.ErrorCodes.General)
+                if (_dwec != ProtocolException.ErrorCodes.notset)
                     _exception = new ProtocolException(_dwec);
 
                 return _exception;

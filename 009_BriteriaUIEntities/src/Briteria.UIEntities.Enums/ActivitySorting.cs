@@ -1,0 +1,12 @@
+namespace Briteria.UIEntities.Enums
+{
+    public enum ActivitySorting
+    {
+        ExecutionDateUp,
+        ExecutionDateDown,
+        PriorityUp,
+        PriorityDown,
+        CategoryUp,
+        CategoryDown,
+    }
+}
