@@ -1,0 +1,12 @@
+// Stand-in for Java.Lang.Object (Mono.Android).
+using System;
+
+namespace Java.Lang
+{
+    public partial class Object : IDisposable
+    {
+        public virtual void Dispose()
+        {
+        }
+    }
+}
