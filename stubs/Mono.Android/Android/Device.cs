@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Android
 {
-    public static class Device
+    public static partial class Device
     {
         static string _root;
 
@@ -27,6 +27,12 @@ namespace Android
 
         /// <summary>The folder whose files the app reads as its assets (the app's Assets/).</summary>
         public static string AssetsDir { get; set; }
+
+        /// <summary>The app's Resources/ folder (layout/, values/ ...).</summary>
+        public static string ResourcesDir { get; set; }
+
+        /// <summary>The app's generated Resource class (nested Id, Layout, Drawable ... of const ints).</summary>
+        public static Type ResourceClass { get; set; }
 
         /// <summary>The app's package name (from its manifest).</summary>
         public static string PackageName { get; set; } = "com.briteria.industry";

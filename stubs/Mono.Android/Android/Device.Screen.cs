@@ -1,0 +1,248 @@
+// Stand-in: the user's side of the in-process device (not an Android API): what the current screen shows as
+// plain text, and the actions a host (stubs/AndroidHost) or a test does on it: click, type, pick a list item,
+// press a dialog button, go back, start an activity. Each action runs on the UI thread, then waits until idle.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace Android
+{
+    public static partial class Device
+    {
+        // ---- finding views ---------------------------------------------------------------------------------
+
+        /// <summary>The root views of the screen, topmost first: the last dialog's content, then the activity's.</summary>
+        static IEnumerable<View> Roots()
+        {
+            foreach (var d in Dialogs.Reverse())
+                if (d.ContentView != null)
+                    yield return d.ContentView;
+            if (CurrentActivity?.ContentView != null)
+                yield return CurrentActivity.ContentView;
+        }
+
+        static IEnumerable<View> Tree(View v)
+        {
+            yield return v;
+            if (v is ViewGroup g)
+                foreach (var c in g.Children.ToList())
+                    foreach (var d in Tree(c))
+                        yield return d;
+        }
+
+        /// <summary>The view with this id name (or, when none has it, this text) on the current screen; null if none.</summary>
+        public static View Find(string idOrText)
+        {
+            return Run(() =>
+            {
+                var all = Roots().SelectMany(Tree).ToList();
+                return all.FirstOrDefault(v => IdName(v.Id) == idOrText) ?? all.FirstOrDefault(v => v is TextView t && t.Text == idOrText);
+            });
+        }
+
+        public static T Find<T>(string idOrText) where T : View => (T)Find(idOrText);
+
+        static View Shown(string id)
+        {
+            var v = Find(id) ?? throw new InvalidOperationException("no view " + id + " on " + ScreenName());
+            for (var p = v; p != null; p = p.Parent as View)
+                if (p.Visibility != ViewStates.Visible)
+                    throw new InvalidOperationException(id + " is not visible");
+            return v;
+        }
+
+        // ---- actions ---------------------------------------------------------------------------------------
+
+        /// <summary>A tap on the view: its click (a check box toggles).</summary>
+        public static void Click(string id)
+        {
+            var v = Shown(id);
+            if (!v.Enabled)
+                throw new InvalidOperationException(id + " is disabled");
+            Run(() => v.PerformClick());
+            WaitIdle();
+        }
+
+        /// <summary>Types <paramref name="text"/> into a text field (replacing its text).</summary>
+        public static void TypeText(string id, string text)
+        {
+            var v = Shown(id) as TextView ?? throw new InvalidOperationException(id + " is no text field");
+            Run(() => v.Text = text);
+            WaitIdle();
+        }
+
+        /// <summary>A tap on item <paramref name="position"/> of a list, grid or spinner.</summary>
+        public static void Item(string list, int position)
+        {
+            var v = Shown(list) as AdapterView ?? throw new InvalidOperationException(list + " is no list");
+            if (!Run(() => v.TapItem(position)))
+                throw new InvalidOperationException(list + " has no item " + position + " or no item click");
+            WaitIdle();
+        }
+
+        /// <summary>Presses a button of the topmost dialog (by its text or positive/negative/neutral) or picks a
+        /// popup menu item.</summary>
+        public static void PressDialogButton(string button)
+        {
+            Run(() =>
+            {
+                var popup = _popups.LastOrDefault();
+                if (popup != null && popup.Press(button))
+                    return;
+                var d = Dialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog");
+                var which = d.ButtonTexts().Where(b => string.Equals(b.Value, button, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(((DialogButtonType)b.Key).ToString(), button, StringComparison.OrdinalIgnoreCase)).Select(b => (int?)b.Key).FirstOrDefault();
+                if (which == null || !d.Press(which.Value))
+                    throw new InvalidOperationException("the dialog has no button " + button);
+            });
+            WaitIdle();
+        }
+
+        /// <summary>The back key: closes a popup or cancelable dialog, returns from an outside app, or goes to
+        /// the activity's back handling.</summary>
+        public static void Back()
+        {
+            if (_outsideForResult != null)
+                ReturnFromOutside(Result.Canceled);
+            else
+                Run(() =>
+                {
+                    if (_popups.Count > 0)
+                        _popups.Last().Dismiss();
+                    else if (Dialogs.LastOrDefault() is Dialog d)
+                    {
+                        if (d.Cancelable)
+                            d.Cancel();
+                    }
+                    else
+                        CurrentActivity?.PerformKeyDown(Keycode.Back);
+                });
+            WaitIdle();
+        }
+
+        /// <summary>Starts an app activity by class name, from the current one.</summary>
+        public static void StartActivity(string name)
+        {
+            var type = FindAppType(name);
+            if (type == null || !typeof(Activity).IsAssignableFrom(type))
+                throw new InvalidOperationException("no activity " + name);
+            Run(() => ((Context)CurrentActivity ?? App).StartActivity(new Intent(App, type)));
+            WaitIdle();
+        }
+
+        // ---- the screen as text ----------------------------------------------------------------------------
+
+        static string ScreenName() => CurrentActivity?.GetType().Name ?? "(no activity)";
+
+        /// <summary>The current screen: the activity, its views (id, type, text, state), dialogs and menus.</summary>
+        public static string Describe()
+        {
+            return Run(() =>
+            {
+                var sb = new StringBuilder();
+                sb.Append("screen ").Append(ScreenName()).Append('\n');
+                if (CurrentActivity?.ContentView != null)
+                    Describe(CurrentActivity.ContentView, 1, sb);
+                foreach (var d in Dialogs)
+                {
+                    sb.Append("dialog");
+                    if (!string.IsNullOrEmpty(d.Title)) sb.Append(" \"").Append(d.Title).Append('"');
+                    if (!string.IsNullOrEmpty(d.MessageText)) sb.Append(" \"").Append(d.MessageText).Append('"');
+                    foreach (var b in d.ButtonTexts())
+                        sb.Append(" [").Append(b.Value).Append(']');
+                    sb.Append('\n');
+                    if (d.ContentView != null)
+                        Describe(d.ContentView, 1, sb);
+                }
+                foreach (var p in _popups)
+                    sb.Append("menu ").Append(p.Describe()).Append('\n');
+                return sb.ToString();
+            });
+        }
+
+        static void Describe(View v, int depth, StringBuilder sb, string prefix = "")
+        {
+            var id = IdName(v.Id);
+            var line = new StringBuilder();
+            if (v is TextView t)
+            {
+                if (t.Text.Length > 0) line.Append(" \"").Append(t.Text.Replace("\n", "\\n")).Append('"');
+                else if (!string.IsNullOrEmpty(t.Hint)) line.Append(" hint=\"").Append(t.Hint).Append('"');
+            }
+            if (v is CompoundButton c) line.Append(c.Checked ? " [x]" : " [ ]");
+            if (v is ImageView i && (i.ImageResource != 0 || i.ImageSource != null))
+                line.Append(" image=").Append(i.ImageSource ?? NameOf("Drawable", i.ImageResource) ?? NameOf("Mipmap", i.ImageResource) ?? i.ImageResource.ToString());
+            if (v is AdapterView a) line.Append(" (").Append(a.ChildCount).Append(" items)");
+            if (v.Visibility != ViewStates.Visible) line.Append(' ').Append(v.Visibility.ToString().ToLowerInvariant());
+            if (!v.Enabled) line.Append(" disabled");
+            bool anonymousGroup = id == null && line.Length == 0 && prefix == "" && v is ViewGroup;
+            if (!anonymousGroup)
+            {
+                sb.Append(' ', depth * 2).Append(prefix).Append(v.GetType().Name);
+                if (id != null) sb.Append(" #").Append(id);
+                sb.Append(line).Append('\n');
+            }
+            if (v.Visibility == ViewStates.Gone || !(v is ViewGroup g))
+                return;
+            int n = 0;
+            foreach (var child in g.Children.ToList())
+                Describe(child, anonymousGroup ? depth : depth + 1, sb, v is AdapterView ? "[" + n++ + "] " : "");
+        }
+
+        /// <summary>Runs one host command line and returns what the device shows after it: the screen, then the
+        /// toasts, outside intents and crashes since the last command.</summary>
+        public static string Command(string line)
+        {
+            var parts = (line ?? "").Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var cmd = parts.Length > 0 ? parts[0] : "";
+            string error = null;
+            try
+            {
+                switch (cmd)
+                {
+                    case "": case "screen": WaitIdle(); break;
+                    case "click": Click(Arg(parts, 1)); break;
+                    case "type": TypeText(Arg(parts, 1), parts.Length > 2 ? parts[2] : ""); break;
+                    case "item": Item(Arg(parts, 1), int.Parse(Arg(parts, 2))); break;
+                    case "dialog": PressDialogButton(string.Join(" ", parts.Skip(1))); break;
+                    case "back": Back(); break;
+                    case "wait": Thread.Sleep(parts.Length > 1 ? int.Parse(parts[1]) : 0); WaitIdle(); break;
+                    case "start": StartActivity(Arg(parts, 1)); break;
+                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, quit"; break;
+                }
+            }
+            catch (Exception ex) when (!(ex is ThreadInterruptedException))
+            {
+                error = ex.GetType().Name + ": " + ex.Message;
+            }
+            var sb = new StringBuilder();
+            if (error != null)
+                sb.Append("error: ").Append(error).Append('\n');
+            try
+            {
+                sb.Append(Describe());
+            }
+            catch (Exception ex)
+            {
+                sb.Append("error: the screen cannot be read: ").Append(ex.Message).Append('\n');
+            }
+            foreach (var t in TakeToasts())
+                sb.Append("toast \"").Append(t).Append("\"\n");
+            foreach (var i in OutsideIntents.ToList())
+                sb.Append("intent ").Append(i).Append('\n');
+            OutsideIntents.Clear();
+            foreach (var c in Crashes.ToList())
+                sb.Append("crash ").Append(c.GetType().Name).Append(": ").Append(c.Message).Append('\n');
+            Crashes.Clear();
+            return sb.ToString();
+        }
+
+        static string Arg(string[] parts, int i) => parts.Length > i ? parts[i] : throw new ArgumentException("missing argument " + i);
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for Android.Graphics.Drawables.Shapes.OvalShape (Mono.Android).
+namespace Android.Graphics.Drawables.Shapes
+{
+    public class OvalShape : Shape
+    {
+    }
+}
