@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Briteria.Utils;
 using rides.protocol;
 using System.Threading.Tasks;
-using Logger;
+using Briteria.Common;
 
 namespace Briteria.DataLogic
 {
@@ -13,7 +13,7 @@ namespace Briteria.DataLogic
         {
             CmdGetDiscussionsList cmd = new CmdGetDiscussionsList
             {
-                Token = RRConfig.SessionToken,
+                TokenGuid = AppSettings.SessionToken,
                 DiscussionType = Type,
                 From = fromDate,
                 To = toDate,
@@ -35,7 +35,7 @@ namespace Briteria.DataLogic
 
         public async Task<Discussion> GetDiscussionsInfo(int DiscussionId, bool UnreadOnly)
         {
-            CmdGetDiscussionsInfo cmd = new CmdGetDiscussionsInfo { Token = RRConfig.SessionToken, DiscussionId = DiscussionId, OnlyUnread = UnreadOnly };
+            CmdGetDiscussionsInfo cmd = new CmdGetDiscussionsInfo { TokenGuid = AppSettings.SessionToken, DiscussionId = DiscussionId, OnlyUnread = UnreadOnly };
             ResBase res = await RRWebService.RRBaseTask(cmd);
             switch (res)
             {
@@ -49,7 +49,7 @@ namespace Briteria.DataLogic
 
         public async Task<bool> SetMessageRead(int MessageId)
         {
-            CmdSetMessageRead cmd = new CmdSetMessageRead { Token = RRConfig.SessionToken, MessageId = MessageId };
+            CmdSetMessageRead cmd = new CmdSetMessageRead { TokenGuid = AppSettings.SessionToken, MessageId = MessageId };
             ResBase res = await RRWebService.RRBaseTask(cmd);
             switch(res)
             {
@@ -63,7 +63,7 @@ namespace Briteria.DataLogic
 
         public async Task<int?> GetDiscussionsCounter(DiscussionType type, Boolean unread = false)
         {
-            CmdGetDiscussionsCounter cmd = new CmdGetDiscussionsCounter { Token = RRConfig.SessionToken, DiscussionType = type, Unread = unread };
+            CmdGetDiscussionsCounter cmd = new CmdGetDiscussionsCounter { TokenGuid = AppSettings.SessionToken, DiscussionType = type, Unread = unread };
             ResBase res = await RRWebService.RRBaseTask(cmd);
             switch (res)
             {
@@ -77,7 +77,7 @@ namespace Briteria.DataLogic
 
         public async Task<int?> GetMessageCounter(DiscussionType type, Boolean unread = false)
         {
-            CmdGetDiscussionsCounter cmd = new CmdGetDiscussionsCounter { Token = RRConfig.SessionToken, DiscussionType = type, Unread = unread };
+            CmdGetDiscussionsCounter cmd = new CmdGetDiscussionsCounter { TokenGuid = AppSettings.SessionToken, DiscussionType = type, Unread = unread };
             ResBase res = await RRWebService.RRBaseTask(cmd);
             switch (res)
             {
@@ -93,7 +93,7 @@ namespace Briteria.DataLogic
         {
             CmdAddMessage cmd = new CmdAddMessage
             {
-                Token = RRConfig.SessionToken,
+                TokenGuid = AppSettings.SessionToken,
                 DiscussionId = DiscussionId,
                 MessageText = Text
             };
@@ -112,7 +112,7 @@ namespace Briteria.DataLogic
         {
             CmdCreateDiscussion cmd = new CmdCreateDiscussion
             {
-                Token = RRConfig.SessionToken,
+                TokenGuid = AppSettings.SessionToken,
                 DiscussionObject = DiscussionObject,
                 MessageText = MessageText,
                 GroupsId = GroupsId,

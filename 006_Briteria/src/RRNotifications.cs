@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using rides.protocol;
-using UIentities;
+using Briteria.Common;
 using Briteria.Utils;
 
 namespace Briteria.DataLogic
@@ -13,7 +13,7 @@ namespace Briteria.DataLogic
             return await RRWebService.RRBaseTask
                  (new CmdSetUserIpAddress
                  {
-                     Token = RRConfig.SessionToken,
+                     TokenGuid = AppSettings.SessionToken,
                      NewIpAddress = RRConfig.IsLocalConnected ? NewIpAddr : null,
                      Port = port,
                      DeviceUDID = DeviceId
@@ -25,7 +25,7 @@ namespace Briteria.DataLogic
             return await RRWebService.RRBaseTask
                 (new CmdDelUserIpAddress
                 {
-                    Token = RRConfig.SessionToken,
+                    TokenGuid = AppSettings.SessionToken,
                     IpAddress = OldIpAddr,
                     DeviceUDID = DeviceId
                 });

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using rides.protocol;
-using UIentities;
+using Briteria.Common;
 using Briteria.Utils;
 
 namespace Briteria.DataLogic
@@ -10,7 +10,7 @@ namespace Briteria.DataLogic
     {
         public async Task<Plc> GetPlcInfo(int _plcId)
         {
-            CmdGetPlcInfo cmd = new CmdGetPlcInfo { Token = RRConfig.SessionToken, PlcId = _plcId };
+            CmdGetPlcInfo cmd = new CmdGetPlcInfo { TokenGuid = AppSettings.SessionToken, PlcId = _plcId };
             ResBase res = await RRWebService.RRBaseTask(cmd);
             switch (res)
             {

@@ -5,6 +5,6 @@ namespace Briteria.DataLogic
 {
     public interface IUtCdate
     {
-        Task<DateTime> GetUtCdate(Briteria.WebServiceBKGround.DeviceServiceClientBKG1 deviceService = null);
+        Task<DateTime> GetUtCdate(Briteria.WebServiceBKGround.DeviceServiceClient deviceService = null);
     }
 }

@@ -1,22 +1,22 @@
-using Briteria.Common.Exceptions;
 using Briteria.WebServiceBKGround;
 using rides.protocol;
 using System;
 using System.Threading.Tasks;
 using Briteria.Common;
+using Briteria.Utils;
 
 namespace Briteria.DataLogic
 {
     public class RRUTCdate : IUtCdate
     {
-        public async Task<DateTime> GetUtCdate(Briteria.WebServiceBKGround.DeviceServiceClientBKG1 deviceService = null)
+        public async Task<DateTime> GetUtCdate(Briteria.WebServiceBKGround.DeviceServiceClient deviceService = null)
         {
             CmdGetServerUtcNow _getDate = new CmdGetServerUtcNow();
             _getDate.TokenGuid = AppSettings.SessionToken;
             ResBase result;
             if (deviceService != null)
             {
-                result = deviceService.execute(_getDate);
+                result = deviceService.Execute(_getDate);
             }
             else
             {

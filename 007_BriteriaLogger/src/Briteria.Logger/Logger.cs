@@ -34,15 +34,15 @@ namespace Briteria.Logger
             return Log(null, LogType.Error, ex, logData, name, line, path);
         }
 
-        public bool Log(string message, System.Exception ex, LogData logData = null, [CallerMemberName] string name = "",
+        public bool Log(string message, System.Exception ex, LogData logData = null, [CallerMemberName] string source = "",
             [CallerLineNumber] int line = -1,
             [CallerFilePath] string path = "")
         {
-            return Log(message, LogType.Error, ex, logData, name, line, path);
+            return Log(message, LogType.Error, ex, logData, source, line, path);
         }
 
-        public bool Log(string message, LogType type, System.Exception ex = null, LogData logData = null,
-            [CallerMemberName] string name = "",
+        public bool Log(string message, LogType type = LogType.Info, System.Exception ex = null, LogData logData = null,
+            [CallerMemberName] string source = "",
             [CallerLineNumber] int line = -1,
             [CallerFilePath] string path = "")
         {
@@ -60,7 +60,7 @@ namespace Briteria.Logger
             }
 
             var cName = Path.GetFileNameWithoutExtension(new Regex(@"[^\\]+(?=\\$|$)").Match(path).Value);
-            return PrivLog(cName, name, line, logMessage, type);
+            return PrivLog(cName, source, line, logMessage, type);
         }
 
         private bool PrivLog(string message, LogType type)

@@ -8,5 +8,7 @@ namespace Briteria.UIEntities.Enums
         PriorityDown,
         CategoryUp,
         CategoryDown,
+        StateUp,    // 008 repositories sort by state too
+        StateDown,
     }
 }

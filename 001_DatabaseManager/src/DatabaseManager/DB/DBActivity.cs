@@ -511,10 +511,10 @@ namespace DatabaseManager.DB
             List<DB_ScheduledActivity> table1 = result.ToList();
 
             result = from t in result
-                     where (_isPaused && t.State == ActivityState.Suspended)
+                     where (_isPaused && t.State == ActivityState.Paused)
                      || (_isRunning && t.State == ActivityState.Running)
-                     || (_isTopPerform && t.State == ActivityState.New)
-                     || (_isFinished && (t.State == ActivityState.Executed || t.State == ActivityState.Archived || t.State == ActivityState.Closed))
+                     || (_isTopPerform && t.State == ActivityState.ToPerform)
+                     || (_isFinished && (t.State == ActivityState.Finished || t.State == ActivityState.Approving || t.State == ActivityState.Rejected))
                      select t;
             List<DB_ScheduledActivity> table2 = result.ToList();
 
@@ -690,13 +690,13 @@ namespace DatabaseManager.DB
                     else
                     {
                         db_outState.Note = null;
-                        db_outState.State = StepCheckState.Unknown;
+                        db_outState.State = StepCheckState.None;
                     }
                 }
                 else
                 {
                     db_outState.Note = null;
-                    db_outState.State = StepCheckState.Unknown;
+                    db_outState.State = StepCheckState.None;
                 }
                 sttaetSteps.Add(db_outState);
             }
@@ -740,13 +740,13 @@ namespace DatabaseManager.DB
                     else
                     {
                         db_outState.Note = null;
-                        db_outState.State = StepCheckState.Unknown;
+                        db_outState.State = StepCheckState.None;
                     }
                 }
                 else
                 {
                     db_outState.Note = null;
-                    db_outState.State = StepCheckState.Unknown;
+                    db_outState.State = StepCheckState.None;
                 }
                 stepStates.Add(db_outState);
             }
@@ -756,7 +756,7 @@ namespace DatabaseManager.DB
         public async Task<bool> RemoveOldFinishedActivities()
         {
             List<DB_ScheduledActivity> finishedActivity = (from t in await Database.DB.TableAsync<DB_ScheduledActivity>()
-                                                           where t.State == ActivityState.Executed || t.State == ActivityState.Archived || t.State == ActivityState.Closed
+                                                           where t.State == ActivityState.Finished || t.State == ActivityState.Approving || t.State == ActivityState.Rejected
                                                            orderby t.ExecutionDate descending
                                                            select t).ToList();
             if (finishedActivity.Count() >= 50)

@@ -12,7 +12,7 @@ namespace DatabaseManager.DB
 {
     public class DBNotificationUpdates : IDBNotificationUpdates, IDBGenerics
     {
-        public void InsertUpdates(NotificationTypes notificationType, List<Java.Lang.Integer> ids)
+        public void InsertUpdates(NotificationTypes notificationType, List<int> ids)
         {
             if (ids == null) {
                 
@@ -32,7 +32,7 @@ namespace DatabaseManager.DB
                 {
                     NotificationId = DateTime.Now,
                     NotificationType=notificationType,
-                    Id = nid.IntValue()
+                    Id = nid
                     
                 };
 

@@ -80,16 +80,16 @@ namespace DatabaseManager.DB
                             oStep.ScheduledActivityId = ((CmdSetSchedActPartecipationStep)Command).ScheduledActivityId;
                             if (!chksteps.StepChecked.HasValue)
                             {
-                                oStep.State = StepCheckState.Missed;
+                                oStep.State = StepCheckState.None;
                             }
                             else
                             {
                                 if (chksteps.StepChecked == true)
                                 {
-                                    oStep.State = StepCheckState.Done;
+                                    oStep.State = StepCheckState.Pass;
                                 }
                                 else {
-                                    oStep.State = StepCheckState.NotDone;
+                                    oStep.State = StepCheckState.Fail;
                                 }
                             }
                             oStep.ConflictedState = null;
@@ -113,17 +113,17 @@ namespace DatabaseManager.DB
                             oChangedStep.Dirty = true;
                             if (!chksteps.StepChecked.HasValue)
                             {
-                                oChangedStep.State = StepCheckState.Missed;
+                                oChangedStep.State = StepCheckState.None;
                             }
                             else
                             {
                                 if (chksteps.StepChecked.Value == true)
                                 {
-                                    oChangedStep.State = StepCheckState.Done;
+                                    oChangedStep.State = StepCheckState.Pass;
                                 }
                                 else
                                 {
-                                    oChangedStep.State = StepCheckState.NotDone;
+                                    oChangedStep.State = StepCheckState.Fail;
                                 }
                             }
                             if (!String.IsNullOrEmpty(oChangedStep.Note))
@@ -148,17 +148,17 @@ namespace DatabaseManager.DB
                         oStep.ScheduledActivityId = ((CmdSetSchedActSingleStep)Command).ScheduledActivityId;
                         if (!((CmdSetSchedActSingleStep)Command).CheckedStep.StepChecked.HasValue)
                         {
-                            oStep.State = StepCheckState.Missed;
+                            oStep.State = StepCheckState.None;
                         }
                         else
                         {
                             if (((CmdSetSchedActSingleStep)Command).CheckedStep.StepChecked == true)
                             {
-                                oStep.State = StepCheckState.Done;
+                                oStep.State = StepCheckState.Pass;
                             }
                             else
                             {
-                                oStep.State = StepCheckState.NotDone;
+                                oStep.State = StepCheckState.Fail;
                             }
                         }
                         oStep.ConflictedState = null;
@@ -184,17 +184,17 @@ namespace DatabaseManager.DB
                         oStepToUpt.Dirty = true;
                         if (!((CmdSetSchedActSingleStep)Command).CheckedStep.StepChecked.HasValue)
                         {
-                            oStepToUpt.State = StepCheckState.Missed;
+                            oStepToUpt.State = StepCheckState.None;
                         }
                         else
                         {
                             if (((CmdSetSchedActSingleStep)Command).CheckedStep.StepChecked == true)
                             {
-                                oStepToUpt.State = StepCheckState.Done;
+                                oStepToUpt.State = StepCheckState.Pass;
                             }
                             else
                             {
-                                oStepToUpt.State = StepCheckState.NotDone;
+                                oStepToUpt.State = StepCheckState.Fail;
                             }
                         }
                         oStepToUpt.Note = ((CmdSetSchedActSingleStep)Command).CheckedStep.Note;

@@ -346,7 +346,7 @@ namespace DatabaseManager.DB
 
 		public Task<List<DB_Attachment>> GetAttachmentsToDownloadAsync ()
 		{
-			return Database.DB.QueryAsync<DB_Attachment> ("SELECT * FROM Attachment WHERE FileAvailable = 0");
+			return Database.DB.QueryAsync<DB_Attachment> ("SELECT * FROM Attachment WHERE FileLocalAvailable = 0");
 		}
 
 		private async Task<DB_Attachment> FindAttachmentAsync (int id)

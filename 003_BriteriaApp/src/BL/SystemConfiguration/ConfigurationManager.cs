@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections;
-using Logger;
 
 namespace Briteria.BusinessLogic.SystemConfiguration
 {
@@ -41,7 +40,7 @@ namespace Briteria.BusinessLogic.SystemConfiguration
         public String GetAppSetting(String key, String defaultValue)
         {
             if (!appSettings.Contains(key)) {
-                Logger.logger.log("Opera Configuration: missing " + key, LogType.ERROR);
+                Logger.Logger.Default.Log("Opera Configuration: missing " + key, Logger.LogType.Error);
                 return defaultValue;
             }
             return (String)appSettings[key];

@@ -1,4 +1,4 @@
-using Briteria.DataBuffer.Common;
+using static Briteria.DataBuffer.Common;
 using Briteria.UIEntities.Entities;
 using System.Collections.Generic;
 using System.Threading.Tasks;

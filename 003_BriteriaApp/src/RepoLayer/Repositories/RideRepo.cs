@@ -207,25 +207,25 @@ namespace Briteria.BusinessLogic.Repositories
             tempList.ForEach((PlcParameterStatusRaw P) =>
             {
                 var NewItem = new PlcParameterStatusRawForUI();
-                NewItem.PlcParameterStatus_PlcParameterStatusId = new PlcParameterStatusForUI();
+                NewItem.PlcParameterStatusForUI = new PlcParameterStatusForUI();
                 var param = definedParam.Find((par) => par.PlcParameterStatusId == P.PlcParameterId);
                 if (param.CurrentThreshold.HasValue)
-                    NewItem.PlcParameterStatus_PlcParameterStatusId.CurrentThreshold = (float)param.CurrentThreshold.Value;
-                NewItem._PlcParameterStatusRaw.ScheduledActivityId = P.ScheduledActivityId;
-                NewItem.PlcParameterStatus_PlcParameterStatusId.Description = param.Description;
+                    NewItem.PlcParameterStatusForUI.CurrentThreshold = (float)param.CurrentThreshold.Value;
+                NewItem.PlcParameterStatusRaw.ScheduledActivityId = P.ScheduledActivityId;
+                NewItem.PlcParameterStatusForUI.Description = param.ParameterDescription;
                 if (param.IncrementalThreshold.HasValue)
-                    NewItem.PlcParameterStatus_PlcParameterStatusId.IncrementalThreshold = param.IncrementalThreshold.Value;
-                NewItem.PlcParameterStatus_PlcParameterStatusId.MeasureUnit = param.MeasureUnit;
-                NewItem.PlcParameterStatus_PlcParameterStatusId.ScaleFactor = param.ScaleFactor;
+                    NewItem.PlcParameterStatusForUI.IncrementalThreshold = param.IncrementalThreshold.Value;
+                NewItem.PlcParameterStatusForUI.MeasureUnit = param.MeasureUnit;
+                NewItem.PlcParameterStatusForUI.ScaleFactor = param.ScaleFactor;
                 if (param.ThresholdInterval.HasValue)
-                    NewItem.PlcParameterStatus_PlcParameterStatusId.ThresholdInterval = (float)param.ThresholdInterval.Value;
+                    NewItem.PlcParameterStatusForUI.ThresholdInterval = (float)param.ThresholdInterval.Value;
                 if (param.ThresholdMax.HasValue)
-                    NewItem.PlcParameterStatus_PlcParameterStatusId.ThresholdMax = (float)param.ThresholdMax.Value;
+                    NewItem.PlcParameterStatusForUI.ThresholdMax = (float)param.ThresholdMax.Value;
                 if (param.ThresholdMin.HasValue)
-                    NewItem.PlcParameterStatus_PlcParameterStatusId.ThresholdMin = (float)param.ThresholdMin.Value;
-                NewItem._PlcParameterStatusRaw.Value = P.Value;
-                NewItem._PlcParameterStatusRaw.StringValue = P.StringValue;
-                NewItem._PlcParameterStatusRaw.TimeValue = P.TimeValue;
+                    NewItem.PlcParameterStatusForUI.ThresholdMin = (float)param.ThresholdMin.Value;
+                NewItem.PlcParameterStatusRaw.Value = P.Value;
+                NewItem.PlcParameterStatusRaw.StringValue = P.StringValue;
+                NewItem.PlcParameterStatusRaw.TimeValue = P.TimeValue;
                 outList.Add(NewItem);                
             });
             return outList;
@@ -244,16 +244,16 @@ namespace Briteria.BusinessLogic.Repositories
             for (int i = 0; i < tempList.Count; i++)
             {
                 PlcAlarmRawForUI tempPlcAlarmRawForUIInLoop = new PlcAlarmRawForUI();
-                tempPlcAlarmRawForUIInLoop.ScheduledActivity_ActivityId = new ScheduledActivity();
+                tempPlcAlarmRawForUIInLoop.ScheduledActivity = new ScheduledActivity();
                 PlcAlarmRaw P = tempList[i];
                 PlcAlarm tempAlarm = ThisPlc.PlcAlarm.Find(alarm => alarm.PlcAlarmId == P.PlcAlarmId);
 
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.PlcAlarmId = P.PlcAlarmId;
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.PlcAlarmRawId = P.PlcAlarmRawId;
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.ReadingDate = P.ReadingDate;
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.ScheduledActivityId = P.ScheduledActivityId;
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.State = P.State;
-                tempPlcAlarmRawForUIInLoop._PlcAlarm = tempAlarm;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.PlcAlarmId = P.PlcAlarmId;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.PlcAlarmRawId = P.PlcAlarmRawId;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.ReadingDate = P.ReadingDate;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.ScheduledActivityId = P.ScheduledActivityId;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.State = P.State;
+                tempPlcAlarmRawForUIInLoop.PlcAlarm = tempAlarm;
 
                 outPlcAlarmRawForUI.Add(tempPlcAlarmRawForUIInLoop);
             }
@@ -272,17 +272,17 @@ namespace Briteria.BusinessLogic.Repositories
             for (int i = 0; i < tempList.Count; i++)
             {
                 PlcAlarmRawForUI tempPlcAlarmRawForUIInLoop = new PlcAlarmRawForUI();
-                tempPlcAlarmRawForUIInLoop.ScheduledActivity_ActivityId = new ScheduledActivity();
+                tempPlcAlarmRawForUIInLoop.ScheduledActivity = new ScheduledActivity();
                 PlcAlarmRaw P = tempList[i];
                 PlcAlarm tempAlarm = ThisPlc.PlcAlarm.Find(alarm => alarm.PlcAlarmId == P.PlcAlarmId);
 
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.PlcAlarmId = P.PlcAlarmId;
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.PlcAlarmRawId = P.PlcAlarmRawId;
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.ReadingDate = P.ReadingDate;
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.ScheduledActivityId = P.ScheduledActivityId;
-                tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.State = P.State;
-                tempPlcAlarmRawForUIInLoop._PlcAlarm = tempAlarm;
-                if (tempPlcAlarmRawForUIInLoop._PlcAlarmRaw.State)
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.PlcAlarmId = P.PlcAlarmId;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.PlcAlarmRawId = P.PlcAlarmRawId;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.ReadingDate = P.ReadingDate;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.ScheduledActivityId = P.ScheduledActivityId;
+                tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.State = P.State;
+                tempPlcAlarmRawForUIInLoop.PlcAlarm = tempAlarm;
+                if (tempPlcAlarmRawForUIInLoop.PlcAlarmRaw.State)
                     outPlcAlarmRawForUI.Add(tempPlcAlarmRawForUIInLoop);
             }
             return outPlcAlarmRawForUI;

@@ -1,6 +1,5 @@
 using Briteria.UIEntities.Entities;
 using rides.protocol;
-using Logger;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,7 +84,7 @@ namespace Briteria.DataBuffer
         static List<UIEntities.Entities.CategoryRide> CategoryRide = new List<UIEntities.Entities.CategoryRide>();
         static List<UIEntities.Entities.CategoryRide> SelectedCategoryRide = new List<UIEntities.Entities.CategoryRide>();
 
-        public static Cache.AttachmentCache Cache;
+        public static AttachmentCache Cache;
 
 
         public static void SetCategoryRideList(List<UIEntities.Entities.CategoryRide> KVP)

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using ActivityType = Briteria.UIEntities.Enums.ActivityType;
 
 namespace Briteria.Storage.Repositories
 {
@@ -104,28 +105,28 @@ WHERE p.UserId = ? ");
 
             switch (sorting)
             {
-                case ActivitySorting.ScheduledDateAsc:
+                case ActivitySorting.ExecutionDateUp:
                     sb.Append("ORDER BY a.ExecutionDate ");
                     break;
-                case ActivitySorting.ScheduledDateDesc:
+                case ActivitySorting.ExecutionDateDown:
                     sb.Append("ORDER BY a.ExecutionDate DESC ");
                     break;
-                case ActivitySorting.StateAsc:
+                case ActivitySorting.StateUp:
                     sb.Append("ORDER BY COALESCE(a.ConflictedState, a.State) ");
                     break;
-                case ActivitySorting.StateDesc:
+                case ActivitySorting.StateDown:
                     sb.Append("ORDER BY COALESCE(a.ConflictedState, a.State) DESC ");
                     break;
-                case ActivitySorting.PriorityAsc:
+                case ActivitySorting.PriorityUp:
                     sb.Append("ORDER BY a.UrgencyCodeId ");
                     break;
-                case ActivitySorting.PriorityDesc:
+                case ActivitySorting.PriorityDown:
                     sb.Append("ORDER BY a.UrgencyCodeId DESC ");
                     break;
-                case ActivitySorting.RideNameAsc:
+                case ActivitySorting.CategoryUp:
                     sb.Append("ORDER BY a.RideId, a.CategoryId ");
                     break;
-                case ActivitySorting.RideNameDesc:
+                case ActivitySorting.CategoryDown:
                     sb.Append("ORDER BY a.RideId DESC, a.CategoryId DESC ");
                     break;
             }
@@ -669,7 +670,7 @@ LEFT JOIN Ride AS r ON r.RideId = a.RideId ";
                 activityEntity.UrgencyCodeId = cp.PriorityId;
                 activityEntity.ActivityTypeId = cp.TypeId;
                 activityEntity.ExecutionDate = DateTime.UtcNow.Date;
-                activityEntity.State = ActivityState.Assigned;
+                activityEntity.State = ActivityState.ToPerform;
                 activityEntity.StateLastModify = DateTime.UtcNow;
                 activityEntity.LocalToken = Guid.NewGuid();
                 activityEntity.Dirty = true;

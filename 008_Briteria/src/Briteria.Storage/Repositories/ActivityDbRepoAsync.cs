@@ -8,7 +8,6 @@ using SQLite;
 using System.Collections.Concurrent;
 using Briteria.UIEntities.Entities;
 using System.Runtime.InteropServices;
-using rides.protocol.BaseEntities;
 using rides.protocol.Entities;
 using rides.protocol.Commands;
 
@@ -70,8 +69,8 @@ namespace Briteria.Storage.Repositories
         //- mettere Dirty a false
         //- aggiornare eventualmente l'id locale con quello del server
         //- aggiungere o aggiornare eventuali eventi (pianificati)
-        if (!String.IsNullOrEmpty(activity.ScheduledActivityUUID) && c.Table<DB_ScheduledActivity>()
-          .Where(sa => sa.ActivityId == 0 && sa.LocalToken == new Guid(activity.ScheduledActivityUUID)).FirstOrDefault()
+        if (activity.LocalToken != null && c.Table<DB_ScheduledActivity>()
+          .Where(sa => sa.ActivityId == 0 && sa.LocalToken == activity.LocalToken).FirstOrDefault()
           is var contemporary && contemporary != null)
         {
           SetScheduledActivityFromServer(activity, userId, contemporary);
@@ -141,7 +140,7 @@ namespace Briteria.Storage.Repositories
                 //se non è Dirty 
                 if (isMultiValueDeteched != null && isMultiValueDeteched.Count > 0)
                 {
-                  var idsDelete = deleteDeprecateData(isMultiValueDeteched, activity.ActivityDataList);
+                  var idsDelete = GetActivityDataToRemove(isMultiValueDeteched, activity.ActivityDataList);
                   foreach (var id in idsDelete)
                   {
                     c.Delete<DB_ActivityData>(id);
@@ -334,6 +333,14 @@ namespace Briteria.Storage.Repositories
       });
     }
 
+    // The activity's row from the server's copy (as ActivityDbRepo.InsertOrUpdateScheduledActivityFromServer aligns it).
+    private void SetScheduledActivityFromServer(rides.protocol.ScheduledActivity activity, int userId, DB_ScheduledActivity entity)
+    {
+      bool isNew = entity.ScheduledActivityId == 0;
+      entity.ScheduledActivityId = activity.ScheduledActivityId;
+      EntityHelper.AlignDbEntityWithProtocolEntity(ref entity, activity, true, isNew);
+    }
+
     private void InsertOrUpdateActivityDataFromServer(SQLiteConnection c, rides.protocol.ScheduledActivity activity)
     {
       //Lista di ActivityData da aggiungere o meglio 
@@ -506,7 +513,7 @@ namespace Briteria.Storage.Repositories
         newSA.ActivityTypeId = cp.TypeId;
         newSA.ExecutionDate = DateTime.UtcNow.Date;
         newSA.Ticket = cp.IsTicket;
-        newSA.State = cp.ActivityState ?? ActivityState.eNew;
+        newSA.State = cp.ActivityState ?? ActivityState.Create;
         newSA.StateLastModify = DateTime.UtcNow;
         newSA.LocalToken = Guid.NewGuid();
         newSA.Dirty = true;

@@ -8,7 +8,6 @@ using rides.protocol;
 using Briteria.UIEntities.Entities;
 using Briteria.UIEntities.Enums;
 using Briteria.Storage.Entities;
-using Briteria.Storage.Helper;
 using Briteria.Logger;
 
 namespace Briteria.Storage.Repositories

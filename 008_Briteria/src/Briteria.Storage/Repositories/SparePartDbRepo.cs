@@ -1,4 +1,3 @@
-using Android.Icu.Text;
 using Briteria.Logger;
 using Briteria.Storage.Entities;
 using Briteria.Storage.VirtualEntities;
@@ -19,14 +18,14 @@ namespace Briteria.Storage.Repositories
         public List<SparePartEx> GetSparePartAttachmentsForRide(SparePartFilterToApply filter)
         {
             List<SparePartEx> ret = new List<SparePartEx>();
-            if (!filter.SparePartFilterType.HasFlag(SparePartFilterType.EstimatedNeed))
+            if (!filter.SparePartFilterType.HasFlag(SparePartFilterType.None))
                 return ret;
 
 
             //lavoro sulla lista completa con le filter conditions
             string baseQuery = string.Empty;
             string baseQueryUnassigned = string.Empty;
-            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.PreDefinedData) && filter.RideId != 100000)
+            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.AssetOnly) && filter.RideId != 100000)
             {
                 //lista kit
                 baseQuery = " SELECT DISTINCT s.SparePartId, s.SP_TabRef, st.SP_NumInTab, t.ToolId, t.SP_ProductCode, t.Description, a.FileName, a.FullFilePath, a.FileLocalAvailable, a.FileRemoteAvailable, a.FileDataId, t.Um " +
@@ -43,7 +42,7 @@ namespace Briteria.Storage.Repositories
             }
 
             //kit non associati al mezzo
-            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.NotAssignedToRide))
+            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.GenericOnly))
             {
                 if (filter.RideId == 100000)
                 {
@@ -251,7 +250,7 @@ namespace Briteria.Storage.Repositories
             var assigned = new List<int>();
 
             //seleziono i sp-tab associati al suggested tool
-            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.PreDefinedData)) //devo filtrare solo pre-assigned data
+            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.AssetOnly)) //devo filtrare solo pre-assigned data
             {
                 var grps = _db.Query<SparePartToolSuggested>(queryKit, filter.ScheduledActivityId, filter.RideId).GroupBy(g => g.SP_TabRef).ToArray();
                 if (grps.Any())
@@ -260,7 +259,7 @@ namespace Briteria.Storage.Repositories
                     //QUESTO ELENCO SERVE SOLO PER RICAVARE IL FILE DATA 
                     var spFilter = filter.Clone();
 
-                    spFilter.SparePartFilterType = SparePartFilterType.PreDefinedData;
+                    spFilter.SparePartFilterType = SparePartFilterType.AssetOnly;
                     spFilter.FilterGroups = new List<SparePartFilterGroup>();
                     foreach (var grp in grps)
                     {
@@ -319,7 +318,7 @@ namespace Briteria.Storage.Repositories
                 }
             }
 
-            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.NotAssignedToRide))
+            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.GenericOnly))
             {
                 //Tutti i kit non assegnato ad alcun ride
                 var grps = _db.Query<SparePartToolSuggested>(queryKit, filter.ScheduledActivityId, 100000).GroupBy(g => g.SP_TabRef).ToArray();
@@ -340,7 +339,7 @@ namespace Briteria.Storage.Repositories
                         };
                         spFilter.FilterGroups.Add(filtergrp);
                     }
-                    spFilter.SparePartFilterType = SparePartFilterType.NotAssignedToRide;
+                    spFilter.SparePartFilterType = SparePartFilterType.GenericOnly;
 
                     foreach (var p in GetSparePartAttachmentsForRide(spFilter))
                     {
@@ -409,7 +408,7 @@ namespace Briteria.Storage.Repositories
             var assigned = new List<int>();
 
             //seleziono i sp-tab associati al suggested tool
-            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.PreDefinedData)) //devo filtrare solo pre-assigned data
+            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.AssetOnly)) //devo filtrare solo pre-assigned data
             {
                 var grps = _db.Query<SparePartToolSuggested>(queryKit, filter.LocalScheduledActivityId, filter.RideId).GroupBy(g => g.SP_TabRef).ToArray(); //Lista dei SP suggeriti nell'activity
                 foreach (var grp in grps) //ora per ogni gruppo che contiene la lista di SP
@@ -448,7 +447,7 @@ namespace Briteria.Storage.Repositories
                 }
             }
 
-            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.NotAssignedToRide))
+            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.GenericOnly))
             {
                 var grps = _db.Query<SparePartToolSuggested>(queryKit, filter.LocalScheduledActivityId, 100000).GroupBy(g => g.SP_TabRef).ToArray(); //Lista dei SP suggeriti nell'activity
                 foreach (var grp in grps) //ora per ogni gruppo che contiene la lista di SP

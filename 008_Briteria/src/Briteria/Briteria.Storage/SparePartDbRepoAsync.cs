@@ -134,7 +134,7 @@ namespace Briteria.Storage.Repositories
         public async Task<List<SparePartEx>> GetSparePartAttachmentsForActivity(SparePartFilterToApply filter)
         {
 			var spartMap = new Dictionary<string, SparePartEx>();
-			if (filter.SparePartFilterType.HasFlag(SparePartFilterType.WithSuggestion))
+			if (filter.SparePartFilterType.HasFlag(SparePartFilterType.SuggestedOnly))
 			{
 				var querySuggested = " SELECT sp.ToolId, s.SP_TabRef, a.QtyToUse " +
 									 "  FROM Activity_Suggested_Tool as a" +
@@ -145,14 +145,14 @@ namespace Briteria.Storage.Repositories
 
 				var spares = new List<SparePartEx>();
 				var toolsAdded = new List<int>();
-				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.ActivityTools))
+				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.AssetOnly))
 				{
 					var suggestedTools = await _db.QueryAsync<SparePartToolSuggested>(querySuggested, filter.ScheduledActivityId, filter.RideId);
 					var suggetedToolsGrouped = suggestedTools.GroupBy(g => g.SP_TabRef).ToArray();
 					if (suggetedToolsGrouped.Any())
 					{
 						var stFilter = filter.Clone();
-						stFilter.SparePartFilterType = SparePartFilterType.ActivityTools;
+						stFilter.SparePartFilterType = SparePartFilterType.AssetOnly;
 						stFilter.FilterGroups = new List<SparePartFilterGroup>();
 						foreach (var item in suggetedToolsGrouped)
 						{
@@ -204,7 +204,7 @@ namespace Briteria.Storage.Repositories
 					}
 				}
 
-				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.SuggestedTools))
+				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.GenericOnly))
 				{
 					var suggestedTools = await _db.QueryAsync<SparePartToolSuggested>(querySuggested, filter.ScheduledActivityId, 100000);
 					var suggetedToolsGrouped = suggestedTools.GroupBy(g => g.SP_TabRef).ToArray();
@@ -222,7 +222,7 @@ namespace Briteria.Storage.Repositories
 							stFilter.FilterGroups.Add(group);
 						}
 
-						stFilter.SparePartFilterType = SparePartFilterType.SuggestedTools;
+						stFilter.SparePartFilterType = SparePartFilterType.GenericOnly;
 						var sptmp = await GetSparePartAttachmentsForRide(stFilter);
 						foreach (var item in sptmp)
 						{
@@ -320,7 +320,7 @@ namespace Briteria.Storage.Repositories
 					}
 				}
 
-				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.OnlyCurrentPartecipationTools))
+				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.UsedOnly))
 				{
 					var tempSpare = new SparePartEx()
 					{
@@ -352,7 +352,7 @@ namespace Briteria.Storage.Repositories
 
 		
 		
-            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.GroupFilter))
+            if (filter.SparePartFilterType.HasFlag(SparePartFilterType.NameFilter))
             {
 				if (!string.IsNullOrEmpty(filter.GroupName))
 				{
@@ -547,7 +547,7 @@ namespace Briteria.Storage.Repositories
         public async Task<List<SparePartEx>> GetSparePartAttachmentsForLocalActivity(SparePartFilterToApply filter)
         {
 			var spartMap = new Dictionary<string, SparePartEx>();
-			if (filter.SparePartFilterType.HasFlag(SparePartFilterType.WithSuggestion))
+			if (filter.SparePartFilterType.HasFlag(SparePartFilterType.SuggestedOnly))
 			{
 				var querySuggested = " SELECT sp.ToolId, s.SP_TabRef, a.QtyToUse " +
 									 "  FROM Activity_Suggested_Tool as a" +
@@ -558,14 +558,14 @@ namespace Briteria.Storage.Repositories
 
 				var spares = new List<SparePartEx>();
 				var toolsAdded = new List<int>();
-				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.ActivityTools))
+				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.AssetOnly))
 				{
 					var suggestedTools = await _db.QueryAsync<SparePartToolSuggested>(querySuggested, filter.LocalScheduledActivityId, filter.RideId);
 					var suggetedToolsGrouped = suggestedTools.GroupBy(g => g.SP_TabRef).ToArray();
 					if (suggetedToolsGrouped.Any())
 					{
 						var stFilter = filter.Clone();
-						stFilter.SparePartFilterType = SparePartFilterType.ActivityTools;
+						stFilter.SparePartFilterType = SparePartFilterType.AssetOnly;
 						stFilter.FilterGroups = new List<SparePartFilterGroup>();
 						foreach (var item in suggetedToolsGrouped)
 						{
@@ -617,7 +617,7 @@ namespace Briteria.Storage.Repositories
 					}
 				}
 
-				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.SuggestedTools))
+				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.GenericOnly))
 				{
 					var suggestedTools = await _db.QueryAsync<SparePartToolSuggested>(querySuggested, filter.LocalScheduledActivityId, 100000);
 					var suggetedToolsGrouped = suggestedTools.GroupBy(g => g.SP_TabRef).ToArray();
@@ -635,7 +635,7 @@ namespace Briteria.Storage.Repositories
 							stFilter.FilterGroups.Add(group);
 						}
 
-						stFilter.SparePartFilterType = SparePartFilterType.SuggestedTools;
+						stFilter.SparePartFilterType = SparePartFilterType.GenericOnly;
 						var sptmp = await GetSparePartAttachmentsForRide(stFilter);
 						foreach (var item in sptmp)
 						{
@@ -733,7 +733,7 @@ namespace Briteria.Storage.Repositories
 					}
 				}
 
-				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.OnlyCurrentPartecipationTools))
+				if (filter.SparePartFilterType.HasFlag(SparePartFilterType.UsedOnly))
 				{
 					var tempSpare = new SparePartEx()
 					{
@@ -763,7 +763,7 @@ namespace Briteria.Storage.Repositories
 				spartMap.Add(s.SP_TabRef, s);
 			}
 
-			if (filter.SparePartFilterType.HasFlag(SparePartFilterType.GroupFilter))
+			if (filter.SparePartFilterType.HasFlag(SparePartFilterType.NameFilter))
 			{
 				if (!string.IsNullOrEmpty(filter.GroupName))
 				{
@@ -828,7 +828,7 @@ namespace Briteria.Storage.Repositories
 
 			var onlyCurrentSQLFilter = string.Empty;
 			var onlySuggestedSQLFilter = string.Empty;
-			if (sparepartFilter.HasFlag(SparePartFilterType.ActivityTools))
+			if (sparepartFilter.HasFlag(SparePartFilterType.AssetOnly))
 			{
 				if (filter.RideId != 100000)
 				{
@@ -850,7 +850,7 @@ namespace Briteria.Storage.Repositories
 				}
 			}
 
-            if (sparepartFilter.HasFlag(SparePartFilterType.SuggestedTools))
+            if (sparepartFilter.HasFlag(SparePartFilterType.GenericOnly))
             {
 				if (filter.RideId == 100000)
                 {

@@ -17,7 +17,7 @@ namespace Briteria.WebServiceBKGround
         {
             var cmd = new CmdGetDiscussionsCounter();
             cmd.TokenGuid = AppSettings.SessionToken;
-            cmd.DiscussionType = DiscussionType.Message;
+            cmd.DiscussionType = DiscussionType.Mail;
             cmd.Unread = true;
 
             var result = await TryExecuteAsync<ResGetDiscussionsCounter>(cmd);
@@ -188,15 +188,15 @@ namespace Briteria.WebServiceBKGround
 
                     return LoginResult.Success;
                 }
-                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.LOGIN_ERROR)
+                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.invalidUserOrPassword)
                 {
                     return LoginResult.ErrorInvalidCredentials;
                 }
-                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.INCORRECT_DEVICE)
+                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.incorrectDevice)
                 {
                     return LoginResult.ErrorIncorrectDevice;
                 }
-                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.CLIENT_OUT_OF_DATE)
+                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.clientOutOfDate)
                 {
                     return LoginResult.ErrorClientOutOfDate;
                 }
@@ -303,15 +303,15 @@ namespace Briteria.WebServiceBKGround
 
                     return LoginResult.Success;
                 }
-                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.LOGIN_ERROR)
+                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.invalidUserOrPassword)
                 {
                     return LoginResult.ErrorInvalidCredentials;
                 }
-                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.INCORRECT_DEVICE)
+                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.incorrectDevice)
                 {
                     return LoginResult.ErrorIncorrectDevice;
                 }
-                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.CLIENT_OUT_OF_DATE)
+                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.clientOutOfDate)
                 {
                     return LoginResult.ErrorClientOutOfDate;
                 }
@@ -319,7 +319,7 @@ namespace Briteria.WebServiceBKGround
                 {
                     return LoginResult.utcTimeOutOfSync;
                 }
-                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.disk_is_full)
+                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.diskSpaceIsFull)
                 {
                     return LoginResult.ErrorDiskIsFull;
                 }
@@ -327,7 +327,7 @@ namespace Briteria.WebServiceBKGround
                 {
                     return LoginResult.ErrorTemporarilySuspended;
                 }
-                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.DEVICE_NOT_ENABLED)
+                else if (result.ApiErrorCode == ProtocolException.ErrorCodes.deviceNotEnabled)
                 {
                     return LoginResult.DeviceNotEnabled;
                 }
@@ -345,19 +345,19 @@ namespace Briteria.WebServiceBKGround
 
         public static LoginResult ConvertLoginResult(ProtocolException.ErrorCodes errorCode)
         {
-            if (errorCode == ProtocolException.ErrorCodes.LOGIN_ERROR)
+            if (errorCode == ProtocolException.ErrorCodes.invalidUserOrPassword)
             {
                 return LoginResult.ErrorInvalidCredentials;
             }
-            else if (errorCode == ProtocolException.ErrorCodes.INCORRECT_DEVICE)
+            else if (errorCode == ProtocolException.ErrorCodes.incorrectDevice)
             {
                 return LoginResult.ErrorIncorrectDevice;
             }
-            else if (errorCode == ProtocolException.ErrorCodes.CLIENT_OUT_OF_DATE)
+            else if (errorCode == ProtocolException.ErrorCodes.clientOutOfDate)
             {
                 return LoginResult.ErrorClientOutOfDate;
             }
-            else if (errorCode == ProtocolException.ErrorCodes.DEVICE_NOT_ENABLED)
+            else if (errorCode == ProtocolException.ErrorCodes.deviceNotEnabled)
             {
                 return LoginResult.DeviceNotEnabled;
             }
@@ -371,15 +371,15 @@ namespace Briteria.WebServiceBKGround
         {
             if (result == LoginResult.ErrorInvalidCredentials)
             {
-                return ProtocolException.ErrorCodes.LOGIN_ERROR;
+                return ProtocolException.ErrorCodes.invalidUserOrPassword;
             }
             else if (result == LoginResult.ErrorIncorrectDevice)
             {
-                return ProtocolException.ErrorCodes.INCORRECT_DEVICE;
+                return ProtocolException.ErrorCodes.incorrectDevice;
             }
             else if (result == LoginResult.ErrorClientOutOfDate)
             {
-                return ProtocolException.ErrorCodes.CLIENT_OUT_OF_DATE;
+                return ProtocolException.ErrorCodes.clientOutOfDate;
             }
             else if (result == LoginResult.ErrorOtherActiveSession)
             {
@@ -387,7 +387,7 @@ namespace Briteria.WebServiceBKGround
             }
             else
             {
-                return ProtocolException.ErrorCodes.JAVA_SQL_EXCEPTION_PATTERN_NON_SPECIFICHE; // That's usually what we are getting from the login 
+                return ProtocolException.ErrorCodes.undefined; // That's usually what we are getting from the login 
             }
         }
 
@@ -527,7 +527,7 @@ namespace Briteria.WebServiceBKGround
             {
                 Result = res,
                 ErrorCode = ApiTaskErrorCode.None,
-                ApiErrorCode = ProtocolException.ErrorCodes.NO_ERROR
+                ApiErrorCode = ProtocolException.ErrorCodes.none
             };
         }
 
@@ -537,7 +537,7 @@ namespace Briteria.WebServiceBKGround
             {
                 Result = null,
                 ErrorCode = error,
-                ApiErrorCode = ProtocolException.ErrorCodes.NO_ERROR
+                ApiErrorCode = ProtocolException.ErrorCodes.none
             };
         }
 

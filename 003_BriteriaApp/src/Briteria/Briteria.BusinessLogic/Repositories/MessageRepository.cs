@@ -16,7 +16,7 @@ namespace Briteria.BusinessLogic.Repositories
         /// <param name="pageNumber">Page number to return</param>
         public async Task<List<rides.protocol.Discussion>> GetMailList (DateTime? fromDate, DateTime? toDate, int discPerPage, int pageNumber)
         {
-            var messageList = await RepoRRManager.RRMessaging.GetDiscussionsList(rides.protocol.DiscussionType.message, fromDate, toDate, discPerPage, pageNumber);
+            var messageList = await RepoRRManager.RRMessaging.GetDiscussionsList(rides.protocol.DiscussionType.Mail, fromDate, toDate, discPerPage, pageNumber);
 
             return messageList;
         }
@@ -30,7 +30,7 @@ namespace Briteria.BusinessLogic.Repositories
         /// <param name="pageNumber">Page number to return</param>
         public async Task<List<rides.protocol.Discussion>> GetTopicList(DateTime? fromDate, DateTime? toDate, int discPerPage, int pageNumber)
         {
-            var messageList = await RepoRRManager.RRMessaging.GetDiscussionsList(rides.protocol.DiscussionType.topic, fromDate, toDate, discPerPage, pageNumber);
+            var messageList = await RepoRRManager.RRMessaging.GetDiscussionsList(rides.protocol.DiscussionType.Topic, fromDate, toDate, discPerPage, pageNumber);
 
             return messageList;
         }
@@ -51,7 +51,7 @@ namespace Briteria.BusinessLogic.Repositories
         /// </summary>
         public async Task<int?> GetMailCount(bool unreadOnly)
         {
-            int? emailCount = await RepoRRManager.RRMessaging.GetDiscussionsCounter(rides.protocol.DiscussionType.message, unreadOnly);
+            int? emailCount = await RepoRRManager.RRMessaging.GetDiscussionsCounter(rides.protocol.DiscussionType.Mail, unreadOnly);
 
             return emailCount;
         }
@@ -61,7 +61,7 @@ namespace Briteria.BusinessLogic.Repositories
         /// </summary>
         public async Task<int?> GetTopicCount(bool unreadOnly)
         {
-            int? topicsCount = await RepoRRManager.RRMessaging.GetDiscussionsCounter(rides.protocol.DiscussionType.topic, unreadOnly);
+            int? topicsCount = await RepoRRManager.RRMessaging.GetDiscussionsCounter(rides.protocol.DiscussionType.Topic, unreadOnly);
 
             return topicsCount;
         }

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Briteria.DBManager;
-using Briteria.Interface.Repository;
-using Briteria.DBManager.Entities;
 using rides.protocol;
-using Briteria.POCO.EntitiesForCDC;
 using Briteria.UIEntities.Entities;
 using Briteria.Common;
 using Briteria.Storage;
@@ -604,7 +601,7 @@ namespace Briteria.BusinessLogic.Repositories
         {
             List<StepState> stepState = await RepoManager.ScheduledActivityRepository.
                 GetScheduledActivityStepState(DataBuffer.Storage.CurrentScheduledActivity.ScheduledActivityId);
-            if (stepState.All(step => step.State != StepStateCode.NotSet))
+            if (stepState.All(step => step.State != StepCheckState.None))
             {
                 return true;
             }

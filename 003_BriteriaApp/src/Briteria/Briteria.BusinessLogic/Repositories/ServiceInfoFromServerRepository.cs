@@ -8,7 +8,7 @@ namespace Briteria.BusinessLogic.Repositories
     {
         public async Task<DateTime> GetDateTimeFromServer()
         {
-            return await RepoRRManager.RRDateTime.GetServerDateTime();
+            return await RepoRRManager.RRDateTime.GetUtCdate();
         }
         public void CancelRequest()
         {

@@ -40,5 +40,10 @@ namespace Briteria.Storage.Entities
          public int? LocalScheduledActivityId { get; set; } 
         
          public int? LocalStepId { get; set; }
+
+        // state of the step, kept in step with its DB_ActivityStepState (ActivityDbRepoAsync.CheckActivityStepStatesAreDistinct)
+        public string Note { get; set; }
+        public DateTime StateLastModify { get; set; }
+        public bool Dirty { get; set; } = false;
     }
 }

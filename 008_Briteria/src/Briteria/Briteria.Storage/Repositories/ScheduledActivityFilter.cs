@@ -15,7 +15,7 @@ public struct ScheduledActivityFilter
     public string ActivityName { get; set; }
     public List<ActivityUrgency> ActivityPriorities { get; set; }
     public List<ActivityState> ActivityStates { get; set; }
-    public bool IncludeScheduled => !IsGuest && ActivityStates.Any() && ActivityStates.Contains(ActivityState.Scheduled);
+    public bool IncludeScheduled => !IsGuest && ActivityStates.Any() && ActivityStates.Contains(ActivityState.ToPerform);
     public bool IncludeRunning => ActivityStates.Any() && ActivityStates.Contains(ActivityState.Running);
     public bool IncludePaused => ActivityStates.Any() && ActivityStates.Contains(ActivityState.Paused);
     public List<int> SelectedRideIds { get; set; }

@@ -9,6 +9,7 @@ using System.Text;
 using Briteria.Storage.VirtualEntities;
 using rides.protocol;
 using Briteria.UIEntities.Enums;
+using ActivityType = Briteria.UIEntities.Enums.ActivityType;
 
 
 namespace Briteria.Storage.Repositories
@@ -48,7 +49,7 @@ namespace Briteria.Storage.Repositories
 							"        )" +
 							"   )" +
 							"   ",
-							filter.FromDate.Ticks, (int)ActivityState.Scheduled, string.Join(",", conditions));
+							filter.FromDate.Ticks, (int)ActivityState.ToPerform, string.Join(",", conditions));
 					}
 					else
 					{
@@ -90,7 +91,7 @@ namespace Briteria.Storage.Repositories
 							"        )" +
 							"   )" +
 							"   ",
-							filter.ToDate.Ticks, (int)ActivityState.Scheduled, string.Join(",", conditions));
+							filter.ToDate.Ticks, (int)ActivityState.ToPerform, string.Join(",", conditions));
 					}
 					else
 					{
@@ -139,14 +140,14 @@ namespace Briteria.Storage.Repositories
 							"AND a2.ExecutionDate > a.ExecutionDate " +
 							"AND a2.ExecutionDate < {0} LIMIT 1 ";
 						statusBuilder.AppendFormat("(COALESCE(a.ConflictedState, a.State) = {0} " +
-												   "AND NOT EXISTS (", (int)ActivityState.Scheduled);
+												   "AND NOT EXISTS (", (int)ActivityState.ToPerform);
 						statusBuilder.AppendFormat(subQuery, filter.ToDate.Ticks);
 						statusBuilder.Append(")) ");
 					}
 					else
 					{
 						statusBuilder.AppendFormat("COALESCE(a.ConflictedState, a.State) = {0} ",
-							(int)ActivityState.Scheduled);
+							(int)ActivityState.ToPerform);
 					}
 				}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Briteria.UIEntities.ProtocolExtensions;
 using Briteria.Logger;
 using Briteria.Storage.Entities;
 

@@ -3,6 +3,7 @@ namespace Briteria.Storage {
 		None,
         Ride = 10,
 		Category = 20,
-		SparePart = 30
+		SparePart = 30,
+		Empty = None // no code read (010 MenuActivity)
 	}
 }

@@ -40,7 +40,7 @@ namespace Briteria.Storage.Repositories
                 userList.Add(dbUser);
             }
 
-            return InsertAll(userList, runInTransaction: true);
+            return InsertAll(userList, replaceExisting: true);
         }
 
 
@@ -51,7 +51,7 @@ namespace Briteria.Storage.Repositories
             dbUser.Password = pwd;
             dbUser.AttachmentId = attachmentId;
 
-            await this.Insert(dbUser, runInTransaction: true);
+            await this.Insert(dbUser, replaceExisting: true);
         }
 
 

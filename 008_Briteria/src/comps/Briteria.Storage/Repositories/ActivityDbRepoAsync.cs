@@ -10,6 +10,7 @@ using Briteria.UIEntities.Enums;
 using rides.protocol;
 using rides.protocol.Entities;
 using SQLite;
+using ActivityType = Briteria.UIEntities.Enums.ActivityType;
 
 namespace Briteria.Storage.Repositories
 {
@@ -86,7 +87,7 @@ namespace Briteria.Storage.Repositories
                 args.Add($"%{activityName}%");
             }
 
-            sql += $"AND (COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Completed} OR COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Done} OR COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Cancelled})";
+            sql += $"AND (COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Finished} OR COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Approving} OR COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Rejected})";
 
             if (priorities != null && priorities.Count > 0)
             {
@@ -118,28 +119,28 @@ namespace Briteria.Storage.Repositories
 
             switch (sorting)
             {
-                case ActivitySorting.ExecutionDateAscending:
+                case ActivitySorting.ExecutionDateUp:
                     sql += "ORDER BY COALESCE(a.ConflictedStateLastModify, a.StateLastModify) ";
                     break;
-                case ActivitySorting.ExecutionDateDescending:
+                case ActivitySorting.ExecutionDateDown:
                     sql += "ORDER BY COALESCE(a.ConflictedStateLastModify, a.StateLastModify) DESC ";
                     break;
-                case ActivitySorting.StateAscending:
+                case ActivitySorting.StateUp:
                     sql += "ORDER BY COALESCE(a.ConflictedState, a.State) ";
                     break;
-                case ActivitySorting.StateDescending:
+                case ActivitySorting.StateDown:
                     sql += "ORDER BY COALESCE(a.ConflictedState, a.State) DESC ";
                     break;
-                case ActivitySorting.UrgencyAscending:
+                case ActivitySorting.PriorityUp:
                     sql += "ORDER BY a.UrgencyCodeId ";
                     break;
-                case ActivitySorting.UrgencyDescending:
+                case ActivitySorting.PriorityDown:
                     sql += "ORDER BY a.UrgencyCodeId DESC ";
                     break;
-                case ActivitySorting.RideCategoryAscending:
+                case ActivitySorting.CategoryUp:
                     sql += "ORDER BY a.RideId, a.CategoryId ";
                     break;
-                case ActivitySorting.RideCategoryDescending:
+                case ActivitySorting.CategoryDown:
                     sql += "ORDER BY a.RideId DESC, a.CategoryId DESC ";
                     break;
             }
@@ -250,7 +251,7 @@ namespace Briteria.Storage.Repositories
                 args.Add($"%{activityName}%");
             }
 
-            sql += $"AND (COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Completed} OR COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Done} OR COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Cancelled})";
+            sql += $"AND (COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Finished} OR COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Approving} OR COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Rejected})";
 
             if (priorities != null && priorities.Count > 0)
             {
@@ -328,7 +329,7 @@ namespace Briteria.Storage.Repositories
                             $"   ( " +
                             $"       ( " +
                             $"              a.ExecutionDate >= {filter.FromDate.Ticks} AND " +
-                            $"           COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Scheduled} " +
+                            $"           COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.ToPerform} " +
                             $"       ) " +
                             $"        OR " +
                             $"        ( " +
@@ -375,7 +376,7 @@ namespace Briteria.Storage.Repositories
                             $"   ( " +
                             $"       ( " +
                             $"              a.ExecutionDate < {filter.ToDate.Ticks} AND " +
-                            $"           COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Scheduled} " +
+                            $"           COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.ToPerform} " +
                             $"       ) " +
                             $"        OR " +
                             $"        ( " +
@@ -439,7 +440,7 @@ namespace Briteria.Storage.Repositories
                                 ")AND a2.ExecutionDate < {0} " +
                                 "LIMIT 1 ";
 
-                        var qText = $"(COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.Scheduled} AND NOT EXISTS (";
+                        var qText = $"(COALESCE(a.ConflictedState, a.State) = {(int)ActivityState.ToPerform} AND NOT EXISTS (";
                         
                         qText += String.Format(subQuery, filter.ToDate.Ticks);
                         qText +=  ")) ";
@@ -448,7 +449,7 @@ namespace Briteria.Storage.Repositories
                     }
                     else
                     {
-                        andState.AppendFormat("COALESCE(a.ConflictedState, a.State) = {0} ", (int)ActivityState.Scheduled);
+                        andState.AppendFormat("COALESCE(a.ConflictedState, a.State) = {0} ", (int)ActivityState.ToPerform);
                     }
                 }
 
@@ -491,28 +492,28 @@ namespace Briteria.Storage.Repositories
 
             switch (filter.Sorting)
             {
-                case ActivitySorting.ExecutionDateAscending:
+                case ActivitySorting.ExecutionDateUp:
                     sql += "ORDER BY a.ExecutionDate ";
                     break;
-                case ActivitySorting.ExecutionDateDescending:
+                case ActivitySorting.ExecutionDateDown:
                     sql += "ORDER BY a.ExecutionDate DESC ";
                     break;
-                case ActivitySorting.StateAscending:
+                case ActivitySorting.StateUp:
                     sql += "ORDER BY COALESCE(a.ConflictedState, a.State) ";
                     break;
-                case ActivitySorting.StateDescending:
+                case ActivitySorting.StateDown:
                     sql += "ORDER BY COALESCE(a.ConflictedState, a.State) DESC ";
                     break;
-                case ActivitySorting.UrgencyAscending:
+                case ActivitySorting.PriorityUp:
                     sql += "ORDER BY a.UrgencyCodeId ";
                     break;
-                case ActivitySorting.UrgencyDescending:
+                case ActivitySorting.PriorityDown:
                     sql += "ORDER BY a.UrgencyCodeId DESC ";
                     break;
-                case ActivitySorting.RideCategoryAscending:
+                case ActivitySorting.CategoryUp:
                     sql += "ORDER BY a.RideId, a.CategoryId ";
                     break;
-                case ActivitySorting.RideCategoryDescending:
+                case ActivitySorting.CategoryDown:
                     sql += "ORDER BY a.RideId DESC, a.CategoryId DESC ";
                     break;
             }

@@ -657,7 +657,7 @@ namespace Briteria.Storage.Repositories
 
             if (!File.Exists(thumbImagePath))
             {
-                Logger.Logger.Default.Log($"MoveThumbnailFile file not found at {thumbImagePath}.", Logger.LogType.Information, source:nameof(MoveThumbnailFile));
+                Logger.Logger.Default.Log($"MoveThumbnailFile file not found at {thumbImagePath}.", Logger.LogType.Info, source:nameof(MoveThumbnailFile));
                 return null;
             }
 
@@ -673,12 +673,12 @@ namespace Briteria.Storage.Repositories
                 File.Copy(thumbImagePath, path);
                 File.Delete(thumbImagePath);
                 
-                Logger.Logger.Default.Log($"MoveThumbnailFile moved thumbnail file from {thumbImagePath} to {path}", Logger.LogType.Information,
+                Logger.Logger.Default.Log($"MoveThumbnailFile moved thumbnail file from {thumbImagePath} to {path}", Logger.LogType.Info,
                     source:nameof(MoveThumbnailFile));
 
                 if (await _db.ExecuteAsync("UPDATE Attachment SET ThumbFilePath = ? WHERE AttachmentId = ?", path, attachmentId) > 0)
                 {
-                    Logger.Logger.Default.Log($"Record updated", Logger.LogType.Information,
+                    Logger.Logger.Default.Log($"Record updated", Logger.LogType.Info,
                         source:nameof(MoveThumbnailFile));
                 }
 

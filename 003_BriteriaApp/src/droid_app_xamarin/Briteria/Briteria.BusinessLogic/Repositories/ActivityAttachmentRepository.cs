@@ -4,13 +4,12 @@ using System.Collections.Generic;
 using rides.protocol;
 using DatabaseManager;
 using Briteria;
-using Briteria.DataBuffer.Common;
+using static Briteria.DataBuffer.Common;
 using Briteria.Logger;
-using Briteria.DataBuffer.Storage;
+using static Briteria.DataBuffer.Storage;
 using Briteria.RepoDBManager;
 using Briteria.Common;
 using Briteria.UIEntities.Entities;
-using Briteria.WebServiceBKGround.Schemas.Response;
 
 namespace Briteria.BusinessLogic.Repositories
 {

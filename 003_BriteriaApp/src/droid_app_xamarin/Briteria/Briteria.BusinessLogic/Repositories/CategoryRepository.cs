@@ -38,12 +38,12 @@ namespace Briteria.BusinessLogic.Repositories
                 indentedDesc.Append("   ");
 			if (node.CategoryId.HasValue) {
 				id = (int)node.CategoryId;
-				categoryDescription.Type = CategoryRide.CategoryType.CATEGORY;
+				categoryDescription.Type = CategoryRide.CategoryType.Category;
 			}
 			else 
             {				
 				id = (int)node.RideId;
-				categoryDescription.Type = CategoryRide.CategoryType.RIDE;
+				categoryDescription.Type = CategoryRide.CategoryType.Ride;
 			}
 
 			categoryDescription.CategoryRideID = id;

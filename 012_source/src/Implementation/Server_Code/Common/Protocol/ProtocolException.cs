@@ -48,7 +48,8 @@ namespace rides.protocol
             diskSpaceIsFull = 37,
             diskSpaceIsFullGuest = 38,
             dbSyncRunning = 39,
-            deviceNotEnabled = 40
+            deviceNotEnabled = 40,
+            opera_expired = 41 // licence expired (011 ApiManager)
         }
 
         public ErrorCodes errorCode;

@@ -1,0 +1,7 @@
+namespace DatabaseManager.DB
+{
+    /// <summary>Marker of the 001 database classes.</summary>
+    public interface IDBGenerics
+    {
+    }
+}

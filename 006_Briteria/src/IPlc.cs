@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+using rides.protocol;
+
+namespace Briteria.DataLogic
+{
+    public interface IPlc
+    {
+        Task<Plc> GetPlcInfo(int _plcId);
+    }
+}
