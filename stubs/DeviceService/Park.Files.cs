@@ -13,11 +13,12 @@ using Codes = rides.protocol.ProtocolException.ErrorCodes;
 
 namespace Briteria.DeviceService
 {
-    /// <summary>A stored file (blob) of the seed: Path is relative to the server's folder.</summary>
+    /// <summary>A stored file (blob); the seed's are a small image and a small PDF made for the purpose (Name says which).</summary>
     public class FileData
     {
         public int FileDataId { get; set; }
-        public string Path { get; set; }
+        public string Name { get; set; }
+        public byte[] Data { get; set; }
     }
 
     public partial class ParkData
@@ -39,7 +40,6 @@ namespace Briteria.DeviceService
             public MemoryStream Bytes = new MemoryStream();
         }
 
-        readonly Dictionary<int, byte[]> _blobs = new Dictionary<int, byte[]>();
         readonly List<Upload> _uploads = new List<Upload>();
         readonly Dictionary<Guid, Attachment> _uploaded = new Dictionary<Guid, Attachment>();
         readonly Dictionary<Guid, Upload> _supportUploads = new Dictionary<Guid, Upload>();
@@ -51,22 +51,14 @@ namespace Briteria.DeviceService
         public byte[] Blob(int fileDataId)
         {
             lock (this)
-            {
-                if (!_blobs.TryGetValue(fileDataId, out var bytes))
-                {
-                    var f = Data.Files.FirstOrDefault(x => x.FileDataId == fileDataId);
-                    var path = f == null ? null : Path.Combine(AppContext.BaseDirectory, f.Path);
-                    _blobs[fileDataId] = bytes = path != null && File.Exists(path) ? File.ReadAllBytes(path) : null;
-                }
-                return bytes;
-            }
+                return Data.Files.FirstOrDefault(f => f.FileDataId == fileDataId)?.Data;
         }
 
-        int Store(byte[] bytes)
+        int Store(byte[] bytes, string name)
         {
-            int id = Next(Data.Files.Select(f => f.FileDataId).Concat(_blobs.Keys));
-            _blobs[id] = bytes;
-            return id;
+            var file = new FileData { FileDataId = Next(Data.Files.Select(f => f.FileDataId)), Name = name, Data = bytes };
+            Data.Files.Add(file);
+            return file.FileDataId;
         }
 
         /// <summary>Attachments of an activity follow its visibility; the others (rides, tools, documents) are for everyone.</summary>
@@ -78,7 +70,9 @@ namespace Briteria.DeviceService
         Attachment Meta(Attachment a)
         {
             var copy = Copy(a);
-            copy.MissingOnFs = Blob(a.FileDataId) == null;
+            var blob = Blob(a.FileDataId);
+            copy.MissingOnFs = blob == null;
+            copy.Size = blob?.Length ?? a.Size;
             return copy;
         }
 
@@ -122,11 +116,12 @@ namespace Briteria.DeviceService
                 foreach (var a in acts)
                 {
                     var pdf = Report(a);
+                    var name = "Report_" + a.ScheduledActivityId + ".pdf";
                     Data.Attachments.Add(new Attachment
                     {
                         AttachmentId = Next(Data.Attachments.Select(x => x.AttachmentId)),
-                        FileDataId = Store(pdf),
-                        FileName = "Report_" + a.ScheduledActivityId + ".pdf",
+                        FileDataId = Store(pdf, name),
+                        FileName = name,
                         ContentId = DocumentContentId,
                         ScheduledActivityId = a.ScheduledActivityId,
                         UploadDate = Tick(),
@@ -189,7 +184,7 @@ namespace Briteria.DeviceService
             var att = new Attachment
             {
                 AttachmentId = Next(Data.Attachments.Select(x => x.AttachmentId)),
-                FileDataId = Store(bytes),
+                FileDataId = Store(bytes, c.Filename),
                 LocalToken = up.Token == Guid.Empty ? null : up.Token,
                 LocalAttachmentId = up.LocalAttachmentId,
                 FileName = c.Filename,

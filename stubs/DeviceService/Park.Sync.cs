@@ -248,7 +248,7 @@ namespace Briteria.DeviceService
                 var st = Copy(step);
                 st.ActivityStepId = StepOf(step.ActivityStepId);
                 st.UserId = s.User.UserId;
-                st.ActivityPartecipationId = part?.ActivityPartecipationId ?? st.ActivityPartecipationId;
+                st.ActivityPartecipationId = part.ActivityPartecipationId;
                 var old = sa.ActivityPartecipationSteps.FirstOrDefault(x => x.ActivityStepId == st.ActivityStepId && x.UserId == st.UserId);
                 if (old != null && old.CheckedUtcDate > st.CheckedUtcDate)
                     continue;
@@ -280,14 +280,15 @@ namespace Briteria.DeviceService
 
         ActivityPartecipation MergePartecipation(ActivityPartecipation sent, ScheduledActivity sa, int userId, ActivityIdMap map, DateTime now)
         {
-            if (sent == null)
-                return sa.ActivityPartecipation.FirstOrDefault(p => p.UserId == userId);
+            // step states need their user's participation: one is made when the device sent none
             var part = sa.ActivityPartecipation.FirstOrDefault(p => p.UserId == userId);
             if (part == null)
             {
-                part = new ActivityPartecipation { ActivityPartecipationId = Next(Data.Activities.SelectMany(a => a.ActivityPartecipation).Select(p => p.ActivityPartecipationId)), UserId = userId };
+                part = new ActivityPartecipation { ActivityPartecipationId = Next(Data.Activities.SelectMany(a => a.ActivityPartecipation).Select(p => p.ActivityPartecipationId)), UserId = userId, ScheduledActivityId = sa.ScheduledActivityId, Date = now, LastModify = now };
                 sa.ActivityPartecipation.Add(part);
             }
+            if (sent == null)
+                return part;
             map.ActivityPartecipationIds = new IdMap(sent.ActivityPartecipationId, part.ActivityPartecipationId);
             part.ScheduledActivityId = sa.ScheduledActivityId;
             part.Note = sent.Note;

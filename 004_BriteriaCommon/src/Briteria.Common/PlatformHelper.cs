@@ -26,7 +26,7 @@ namespace Briteria.Common {
         /// Context--Context to get resources and device specific display metrics 
         /// return  An int value to represent Pixels equivalent to dp according to device 
         /// </summary> 
-        public static int ConvertDpToPixel(float dp, Context context) {
+        public static int ConvertDpToPixel(this float dp, Context context) {
             float density = context.Resources.DisplayMetrics.Density;
             return (int)(dp * density + 0.5f);
         }

@@ -32,6 +32,7 @@ using Java.Util;
 using Environment = System.Environment;
 using SR = Briteria.Storage.Repositories;
 using Xamarin.Essentials;
+using Briteria.UIEntities.Entities.Enum;
 
 namespace Briteria.UserInterface.Pages
 {
@@ -118,7 +119,7 @@ namespace Briteria.UserInterface.Pages
 
             StrictMode.SetVmPolicy(new StrictMode.VmPolicy.Builder().Build());
 
-            ((Briteria.UserInterface.UnhandledExceptionApplication)this.Application).CurrentActivity = this;
+            ((UnhandledExceptionApplication)this.Application).CurrentActivity = this;
 
             base.OnCreate(bundle);
 
@@ -142,31 +143,31 @@ namespace Briteria.UserInterface.Pages
 
             switch (attType)
             {
-                case Storage.AttachmentType.Manual:
+                case (int)ConstContent.Manuals:
                     _topMenu.SetElement(0, 0, AppResources.AttachmentGeneric_manuals);
                     break;
 
-                case Storage.AttachmentType.File:
+                case (int)ConstContent.Documents:
                     _topMenu.SetElement(0, 0, AppResources.AttachmentGeneric_documents);
                     break;
 
-                case Storage.AttachmentType.Drawing:
+                case (int)ConstContent.Drawings:
                     _topMenu.SetElement(0, 0, AppResources.AttachmentGeneric_drawings);
                     break;
 
-                case Storage.AttachmentType.Tool:
+                case (int)ConstContent.Tools:
                     _topMenu.SetElement(0, 0, AppResources.AttachmentGeneric_tools);
                     break;
 
-                case Storage.AttachmentType.Image:
+                case (int)ConstContent.Images:
                     _topMenu.SetElement(0, 0, AppResources.AttachmentGeneric_images);
                     break;
 
-                case Storage.AttachmentType.Video:
+                case (int)ConstContent.Videos:
                     _topMenu.SetElement(0, 0, AppResources.AttachmentGeneric_videos);
                     break;
 
-                case Storage.AttachmentType.Audio:
+                case (int)ConstContent.Audios:
                     _topMenu.SetElement(0, 0, AppResources.AttachmentGeneric_audios);
                     break;
 
@@ -208,7 +209,7 @@ namespace Briteria.UserInterface.Pages
 
                 switch (_listAdapter.AttachmentsType)
                 {
-                    case Storage.AttachmentType.Image:
+                    case (int)ConstContent.Images:
                         newAtt = new Storage.Entities.DB_Attachment() { AttachmentId = 0, IsAction = true, FileName = AppResources.AttachmentOperation_add_photo };
                         _listAdapter.InsertAttachment(0, newAtt);
 
@@ -216,7 +217,7 @@ namespace Briteria.UserInterface.Pages
                         _listAdapter.InsertAttachment(1, newAtt1);
                         break;
 
-                    case Storage.AttachmentType.Video:
+                    case (int)ConstContent.Videos:
                         newAtt = new Storage.Entities.DB_Attachment() { AttachmentId = 0, IsAction = true, FileName = AppResources.AttachmentOperation_add_video };
                         _listAdapter.InsertAttachment(0, newAtt);
 
@@ -224,7 +225,7 @@ namespace Briteria.UserInterface.Pages
                         _listAdapter.InsertAttachment(1, newAtt1);
                         break;
 
-                    case Storage.AttachmentType.Audio:
+                    case (int)ConstContent.Audios:
                         newAtt = new Storage.Entities.DB_Attachment() { AttachmentId = 0, IsAction = true, FileName = AppResources.AttachmentOperation_add_audio };
                         _listAdapter.InsertAttachment(0, newAtt);
 
@@ -286,7 +287,7 @@ namespace Briteria.UserInterface.Pages
                         {
 
                             int _newIdentity = data.GetIntExtra("new_attachment_id", 0);
-                            var db = new AttachmentDbRepo(DradeTo.Storage.NewDbConnection(AppSettings.CurrentUser.UserId));
+                            var db = new AttachmentDbRepo(Common.App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId));
                             Storage.Entities.DB_Attachment _newAttachment = db.FindById(_newIdentity);
                             _listAdapter.InsertAttachment(_listAdapter.Count, _newAttachment);
                             _listAdapter.NotifyDataSetChanged();
@@ -297,7 +298,7 @@ namespace Briteria.UserInterface.Pages
                     #endregion
                     else
                     {
-                        AttachmentDbRepo _attachmentRepo = new AttachmentDbRepo(DradeTo.Storage.NewDbConnection(AppSettings.CurrentUser.UserId));
+                        AttachmentDbRepo _attachmentRepo = new AttachmentDbRepo(Common.App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId));
                         if (requestCode == 10000)
                         {
                             requestCode = Datastore.Globals.attIdForResult + 10000;
@@ -424,7 +425,7 @@ namespace Briteria.UserInterface.Pages
                                 return;
                             }
                             var attachmentAdded3 = new Storage.Entities.DB_Attachment() { AttachmentId = 0, FileLocalAvailable = true, ToUpload = true, FileName = System.IO.Path.GetFileName(filepath), FullFilePath = filepath };
-                            var db = DradeTo.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId);
+                            var db = Common.App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId);
                             var user = await GetInfo(db);
                             var GPSManager = new GpsLocationManager(this);
                             Datastore.Globals.WriteTextOnImage(

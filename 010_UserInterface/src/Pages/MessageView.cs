@@ -42,7 +42,7 @@ namespace Briteria.UserInterface.Pages
         {
             Intent _outIntent = new Intent();
             _outIntent.PutExtra("PreviousPage", "MessageView");
-            _outIntent.PutExtra("Transition", (int)Transitions.SWIPE_RIGHT);
+            _outIntent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             SetResult(Android.App.Result.Ok, _outIntent);
             this.Finish();
         }
@@ -74,7 +74,7 @@ namespace Briteria.UserInterface.Pages
             string CreatorPhotoAttachPath = Intent.GetStringExtra("CreatorPhotoAttachPath");
             string CreatorName = Intent.GetStringExtra("CreatorName");
             bubbleListView = FindViewById<ListView>(Resource.Id.bubbleListView);
-            var linearLayout = FindViewById(Resource.Id.loadOthers);
+            var linearLayout = FindViewById<LinearLayout>(Resource.Id.loadOthers);
             linearLayout.Visibility = ViewStates.Gone;
             messageToBeShown = 10;
             boubble = new Boubble ();
@@ -209,7 +209,7 @@ namespace Briteria.UserInterface.Pages
         {
             if (_discussIds.Exists(d => Convert.ToInt32(d) == dscId))
             {
-                disc = await RepoManager.MessageRepository.GetMessageDetails(dscId);
+                disc = await RepoManager.MessageRepository.GetMessageDetails(dscId, false);
                 if (disc != null)
                 {
                     numMessage = disc.Messages.Count;
@@ -249,7 +249,7 @@ namespace Briteria.UserInterface.Pages
 
         private async System.Threading.Tasks.Task<bool> getMessages()
         {
-            disc = await RepoManager.MessageRepository.GetMessageDetails(dscId);
+            disc = await RepoManager.MessageRepository.GetMessageDetails(dscId, false);
 
             if (disc != null)
             {
@@ -286,7 +286,7 @@ namespace Briteria.UserInterface.Pages
                 if (data.GetBooleanExtra("RefreshMessageList", false))
                 {
                     rides.protocol.Discussion disc = new Discussion();
-                    disc = await RepoManager.MessageRepository.GetMessageDetails(dscId);
+                    disc = await RepoManager.MessageRepository.GetMessageDetails(dscId, false);
                     if (disc != null){
                         if (disc.Messages != null)
                         {
@@ -323,7 +323,7 @@ namespace Briteria.UserInterface.Pages
         // ***********************************
         public override void Activity_OnBusy(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == Common.GetPropertyName(() => UILockManager.IsBusy))
+            if (args.PropertyName == DataBuffer.Common.GetPropertyName(() => UILockManager.IsBusy))
             {
                 UILockManager manager = sender as UILockManager;
                 if ((manager != null) && (manager.IsBusy))

@@ -134,7 +134,7 @@ namespace Briteria.UserInterface.UserControls
             _cells[$"{row}|{col}"]._Body.SetLines(numLines);
         }
 
-        public void SetElement(int row, int col, string title, string body)
+        public void SetElement(int row, int col, string title, string body = null)
         {
             MyCell cell = _cells[$"{row}|{col}"];
             if (title != null)

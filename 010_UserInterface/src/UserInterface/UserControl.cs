@@ -5,7 +5,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using Java.Net;
 using Briteria.DataBuffer;
 using Briteria.Logger;
 using Briteria.WebServiceBKGround;
@@ -23,6 +22,8 @@ namespace Briteria.UserInterface.UserControls
         protected Context _context;
         protected int _containerResourceId;
         public ViewGroup ParentLayout { get; protected set; }
+        protected const int FilledParams = ViewGroup.LayoutParams.MatchParent;
+        protected const int WrapParams = ViewGroup.LayoutParams.WrapContent;
 
 
         protected UserControl(Context context)

@@ -203,6 +203,7 @@ namespace Android
             var attrs = new XmlAttributeSet(e);
             var view = CreateView(context, e, attrs);
             Apply(view, attrs);
+            view.LayoutParameters = view.LayoutParameters ?? new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent); // inflated views have layout params
             parent?.AddView(view);
             if (view is ViewGroup group)
                 foreach (var child in e.Elements())
@@ -235,11 +236,29 @@ namespace Android
                 type = own.GetType("Android.Widget." + name) ?? own.GetType("Android.Views." + name) ?? own.GetType("Android.Webkit." + name);
             else
                 type = AppTypes().FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))
-                    ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name, false, true)).FirstOrDefault(t => t != null);
+                    ?? AppDomain.CurrentDomain.GetAssemblies().Concat(AppReferences()).Select(a => a.GetType(name, false, true)).FirstOrDefault(t => t != null);
             if (type != null && !typeof(View).IsAssignableFrom(type))
                 type = null;
             _viewTypes[name] = type;
             return type;
+        }
+
+        /// <summary>The libraries the app references (custom views of plugins), loaded when not yet.</summary>
+        static IEnumerable<Assembly> AppReferences()
+        {
+            foreach (var n in AppAssembly?.GetReferencedAssemblies() ?? new AssemblyName[0])
+            {
+                Assembly a = null;
+                try
+                {
+                    a = Assembly.Load(n);
+                }
+                catch (System.IO.IOException)
+                {
+                }
+                if (a != null)
+                    yield return a;
+            }
         }
 
         static ViewStates Visibility(string value) => value == "gone" ? ViewStates.Gone : value == "invisible" ? ViewStates.Invisible : ViewStates.Visible;

@@ -214,7 +214,11 @@ namespace Android
                     case "back": Back(); break;
                     case "wait": Thread.Sleep(parts.Length > 1 ? int.Parse(parts[1]) : 0); WaitIdle(); break;
                     case "start": StartActivity(Arg(parts, 1)); break;
-                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, quit"; break;
+                    case "scan": ScanText = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; ScanImage = null; break;
+                    case "scanimage": ScanImage = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; ScanText = null; break;
+                    case "pick": PickedFile = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; break;
+                    case "fingerprint": FingerprintSensor = Arg(parts, 1) != "none"; FingerprintAccepted = parts[1] == "accept"; break;
+                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], fingerprint accept|reject|none, quit"; break;
                 }
             }
             catch (Exception ex) when (!(ex is ThreadInterruptedException))

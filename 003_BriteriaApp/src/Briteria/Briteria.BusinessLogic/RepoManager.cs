@@ -15,6 +15,7 @@ namespace Briteria.BusinessLogic
         public static IPlcParameterStatusRawRepository PlcParameterStatusRawRepository { get; private set; }
         public static IPlcRepository PlcRepository { get; private set; }
         public static IRideRepository RideRepository { get; private set; }
+        public static IRSSFeedRepository RSSFeedRepository { get; private set; }
         public static IScheduledActivityRepository ScheduledActivityRepository { get; private set; }
         public static IServiceInfoFromServerRepository ServiceInfoFromServerRepository { get; private set; }
         public static IToolRepository ToolRepository { get; private set; }
@@ -31,6 +32,7 @@ namespace Briteria.BusinessLogic
             PlcParameterStatusRawRepository = new Repositories.PlcParameterStatusRawRepository();
             PlcRepository = new Repositories.PlcRepository();
             RideRepository = new Repositories.RideRepository();
+            RSSFeedRepository = new Repositories.RSSFeedRepository();
             ScheduledActivityRepository = new Repositories.ScheduledActivityRepository();
             ServiceInfoFromServerRepository = new Repositories.ServiceInfoFromServerRepository();
             ToolRepository = new Repositories.ToolRepository();

@@ -28,5 +28,6 @@ namespace Briteria.UIEntities.Entities
         public int? LocalScheduledActivityId { get; set; }
         public int? LocalActivityPartecipationId { get; set; }
         public List<ActivityPartecipationUsagesEx> PartecipationUsages { get; private set; }
+        public List<ActivityStepStateEx> StepStates { get; set; }
     }
 }

@@ -18,6 +18,7 @@ namespace Briteria.UIEntities.Entities
         public int? LocalScheduledActivityId { get; set; }
         public int? LocalStepId { get; set; }
         public double? ValoreMisurato {  get; set; }
+        public int Result { get; set; }
 
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Briteria.UIEntities.Entities
 {
@@ -18,5 +19,9 @@ namespace Briteria.UIEntities.Entities
         public string Um { get; set; }
         public List<WarehouseStockEx> WarehouseStock { get; set; }
         public WarehouseUsageQuantity WarehouseUsageQuantity { get; set; }
+        public double UsedQuantity => WarehouseUsageQuantity?.Quantity ?? 0;
+        public string UsedQuantityStr => UsedQuantity.ToString("0.00");
+        public string StockStr => WarehouseStock.Sum(w => w.Quantity).ToString("0.00");
+        public int SPNumInTab_Value => int.TryParse(SP_NumInTab, out var value) ? value : 0;
     }
 }

@@ -1,8 +1,9 @@
 using Android.Graphics;
 using Android.Widget;
 using Android.Views;
+using Briteria.UserInterface.Pages;
 
-namespace Briteria.Resources.UserControls
+namespace Briteria.UserInterface.UserControls
 {
 	class UGen_GroupButtons : UserControl
 	{
@@ -48,8 +49,8 @@ namespace Briteria.Resources.UserControls
 			//The base class supplies the logic for obtaining the Android elements
 			base.Init(layout, attachToRoot);
 
-			_Container = 0;
-			_TableButtons = new TableLayout(_Context);
+			_containerResourceId = 0;
+			_TableButtons = new TableLayout(_context);
 
 			var params1 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 			layout.AddView(_TableButtons, params1);
@@ -74,13 +75,13 @@ namespace Briteria.Resources.UserControls
 		/// <param name="button"></param>
         public void Set(Button button)
 		{
-            var buttonGroup = new Button(_Context);
+            var buttonGroup = new Button(_context);
 
             var layoutParams = new TableRow.LayoutParams(0, ViewGroup.LayoutParams.WrapContent, 1);
             layoutParams.SetMargins(ConvertDpToPixels(4), ConvertDpToPixels(4), ConvertDpToPixels(4), ConvertDpToPixels(4));
 
             buttonGroup.SetBackgroundResource(Resource.Drawable.button_state);
-            buttonGroup.SetTextAppearance(_Context, Resource.Style.itemContentColored);
+            buttonGroup.SetTextAppearance(_context, Resource.Style.itemContentColored);
             buttonGroup.Text = button.Text;
             buttonGroup.SetSingleLine();
             buttonGroup.Click += (o, e) => 
@@ -90,7 +91,7 @@ namespace Briteria.Resources.UserControls
 
             if (_numElements % _numCols == 0)
             {
-                _RowButtons = new TableRow(_Context);
+                _RowButtons = new TableRow(_context);
                 _RowButtons.LayoutParameters = new TableRow.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                 _RowButtons.AddView(buttonGroup, layoutParams);
                 _TableButtons.AddView(_RowButtons);

@@ -3,14 +3,11 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Text;
-using Android.Text.Method;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Briteria.UserInterface.Utils;
 using Briteria.UserInterface.UserControls;
-using Log = Briteria.Logger.BriteriaLogger;
-using Helper = Briteria.UserInterface.Utils.GuiHelper;
 using System.Text.RegularExpressions;
 using Java.Lang;
 

@@ -7,12 +7,10 @@ using Android.OS;
 using Android.Widget;
 using Briteria.UserInterface.Utils;
 using Briteria.UIEntities.Entities;
-using Briteria.Storage.SerDes;
+using static Briteria.Storage.SerDes;
 using Briteria.UserInterface.UserControls;
 using Android.Views;
 using Android.Views.InputMethods;
-using Log = Briteria.Logger.BriteriaLogger;
-using Helper = Briteria.UserInterface.Utils.GuiHelper;
 using Android.Text;
 using Java.Lang;
 using System.Text.RegularExpressions;
@@ -54,7 +52,7 @@ namespace Briteria.UserInterface.Pages
 
             string xmlString = Intent.GetStringExtra(InputSparePartsUsages);
             XmlEncoding encoding;
-            _sparePartTool = SerializationToXml.XmlStringToObject<SparePartToolEx>(xmlString, out encoding);
+            _sparePartTool = Storage.SerDes.XmlStringToObject<SparePartToolEx>(xmlString, out encoding);
 
             _warehouses = _sparePartTool.WarehouseStock.Select(w => new WarehouseEx
             {

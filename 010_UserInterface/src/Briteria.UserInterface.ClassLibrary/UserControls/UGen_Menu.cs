@@ -8,7 +8,6 @@ using Android.Widget;
 using Java.Lang;
 using Briteria.UserInterface.Datastore;
 using Briteria.UserInterface.Pages;
-using RidesProtocol;
 
 namespace Briteria.UserInterface.UserControls
 {

@@ -6,7 +6,6 @@ using Android.App;
 using Android.OS;
 using Android.Runtime;
 using Android.Widget;
-using rides.utilities;
 using Briteria.Common;
 using PluginFingerprint = Plugin.Fingerprint;
 using Android.Views;
@@ -15,19 +14,16 @@ using Android.Content.PM;
 using static Android.Views.GestureDetector;
 using static Android.Views.View;
 using Briteria.Storage.Repositories;
-using Briteria.Storage.DataContracts;
 using static Android.App.DatePickerDialog;
 using Briteria.Storage.Entities;
 using System.Xml.Serialization;
-using Briteria.Storage.Entities.XMLEntities;
 using static Android.Widget.TimePicker;
 using Briteria.UIEntities.Entities;
 using Briteria.UIEntities.Enums;
+using Briteria.UIEntities.Entities.Enum;
 using rides.step.def;
-using Briteria.Common.Utils;
 using Briteria.Storage;
 using Newtonsoft.Json;
-using BuildConfig = Briteria.UserInterface.BuildConfig;
 using Android.Content;
 using Android.Graphics;
 using System.Globalization;
@@ -54,8 +50,8 @@ namespace Briteria.UserInterface.Pages
                 StrictMode.SetVmPolicy(new StrictMode.VmPolicy.Builder().Build());
                 SetContentView(Resource.Layout.activity_activityexecute);
                 _busy = true;
-                dialog = new AlertDialog.Builder(this).SetTitle(Briteria.AppResources.Msg_Generic_please_wait).SetCancelable(false).
-                    SetMessage(Briteria.AppResources.Msg_Generic_querying_data_from_DB).Show();
+                dialog = new AlertDialog.Builder(this).SetTitle(AppResources.Msg_Generic_please_wait).SetCancelable(false).
+                    SetMessage(AppResources.Msg_Generic_querying_data_from_DB).Show();
                 var userId = AppSettings.CurrentUser.UserId;
                 var dbAsync = App.Storage.NewAsyncDbConnection(userId);
                 var actDbRepoAsync = new ActivityDbRepoAsync(dbAsync);
@@ -82,7 +78,7 @@ namespace Briteria.UserInterface.Pages
 
                 if (_activity == null)
                 {
-                    Toast.MakeText(this, Briteria.AppResources.Msg_Generic_updating_activities, ToastLength.Short).Show();
+                    Toast.MakeText(this, AppResources.Msg_Generic_updating_activities, ToastLength.Short).Show();
                     Finish();
                     return;
                 }
@@ -115,7 +111,7 @@ namespace Briteria.UserInterface.Pages
                 var dbSparePartsRepo = new SparePartDbRepo(dbSync);
                 if (_activity == null)
                 {
-                    Toast.MakeText(this, Briteria.AppResources.Msg_Generic_updating_activities, ToastLength.Short).Show();
+                    Toast.MakeText(this, AppResources.Msg_Generic_updating_activities, ToastLength.Short).Show();
                     Finish();
                     return;
                 }
@@ -147,7 +143,7 @@ namespace Briteria.UserInterface.Pages
                 FindViewById<LinearLayout>(Resource.Id.layout_content).Visibility = ViewStates.Invisible;
                 titleView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), true);
                 titleView.SetTableSize(1, 1, false);
-                titleView.SetElement(0, 0, Briteria.AppResources.ActivitiesDetail_title, _activity.ScheduledName);
+                titleView.SetElement(0, 0, AppResources.ActivitiesDetail_title, _activity.ScheduledName);
                 titleView.SetTextBold(0, 0, true, true);
                 titleView.SetSeparatorSize(1.0, 3 * WidthScreen / 8f);
                 titleView.SetBodyLongClick(0, 0);
@@ -157,14 +153,14 @@ namespace Briteria.UserInterface.Pages
                 var rideView = new UGen_TableTextView(ApplicationContext);
                 rideView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), true);
                 rideView.SetTableSize(1, 1, false);
-                rideView.SetElement(0, 0, Briteria.AppResources.ActivitiesDetail_category_ride, string.Empty);
+                rideView.SetElement(0, 0, AppResources.ActivitiesDetail_category_ride, string.Empty);
                 if (_activity.Ride != null)
                 {
-                    rideView.SetElement(0, 0, Briteria.AppResources.ActivitiesDetail_ride, _activity.Ride.Name);
+                    rideView.SetElement(0, 0, AppResources.ActivitiesDetail_ride, _activity.Ride.Name);
                 }
                 else if (_activity.Category != null)
                 {
-                    rideView.SetElement(0, 0, Briteria.AppResources.ActivitiesDetail_category, _activity.Category.Description);
+                    rideView.SetElement(0, 0, AppResources.ActivitiesDetail_category, _activity.Category.Description);
                 }
                 rideView.SetTextBold(0, 0, true, true);
                 rideView.SetSeparatorSize(1.0, 3 * WidthScreen / 8f);
@@ -178,7 +174,7 @@ namespace Briteria.UserInterface.Pages
                 var rad = PlatformHelper.ConvertDpToPixel(64, this);
                 canvas.DrawCircle(rad, rad, rad, paint);
                 var priorityText = GetLocalizedPriority(_activity.UrgencyCode);
-                priorityView.SetElement(0, 0, Briteria.AppResources.ActivitiesDetail_priority, priorityText + " ", bitmap);
+                priorityView.SetElement(0, 0, AppResources.ActivitiesDetail_priority, priorityText + " ", bitmap, null);
                 priorityView.SetTextBold(0, 0, true, true);
                 priorityView.SetSeparatorSize(1.0, 3 * WidthScreen / 8f);
 
@@ -190,7 +186,7 @@ namespace Briteria.UserInterface.Pages
                 //Create a button for the activity details
                 activityDetailsView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), false);
                 activityDetailsView.SetImageArrow(Resource.Drawable.right_arrow);
-                activityDetailsView.Set(null, Briteria.AppResources.ActivitiesExecute_activity_details, true);
+                activityDetailsView.Set(null, AppResources.ActivitiesExecute_activity_details, true);
                 activityDetailsView.SetTextBold(true, true);
                 activityDetailsView.SetSeparatorSize(0.0, 0.0);
                 activityDetailsView.SetBorder(0, 0, 0, 0.5);
@@ -220,7 +216,7 @@ namespace Briteria.UserInterface.Pages
                     previousNotesView.SetTableSize(partecipations.Count + 1, 1, true);
                     previousNotesView.SetSeparatorSize(1.0, 3 * WidthScreen / 8f);
                     previousNotesView.SetTextBold(0, 0, true, true);
-                    previousNotesView.SetElement(0, 0, Briteria.AppResources.ActivitiesExecute_previous_note, null);
+                    previousNotesView.SetElement(0, 0, AppResources.ActivitiesExecute_previous_note, null);
                     var cultureInfo = AppResources.Culture ?? CultureInfo.InvariantCulture;
                     for (int j = 0; j < partecipations.Count; j++)
                     {
@@ -234,7 +230,7 @@ namespace Briteria.UserInterface.Pages
                 _myNotesView = new UGen_EditText(ApplicationContext);
                 _myNotesView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), false);
                 _myNotesView.SetTextBold(true, true);
-                _myNotesView.Set(Briteria.AppResources.ActivitiesExecute_add_notes, Briteria.AppResources.ActivitiesExecute_notes_wmk, _myPartecipation?.Note);
+                _myNotesView.Set(AppResources.ActivitiesExecute_add_notes, AppResources.ActivitiesExecute_notes_wmk, _myPartecipation?.Note);
                 _myNotesView.SetSeparatorSize(1.0, 3 * WidthScreen / 8f);
                 _myNotesView.SetBodySingleLine(false);
 
@@ -327,7 +323,7 @@ namespace Briteria.UserInterface.Pages
                             foreach (var item in Globals.ActivityDefClass.StepList.OrderBy(o => o.Order).ToList())
                             {
                                 var customStepListByStepname = customStepList.Where(o => o.StepName == item.Name).OrderBy(o => o.StepIndex).ToList();
-                                if (customStepListByStepname.Any() || item.StepType != StepType.ReadOnlyInput)
+                                if (customStepListByStepname.Any() || item.StepType != StepType.List)
                                 {
                                     bool addListHeader = true;
                                     max_step = customStepList.Count;
@@ -339,7 +335,7 @@ namespace Briteria.UserInterface.Pages
                                             dialog.SetMessage(string.Format(GuiHelper.ReplaceSpecialCharacters(AppResources.Msg_ActivityExecute_query_data_in_progress), num_step, max_step));
                                             dialog.Show();
                                             //LIST HEADER START
-                                            if (item.StepType == StepType.ReadOnlyInput)
+                                            if (item.StepType == StepType.List)
                                             {
                                                 //The header will be shown only if the list is not empty
                                                 if (addListHeader)
@@ -406,12 +402,12 @@ namespace Briteria.UserInterface.Pages
                                             _allStepsTitle.Add(GetStepUiKey(item1));
                                             bool changeImage = false;
                                             stepImage.SetImageResource(Resource.Drawable.thunder_logo_ev);
-                                            var img = item.Fields.Where(x => x.Type == TypeDef.Cooperation && x.ShownImage)
+                                            var img = item.Fields.Where(x => x.Type == TypeDef.Image && x.ShownImage)
                                                                       .OrderBy(x => x.Order)
                                                                       .FirstOrDefault();
                                             if (img != null)
                                             {
-                                                var entitydata = act_data.FirstOrDefault(j => j.Name == item.Name);
+                                                var entitydata = act_data.FirstOrDefault(j => j.StepName == item.Name);
                                                 DB_Attachment att = null;
                                                 if (entitydata != null)
                                                     att = await dbAttachRepo.GetLocalAttachmentByAttachmentId(item1.StepName, img.Name, item1.StepIndex, _activity.ScheduledActivityId, entitydata.AttachmentId ?? 0);
@@ -423,7 +419,7 @@ namespace Briteria.UserInterface.Pages
                                                 }
                                             }
 
-                                            var stateData = act_data.FirstOrDefault(j => j.Name == item1.StepName);
+                                            var stateData = act_data.FirstOrDefault(j => j.StepName == item1.StepName);
                                             var finalImg = 0;
                                             if (stateData != null)
                                             {
@@ -485,12 +481,12 @@ namespace Briteria.UserInterface.Pages
 
                                         _allStepsTitle.Add(GetStepUiKey(item));
                                         bool changeImage = false;
-                                        var img = item.Fields.Where(x => x.Type == TypeDef.Cooperation && x.ShownImage)
+                                        var img = item.Fields.Where(x => x.Type == TypeDef.Image && x.ShownImage)
                                                                               .OrderBy(x => x.Order)
                                                                               .FirstOrDefault();
                                         if (img != null)
                                         {
-                                            var entitydata = act_data.FirstOrDefault(j => j.Name == item.Name);
+                                            var entitydata = act_data.FirstOrDefault(j => j.StepName == item.Name);
                                             DB_Attachment att = null;
                                             if (entitydata != null)
                                                 att = await dbAttachRepo.GetLocalAttachmentByAttachmentId(item.Name, img.Name, 0, _activity.ScheduledActivityId, entitydata.AttachmentId ?? 0);
@@ -502,7 +498,7 @@ namespace Briteria.UserInterface.Pages
                                             }
                                         }
 
-                                        var stateData = act_data.FirstOrDefault(j => j.Name == item.Name);
+                                        var stateData = act_data.FirstOrDefault(j => j.StepName == item.Name);
                                         var finalImg = -1;
                                         if (stateData != null)
                                         {
@@ -712,7 +708,7 @@ namespace Briteria.UserInterface.Pages
                                 intent.PutExtra("ActivityisLocalStep", step.LocalStepId != null);
                                 intent.PutExtra("EditTextPage_Title", step.ShortDescr);
                                 intent.PutExtra("EditTextPage_Subtitle", string.Empty);
-                                intent.PutExtra("EditTextPage_BodyHint", Briteria.AppResources.ActivitiesExecute_notes_wmk);
+                                intent.PutExtra("EditTextPage_BodyHint", AppResources.ActivitiesExecute_notes_wmk);
                                 intent.PutExtra("EditTextPage_BodyText", '\0' + note.Text);
                                 intent.PutExtra("PreviousPage", "ActivityExecute");
                                 if (step.LocalStepId != null)
@@ -749,7 +745,7 @@ namespace Briteria.UserInterface.Pages
                     legalRidesSummaryView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), false);
                     legalRidesSummaryView.SetImageArrow(Resource.Drawable.right_arrow);
                     legalRidesSummaryView.SetLogoImage(Resource.Drawable.coin);
-                    legalRidesSummaryView.Set(null, Briteria.AppResources.ActivitiesExecute_hour_travel_expenses, true);
+                    legalRidesSummaryView.Set(null, AppResources.ActivitiesExecute_hour_travel_expenses, true);
                     legalRidesSummaryView.SetTextBold(true, true);
                     legalRidesSummaryView.SetTextColor(Android.Graphics.Color.Black);
                     legalRidesSummaryView.SetSeparatorSize(0.0, 0.0);
@@ -774,7 +770,7 @@ namespace Briteria.UserInterface.Pages
                 signatureView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), false);
                 signatureView.SetImageArrow(Resource.Drawable.right_arrow);
                 signatureView.SetLogoImage(Resource.Drawable.sign);
-                signatureView.Set(null, Briteria.AppResources.ActivitiesExecute_signature, true);
+                signatureView.Set(null, AppResources.ActivitiesExecute_signature, true);
                 signatureView.SetTextBold(true, true);
                 signatureView.SetTextColor(Android.Graphics.Color.Black);
                 signatureView.SetSeparatorSize(0.0, 0.0);
@@ -795,7 +791,7 @@ namespace Briteria.UserInterface.Pages
                 _attachmentsView = new UGen_TableButtons(ApplicationContext);
                 _attachmentsView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), false);
                 _attachmentsView.SetTableSize(2, 4);
-                _attachmentsView.SetTitle(Briteria.AppResources.AttachmentOperation_add_generic);
+                _attachmentsView.SetTitle(AppResources.AttachmentOperation_add_generic);
                 _attachmentsView.SetTitleBold(true);
 
                 //FOTO
@@ -818,7 +814,7 @@ namespace Briteria.UserInterface.Pages
                     var intent = new Intent(this, typeof(ActivityAttachments));
                     intent.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                     intent.PutExtra("PreviousPage", "ActivityExecute");
-                    intent.PutExtra("AttachmentsType", (int)Common.AttachmentsType.Files);
+                    intent.PutExtra("AttachmentsType", (int)ConstContent.Files);
                     intent.PutStringArrayListExtra("Attachments", attachmentsXml);
                     intent.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsXml);
                     intent.PutExtra("CanAddAttachment", true);
@@ -826,7 +822,7 @@ namespace Briteria.UserInterface.Pages
                     StartActivityForResult(intent, RESULT_FROM_ACTIVITY_ATTACHMENT);
                     OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left); ;
                 };
-                _attachmentsView.SetElement(0, 0, Resource.Drawable.pic, Briteria.AppResources.ButtonGeneric_images);
+                _attachmentsView.SetElement(0, 0, Resource.Drawable.pic, AppResources.ButtonGeneric_images);
                 if (countPhotoAttachments == 0)
                     _attachmentsView.SetImageNumber(0, 0, "+", addImagesButton, Resource.Color.markergreen);
                 else
@@ -852,7 +848,7 @@ namespace Briteria.UserInterface.Pages
                     var intent = new Intent(this, typeof(ActivityAttachments));
                     intent.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                     intent.PutExtra("PreviousPage", "ActivityExecute");
-                    intent.PutExtra("AttachmentsType", (int)Common.AttachmentsType.Videos);
+                    intent.PutExtra("AttachmentsType", (int)ConstContent.Videos);
                     intent.PutStringArrayListExtra("Attachments", attachmentsXml);
                     intent.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsXml);
                     intent.PutExtra("CanAddAttachment", true);
@@ -860,7 +856,7 @@ namespace Briteria.UserInterface.Pages
                     StartActivityForResult(intent, RESULT_FROM_ACTIVITY_ATTACHMENT);
                     OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left); ;
                 };
-                _attachmentsView.SetElement(0, 1, Resource.Drawable.camera, Briteria.AppResources.ButtonGeneric_videos);
+                _attachmentsView.SetElement(0, 1, Resource.Drawable.camera, AppResources.ButtonGeneric_videos);
                 if (countVideoAttachments == 0)
                     _attachmentsView.SetImageNumber(0, 1, "+", addVideosButton, Resource.Color.markergreen);
                 else
@@ -886,7 +882,7 @@ namespace Briteria.UserInterface.Pages
                     var intent = new Intent(this, typeof(ActivityAttachments));
                     intent.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                     intent.PutExtra("PreviousPage", "ActivityExecute");
-                    intent.PutExtra("AttachmentsType", (int)Common.AttachmentsType.Audios);
+                    intent.PutExtra("AttachmentsType", (int)ConstContent.Audios);
                     intent.PutStringArrayListExtra("Attachments", attachmentsXml);
                     intent.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsXml);
                     intent.PutExtra("CanAddAttachment", true);
@@ -894,7 +890,7 @@ namespace Briteria.UserInterface.Pages
                     StartActivityForResult(intent, RESULT_FROM_ACTIVITY_ATTACHMENT);
                     OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left); ;
                 };
-                _attachmentsView.SetElement(0, 2, Resource.Drawable.sound, Briteria.AppResources.ButtonGeneric_audios);
+                _attachmentsView.SetElement(0, 2, Resource.Drawable.sound, AppResources.ButtonGeneric_audios);
                 if (countAudioAttachments == 0)
                     _attachmentsView.SetImageNumber(0, 2, "+", addAudiosButton, Resource.Color.markergreen);
                 else
@@ -908,13 +904,13 @@ namespace Briteria.UserInterface.Pages
                 {
                     if (_activity.Ride == null)
                     {
-                        Toast.MakeText(this, Briteria.AppResources.Msg_ActivitiesDetails_spare_parts_not_managed_for_category, ToastLength.Short).Show();
+                        Toast.MakeText(this, AppResources.Msg_ActivitiesDetails_spare_parts_not_managed_for_category, ToastLength.Short).Show();
                         return;
                     }
 
                     Intent intent = new Intent(this, typeof(SparePartsGallery));
                     intent.PutStringArrayListExtra("SparePartsGallery_Path", Intent.GetStringArrayListExtra("ActivityExecutePath"));
-                    intent.PutExtra("SparePartsGallery_Position", Briteria.AppResources.MainMenu_Category_path_spare_parts);
+                    intent.PutExtra("SparePartsGallery_Position", AppResources.MainMenu_Category_path_spare_parts);
                     intent.PutExtra("PreviousPage", "ActivityDetails");
                     intent.PutExtra("SparePartsGallery_ActivityId", _activity.ScheduledActivityId);
                     intent.PutExtra("SparePartsGallery_LocalScheduledActivityId", _activity.LocalScheduledActivityId.GetValueOrDefault(0));
@@ -923,7 +919,7 @@ namespace Briteria.UserInterface.Pages
                     StartActivityForResult(intent, RESULT_FROM_SPARE_PARTS);
                     OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left); ;
                 };
-                _attachmentsView.SetElement(0, 3, Resource.Drawable.smonta_monta, Briteria.AppResources.ButtonGeneric_spare_parts);
+                _attachmentsView.SetElement(0, 3, Resource.Drawable.smonta_monta, AppResources.ButtonGeneric_spare_parts);
 
                 var cellSpareParts = _attachmentsView.GetCell(0, 3);
                 if (_activity.Ride == null)
@@ -939,7 +935,7 @@ namespace Briteria.UserInterface.Pages
                         cellSpareParts.ImgView.Clickable = true;
                         cellSpareParts.ImgView.Click += (arg, sender) =>
                         {
-                            Toast.MakeText(this, Briteria.AppResources.Msg_ActivitiesDetails_spare_parts_not_managed_for_category, ToastLength.Short).Show();
+                            Toast.MakeText(this, AppResources.Msg_ActivitiesDetails_spare_parts_not_managed_for_category, ToastLength.Short).Show();
                         };
                     }
                 }
@@ -968,7 +964,7 @@ namespace Briteria.UserInterface.Pages
                         attachmentsXml.Add(OutputStr);
                     }
 
-                    foreach (var unsaved in _pendingAttachments)
+                    foreach (var unsaved in _pendingAttFiles)
                     {
                         string OutputStr = Storage.SerDes.ObjectToXmlString(unsaved);
                         unsavedAttachmentsXml.Add(OutputStr);
@@ -977,7 +973,7 @@ namespace Briteria.UserInterface.Pages
                     Intent intent = new Intent(this, typeof(ActivityAttachments));
                     intent.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                     intent.PutExtra("PreviousPage", "ActivityExecute");
-                    intent.PutExtra("AttachmentsType", (int)Common.AttachmentsType.Files);
+                    intent.PutExtra("AttachmentsType", (int)ConstContent.Files);
                     intent.PutStringArrayListExtra("Attachments", attachmentsXml);
                     intent.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsXml);
                     intent.PutExtra("CanAddAttachment", true);
@@ -1004,7 +1000,7 @@ namespace Briteria.UserInterface.Pages
                 else
                 {
                     var finishButton = new Button(this);
-                    finishButton.Text = Briteria.AppResources.ButtonGeneric_finish;
+                    finishButton.Text = AppResources.ButtonGeneric_finish;
                     finishButton.Click += async (sender, e) =>
                     {
                         //Show the execute details
@@ -1019,7 +1015,7 @@ namespace Briteria.UserInterface.Pages
 
 
                     var pauseButton = new Button(this);
-                    pauseButton.Text = Briteria.AppResources.ButtonGeneric_pause;
+                    pauseButton.Text = AppResources.ButtonGeneric_pause;
                     pauseButton.Click += async (sender, e) =>
                     {
                         var intent = new Intent(this, typeof(ActivityDetailsPartial));
@@ -1036,7 +1032,7 @@ namespace Briteria.UserInterface.Pages
             }
             catch (Exception ex)
             {
-                Toast.MakeText(this, Briteria.AppResources.Msg_Generic_unexpected_error, ToastLength.Short).Show();
+                Toast.MakeText(this, AppResources.Msg_Generic_unexpected_error, ToastLength.Short).Show();
                 Android.Util.Log.Error(TAG, ex.ToString());
                 Finish();
             }

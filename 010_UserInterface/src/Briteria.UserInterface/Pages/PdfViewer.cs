@@ -45,6 +45,8 @@ namespace Briteria.UserInterface.Pages
         private string _temporaryFileName, _tempPath, _attachmentPath, _newFileName, _newPath;
         private long _newFileLength;
 
+        protected override int TopLayoutResourceId() => 0;
+
         public override void OnBack(string previousPage = null)
         {
             if (_readOnly)
@@ -161,7 +163,7 @@ namespace Briteria.UserInterface.Pages
 
             string fileName = Path.GetFileName(_attachmentPath);
 
-            Logger.Logger.Default.Log("Request open PDF file '" + fileName + "'.", LogType.Debug);
+            Logger.Logger.Default.Log("Request open PDF file '" + fileName + "'.", LogType.Info);
 
             Stream stream = null;
 
@@ -175,7 +177,7 @@ namespace Briteria.UserInterface.Pages
                 }
                 else
                 {
-                    Logger.Logger.Default.Log("File '" + fileName + "' is protected by password.", LogType.Debug);
+                    Logger.Logger.Default.Log("File '" + fileName + "' is protected by password.", LogType.Info);
                     OpenPdfByIntent(fileName);
                 }
             }
@@ -220,7 +222,7 @@ namespace Briteria.UserInterface.Pages
         {
             using (PdfLoadedDocument document = new PdfLoadedDocument(docStream))
             {
-                Logger.Logger.Default.Log($"PDF file permissions {document.Security.Permissions}.", LogType.Debug);
+                Logger.Logger.Default.Log($"PDF file permissions {document.Security.Permissions}.", LogType.Info);
                 return document.Security.Permissions;
             }
         }

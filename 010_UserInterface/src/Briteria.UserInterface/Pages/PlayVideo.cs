@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Webkit;
 using Android.Widget;
 
 namespace Briteria.UserInterface.Pages
@@ -9,6 +8,8 @@ namespace Briteria.UserInterface.Pages
     [Activity(Label = "Play Video", Icon = "@drawable/BriteriaLogo_ind", Theme = "@style/Theme.NoTitle")]
     class PlayVideo : UActivity
     {
+        protected override int TopLayoutResourceId() => 0;
+
         public override void OnBack(string previousPage = null)
         {
             Intent data = new Intent();

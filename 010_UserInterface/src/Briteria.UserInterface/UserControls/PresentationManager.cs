@@ -3,8 +3,8 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Briteria.BusinessLogic.RepoManager;
-using Briteria.DataBuffer.Common;
+using static Briteria.BusinessLogic.RepoManager;
+using static Briteria.DataBuffer.Common;
 
 namespace Briteria.UserInterface.UserControls
 {

@@ -5,6 +5,7 @@ using Android.Views;
 using Android.Widget;
 
 using Briteria.UserInterface.Pages;
+using R = Briteria.UserInterface.Resource;
 using System.Collections.Generic;
 
 namespace Briteria.UserInterface.UserControls {

@@ -3586,5 +3586,113 @@ namespace Briteria.UserInterface {
                 return ResourceManager.GetString("TravelDetails_vehicle", resourceCulture);
             }
         }
+        
+        internal static string ButtonGeneric_dismiss {
+            get {
+                return ResourceManager.GetString("ButtonGeneric_dismiss", resourceCulture);
+            }
+        }
+        
+        internal static string ButtonGeneric_na {
+            get {
+                return ResourceManager.GetString("ButtonGeneric_na", resourceCulture);
+            }
+        }
+        
+        internal static string Common_Error {
+            get {
+                return ResourceManager.GetString("Common_Error", resourceCulture);
+            }
+        }
+        
+        internal static string Common_TimeFormat {
+            get {
+                return ResourceManager.GetString("Common_TimeFormat", resourceCulture);
+            }
+        }
+        
+        internal static string CustomOperation_tap_to_attach_file {
+            get {
+                return ResourceManager.GetString("CustomOperation_tap_to_attach_file", resourceCulture);
+            }
+        }
+        
+        internal static string CustomStep_control_image_required_message {
+            get {
+                return ResourceManager.GetString("CustomStep_control_image_required_message", resourceCulture);
+            }
+        }
+        
+        internal static string CustomStep_control_list_at_least_one_message {
+            get {
+                return ResourceManager.GetString("CustomStep_control_list_at_least_one_message", resourceCulture);
+            }
+        }
+        
+        internal static string CustomStep_control_required_message {
+            get {
+                return ResourceManager.GetString("CustomStep_control_required_message", resourceCulture);
+            }
+        }
+        
+        internal static string EditPropertiesDialog_Ok {
+            get {
+                return ResourceManager.GetString("EditPropertiesDialog_Ok", resourceCulture);
+            }
+        }
+        
+        internal static string ListStateEx_Item_Task_0 {
+            get {
+                return ResourceManager.GetString("ListStateEx_Item_Task_0", resourceCulture);
+            }
+        }
+        
+        internal static string ListStateEx_Item_Task_1 {
+            get {
+                return ResourceManager.GetString("ListStateEx_Item_Task_1", resourceCulture);
+            }
+        }
+        
+        internal static string ListStateEx_Item_Task_2 {
+            get {
+                return ResourceManager.GetString("ListStateEx_Item_Task_2", resourceCulture);
+            }
+        }
+        
+        internal static string ListStateEx_Item_Task_3 {
+            get {
+                return ResourceManager.GetString("ListStateEx_Item_Task_3", resourceCulture);
+            }
+        }
+        
+        internal static string ListStateEx_Item_Task_4 {
+            get {
+                return ResourceManager.GetString("ListStateEx_Item_Task_4", resourceCulture);
+            }
+        }
+        
+        internal static string ListStateEx_Item_Task_optional {
+            get {
+                return ResourceManager.GetString("ListStateEx_Item_Task_optional", resourceCulture);
+            }
+        }
+        
+        internal static string StepDetail_Description {
+            get {
+                return ResourceManager.GetString("StepDetail_Description", resourceCulture);
+            }
+        }
+        
+        internal static string StepDetail_Result {
+            get {
+                return ResourceManager.GetString("StepDetail_Result", resourceCulture);
+            }
+        }
+        
+        internal static string StepReferenceManager_step_mode_caller_custom_step {
+            get {
+                return ResourceManager.GetString("StepReferenceManager_step_mode_caller_custom_step", resourceCulture);
+            }
+        }
     }
 }

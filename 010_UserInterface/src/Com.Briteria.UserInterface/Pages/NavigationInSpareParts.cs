@@ -11,7 +11,7 @@ using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
-using DradeTo = Briteria.UserInterface.UserControls.BriteriaApplication;
+using DradeTo = Briteria.UserInterface.DradeTo;
 using System.IO;
 
 namespace Briteria.UserInterface.Pages
@@ -33,7 +33,7 @@ namespace Briteria.UserInterface.Pages
             Intent i = new Intent();
 
             i.PutExtra("PreviousPage", previousPage != null ? previousPage : Intent.GetStringExtra("PreviousPage"));
-            i.PutExtra("Transition", (int)FormTransition.FormToFormLeft);
+            i.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
 
             SetResult(Result.Canceled, i);
             Finish();
@@ -101,9 +101,9 @@ namespace Briteria.UserInterface.Pages
                 }
 
                 //Supports checklist
-                if (Briteria.Storage.QrCodeHelper.CurrentQrCode.EntityCodeType == Briteria.Storage.QrCodeEntityType.Checklist)
+                if (Briteria.Storage.QrCodeHelper.CurrentQrCode.EntityCodeType == Briteria.Storage.QrCodeEntityType.SparePart)
                 {
-                    DB_Ride ride = utilRepo.GetRideWithSpareParts().FirstOrDefault();
+                    DB_Ride ride = utilRepo.GetRideWithSpareParts(false).FirstOrDefault();
                     if (ride != null)
                     {
                         //Go to Gallery spare part for this spare part

@@ -5,9 +5,7 @@ using Android.App;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.OS;
-using Android.Renderscripts;
 using Android.Text;
-using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using Briteria.Common;
@@ -20,7 +18,7 @@ using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 using rides.protocol;
 using Environment = System.Environment;
-using DradeTo = Briteria.UserInterface.UserControls.BriteriaApplication;
+using DradeTo = Briteria.UserInterface.DradeTo;
 using Color = Android.Graphics.Color;
 using Path = System.IO.Path;
 
@@ -59,7 +57,7 @@ namespace Briteria.UserInterface.Pages
             Intent i = new Intent();
 
             i.PutExtra("PreviousPage", previousPage != null ? previousPage : Intent.GetStringExtra("PreviousPage"));
-            i.PutExtra("Transition", (int)FormTransition.FormToFormLeft);
+            i.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             i.PutExtra("ReturnedPage", "SparePartGallery");
 
             SetResult(_dataChanged ? Result.Ok : Result.Canceled, i);
@@ -152,13 +150,13 @@ namespace Briteria.UserInterface.Pages
             }
             else if (intentActivityId > 0)
             {
-                if (intentActivityType == ActivityState.act_Planing)
+                if (intentActivityType == ActivityState.ToPerform)
                     intitalViewType = SparePartView.ActivityToPerform;
-                else if (intentActivityType == ActivityState.act_Pause)
+                else if (intentActivityType == ActivityState.Paused)
                     intitalViewType = SparePartView.ActivityPause;
-                else if (intentActivityType == ActivityState.act_Running)
+                else if (intentActivityType == ActivityState.Running)
                     intitalViewType = SparePartView.ActivityRunning;
-                else if (intentActivityType == ActivityState.act_Finished)
+                else if (intentActivityType == ActivityState.Finished)
                     intitalViewType = SparePartView.ActivityFinished;
             }
             else if (intentRideId == 100000)
@@ -274,8 +272,8 @@ namespace Briteria.UserInterface.Pages
             var intentActivityType = (ActivityState)Intent.GetIntExtra(ActivityTypeIntentName, 0);
 
             //Only usage edit allowed while the activity is running
-            var editableUsages = intentActivityType == ActivityState.act_Running;
-            var suggestedFirst = intentActivityType == ActivityState.act_Planing || intentActivityType == ActivityState.act_Pause;
+            var editableUsages = intentActivityType == ActivityState.Running;
+            var suggestedFirst = intentActivityType == ActivityState.ToPerform || intentActivityType == ActivityState.Paused;
 
             //Database query
             var dataRepository = new Briteria.Storage.Repositories.SparePartDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId));

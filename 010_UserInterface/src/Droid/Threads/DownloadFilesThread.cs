@@ -6,17 +6,14 @@ using Android.Runtime;
 using Android.Util;
 using Android.Widget;
 using Briteria.BusinessLogic;
-using Briteria.BusinessLogic.RepoManager;
-using Briteria.BusinessLogic.Tasks;
-using Briteria.Resources.Pages;
-using Briteria.Resources.UserControls;
+using static Briteria.BusinessLogic.RepoManager;
+using Briteria.UserInterface.Pages;
 using Java.Lang;
 using System.Linq;
 using Android.Content;
 using Android.App;
-using Logger;
 using Environment = System.Environment;
-namespace Briteria.Resources.UserControls
+namespace Briteria.UserInterface.UserControls
 {
     class DownloadFilesTask : AsyncTask<Integer, Integer, Long>
     {
@@ -61,7 +58,7 @@ namespace Briteria.Resources.UserControls
 
             if (_ImageNumber != null && _ListImages != null)
             {
-                ((ImageFullPage)_ctx).RunOnUiThread(() => _ImageNumber.Text = _Index + 1 + @"/" + _ListImages.Count + " Retrieving full image...");
+                ((ImageFullScreen)_ctx).RunOnUiThread(() => _ImageNumber.Text = _Index + 1 + @"/" + _ListImages.Count + " Retrieving full image...");
             }
             string imgPath = string.Empty;
             imgPath = ActivityAttachmentRepository.GetAttachment(IdAttachment).Result;
@@ -79,12 +76,12 @@ namespace Briteria.Resources.UserControls
 
             if (_ImageV != null && !string.IsNullOrEmpty(imgPath))
             {
-                ((ImageFullPage)_ctx).RunOnUiThread(() => _ImageV.SetImageURI(Android.Net.Uri.Parse(imgPath)));
+                ((ImageFullScreen)_ctx).RunOnUiThread(() => _ImageV.SetImageURI(Android.Net.Uri.Parse(imgPath)));
             }
 
             if (_ImageNumber != null && _ListImages != null)
             {
-                ((ImageFullPage)_ctx).RunOnUiThread(() => _ImageNumber.Text = _Index + 1 + @"/" + _ListImages.Count);
+                ((ImageFullScreen)_ctx).RunOnUiThread(() => _ImageNumber.Text = _Index + 1 + @"/" + _ListImages.Count);
             }
             while (unservicedIdx != null && unservicedImgId != null)
             {
@@ -94,7 +91,7 @@ namespace Briteria.Resources.UserControls
                 unservicedImgId = null;
                 if (_ImageNumber != null && _ListImages != null)
                 {
-                    ((ImageFullPage)_ctx).RunOnUiThread(() => _ImageNumber.Text = _Index + 1 + @"/" + _ListImages.Count + " Retrieving full image...");
+                    ((ImageFullScreen)_ctx).RunOnUiThread(() => _ImageNumber.Text = _Index + 1 + @"/" + _ListImages.Count + " Retrieving full image...");
                 }
                 imgPath = string.Empty;
                 imgPath = ActivityAttachmentRepository.GetAttachment(IdAttachment).Result;
@@ -112,12 +109,12 @@ namespace Briteria.Resources.UserControls
 
                 if (_ImageV != null && !string.IsNullOrEmpty(imgPath))
                 {
-                    ((ImageFullPage)_ctx).RunOnUiThread(() => _ImageV.SetImageURI(Android.Net.Uri.Parse(imgPath)));
+                    ((ImageFullScreen)_ctx).RunOnUiThread(() => _ImageV.SetImageURI(Android.Net.Uri.Parse(imgPath)));
                 }
 
                 if (_ImageNumber != null && _ListImages != null)
                 {
-                    ((ImageFullPage)_ctx).RunOnUiThread(() => _ImageNumber.Text = _Index + 1 + @"/" + _ListImages.Count);
+                    ((ImageFullScreen)_ctx).RunOnUiThread(() => _ImageNumber.Text = _Index + 1 + @"/" + _ListImages.Count);
                 }
             }
             return result;

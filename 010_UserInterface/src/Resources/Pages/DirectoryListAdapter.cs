@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Media;
-using Android.Opengl;
 using Android.OS;
 using Android.Provider;
 using Android.Runtime;
@@ -15,31 +14,123 @@ using Java.Interop;
 using Java.IO;
 using Java.Lang;
 using Java.Util.Zip;
-using Briteria.Resources.DataStore;
-using Briteria.Resources.UserControls;
-using Briteria.UserInterface.Resources.Utils;
-using Briteria.UserInterface.Resources.pages;
-using Briteria.Utils;
+using Briteria.Common;
+using Briteria.Logger;
+using Briteria.Storage;
+using Briteria.Storage.Entities;
+using Briteria.Storage.Repositories;
+using Briteria.UserInterface.Utils;
+using CategoryNode = rides.protocol.CategoryNode;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
     class DirectoryListAdapter : BaseAdapter
     {
-        Context _Context;
+        public enum FolderType
+        {
+            Root,
+            Category,
+            Ride,
+            Content
+        }
+
+        Context _context;
         List<ItemFile> FolderList;
         public NavigationInFolder callingObject;
         int ImageViewerNumber;
         List<string> ImagesList;
         string _label;
+        string _tempPath;
+        string _fullFileUri;
+
+        private DirectoryListAdapter(NavigationInFolder parent, List<ItemFile> items)
+        {
+            _context = parent;
+            callingObject = parent;
+            FolderList = items;
+            ImagesList = new List<string>();
+            _label = parent.Intent.GetStringExtra(NavigationInFolder.LabelIntentName);
+            var position = System.IO.Path.Combine(parent.Intent.GetStringExtra(NavigationInFolder.PositionIntentName) ?? string.Empty, _label ?? string.Empty);
+            foreach (var item in FolderList.Where(i => i.IsFolder))
+            {
+                item.FilePath = position;
+            }
+        }
+
+        public static DirectoryListAdapter CreateRootAdapter(NavigationInFolder parent, CategoryNode parentCategory)
+        {
+            return new DirectoryListAdapter(parent, NodeItems(parentCategory));
+        }
+
+        public static DirectoryListAdapter CreateCategoryAdapter(NavigationInFolder parent, CategoryNode parentCategory, List<DB_Attachment> attachments)
+        {
+            return new DirectoryListAdapter(parent, NodeItems(parentCategory).Concat(ContentItems(attachments)).ToList());
+        }
+
+        public static DirectoryListAdapter CreateRideAdapter(NavigationInFolder parent, CategoryNode parentCategory, List<DB_Attachment> attachments)
+        {
+            return CreateCategoryAdapter(parent, parentCategory, attachments);
+        }
+
+        public static DirectoryListAdapter CreateContentAdapter(NavigationInFolder parent, int contentId, List<DB_Attachment> attachments)
+        {
+            return new DirectoryListAdapter(parent, attachments.OrderBy(a => a.FileName).Select(AttachmentItem).ToList());
+        }
+
+        static List<ItemFile> NodeItems(CategoryNode node)
+        {
+            return (node?.ChildNodes ?? new List<CategoryNode>()).Select(n => new ItemFile
+            {
+                FileName = n.Description,
+                FileExtension = string.Empty,
+                Type = n.RideId.HasValue ? FolderType.Ride : FolderType.Category,
+                NodeId = n.RideId ?? n.CategoryId.GetValueOrDefault()
+            }).ToList();
+        }
+
+        static IEnumerable<ItemFile> ContentItems(List<DB_Attachment> attachments)
+        {
+            return attachments.GroupBy(a => a.ContentId).Select(g => new ItemFile
+            {
+                FileName = g.First().ContentDescription,
+                FileExtension = string.Empty,
+                Type = FolderType.Content,
+                NodeId = g.Key,
+                Attachments = g.ToList()
+            }).OrderBy(i => i.FileName);
+        }
+
+        static ItemFile AttachmentItem(DB_Attachment attachment)
+        {
+            return new ItemFile
+            {
+                FilePath = attachment.FullFilePath,
+                FileName = System.IO.Path.GetFileNameWithoutExtension(attachment.FileName),
+                FileExtension = (System.IO.Path.GetExtension(attachment.FileName) ?? string.Empty).TrimStart('.').ToLower(),
+                Attachment = attachment
+            };
+        }
+
+        public void InsertAttachment(int position, DB_Attachment attachment, bool notifyDataSetChanged = false)
+        {
+            FolderList.Insert(position, AttachmentItem(attachment));
+            if (notifyDataSetChanged)
+                NotifyDataSetChanged();
+        }
+
+        public void UpdateIcons()
+        {
+            NotifyDataSetChanged();
+        }
 
         public DirectoryListAdapter(Context context, string root, string label)
         {
-            this._Context = context;
+            this._context = context;
             this.FolderList = new List<ItemFile>();
             ImageViewerNumber = 0;
             ImagesList = new List<string>();
@@ -100,6 +191,11 @@ namespace Briteria.Resources.Pages
             public string FileName { get; set; }
             public string FileExtension { get; set; }
             public int? ImagePosition { get; set; }
+            public FolderType Type { get; set; }
+            public int NodeId { get; set; }
+            public List<DB_Attachment> Attachments { get; set; }
+            public DB_Attachment Attachment { get; set; }
+            public bool IsFolder => Attachment == null && FileExtension == string.Empty;
         }
 
         public override int Count
@@ -123,7 +219,7 @@ namespace Briteria.Resources.Pages
 
             if (convertView == null)
             {
-                if (FolderList[position].FileExtension == string.Empty)
+                if (FolderList[position].IsFolder)
                 {
                     view = OpenFolder(view, parent);
                 }
@@ -140,7 +236,7 @@ namespace Briteria.Resources.Pages
             else
                 view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag = position;
 
-            if (FolderList[position].FileExtension == string.Empty)
+            if (FolderList[position].IsFolder)
             {
                 if (view.FindViewById<RelativeLayout>(Resource.Id.NavigationInFolder_Folder_RL) == null)
                 {
@@ -166,6 +262,11 @@ namespace Briteria.Resources.Pages
                     case "avi":
                     case "mp4":
                         {
+                            if (FolderList[position].Attachment != null && !FolderList[position].Attachment.ToUpload)
+                            {
+                                view.FindViewById<ImageView>(Resource.Id.FileRowItem_FileExtensionImage).SetImageResource(Resource.Drawable.video_48dp);
+                                break;
+                            }
                             Bitmap bitmapVideo = ThumbnailUtils.CreateVideoThumbnail(FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].FilePath, ThumbnailKind.MicroKind);
                             view.FindViewById<ImageView>(Resource.Id.FileRowItem_FileExtensionImage).SetImageBitmap(bitmapVideo);
                             break;
@@ -226,16 +327,23 @@ namespace Briteria.Resources.Pages
 
         View OpenFolder(View view, ViewGroup parent)
         {
-            view = ((LayoutInflater)_Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.NavigationInFolder_Folder, parent, false);
+            view = ((LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.NavigationInFolder_Folder, parent, false);
             view.FindViewById<RelativeLayout>(Resource.Id.NavigationInFolder_Folder_RL).Click += (s, arg) =>
             {
-                Intent intent = new Intent(_Context as Activity, typeof(NavigationInFolder));
-                intent.PutStringArrayListExtra("NavigationInFolderPath", (_Context as Activity).Intent.GetStringArrayListExtra("NavigationInFolderPath").ToList());
-                intent.PutExtra("PreviousPage", "ActivitiesPending");
-                intent.PutExtra("NavigationInFolder_Position", FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.NavigationInFolder_Folder_RL).Tag].FilePath);
-                intent.PutExtra("NavigationInFolder_Label", System.IO.Path.Combine(_label, FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.NavigationInFolder_Folder_RL).Tag].FilePath.Split(System.IO.Path.DirectorySeparatorChar).LastOrDefault()));
-                (_Context as Activity).StartActivityForResult(intent, 0);
-                (_Context as Activity).OverridePendingTransition(Resource.Animation.Right_In, Resource.Animation.Left_Out);
+                var folder = FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.NavigationInFolder_Folder_RL).Tag];
+                Intent intent = new Intent(_context as Activity, typeof(NavigationInFolder));
+                intent.PutStringArrayListExtra(NavigationInFolder.PathIntentName, (_context as Activity).Intent.GetStringArrayListExtra(NavigationInFolder.PathIntentName).ToList());
+                intent.PutExtra("PreviousPage", "NavigationInFolder");
+                intent.PutExtra(NavigationInFolder.PositionIntentName, folder.FilePath);
+                intent.PutExtra(NavigationInFolder.LabelIntentName, folder.FileName);
+                intent.PutExtra(NavigationInFolder.FolderTypeIntentName, (int)folder.Type);
+                intent.PutExtra(NavigationInFolder.NodeIdIntentName, folder.NodeId);
+                intent.PutExtra(NavigationInFolder.ContentIdIntentName, folder.NodeId);
+                if (folder.Attachments != null)
+                    intent.PutStringArrayListExtra(NavigationInFolder.ContentAttachmentsIntentName, folder.Attachments.Select(a => SerDes.ObjectToXmlString(a)).ToList());
+                intent.PutExtra(NavigationInFolder.ReadonlyMode, (_context as Activity).Intent.GetBooleanExtra(NavigationInFolder.ReadonlyMode, false));
+                (_context as Activity).StartActivityForResult(intent, 0);
+                (_context as Activity).OverridePendingTransition(Resource.Animation.Right_In, Resource.Animation.Left_Out);
             };
 
             return view;
@@ -243,9 +351,15 @@ namespace Briteria.Resources.Pages
 
         async Task<View> OpenFile(View view, ViewGroup parent)
         {
-            view = ((LayoutInflater)_Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.FileRowItem, parent, false);
+            view = ((LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.FileRowItem, parent, false);
             view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Click += async (s, arg) =>
             {
+                var attachment = FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].Attachment;
+                if (attachment != null)
+                {
+                    await OpenAttachment(attachment);
+                    return;
+                }
                 var fileExtension = FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].FileExtension.ToLower();
 
                 switch (fileExtension)
@@ -303,8 +417,8 @@ namespace Briteria.Resources.Pages
                                 return;
                             var intent = new Intent();
                             intent.SetAction(Intent.ActionView);
-                            intent.SetDataAndType(Android.Net.Uri.Parse("file://" + (_Context as NavigationInFolder).fullFileUri), Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].FileExtension));
-                            (_Context as Activity).StartActivity(intent);
+                            intent.SetDataAndType(Android.Net.Uri.Parse("file://" + _fullFileUri), Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].FileExtension));
+                            (_context as Activity).StartActivity(intent);
                             break;
                         }
                 }
@@ -312,18 +426,31 @@ namespace Briteria.Resources.Pages
             return view;
         }
 
+        async Task OpenAttachment(DB_Attachment attachment)
+        {
+            string errMissingFile = GuiHelper.AttachmentAvailability(attachment);
+            if (!string.IsNullOrEmpty(errMissingFile))
+            {
+                Toast.MakeText(_context, errMissingFile, ToastLength.Short).Show();
+                return;
+            }
+            var attachments = FolderList.Where(i => i.Attachment != null).Select(i => i.Attachment).ToList();
+            var attachmentRepo = new AttachmentDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId));
+            await FileManager.OpenFileWithRevision(_context, attachments, attachments.IndexOf(attachment), attachmentRepo, callingObject.Intent.GetBooleanExtra(NavigationInFolder.ReadonlyMode, false));
+        }
+
         async void OpenAVI(string fileUri)
         {
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenAVI(fileUri, _Context);
+            FileManager.OpenAVI(fileUri, _context);
 
         }
 
         void OpenImage(string fileUri, int numberOfImage)
         {
-            FileManager.OpenImage(fileUri, numberOfImage, ImagesList, _Context);
+            FileManager.OpenImageGallery(ImagesList, numberOfImage, _context);
         }
 
         async void OpenDOC(string fileUri)
@@ -331,7 +458,7 @@ namespace Briteria.Resources.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenDOC((_Context as NavigationInFolder).fullFileUri, _Context);
+            FileManager.OpenDOC(_fullFileUri, _context);
         }
 
         async void OpenXLS(string fileUri)
@@ -339,7 +466,7 @@ namespace Briteria.Resources.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenXLS((_Context as NavigationInFolder).fullFileUri, _Context);
+            FileManager.OpenXLS(_fullFileUri, _context);
         }
 
         async void OpenPDF(string fileUri)
@@ -350,7 +477,7 @@ namespace Briteria.Resources.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenPDF((_Context as NavigationInFolder).fullFileUri, _Context);
+            FileManager.OpenPDF(_fullFileUri, _context, 0);
         }
 
         async Task<bool> DecryptFile(string sourceFile)
@@ -360,29 +487,29 @@ namespace Briteria.Resources.Pages
                 var fileInfo = new FileInfo(sourceFile);
                 AndroidEncryption decrypt = new AndroidEncryption();
 
-                (_Context as NavigationInFolder).tempPath = System.IO.Path.Combine(RRConstants.ServiceFileRootFolderPath, "." + Guid.NewGuid());
+                _tempPath = System.IO.Path.Combine(App.Global.TempDataPath, "." + Guid.NewGuid());
                 string fileName = Guid.NewGuid().ToString();
 
-                if (!Directory.Exists((_Context as NavigationInFolder).tempPath))
+                if (!Directory.Exists(_tempPath))
                 {
-                    Directory.CreateDirectory((_Context as NavigationInFolder).tempPath);
+                    Directory.CreateDirectory(_tempPath);
                 }
 
                 if (fileInfo.Length < 10485760)
                 {
                     var d = await callingObject.UILockManager.Execute(decrypt.DecryptFile(sourceFile));
-                    (_Context as NavigationInFolder).fullFileUri = System.IO.Path.Combine((_Context as NavigationInFolder).tempPath, fileName+ ".opr");
-                    System.IO.File.WriteAllBytes((_Context as NavigationInFolder).fullFileUri, d);
+                    _fullFileUri = System.IO.Path.Combine(_tempPath, fileName+ ".opr");
+                    System.IO.File.WriteAllBytes(_fullFileUri, d);
                 }
                 else
                 {
-                    (_Context as NavigationInFolder).fullFileUri = System.IO.Path.Combine((_Context as NavigationInFolder).tempPath, fileName + ".opr");
-                    await callingObject.UILockManager.Execute(decrypt.DecryptBigFile(sourceFile, (_Context as NavigationInFolder).fullFileUri));
+                    _fullFileUri = System.IO.Path.Combine(_tempPath, fileName + ".opr");
+                    await callingObject.UILockManager.Execute(decrypt.DecryptBigFile(sourceFile, _fullFileUri));
                 }
             }
             catch (System.Exception e)
             {
-                Logger.Logger.logger.log(e.Message + e.StackTrace, Logger.LogType.Error);
+                Logger.Logger.Default.Log(e.Message + e.StackTrace, LogType.Error);
                 return false;
             }
 
@@ -396,7 +523,7 @@ namespace Briteria.Resources.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenDWG((_Context as NavigationInFolder).fullFileUri, _Context);
+            FileManager.OpenDWG(_fullFileUri, _context);
         }
 
         async void OpenHTML(string fileUri)
@@ -404,7 +531,7 @@ namespace Briteria.Resources.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenHTML((_Context as NavigationInFolder).fullFileUri, _Context);
+            FileManager.OpenHTML(_fullFileUri, _context);
         }
     }
 }

@@ -6,16 +6,15 @@ using Android.Runtime;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using Briteria.Resources.DataStore;
-using Briteria.Resources.UserControls;
-using Briteria.UserInterface.Resources.pages;
+using Briteria.UserInterface.Datastore;
+using Briteria.UserInterface.UserControls;
 using Briteria.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
     [Activity(Label = "Select Subject Of New Activity", Icon = "@drawable/BriteriaLogo", Theme = "@style/Theme.NoTitle")]
     class NewActivitySubject : UActivity, View.IOnTouchListener

@@ -2,24 +2,23 @@ using Android.App;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Provider;
-using Android.Text.Style;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using Briteria.Resources.DataStore;
-using Briteria.Resources.UserControls;
+using Briteria.UserInterface.Datastore;
+using Briteria.UserInterface.UserControls;
 using System;
 using System.Collections.Generic;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
     class SubjectGroupListAdapter : BaseExpandableListAdapter
     {
         List<ActivitySubjectGroup> _subjectGroupList;
-        Resources.UserControls.UActivity _Activity;
+        UActivity _Activity;
 
-        public SubjectGroupListAdapter(Resources.UserControls.UActivity activity)
+        public SubjectGroupListAdapter(UActivity activity)
         {
             this._Activity = activity;
             FillSubjectGroup();
@@ -96,10 +95,10 @@ namespace Briteria.Resources.Pages
             _ItemButton.SetListImages(((ActivitySubject)GetChild(groupPosition, childPosition)).images);
             _ItemButton.SetBody(((ActivitySubject)GetChild(groupPosition, childPosition)).name, null);
             _ItemButton.SetCheckBox_RL(((ActivitySubject)GetChild(groupPosition, childPosition)).isChecked);
-            _ItemButton._View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Clickable = false;
+            _ItemButton.View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Clickable = false;
 
             //chaining padding and onclick
-            View wholeGroup = _ItemButton._View.FindViewById<LinearLayout>(Resource.Id.ButtonAdapter_MainLL);
+            View wholeGroup = _ItemButton.View.FindViewById<LinearLayout>(Resource.Id.ButtonAdapter_MainLL);
             int leftPadding = this.ConvertDpToPixels(30);
             wholeGroup.SetPadding(leftPadding, 0, 0, 0);
             wholeGroup.Clickable=true;
@@ -112,11 +111,11 @@ namespace Briteria.Resources.Pages
                         SetChildIsChecked(i, j, false);
                     }
                 }
-                SetChildIsChecked(groupPosition, childPosition, !_ItemButton._View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Checked);
+                SetChildIsChecked(groupPosition, childPosition, !_ItemButton.View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Checked);
                 NotifyDataSetChanged();
             };
 
-            return _ItemButton._View;
+            return _ItemButton.View;
         }
 
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)
@@ -137,7 +136,7 @@ namespace Briteria.Resources.Pages
             _ItemButton.ShowBorder(false);
             _ItemButton.SetBody(((ActivitySubjectGroup)GetGroup(groupPosition)).groupName, null);
 
-            return _ItemButton._View;
+            return _ItemButton.View;
         }
 
         int ConvertDpToPixels(int dpValue)

@@ -5,14 +5,13 @@ using Android.Widget;
 using Android.OS;
 
 using Briteria.DataBuffer;
-using Briteria.WebServiceBKGround1;
-using Briteria.Entities;
 using Briteria.BusinessLogic;
 using Briteria.UIEntities;
 using Briteria.DataLogic;
 using Briteria.UserInterface;
+using Briteria.UserInterface.Pages;
 
-namespace Briteria.Resources.UserControls
+namespace Briteria.UserInterface.UserControls
 {
     class UGen_ItemActivitySorting : UserControl
     {        
@@ -33,7 +32,7 @@ namespace Briteria.Resources.UserControls
         {
             base.Init(layout, attachToRoot);
 
-            _Container = Resource.Id.UItemActivity_MainLayout;
+            _containerResourceId = Resource.Id.UItemActivity_MainLayout;
             _BackgroundColor = Resource.Color.EKKBgDeepGreen;
             SetStatusSorting(true);
             SetDateSorting();
@@ -43,9 +42,9 @@ namespace Briteria.Resources.UserControls
 
         public void Init(View convertView)
         {
-            _View = convertView;
+            View = convertView;
 
-            _Container = Resource.Id.UItemActivity_MainLayout;
+            _containerResourceId = Resource.Id.UItemActivity_MainLayout;
             _BackgroundColor = Resource.Color.EKKBgDeepGreen;
             SetStatusSorting(true);
             SetDateSorting();
@@ -57,26 +56,26 @@ namespace Briteria.Resources.UserControls
         {
             if (!showBorder)
             {
-                _View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_BorderNormal).SetBackgroundResource(_BackgroundColor);
+                View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_BorderNormal).SetBackgroundResource(_BackgroundColor);
             }
         }
 
         public void SetBorderColor(int borderColor)
         {
-            _View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_BorderNormal).SetBackgroundResource(borderColor);
+            View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_BorderNormal).SetBackgroundResource(borderColor);
         }
 
         public void ShowStatus(bool showActivityStatus)
         {
             if (showActivityStatus)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Visible;
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Visible;
             }
             else
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Gone;
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Gone;
             }
         }
 
@@ -85,15 +84,15 @@ namespace Briteria.Resources.UserControls
             _IsStatusSortingDesc = isStatusSortingDesc;
             if (_IsStatusSortingDesc == true)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
             }
             else if (_IsStatusSortingDesc == false)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle1);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle1);
             }
             else
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(0);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(0);
             }
         }
 
@@ -102,15 +101,15 @@ namespace Briteria.Resources.UserControls
             _IsDateSortingDesc = isDateSortingDesc;
             if (_IsDateSortingDesc == true)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
             }
             else if (_IsDateSortingDesc == false)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle1);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle1);
             }
             else
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(0);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(0);
             }
         }
 
@@ -119,15 +118,15 @@ namespace Briteria.Resources.UserControls
             _IsPrioritySortingDesc = isPrioritySortingDesc;
             if (_IsPrioritySortingDesc == true)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(Resource.Drawable.ReadyCircle);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(Resource.Drawable.ReadyCircle);
             }
             else if (_IsPrioritySortingDesc == false)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(Resource.Drawable.ReadyCircle1);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(Resource.Drawable.ReadyCircle1);
             }
             else
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(0);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(0);
             }
         }
 
@@ -136,16 +135,31 @@ namespace Briteria.Resources.UserControls
             _IsGroupSortingDesc = isGroupSortingDesc;
             if (_IsGroupSortingDesc == true)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(Resource.Drawable.ReadyCircle);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(Resource.Drawable.ReadyCircle);
             }
             else if (_IsGroupSortingDesc == false)
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(Resource.Drawable.ReadyCircle1);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(Resource.Drawable.ReadyCircle1);
             }
             else
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(0);
+                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(0);
             }
+        }
+
+        public void SetExecutionDateSorting(SortingMode mode)
+        {
+            SetDateSorting(mode == SortingMode.None ? (bool?)null : mode == SortingMode.Down);
+        }
+
+        public void SetPrioritySorting(SortingMode mode)
+        {
+            SetPrioritySorting(mode == SortingMode.None ? (bool?)null : mode == SortingMode.Down);
+        }
+
+        public void SetCategorySorting(SortingMode mode)
+        {
+            SetGroupSorting(mode == SortingMode.None ? (bool?)null : mode == SortingMode.Down);
         }
 
         public void StatusSortingButtonClick(bool? IsStatusSortingDesc)
@@ -158,7 +172,7 @@ namespace Briteria.Resources.UserControls
 
         public void DateSortingButtonClick(bool? IsDateSortingDesc)
         {
-            if (_View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
+            if (View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
             {
                 SetStatusSorting(null);
             }
@@ -169,7 +183,7 @@ namespace Briteria.Resources.UserControls
 
         public void PrioritySortingButtonClick(bool? IsPrioritySortingDesc)
         {
-            if (_View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
+            if (View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
             {
                 SetStatusSorting(null);
             }
@@ -180,7 +194,7 @@ namespace Briteria.Resources.UserControls
 
         public void GroupSortingButtonClick(bool? IsGroupSortingDesc)
         {
-            if (_View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
+            if (View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
             {
                 SetStatusSorting(null);
             }
@@ -192,12 +206,12 @@ namespace Briteria.Resources.UserControls
         public void SetBackgroundColor(int color)
         {
             _BackgroundColor = color;
-            _View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_MainLayout).SetBackgroundResource(_BackgroundColor);
-            _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetBackgroundResource(_BackgroundColor);
-            _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetBackgroundResource(_BackgroundColor);
-            _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetBackgroundResource(_BackgroundColor);
-            _View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_Private).SetBackgroundResource(_BackgroundColor);
-            _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetBackgroundResource(_BackgroundColor);
+            View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_MainLayout).SetBackgroundResource(_BackgroundColor);
+            View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetBackgroundResource(_BackgroundColor);
+            View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetBackgroundResource(_BackgroundColor);
+            View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetBackgroundResource(_BackgroundColor);
+            View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_Private).SetBackgroundResource(_BackgroundColor);
+            View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetBackgroundResource(_BackgroundColor);
         }
     }
 }

@@ -10,16 +10,14 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Android.Preferences;
 
 using Android.Locations;
 using Android.Text;
-using Java.Net;
 using Java.IO;
-using Logger;
+using Briteria.Logger;
 using System.Net.NetworkInformation;
 
-namespace Briteria.UserInterface.Resources.Utils
+namespace Briteria.UserInterface.Utils
 {
 	public class GPSUpdaterManager : Java.Lang.Object, ILocationListener
 	{ 
@@ -75,7 +73,7 @@ namespace Briteria.UserInterface.Resources.Utils
 			}
             catch (Exception eX)
 			{
-				Logger.logger.log(eX.Message + eX.StackTrace, LogType.Crc);
+				Logger.Logger.Default.Log(eX.Message + eX.StackTrace, LogType.Error);
 				return _addressText;
 			}
 			

@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +29,7 @@ namespace Briteria.UserInterface.Pages
         {
             Intent backIntent = new Android.Content.Intent();
             backIntent.PutExtra("PreviousPage", previousPage ?? this.Intent.GetStringExtra("PreviousPage"));
-            backIntent.PutExtra("Transition", (int)TransitionDirection.LeftRight);
+            backIntent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             this.SetResult(Result.Canceled, backIntent);
             this.Finish();
         }

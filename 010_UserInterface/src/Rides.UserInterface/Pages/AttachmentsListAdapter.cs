@@ -16,8 +16,7 @@ using Android.Widget;
 using AndroidX.Core.Content;
 using Java.IO;
 using Briteria.Common;
-using Briteria.Common.App;
-using Briteria.HomineLogic;
+using static Briteria.Common.App;
 using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
 using Briteria.UIEntities.Enums;
@@ -487,7 +486,7 @@ namespace Briteria.UserInterface.Pages
 
                         // Other files
                         default:
-                            var fileResult = await FilePicker.PickAsync();
+                            var fileResult = await Xamarin.Essentials.FilePicker.PickAsync();
                             if (fileResult == null)
                                 return;
 

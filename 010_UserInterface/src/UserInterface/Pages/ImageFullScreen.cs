@@ -15,7 +15,7 @@ using Exception = System.Exception;
 using Briteria.Storage.Entities;
 using Briteria.Common;
 using Briteria.Storage.Repositories;
-using Briteria.Storage.SerDes;
+using static Briteria.Storage.SerDes;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 using Orientation = Android.Widget.Orientation;
@@ -77,7 +77,7 @@ namespace Briteria.UserInterface.Pages
 
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.ImageFullScreen);
-            Init();
+            Init(null);
 
             _imageNumberView = FindViewById<TextView>(Resource.Id.imageFullScreen_number);
             _imageViewer = FindViewById<UGen_ImageViewer>(Resource.Id.imageFullScreen_image);
@@ -98,7 +98,7 @@ namespace Briteria.UserInterface.Pages
 
                 if (galleryMode)
                 {
-                    _imageViewer.SetImagesURIs(_images, _imageNumber);
+                    _imageViewer.SetImagesURI(_images, _imageNumber);
 
                     if (Intent.GetBooleanExtra(ShowImageNumberIntentName, true))
                     {

@@ -11,7 +11,7 @@ using Android.Widget;
 using Briteria.Common;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
-using Briteria.BusinessLogic.RepoManager;
+using static Briteria.BusinessLogic.RepoManager;
 using rides.protocol;
 
 namespace Briteria.UserInterface.Pages
@@ -36,7 +36,7 @@ namespace Briteria.UserInterface.Pages
         {
             Intent intent = new Intent();
             intent.PutExtra("PreviousPage", "MessageNew");
-            intent.PutExtra("Transition", (int)GuiTransitions.AnimateToRight);
+            intent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             intent.PutExtra("RefreshMessageList", messageSent);
             intent.PutExtra("DiscussionCreatedId", NewDiscussId.HasValue ? NewDiscussId.Value : -1);
             SetResult(Result.Ok, intent);
@@ -123,7 +123,7 @@ namespace Briteria.UserInterface.Pages
                     foreach (var u in users)
                     {
                         if (u.UserId is int && u.Username != null && u.UserId != AppSettings.CurrentUser.UserId
-                            && u.UserProfile != UserProfile.Administration)
+                            && u.UserProfile != UserProfile.Administrator)
                         {
                             subjects.AddRange(new List<string>
                         {
@@ -169,7 +169,7 @@ namespace Briteria.UserInterface.Pages
                         && ReceiversId.Count > 0)
                     {
                         NewDiscussId = await UILockManager.Execute(
-                            MessageRepository.CreateDiscussion(subId, message, ReceiversId)
+                            MessageRepository.CreateDiscussion(subId, message, ReceiversId, null)
                         );
                         if (NewDiscussId.HasValue)
                         {

@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using AldaTix;
 using Briteria.Common;
 using Briteria.Storage.Repositories;
 using Briteria.UIEntities.Entities;
@@ -90,7 +89,7 @@ namespace Briteria.UserInterface.Pages
         {
             var intent = new Intent();
             intent.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
-            intent.PutExtra("Transition", (int)TransitionActivity.back);
+            intent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
 
             SetResult(Result.Canceled, intent);
             Finish();
@@ -347,7 +346,7 @@ namespace Briteria.UserInterface.Pages
                 intent.PutExtra("ReturnedPage", nameof(SelectSubject));
                 if (!_fromMessageNewPage)
                     intent.PutExtra("PreviousPage", nameof(SelectSubject));
-                intent.PutExtra("Transition", (int)TransitionActivity.back);
+                intent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
                 SetResult(Result.Ok, intent);
                 Finish();
             };

@@ -15,21 +15,16 @@ using Briteria.UserInterface.Utils;
 using Briteria.DataBuffer;
 using Briteria.UIEntities;
 using Briteria.UIEntities.Entities;
-using Briteria.Common.Diagnostics;
-using Briteria.Common.Types;
 using Briteria.Common;
-using Briteria.Common.Extensions;
-using Java.Net;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Briteria.Log;
-using Briteria.Logic;
-using Android.Gestures;
 using System.ComponentModel;
 
 namespace Briteria.UserInterface.Pages
 {
+    using Storage = Briteria.DataBuffer.Storage;
+
 	[Activity(Label = "Alarm", Icon = "@drawable/BriteriaLogo_ind", Theme = "@style/Theme.NoTitle")]
 	class PlcAlarm : UActivity, GestureDetector.IOnGestureListener
     {
@@ -50,7 +45,7 @@ namespace Briteria.UserInterface.Pages
             StopPollingAndWaitForCompletion();
             Intent intent = new Intent();
             intent.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
-            intent.PutExtra("Transition", (int)Enumerations.Transition.Back);
+            intent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             SetResult(Result.Canceled, intent);
             Finish();
         }
@@ -140,7 +135,7 @@ namespace Briteria.UserInterface.Pages
                         ConnectionState_Value = (int)Enumerations.ConnectionState.Undefined,
                         ActivityState_Value = (int)Enumerations.ActivityState.Undefined
                     };
-                    plc.ConnectionState_Value = await RepoManager.RideRepository.GetRideStatusForUI(_rideList[i]);
+                    plc.ConnectionState_Value = await RepoManager.RideRepository.GetRideStatusForUI(_rideList[i], false);
                     _plcList.Add(plc);
                 }
                 else
@@ -156,7 +151,7 @@ namespace Briteria.UserInterface.Pages
                         ConnectionState_Value = (int)Enumerations.ConnectionState.Undefined,
                         ActivityState_Value = (int)Enumerations.ActivityState.Undefined
                     };
-                    plc.ConnectionState_Value = await RepoManager.RideRepository.GetRideStatusForUI(_rideList[i]);
+                    plc.ConnectionState_Value = await RepoManager.RideRepository.GetRideStatusForUI(_rideList[i], false);
                     _noPlcList.Add(plc);
                 }
             }
@@ -303,7 +298,7 @@ namespace Briteria.UserInterface.Pages
 
         public override void Activity_OnBusy(object sender, PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == DataBuffer.Common.GetPropertyName(() => RepoManager.PlcActivityRepository.IsBusy))
+            if (args.PropertyName == DataBuffer.Common.GetPropertyName(() => UILockManager.IsBusy))
             {
                 UILockManager data = sender as UILockManager;
                 if (data != null && data.IsBusy)

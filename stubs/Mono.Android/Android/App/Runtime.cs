@@ -29,7 +29,7 @@ namespace Android.App
         Immutable = 67108864
     }
 
-    public sealed class PendingIntent : Java.Lang.Object
+    public sealed class PendingIntent : Java.Lang.Object, Android.OS.IParcelable
     {
         internal Intent Intent;
 
@@ -79,6 +79,14 @@ namespace Android.OS
         internal Status _status = Status.Pending;
 
         public Status GetStatus() => _status;
+
+        public AsyncTask Execute(params Java.Lang.Object[] @params)
+        {
+            ExecuteObjects(@params);
+            return this;
+        }
+
+        internal abstract void ExecuteObjects(Java.Lang.Object[] @params);
     }
 
     public abstract class AsyncTask<TParams, TProgress, TResult> : AsyncTask
@@ -86,6 +94,8 @@ namespace Android.OS
         protected abstract TResult RunInBackground(params TParams[] @params);
         protected virtual void OnPreExecute() { }
         protected virtual void OnPostExecute(TResult result) { }
+
+        internal override void ExecuteObjects(Java.Lang.Object[] @params) => Execute(System.Array.ConvertAll(@params, p => (TParams)(object)p));
 
         public AsyncTask<TParams, TProgress, TResult> Execute(params TParams[] @params)
         {
@@ -194,5 +204,12 @@ namespace Java.Lang
 
     public class IllegalArgumentException : System.Exception
     {
+        public IllegalArgumentException()
+        {
+        }
+
+        public IllegalArgumentException(string message) : base(message)
+        {
+        }
     }
 }

@@ -19,6 +19,11 @@ namespace Android.Content
 
         public virtual ContentResolver ContentResolver => _contentResolver;
 
+        public virtual ApplicationInfo ApplicationInfo => PackageManager.GetApplicationInfo(PackageName, 0);
+
+        /// <summary>Grants to other apps: the device has none, nothing to record.</summary>
+        public virtual void GrantUriPermission(string toPackage, Android.Net.Uri uri, ActivityFlags modeFlags) { }
+
         /// <summary>/data/data/PACKAGE/files</summary>
         public virtual Java.IO.File FilesDir => new Java.IO.File(Device.Folder("data", PackageName, "files"));
 

@@ -4,5 +4,15 @@ namespace Android.Graphics
     public class Paint : Java.Lang.Object
     {
         public virtual Color Color { get; set; }
+        public bool AntiAlias { get; set; }
+        public virtual float TextSize { get; set; }
+        internal Style PaintStyle { get; private set; }
+
+        public virtual void SetStyle(Style style) => PaintStyle = style;
+
+        public sealed class Style : Java.Lang.Object
+        {
+            public static Style Fill { get; } = new Style();
+        }
     }
 }

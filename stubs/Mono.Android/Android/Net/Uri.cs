@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Android.Net
 {
-    public class Uri : Java.Lang.Object
+    public class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         readonly string _uri;
 
@@ -41,6 +41,9 @@ namespace Android.Net
                 return System.Uri.UnescapeDataString(q >= 0 ? p.Substring(0, q) : p);
             }
         }
+
+        /// <summary>The device path a file: Uri or a FileProvider content: Uri (content://AUTHORITY/root/PATH) names.</summary>
+        internal string LocalPath => _uri.StartsWith("content:", StringComparison.Ordinal) && Path.StartsWith("/root/", StringComparison.Ordinal) ? Path.Substring(5) : Path;
 
         public IList<string> PathSegments => Path.Split('/', StringSplitOptions.RemoveEmptyEntries);
 

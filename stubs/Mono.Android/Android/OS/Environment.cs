@@ -10,6 +10,8 @@ namespace Android.OS
         public static string DirectoryMovies { get; set; } = "Movies";
         public static string DirectoryMusic { get; set; } = "Music";
 
+        public static Java.IO.File RootDirectory => new Java.IO.File(Device.Folder("system"));
+
         public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Device.Folder("external"));
 
         public static Java.IO.File GetExternalStoragePublicDirectory(string type)

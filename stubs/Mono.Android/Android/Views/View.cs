@@ -125,6 +125,7 @@ namespace Android.Views
         public virtual void StartAnimation(Animation animation) { }
         public virtual void ClearAnimation() { }
         public virtual void Invalidate() { }
+        public virtual void Draw(Canvas canvas) { }
         public virtual void RequestLayout() { }
         public virtual void ScrollTo(int x, int y) { }
         public virtual void Layout(int l, int t, int r, int b) { }

@@ -27,7 +27,7 @@ namespace Android.Views
         Fullscreen = 1024
     }
 
-    public interface IWindowManager
+    public interface IWindowManager : Android.Runtime.IJavaObject
     {
         Display DefaultDisplay { get; }
     }

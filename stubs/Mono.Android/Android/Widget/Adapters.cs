@@ -253,6 +253,8 @@ namespace Android.Widget
             return ids.ToArray();
         }
 
+        public long[] CheckedItemIds => GetCheckItemIds();
+
         internal override bool TapItem(int position)
         {
             if (ChoiceMode != ChoiceMode.None)

@@ -190,10 +190,11 @@ namespace Android.Widget
 
         public virtual Drawable Drawable { get; private set; }
         public virtual int ImageAlpha { get; set; }
+        public virtual Matrix ImageMatrix { get; set; } = new Matrix();
 
         public virtual void SetImageResource(int resId) { ImageResource = resId; ImageSource = null; }
         public virtual void SetImageURI(Android.Net.Uri uri) { ImageResource = 0; ImageSource = uri?.ToString(); }
-        public virtual void SetImageBitmap(Bitmap bm) { ImageResource = 0; ImageSource = bm == null ? null : "bitmap"; }
+        public virtual void SetImageBitmap(Bitmap bm) { ImageResource = 0; ImageSource = bm == null ? null : "bitmap"; Drawable = bm == null ? null : new BitmapDrawable(bm); }
         public virtual void SetImageDrawable(Drawable drawable) { Drawable = drawable; ImageSource = drawable == null ? null : "drawable"; }
         public virtual void SetAdjustViewBounds(bool adjustViewBounds) { }
         public virtual void SetMaxHeight(int maxHeight) { }

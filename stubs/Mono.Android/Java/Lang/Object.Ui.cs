@@ -38,6 +38,7 @@ namespace Java.Lang
             _type = type;
         }
 
+        internal Type Type => _type;
         public string SimpleName => _type.Name;
         public string Name => _type.FullName;
 

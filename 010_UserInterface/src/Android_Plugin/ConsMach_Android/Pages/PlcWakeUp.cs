@@ -20,7 +20,7 @@ using Briteria.UIEntities.Entities;
 using Briteria.DataBuffer;
 using Briteria.UserInterface.UserControls;
 using rides.protocol;
-using Briteria.BusinessLogic.RepoManager;
+using static Briteria.BusinessLogic.RepoManager;
 
 namespace Briteria.UserInterface.Pages
 {
@@ -405,7 +405,7 @@ namespace Briteria.UserInterface.Pages
         public override void Activity_OnBusy(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
             // Verifica che la proprietà che è cambiata sia il [IsBusy]
-            if (args.PropertyName == PropertyHelper.ExtractPropertyName(() => UILockManager.Instance.IsBusy))
+            if (args.PropertyName == DataBuffer.Common.GetPropertyName(() => UILockManager.Instance.IsBusy))
             {
                 var lockManager = sender as UILockManager;
                 if (lockManager != null && lockManager.IsBusy)

@@ -8,28 +8,20 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using AutoFitTextView;
-using Java.Text;
 using Java.Util;
 using Newtonsoft.Json;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using Briteria.Common;
-using Briteria.DataLogic.Logic;
 using Briteria.Logger;
 using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
-using Briteria.UIEntities.Constants;
-using Briteria.UIEntities.Geometry;
-using Briteria.UIEntities.TaskEntity;
 using Briteria.UserInterface.Datastore;
-using Briteria.UserInterface.Entitiy;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 using rides.step.def;
 using XLabs.Ioc;
 using static Android.Views.View;
-using static Briteria.UserInterface.Datastore.ActivitiesPendingForSignature;
 
 
 namespace Briteria.UserInterface.Pages
@@ -74,7 +66,7 @@ namespace Briteria.UserInterface.Pages
 
                 var cmdActionScript = new rides.protocol.CmdActionScript()
                 {
-                    EntityType = rides.protocol.OperaEntityType.Activity,
+                    EntityType = rides.protocol.OperaEntityType.ScheduledActivity,
                     EntityId = _scheduledActivityId,
                     ActionStep = new rides.protocol.ActivityDataScript()
                     {
@@ -192,7 +184,7 @@ namespace Briteria.UserInterface.Pages
                                     textView.Text = activityData.ValueInt32.HasValue ? activityData.ValueInt32.Value.ToString() : string.Empty;
                                     break;
 
-                                case TypeDef.Float:
+                                case TypeDef.Double:
                                     textView.Text = activityData.ValueFloat.HasValue ? activityData.ValueFloat.Value.ToString() : string.Empty;
                                     break;
 
@@ -222,13 +214,13 @@ namespace Briteria.UserInterface.Pages
                                 case TypeDef.Pdf:
                                     break;
 
-                                case TypeDef.Attachment:
+                                case TypeDef.File:
                                     break;
 
-                                case TypeDef.LinkMaster:
+                                case TypeDef.HyperLinkMaster:
                                     break;
 
-                                case TypeDef.LinkSlave:
+                                case TypeDef.HyperLinkSlave:
                                     break;
 
                                 case TypeDef.QuestionableFlag:
@@ -339,7 +331,7 @@ namespace Briteria.UserInterface.Pages
                 var stepTitle = string.IsNullOrEmpty(userStepTitle) ? $"{currentStepListCount + 1}_{stepName}" : userStepTitle;
                 Guid stepGuidReference = Guid.NewGuid();
 
-                var res = await stepListDbRepo.InsertCustomStepList(_scheduledActivityId, stepName, currentStepListCount, false, pictureRequired, stepTitle, guidReference: stepGuidReference);
+                var res = await stepListDbRepo.InsertCustomStepList(_scheduledActivityId, stepName, currentStepListCount, false, pictureRequired, stepTitle, guid: stepGuidReference);
                 if (!res)
                 {
                     Toast.MakeText(this, AppResources.Msg_ActivityExecute_error_add_new_steplist, ToastLength.Long).Show();
@@ -397,7 +389,7 @@ namespace Briteria.UserInterface.Pages
                         //check if fields is of particular TypeDef
                         switch (newStep.Type)
                         {
-                            case TypeDef.LinkSlave:
+                            case TypeDef.HyperLinkSlave:
 
                                 var fls = new FieldLinkSlaveEntity()
                                 {
@@ -547,7 +539,7 @@ namespace Briteria.UserInterface.Pages
                         var textView = (TextView)control;
                         textView.Text = newValue;
                     }
-                    else if (current.Item2 == TypeDef.LinkMaster)
+                    else if (current.Item2 == TypeDef.HyperLinkMaster)
                     {
                         var fieldLinkMaster = control.Tag as FieldLinkMasterEntity;
 

@@ -10,19 +10,20 @@ using Android.Views;
 using Android.Widget;
 using Briteria.BusinessLogic;
 using Briteria.DataBuffer;
-using Briteria.Resources.UserControls;
+using Briteria.UserInterface.UserControls;
 using Briteria.UIEntities.Entities;
 using Briteria.UIEntities.Entities.Enum;
-using Briteria.UserInterface.Resources.pages;
-using Briteria.UserInterface.Resources.usercontrols;
 using Briteria.Utils;
 using rides.protocol;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
+    using Storage = Briteria.DataBuffer.Storage;
+    using Common = Briteria.DataBuffer.Common;
+
     [Activity(Label = "Pending Activities", Icon = "@drawable/BriteriaLogo", Theme = "@style/Theme.NoTitle")]
     class ActivitiesPending : UActivity
     {
@@ -66,6 +67,13 @@ namespace Briteria.Resources.Pages
         LinearLayout _ActivitiesPending_ActivitiesFoundSection2;
 
 
+        protected int ConvertDpToPixels(double dpValue)
+        {
+            // Get the screen's density scale
+            var scale = Resources.DisplayMetrics.Density;
+            return (int)(dpValue * scale);
+        }
+
         protected override Int32 TopLayoutResourceId()
         {
             return Resource.Id.UGen_TopButton;
@@ -74,7 +82,7 @@ namespace Briteria.Resources.Pages
 
         protected override void UpdateDateTimeDisplay()
         {
-            _ActivitiesPending_Date.SetDate(_StartDateTime, _EndDateTime);
+            _ActivitiesPending_Date.SetDate(_startTime, _endTime);
         }
 
         protected override void OnStartDateSet(Object sender, DatePickerDialog.DateSetEventArgs e)
@@ -109,8 +117,8 @@ namespace Briteria.Resources.Pages
         {
             base.OnResume();
 
-            Briteria.UserInterface.Resources.Receivers.Receivers.BR.updateReceiverContext(this);
-            this.refreshNetworkStatus();
+            DradeTo.Broadcast.UpdateReceiverContext(this);
+            this.RefreshNetworkStatus();
         }
 
 
@@ -145,15 +153,15 @@ namespace Briteria.Resources.Pages
             _TabButton.MutualExclusionChecked = false;
 
             //TAB
-            LinearLayout TabButton1 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
+            LinearLayout TabButton1 = (LinearLayout)_TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
             TabButton1.Click += (s, arg) =>
             {
-                if (_TabButton._Button1IsClick && (_TabButton._Button2IsClick || _TabButton._Button3IsClick))
+                if (_TabButton.Button1IsClick && (_TabButton.Button2IsClick || _TabButton.Button3IsClick))
                 {
                     CloseActivitiesFoundSection();
                     UpdateActivitiesFromServer();
                 }
-                else if (!_TabButton._Button1IsClick)
+                else if (!_TabButton.Button1IsClick)
                 {
                     CloseActivitiesFoundSection();
                     UpdateActivitiesFromServer();
@@ -161,32 +169,32 @@ namespace Briteria.Resources.Pages
             };
 
 
-            LinearLayout TabButton2 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
+            LinearLayout TabButton2 = (LinearLayout)_TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
             TabButton2.Click += (s, arg) =>
             {
 
-                if (_TabButton._Button2IsClick && (_TabButton._Button1IsClick || _TabButton._Button3IsClick))
+                if (_TabButton.Button2IsClick && (_TabButton.Button1IsClick || _TabButton.Button3IsClick))
                 {
                     CloseActivitiesFoundSection();
                     UpdateActivitiesFromServer();
                 }
-                else if (!_TabButton._Button2IsClick)
+                else if (!_TabButton.Button2IsClick)
                 {
                     CloseActivitiesFoundSection();
                     UpdateActivitiesFromServer();
                 }
             };
 
-            LinearLayout TabButton3 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
+            LinearLayout TabButton3 = (LinearLayout)_TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
             TabButton3.Click += (s, arg) =>
             {
 
-                if (_TabButton._Button3IsClick && (_TabButton._Button1IsClick || _TabButton._Button2IsClick))
+                if (_TabButton.Button3IsClick && (_TabButton.Button1IsClick || _TabButton.Button2IsClick))
                 {
                     CloseActivitiesFoundSection();
                     UpdateActivitiesFromServer();
                 }
-                else if (!_TabButton._Button3IsClick)
+                else if (!_TabButton.Button3IsClick)
                 {
                     CloseActivitiesFoundSection();
                     UpdateActivitiesFromServer();
@@ -199,21 +207,21 @@ namespace Briteria.Resources.Pages
             _ActivitiesPending_Date.Init(FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_SelectDateSection));
             _ActivitiesPending_Date.SetDate(DateTime.Today);
             _ActivitiesPending_Date.SetPopupMenu(Resource.Menu.select_date_pending_menu);
-            _ActivitiesPending_Date._StartDate = DateTime.MinValue;
-            _ActivitiesPending_Date._EndDate = DateTime.Today.AddDays(1);
+            _ActivitiesPending_Date.StartDate = DateTime.MinValue;
+            _ActivitiesPending_Date.EndDate = DateTime.Today.AddDays(1);
             _ActivitiesPending_Date.IsActivityPending = true;
 
-            _StartDateTime = DateTime.MinValue;
-            _EndDateTime = DateTime.Today.AddDays(1);
+            _startTime = DateTime.MinValue;
+            _endTime = DateTime.Today.AddDays(1);
 
 
             LinearLayout ActivitiesPending_CalendarMenu = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.UGen_SelectDate_CalendarMenuIconBackground);
             ActivitiesPending_CalendarMenu.Click += (s, arg) =>
             {
 
-                _ActivitiesPending_Date._SelectPeriodPopupMenu.MenuItemClick += (s1, arg1) =>
+                _ActivitiesPending_Date.SelectPeriodPopupMenu.MenuItemClick += (s1, arg1) =>
                 {
-                    if (_ActivitiesPending_Date._SelectedPeriodChanged == true)
+                    if (_ActivitiesPending_Date.SelectedPeriodChanged == true)
                     {
                         CloseActivitiesFoundSection();
                         UpdateActivitiesFromServer();
@@ -235,7 +243,7 @@ namespace Briteria.Resources.Pages
             _ActivitiesPending_FilterSectionBackground = FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSectionBackground);
             _ActivitiesPending_FilterSectionBackground.Visibility = ViewStates.Gone;
 
-            LinearLayout FilterButton = (LinearLayout)_ActivitiesPending_FilterButton._View;
+            LinearLayout FilterButton = (LinearLayout)_ActivitiesPending_FilterButton.View;
             FilterButton.Click += (s, arg) =>
             {
 
@@ -260,12 +268,12 @@ namespace Briteria.Resources.Pages
             _SelectSubject = new UGen_ListItemButton(this);
             _SelectSubject.Init(FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2), false);
             _SelectSubject.SetImageArrow(Resource.Drawable.FrecciaDestra_Blue);
-            _SelectSubject.Set("ALL", "CATEGORY/RIDE:");
+            _SelectSubject.Set("ALL", "CATEGORY/RIDE:", true);
             _SelectSubject.SetSeparatorSize(0, 0);
 
-            LinearLayout _SelectSubjectButton = (LinearLayout)_SelectSubject._View;
+            LinearLayout _SelectSubjectButton = (LinearLayout)_SelectSubject.View;
             _SelectSubjectButton.Click += this._SelectSubjectButton_Click;
-            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_SelectSubject._View, parameters);
+            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_SelectSubject.View, parameters);
 
 
             _FilterByWord = String.Empty;
@@ -273,8 +281,8 @@ namespace Briteria.Resources.Pages
 
             _Name.Init(FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2), false);
             _Name.Set("FILTER by WORD:", "filter by words inside database", String.Empty);
-            _Name.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
-            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_Name._View, parameters);
+            _Name.SetSeparatorSize(1, (3 * WidthScreen) / 8);
+            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_Name.View, parameters);
 
 
             _activityPriority = new List<UrgencyCode>();
@@ -286,8 +294,8 @@ namespace Briteria.Resources.Pages
             _Priority.SetElement(0, 1, String.Empty, "Medium", Resource.Drawable.PriorityMedia, true);
             _Priority.SetElement(0, 2, String.Empty, "Low", Resource.Drawable.PriorityBassa, true);
             _Priority.MinSelectedChecked = 1;
-            _Priority.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
-            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_Priority._View, parameters);
+            _Priority.SetSeparatorSize(1, (3 * WidthScreen) / 8);
+            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_Priority.View, parameters);
 
 
             UGen_GroupButtons ButtonSection = new UGen_GroupButtons(this.ApplicationContext);
@@ -333,7 +341,7 @@ namespace Briteria.Resources.Pages
 
                 _Name.Set("FILTER by WORD:", "filter by words inside database", String.Empty);
 
-                _SelectSubject.Set("ALL", "CATEGORY/RIDE:");
+                _SelectSubject.Set("ALL", "CATEGORY/RIDE:", true);
                 _SelectSubjects.Clear();
 
                 _Priority.SetCheckBox(0, 0, true, true);
@@ -505,11 +513,11 @@ namespace Briteria.Resources.Pages
 
                         if (IsPrioritySortingDesc == true)
                         {
-                            scheduledActivitiesFilteredOnServer = scheduledActivitiesFilteredOnServer.OrderByDescending(activity => activity.Activity.UrgencyCode.UrgencyCodeId).ToList();
+                            scheduledActivitiesFilteredOnServer = scheduledActivitiesFilteredOnServer.OrderByDescending(activity => activity.UrgencyCode.UrgencyCodeId).ToList();
                         }
                         else
                         {
-                            scheduledActivitiesFilteredOnServer = scheduledActivitiesFilteredOnServer.OrderBy(activity => activity.Activity.UrgencyCode.UrgencyCodeId).ToList();
+                            scheduledActivitiesFilteredOnServer = scheduledActivitiesFilteredOnServer.OrderBy(activity => activity.UrgencyCode.UrgencyCodeId).ToList();
                         }
 
                         RefreshUI();
@@ -527,11 +535,11 @@ namespace Briteria.Resources.Pages
 
                         if (IsCategorySortingDesc == true)
                         {
-                            scheduledActivitiesFilteredOnServer = scheduledActivitiesFilteredOnServer.OrderByDescending(activity => activity.Activity.ShortDescr).ToList();
+                            scheduledActivitiesFilteredOnServer = scheduledActivitiesFilteredOnServer.OrderByDescending(activity => activity.ActivityShortDescr).ToList();
                         }
                         else
                         {
-                            scheduledActivitiesFilteredOnServer = scheduledActivitiesFilteredOnServer.OrderBy(activity => activity.Activity.ShortDescr).ToList();
+                            scheduledActivitiesFilteredOnServer = scheduledActivitiesFilteredOnServer.OrderBy(activity => activity.ActivityShortDescr).ToList();
                         }
 
                         RefreshUI();
@@ -557,7 +565,7 @@ namespace Briteria.Resources.Pages
                         Int32 idActivityStatus = 0;
                         switch (activity.State)
                         {
-                            case ActivityState.InProgress:
+                            case ActivityState.ToPerform:
                                 idActivityStatus = Resource.Drawable.Stato1;
                                 break;
 
@@ -584,20 +592,20 @@ namespace Briteria.Resources.Pages
                             }
                         }
 
-                        if (activity.Activity.Ride != null)
+                        if (activity.Ride != null)
                         {
-                            _ActivitiesPending_ActivitiesFoundSectionElement.Set(idActivityStatus, activity.ExecutionDate, activity.Activity.UrgencyCode, activity.Activity.Ride.Name, activity.Activity.ShortDescr);
+                            _ActivitiesPending_ActivitiesFoundSectionElement.Set(idActivityStatus, activity.ExecutionDate, activity.UrgencyCode, activity.Ride.Name, activity.ActivityShortDescr);
                         }
-                        if (activity.Activity.Category != null)
+                        if (activity.Category != null)
                         {
-                            _ActivitiesPending_ActivitiesFoundSectionElement.Set(idActivityStatus, activity.ExecutionDate, activity.Activity.UrgencyCode, activity.Activity.Category.Description, activity.Activity.ShortDescr);
+                            _ActivitiesPending_ActivitiesFoundSectionElement.Set(idActivityStatus, activity.ExecutionDate, activity.UrgencyCode, activity.Category.Description, activity.ActivityShortDescr);
                         }
 
                         changeBackgroundColor = !changeBackgroundColor;
 
-                        _ActivitiesPending_ActivitiesFoundSection2.AddView(_ActivitiesPending_ActivitiesFoundSectionElement._View, actionParams);
+                        _ActivitiesPending_ActivitiesFoundSection2.AddView(_ActivitiesPending_ActivitiesFoundSectionElement.View, actionParams);
 
-                        LinearLayout ButtonItem = (LinearLayout)_ActivitiesPending_ActivitiesFoundSectionElement._View;
+                        LinearLayout ButtonItem = (LinearLayout)_ActivitiesPending_ActivitiesFoundSectionElement.View;
                         ButtonItem.Click += (s, arg) =>
                         {
                             OpenSelectedActivity(activity.ScheduledActivityId);
@@ -626,7 +634,7 @@ namespace Briteria.Resources.Pages
 
             List<Attachment> attachmentListTemp = new List<Attachment>();
 
-            if (Storage.CurrentScheduledActivity != null && Storage.CurrentScheduledActivity.State == ActivityState.Running && Storage.CurrentScheduledActivity.Activity.InsertByOperator == true)
+            if (Storage.CurrentScheduledActivity != null && Storage.CurrentScheduledActivity.State == ActivityState.Running && Storage.CurrentScheduledActivity.ActivityInsertByOperator == true)
             {
                 Storage.SetSelectedCategoryRide(new List<CategoryRide>());
 
@@ -715,7 +723,7 @@ namespace Briteria.Resources.Pages
                 }
                 if (Storage.CurrentScheduledActivity != null)
                 {
-                    var attachments = await UILockManager.Execute(RepoManager.ActivityAttachmentRepository.GetAttachmentListFromActivity(Storage.CurrentScheduledActivity.Activity.ActivityId));
+                    var attachments = await UILockManager.Execute(RepoManager.ActivityAttachmentRepository.GetAttachmentListFromActivity(Storage.CurrentScheduledActivity.ActivityId));
                     if (attachments != null)
                     {
                         attachmentListTemp = attachments;
@@ -783,11 +791,11 @@ namespace Briteria.Resources.Pages
                 String resStrList2 = null;
                 if (resStrList.Count == 1)
                 {
-                    _SelectSubject.Set(null, "CATEGORY/RIDE: " + resStrList.Count.ToString() + "subject");
+                    _SelectSubject.Set(null, "CATEGORY/RIDE: " + resStrList.Count.ToString() + "subject", true);
                 }
                 else
                 {
-                    _SelectSubject.Set(null, "CATEGORY/RIDE: " + resStrList.Count.ToString() + "subjects");
+                    _SelectSubject.Set(null, "CATEGORY/RIDE: " + resStrList.Count.ToString() + "subjects", true);
                 }
                 for (Int32 i = 0; i < resStrList.Count; i++)
                 {
@@ -826,7 +834,7 @@ namespace Briteria.Resources.Pages
                 {
                     if (Storage.ScheduledActivityList[data.GetIntExtra("ScheduledActivityListPosition", -1)].Value == 1)
                     {
-                        if (Storage.CurrentScheduledActivity.Activity.InsertByOperator == true)
+                        if (Storage.CurrentScheduledActivity.ActivityInsertByOperator == true)
                         {
                             Storage.SetSelectedCategoryRide(new List<CategoryRide>());
 
@@ -906,11 +914,11 @@ namespace Briteria.Resources.Pages
             scheduledActivitiesFilteredOnServer.Clear();
 
             ResGetActivityList activityList = await UILockManager.Execute(RepoManager.ScheduledActivityRepository.GetActivityList(
-                                                                                                     _ActivitiesPending_Date._StartDate.AddSeconds(1),
-                                                                                                     _ActivitiesPending_Date._EndDate.AddSeconds(1),
-                                                                                                     _TabButton._Button3IsClick,
-                                                                                                     _TabButton._Button2IsClick,
-                                                                                                     _TabButton._Button1IsClick,
+                                                                                                     _ActivitiesPending_Date.StartDate.AddSeconds(1),
+                                                                                                     _ActivitiesPending_Date.EndDate.AddSeconds(1),
+                                                                                                     _TabButton.Button3IsClick,
+                                                                                                     _TabButton.Button2IsClick,
+                                                                                                     _TabButton.Button1IsClick,
                                                                                                      false,
                                                                                                      String.Empty,
                                                                                                      _FilterByWord,
@@ -950,11 +958,11 @@ namespace Briteria.Resources.Pages
                 var context = sender as UILockManager;
                 if (context != null && context.IsBusy == true)
                 {
-                    PresentationManager.ShowMessageDialog(this, "Busy", "Retrieving ....", false);
+                    PresentationManager.ShowWaitDialog(this, "Busy", "Retrieving ....", false);
                 }
                 else
                 {
-                    PresentationManager.HideMessageDialog();
+                    PresentationManager.HideWaitDialog();
                 }
                 if (context != null)
                 {

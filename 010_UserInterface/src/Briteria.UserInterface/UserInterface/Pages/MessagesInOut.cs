@@ -18,9 +18,7 @@ using System.Threading.Tasks;
 using Briteria.BusinessLogic;
 using rides.step.def;
 using DatabaseManager;
-using static Java.Util.Jar.Attributes;
 using Java.Lang;
-using Briteria.UserInterface.UserControls.Adapters;
 using Briteria.Storage;
 using Java.Util;
 using Briteria.UserInterface.Utils;
@@ -59,7 +57,7 @@ namespace Briteria.UserInterface.Pages
 		{
 			Intent exchangeData = new Intent();
 			exchangeData.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
-			exchangeData.PutExtra("Transition", (int)Transition.Back);
+			exchangeData.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
 			SetResult(Result.Canceled, exchangeData);
 			Finish();
 		}
@@ -80,7 +78,7 @@ namespace Briteria.UserInterface.Pages
 						attachmentPath = await UILockManager.Execute(RepoManager.ActivityAttachmentRepository.GetThumbnail(discussion.DiscussionCreator.Photo.AttachmentId));
 					}
 					UIMessages element = null;
-					if (discussion.DiscussionType == DiscussionType.Message)
+					if (discussion.DiscussionType == DiscussionType.Mail)
 					{
 						element = new UIMessages(
 							attachmentPath,
@@ -106,7 +104,7 @@ namespace Briteria.UserInterface.Pages
 					}
 					if (IsDiscussion)
 					{
-						if (discussion.DiscussionType == DiscussionType.Message)
+						if (discussion.DiscussionType == DiscussionType.Mail)
 						{
 							((UGen_Message)_MessageList.Adapter).SetReadStatusAndMoveToTop(element, discussion.AreThereAnyMessageNotRead);
 						}
@@ -182,7 +180,7 @@ namespace Briteria.UserInterface.Pages
 				_TabButton.SetButton2(Resource.Drawable.forum, AppResources.MessagesInOut_button_forum);
 				_TabButton.MutualExclusionChecked = true;
 				_TabButton.ShowButton3 = false;
-				_TabButton.SetButtonClicked(ButtonNr: 1);
+				_TabButton.SetButtonClicked(buttonNumber: 1);
 				if (isGuest)
 				{
 					IsDiscussion = false;
@@ -193,9 +191,9 @@ namespace Briteria.UserInterface.Pages
 
 				await UILockManager.Execute(downloadMessageFromServer(dscList, frmList));
 
-				int? numDiscussions = await RepoManager.MessageRepository.GetMailCount();
+				int? numDiscussions = await RepoManager.MessageRepository.GetMailCount(false);
 				discussUGenMessage = new UGen_Message(this, dscList, numDiscussions == null ? 0 : (int)numDiscussions);
-				int? numForums = await RepoManager.MessageRepository.GetTopicCount();
+				int? numForums = await RepoManager.MessageRepository.GetTopicCount(false);
 				forumUGenMessage = new UGen_Message(this, frmList, numForums == null ? 0 : (int)numForums);
 
 				_MessageList = FindViewById<ListView>(Resource.Id.MessageList);
@@ -235,7 +233,7 @@ namespace Briteria.UserInterface.Pages
 						IsDiscussion = false;
 						layoutNewMessage.Visibility = ViewStates.Gone;
 						QrCodeEntity qrCode = QrCodeHelper.CurrentQrCode;
-						if (qrCode.EntityCodeType == QrCodeEntityType.Ride || qrCode.EntityCodeType == QrCodeEntityType.Action)
+						if (qrCode.EntityCodeType == QrCodeEntityType.Ride || qrCode.EntityCodeType == QrCodeEntityType.Category)
 						{
 							UtilDbRepo utilDbRepo = new UtilDbRepo(App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId));
 							CategoryNode tree = utilDbRepo.GetCategoryTree();
@@ -288,7 +286,7 @@ namespace Briteria.UserInterface.Pages
 
 				_SelectSubjectButton.Click += async (s, arg) =>
 				{
-					if (QrCodeHelper.CurrentQrCode.EntityCodeType == QrCodeEntityType.Ride || QrCodeHelper.CurrentQrCode.EntityCodeType == QrCodeEntityType.Action)
+					if (QrCodeHelper.CurrentQrCode.EntityCodeType == QrCodeEntityType.Ride || QrCodeHelper.CurrentQrCode.EntityCodeType == QrCodeEntityType.Category)
 					{
 						//If the context has been entered from a specific QR code (ride/action) , the subject filter must not be changed.
 						return;
@@ -390,7 +388,7 @@ namespace Briteria.UserInterface.Pages
 			List<UIMessages> pages = new List<UIMessages>();
 			if (IsDiscussion)
 			{
-				List<Discussion> mailList = await RepoManager.MessageRepository.GetMailList(startTime: DateTime.MinValue, endTime: DateTime.MaxValue, offset: 10, page: discussUGenMessage.ActualPage());
+				List<Discussion> mailList = await RepoManager.MessageRepository.GetMailList(fromDate: DateTime.MinValue, toDate: DateTime.MaxValue, discussPerPage: 10, pageNumber: discussUGenMessage.ActualPage());
 				pages = new List<UIMessages>();
 				foreach (Discussion discussion in mailList)
 				{
@@ -409,7 +407,7 @@ namespace Briteria.UserInterface.Pages
 			}
 			else
 			{
-				List<Discussion> topicList = await RepoManager.MessageRepository.GetTopicList(startTime: DateTime.MinValue, endTime: DateTime.MaxValue, offset: 10, page: forumUGenMessage.ActualPage());
+				List<Discussion> topicList = await RepoManager.MessageRepository.GetTopicList(fromDate: DateTime.MinValue, toDate: DateTime.MaxValue, discussPerPage: 10, pageNumber: forumUGenMessage.ActualPage());
 				pages = new List<UIMessages>();
 				foreach (Discussion discussion in topicList)
 				{
@@ -434,7 +432,7 @@ namespace Briteria.UserInterface.Pages
 			#region MailList
 			if (!AppSettings.CurrentUser.IsGuest)//check if user is not theguest
 			{
-				List<Discussion> MailList = await RepoManager.MessageRepository.GetMailList(); //get the messages from the db
+				List<Discussion> MailList = await RepoManager.MessageRepository.GetMailList(DateTime.MinValue, DateTime.MaxValue, 10, 0); //get the messages from the db
 				for (int i = 0; i < MailList.Count; i++)                      //populate the listview
 				{
 					string attachmentPath = null;

@@ -320,7 +320,7 @@ namespace Briteria.UserInterface.Pages
             }
 
             var otherStates = _activity.StepStates
-                .Where(s => (s.StepId == stepStateEx.StepId) && (s.User.UserId != myUserId) && (s.State != StepCheckState.NONE))
+                .Where(s => (s.StepId == stepStateEx.StepId) && (s.User.UserId != myUserId) && (s.State != StepCheckState.None))
                 .ToList();
             state.HasMyState = myState != null;
             state.HasOtherStates = otherStates.Count > 0;
@@ -343,7 +343,7 @@ namespace Briteria.UserInterface.Pages
                     return state;
                 }
                 state.OtherState = otherStates[0].State;
-                if (state.HasMyState && ((state.MyDeviceState != StepCheckState.NONE) && (state.MyDeviceState != state.OtherState)))
+                if (state.HasMyState && ((state.MyDeviceState != StepCheckState.None) && (state.MyDeviceState != state.OtherState)))
                 {
                     state.HasConflictUserCanResolve = true;
                     return state;
@@ -437,7 +437,7 @@ namespace Briteria.UserInterface.Pages
 
         private void UpdateStepView(GlobalStepState stepState, UGen_ListItemButton stepView)
         {
-            StepCheckState checkState = StepCheckState.NONE;
+            StepCheckState checkState = StepCheckState.None;
 
             if (stepState.HasLocalConflict)
             {
@@ -467,15 +467,15 @@ namespace Briteria.UserInterface.Pages
             }
             switch (checkState)
             {
-                case StepCheckState.NONE:
+                case StepCheckState.None:
                     stepView.View.FindViewById<CheckBox>(Resource.Id.buttonCheck).Checked = false;
                     stepView.View.FindViewById<CheckBox>(Resource.Id.buttonPirateCheck).Checked = false;
                     break;
-                case StepCheckState.POSITIVE:
+                case StepCheckState.Pass:
                     stepView.View.FindViewById<CheckBox>(Resource.Id.buttonCheck).Checked = true;
                     stepView.View.FindViewById<CheckBox>(Resource.Id.buttonPirateCheck).Checked = false;
                     break;
-                case StepCheckState.NEGATIVE:
+                case StepCheckState.Fail:
                     stepView.View.FindViewById<CheckBox>(Resource.Id.buttonCheck).Checked = false;
                     stepView.View.FindViewById<CheckBox>(Resource.Id.buttonPirateCheck).Checked = true;
                     break;

@@ -19,7 +19,6 @@ using Briteria.Logger;
 using Briteria.Storage;
 using Briteria.Storage.Repositories;
 using Briteria.UIEntities;
-using Briteria.UserInterface.MiscUtils;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 using rides.protocol;
@@ -365,7 +364,7 @@ namespace Briteria.UserInterface.Pages
                 dummy.RequestFocus();
             }
 
-            textRef.Text = fieldDef.Title;
+            textRef.Text = fieldDef.Description;
 
             editRef.TextChanged += (sender, e) =>
             {
@@ -552,7 +551,7 @@ namespace Briteria.UserInterface.Pages
             if (fieldEnabled)
             {
                 value2.SetTextSize(Android.Util.ComplexUnitType.Sp, UserCustomizations.FontSizeSmall);
-                value2.Text = string.IsNullOrEmpty(def.Title) ? def.Name : def.Title;
+                value2.Text = string.IsNullOrEmpty(def.Description) ? def.Name : def.Description;
 
                 customMaster.Click += (s, o) =>
                 {
@@ -753,7 +752,7 @@ namespace Briteria.UserInterface.Pages
             {
                 customMaster.Enabled = false;
                 value2.SetTextSize(Android.Util.ComplexUnitType.Sp, UserCustomizations.FontSizeSmall);
-                value2.Text = string.IsNullOrEmpty(def.Title) ? def.Name : def.Title;
+                value2.Text = string.IsNullOrEmpty(def.Description) ? def.Name : def.Description;
             }
         }
     }

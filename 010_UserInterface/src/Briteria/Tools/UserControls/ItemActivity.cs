@@ -4,9 +4,6 @@ using Android.Content;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Briteria.Resources.UserControls;
-using Logger;
-using Briteria.Resources.DataBuffer;
 using Briteria.BusinessLogic;
 using Briteria.DataLogic;
 using rides.protocol;
@@ -15,13 +12,11 @@ using Android.Graphics.Drawables;
 using Java.Lang;
 using Android.Graphics;
 using Android.Net.Wifi;
-using Briteria.Resources.Data;
-using Briteria.Resources.Pages;
-using Briteria.Resources.Services;
+using Briteria.UserInterface.Pages;
 using Android.Graphics.Drawables.Shapes;
 using System.Globalization;
 
-namespace Briteria.Resources.UserControls
+namespace Briteria.UserInterface.UserControls
 {
     class UGen_ItemActivity : UserControl
     {
@@ -39,14 +34,14 @@ namespace Briteria.Resources.UserControls
         {
             base.Init(layout, attachToRoot);
 
-            _Container = Resource.Id.gen_itemActivity_group_main;
+            _containerResourceId = Resource.Id.gen_itemActivity_group_main;
             _BackgroundColor = Resource.Color.appBgColor;
             _ButtonColor = Resource.Color.gen_itemActivity_bg;
         }
         public void Init(View convertView)
         {
-            _View = convertView;
-            _Container = Resource.Id.gen_itemActivity_group_main;
+            View = convertView;
+            _containerResourceId = Resource.Id.gen_itemActivity_group_main;
             _BackgroundColor = Resource.Color.appBgColor;
             _ButtonColor = Resource.Color.gen_itemActivity_bg;
         }
@@ -54,45 +49,45 @@ namespace Briteria.Resources.UserControls
         {
             if (!showBorder)
             {
-                _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(_BackgroundColor);
+                View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(_BackgroundColor);
             }
         }
         public void SetBorder(int borderColor, float borderSize = 0.5f)
         {
-            _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(borderColor);
-            _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetPadding(ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize));
+            View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(borderColor);
+            View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetPadding(ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize));
         }
         public void SetBorder(int borderColor, double left, double top, double right, double bottom)
         {
             _ButtonColor = borderColor;
-            _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(_ButtonColor);
-            _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
+            View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(_ButtonColor);
+            View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
         }
         public void SetBorderInner(int borderColor, double left, double top, double right, double bottom)
         {
-            _View.FindViewById<RelativeLayout>(Resource.Id.gen_itemActivity_group_date).SetBackgroundResource(borderColor);
-            _View.FindViewById<RelativeLayout>(Resource.Id.gen_itemActivity_group_date).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
+            View.FindViewById<RelativeLayout>(Resource.Id.gen_itemActivity_group_date).SetBackgroundResource(borderColor);
+            View.FindViewById<RelativeLayout>(Resource.Id.gen_itemActivity_group_date).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
         }
 
         public void ShowStatus(bool showActivityStatus)
         {
             if (showActivityStatus)
             {
-                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Visible;
+                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Visible;
             }
             else
             {
-                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Gone;
+                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Gone;
             }
         }
         public void SetStatusImage(int Status)
         {
-            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).SetImageResource(Status);
-            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Visible;
+            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).SetImageResource(Status);
+            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Visible;
         }
         public void SetDate(DateTime date)
         {
-            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Text = date.ToString("MMM dd", CultureInfo.InvariantCulture);
+            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Text = date.ToString("MMM dd", CultureInfo.InvariantCulture);
         }
         public void SetPriorityImage(UrgencyCode priority)
         {
@@ -103,27 +98,27 @@ namespace Briteria.Resources.UserControls
             Canvas canvas = new Canvas(bmp);
             canvas.DrawCircle(ConvertDpToPixels(64), ConvertDpToPixels(64), ConvertDpToPixels(64), paint);
 
-            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetAdjustViewBounds(true);
-            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetImageBitmap(bmp);
+            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetAdjustViewBounds(true);
+            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetImageBitmap(bmp);
         }
         public void LoadOthersConfiguration()
         {
             Set("Load Older activities");
-            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Visibility = ViewStates.Gone;
-            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Visibility = ViewStates.Gone;
-            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Visibility = ViewStates.Gone;
+            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Visibility = ViewStates.Gone;
+            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Visibility = ViewStates.Gone;
+            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Visibility = ViewStates.Gone;
         }
         public void SetGroup(string group)
         {
-            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Text = group;
+            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Text = group;
         }
         public void SetName(string name)
         {
-            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Text = name;
+            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Text = name;
         }
         public void SetArrowImage(int arrow)
         {
-            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_arrow).SetImageResource(arrow);
+            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_arrow).SetImageResource(arrow);
         }
         public void Set(DateTime date, UrgencyCode priority, string group, string name)
         {
@@ -152,17 +147,17 @@ namespace Briteria.Resources.UserControls
             if (isButton)
             {
                 _ButtonColor = color;
-                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).SetBackgroundResource(_ButtonColor);
-                _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).SetBackgroundResource(_ButtonColor);
-                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetBackgroundResource(_ButtonColor);
-                _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).SetBackgroundResource(_ButtonColor);
-                _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).SetBackgroundResource(_ButtonColor);
-                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_arrow).SetBackgroundResource(_ButtonColor);
+                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).SetBackgroundResource(_ButtonColor);
+                View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).SetBackgroundResource(_ButtonColor);
+                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetBackgroundResource(_ButtonColor);
+                View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).SetBackgroundResource(_ButtonColor);
+                View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).SetBackgroundResource(_ButtonColor);
+                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_arrow).SetBackgroundResource(_ButtonColor);
             }
             else
             {
                 _BackgroundColor = color;
-                _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_main).SetBackgroundResource(_BackgroundColor);
+                View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_main).SetBackgroundResource(_BackgroundColor);
             }
         }
 

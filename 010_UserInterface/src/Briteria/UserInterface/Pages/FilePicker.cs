@@ -10,6 +10,7 @@ using Android.Views;
 using Android.Widget;
 using Briteria.Common;
 using Briteria.UserInterface;
+using Resource = Briteria.UserInterface.Resource;
 
 
 class FilePickerListAdapter : BaseAdapter

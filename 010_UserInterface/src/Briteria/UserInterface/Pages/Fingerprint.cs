@@ -1,6 +1,7 @@
 namespace Briteria.UserInterface.Pages;
 
 using Briteria.Common;
+using Resource = Briteria.UserInterface.Resource;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 using WebServiceBKGround;

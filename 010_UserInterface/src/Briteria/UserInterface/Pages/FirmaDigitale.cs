@@ -14,7 +14,7 @@ using Android.Widget;
 using Xamarin.Controls;
 using AppResources=UserInterface.AppResources;
 using Briteria.Common;
-using AndroidX.Core.Content.Resources;
+using Resource = Briteria.UserInterface.Resource;
 using Briteria.UserInterface.Utils;
 using Briteria.UserInterface.Datastore;
 using Briteria.UserInterface.UserControls;

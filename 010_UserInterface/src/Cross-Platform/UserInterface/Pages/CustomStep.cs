@@ -17,8 +17,6 @@ using rides.step.def;
 
 using Briteria.Storage.Repositories;
 using Briteria.Storage.Entities;
-using Briteria.UIEntities.Utility;
-using Briteria.UserInterface.Utility;
 using Briteria.UserInterface.Datastore;
 using Briteria.UserInterface.UserControls;
 using Environment = System.Environment;
@@ -277,7 +275,7 @@ namespace Briteria.UserInterface.Pages
 			else
 			{
 				// genera un'entry x la partecipazione
-				var entScheduledAct = await dbSchedRepoAsync.GetScheduledActivity(_scheduledActivityId);
+				var entScheduledAct = await dbSchedRepoAsync.GetScheduledActivity(_scheduledActivityId, null);
 				await dbSchedRepoAsync.InsertPartecipationFromApp(entScheduledAct, userId);
 
 
@@ -314,25 +312,25 @@ namespace Briteria.UserInterface.Pages
 
 					switch (item.Value.Item2)
 					{
-						case TypeDef.TYPE_INTEGER:
+						case TypeDef.Int32:
 							activityDataSetByGui.ValueInt32 = !viewText.Equals(string.Empty) ? Convert.ToInt32(viewText) : (int?)null;
 							break;
-						case TypeDef.TYPE_DECIMAL:
+						case TypeDef.Double:
 							activityDataSetByGui.ValueFloat = !viewText.Equals(string.Empty) ? Convert.ToSingle(viewText) : (Single?)null;
 							if (activityDataSetByGui.ValueFloat != null)
 								activityDataSetByGui.ValueFloat = (float)Math.Round(activityDataSetByGui.ValueFloat.Value, 2, MidpointRounding.AwayFromZero);
 							break;
-						case TypeDef.TYPE_STRING:
+						case TypeDef.String:
 							activityDataSetByGui.ValueString = viewText;
 							break;
-						case TypeDef.TYPE_DATETIME:
+						case TypeDef.DateTime:
 							activityDataSetByGui.ValueDateTime = viewText != string.Empty ? Convert.ToDateTime(viewText) : (DateTime?)null;
 							break;
 						default:
 							break;
 					}
 
-					tmpActivityDataList = await dbDataRepoAsync.InsertList_DB_ActivityData(activityDataFromDb, activityDataSetByGui, modifiedControls: listModifiedControls);
+					tmpActivityDataList = await dbDataRepoAsync.InsertList_DB_ActivityData(activityDataFromDb, activityDataSetByGui, false, listModifiedControls);
 					dbActivityDataList.AddRange(tmpActivityDataList);
 
 				}
@@ -341,7 +339,7 @@ namespace Briteria.UserInterface.Pages
 					var cb = (CheckBox)view;
 					activityDataSetByGui.ValueBool = (bool?)cb.Checked;
 
-					tmpActivityDataList = await dbDataRepoAsync.InsertList_DB_ActivityData(activityDataFromDb, activityDataSetByGui, modifiedControls: listModifiedControls);
+					tmpActivityDataList = await dbDataRepoAsync.InsertList_DB_ActivityData(activityDataFromDb, activityDataSetByGui, false, listModifiedControls);
 					dbActivityDataList.AddRange(tmpActivityDataList);
 
 				}
@@ -402,8 +400,8 @@ namespace Briteria.UserInterface.Pages
 				{
 					switch (item.Value.Item2)
 					{
-						case TypeDef.TYPE_SINGLESOURCE:
-						case TypeDef.TYPE_MANDATORYSINGLESOURCE:
+						case TypeDef.SingleSource:
+						case TypeDef.MandatorySingleSource:
 							var f = view.Tag as FieldDbEntity;
 							if (f != null && !f.IsEmpty)
 							{
@@ -414,7 +412,7 @@ namespace Briteria.UserInterface.Pages
 								FieldDbEntity.FillDataAsEmpty(ref activityDataSetByGui);
 							}
 							break;
-						case TypeDef.TYPE_LINK_MASTER:
+						case TypeDef.HyperLinkMaster:
 							var lm = view.Tag as FieldLinkMasterEntity;
 							if (lm != null)
 							{
@@ -425,7 +423,7 @@ namespace Briteria.UserInterface.Pages
 								FieldLinkMasterEntity.FillDataAsEmpty(ref activityDataSetByGui);
 							}
 							break;
-						case TypeDef.TYPE_LINK_SLAVE:
+						case TypeDef.HyperLinkSlave:
 							var ls = view.Tag as FieldLinkSlaveEntity;
 							if (ls != null)
 							{
@@ -437,7 +435,7 @@ namespace Briteria.UserInterface.Pages
 							}
 							break;
 
-						case TypeDef.TYPE_ACTION_BUTTON:
+						case TypeDef.ActionButton:
 							var ca = view.Tag as FieldActionButtonEntity;
 							if (ca != null)
 							{
@@ -451,7 +449,7 @@ namespace Briteria.UserInterface.Pages
 						default:
 							break;
 					}
-					tmpActivityDataList = await dbDataRepoAsync.InsertList_DB_ActivityData(activityDataFromDb, activityDataSetByGui, modifiedControls: listModifiedControls);
+					tmpActivityDataList = await dbDataRepoAsync.InsertList_DB_ActivityData(activityDataFromDb, activityDataSetByGui, false, listModifiedControls);
 					dbActivityDataList.AddRange(tmpActivityDataList);
 
 				}

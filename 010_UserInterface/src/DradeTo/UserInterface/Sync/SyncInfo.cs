@@ -31,7 +31,7 @@ namespace Briteria.UserInterface.Sync
             StartTime = EndTime = SuccessEndTime = DateTime.MinValue;
             Error = false;
             ErrorCode = TaskErrorCode.None;
-            ApiErrorCode = ProtocolException.ErrorCodes.Success;
+            ApiErrorCode = ProtocolException.ErrorCodes.none;
             Warnings = new List<string>();
         }
     }

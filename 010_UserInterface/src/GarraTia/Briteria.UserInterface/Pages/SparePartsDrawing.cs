@@ -12,7 +12,7 @@ using Android.Widget;
 using Briteria.Common;
 using Briteria.Storage;
 using Briteria.Storage.Repositories;
-using Briteria.Storage.SerDes;
+using static Briteria.Storage.SerDes;
 using Briteria.UIEntities.Entities;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
@@ -315,7 +315,7 @@ namespace Briteria.UserInterface.Pages
                                 i.PutStringArrayListExtra("InputSparePartsUsages_PathIntentName",
                                     activity.Intent.GetStringArrayListExtra(PathIntentName).ToList());
                                 i.PutExtra("InputSparePartsUsages_Position", position);
-                                i.PutExtra("InputSparePartsUsages", _sparePartTools[position-1].ObjectToXmlString());
+                                i.PutExtra("InputSparePartsUsages", ObjectToXmlString(_sparePartTools[position-1]));
                                 i.PutExtra("InputSparePartsUsages_Group",
                                     _parameter.SparePartTableTabRef);
                                 activity.StartActivityForResult(i, 0);
@@ -398,7 +398,7 @@ namespace Briteria.UserInterface.Pages
             // signal Result to the caller
             var i = new Intent();
             i.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
-            i.PutExtra("Transition", (int)TransitionType.SlideToLeft);
+            i.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             i.PutExtra("ReturnedPage", "SparePartDrawing");
             SetResult(_dataChanged ? Result.Ok : Result.Canceled, i);
             Finish();

@@ -12,7 +12,6 @@ using Android.Widget;
 using Briteria.Common;
 using Briteria.UIEntities.Entities;
 using static Briteria.Storage.SerDes;
-using Briteria.UserInterface.UIEntities;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 
@@ -36,7 +35,7 @@ namespace Briteria.UserInterface.Pages
             var intentEdit = new Intent();
             intentEdit.PutExtra("ReturnedPage", "EditTextPage");
             intentEdit.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
-            intentEdit.PutExtra("Transition", (int)TransitionType.RigthTranslation);
+            intentEdit.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             if (_saveChanges)
             {
                 intentEdit.PutExtra("EditTextPage_StepIndex", Intent.GetIntExtra("EditTextPage_StepIndex", 0));

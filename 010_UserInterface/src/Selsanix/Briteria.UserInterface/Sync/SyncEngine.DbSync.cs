@@ -81,9 +81,9 @@ namespace Briteria.UserInterface.Sync
                 {
                     Logger.Logger.Default.Log($"{nameof(SyncEngine)}|{nameof(StartDbSync)}|New login attempt");
                     var result = await ApiManager.LoginAsync(false, _clientDbSync, true, false);
-                    if (result != LoginResult.OperationSucceded)
+                    if (result != LoginResult.Success)
                     {
-                        if (result == LoginResult.OtherActiveSession)
+                        if (result == LoginResult.ErrorOtherActiveSession)
                         {
                             throw new OtherActiveSessionException();
                         }
@@ -151,14 +151,14 @@ namespace Briteria.UserInterface.Sync
                     }
                     args.Error = true;
                     args.ErrorCode = TaskErrorCode.OperationTimeout;
-                    args.ApiErrorCode = ProtocolException.ErrorCodes.CommunicationTimeout;
+                    args.ApiErrorCode = ProtocolException.ErrorCodes.undefined;
                 }
 
                 try
                 {
                     using (var conn = App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId))
                     {
-                        new UtilDbRepo(conn).ReleaseLocks(LockRequest.Activity);
+                        new UtilDbRepo(conn).ReleaseLocks(LockRequest.Sync);
                     }
                 }
                 catch (Exception e)
@@ -595,7 +595,7 @@ namespace Briteria.UserInterface.Sync
             CurrDbSyncInfo.CurrPhaseTotItems = totElements;
             var progressHandler = DbSyncProgress;
             progressHandler?.Invoke(this, new DbSyncProgressEventArgs {CurrPhase = phase, CurrPhaseTotItems = totElements});
-            Logger.Logger.Default.Log($"SyncPhase {phase} | TotElements {totElements}", LogType.Debug);
+            Logger.Logger.Default.Log($"SyncPhase {phase} | TotElements {totElements}", LogType.Info);
         }
 
         void SyncUpdateAndNotifyCurrentPhaseMoreItems(int moreItems)

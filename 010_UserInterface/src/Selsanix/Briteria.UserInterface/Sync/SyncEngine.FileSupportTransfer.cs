@@ -86,9 +86,9 @@ namespace Briteria.UserInterface.Sync
                 {
                     Logger.Logger.Default.Log($"{nameof(SyncEngine)}|{nameof(StartFileSupportTransfer)}|New login attempt");
                     var result = await ApiManager.LoginAsync(false, _clientFileSupportTransfer, true, false);
-                    if (result != LoginResult.OperationSucceded)
+                    if (result != LoginResult.Success)
                     {
-                        if (result == LoginResult.OtherActiveSession)
+                        if (result == LoginResult.ErrorOtherActiveSession)
                         {
                             throw new OtherActiveSessionException();
                         }
@@ -153,7 +153,7 @@ namespace Briteria.UserInterface.Sync
                     }
                     args.Error = true;
                     args.ErrorCode = TaskErrorCode.OperationTimeout;
-                    args.ApiErrorCode = ProtocolException.ErrorCodes.CommunicationTimeout;
+                    args.ApiErrorCode = ProtocolException.ErrorCodes.undefined;
                 }
 
                 args.Warnings.AddRange(CurrFileSupportTransferInfo.Warnings);
@@ -706,7 +706,7 @@ namespace Briteria.UserInterface.Sync
                     CurrPhase = phase,
                     CurrPhaseTotItems = totElements
             });
-            Logger.Logger.Default.Log($"SyncPhase {phase} | TotElements {totElements}", LogType.Debug);
+            Logger.Logger.Default.Log($"SyncPhase {phase} | TotElements {totElements}", LogType.Info);
         }
 
         private void UpdateAndNotifyFileSupportProgress(string currFileName)

@@ -84,9 +84,9 @@ namespace Briteria.UserInterface.Sync
                 {
                     Logger.Logger.Default.Log($"{nameof(SyncEngine)}|{nameof(StartFileTransfer)}|New login attempt");
                     var result = await ApiManager.LoginAsync(false, _clientFileTransfer, true, false);
-                    if (result != LoginResult.OperationSucceded)
+                    if (result != LoginResult.Success)
                     {
-                        if (result == LoginResult.OtherActiveSession)
+                        if (result == LoginResult.ErrorOtherActiveSession)
                         {
                             throw new OtherActiveSessionException();
                         }
@@ -141,7 +141,7 @@ namespace Briteria.UserInterface.Sync
                     }
                     args.Error = true;
                     args.ErrorCode = TaskErrorCode.OperationTimeout;
-                    args.ApiErrorCode = ProtocolException.ErrorCodes.CommunicationTimeout;
+                    args.ApiErrorCode = ProtocolException.ErrorCodes.undefined;
                 }
 
                 args.Warnings.AddRange(CurrFileTransferInfo.Warnings);
@@ -229,7 +229,6 @@ namespace Briteria.UserInterface.Sync
                                 FilePath = attachment.FullFilePath,
                                 ThumbFilePath = attachment.ThumbFilePath,
                                 TempFilePath = attachment.TempFilePath,
-                                Size = attachment.FileSize
                             };
                             if (!filesToDownload.Any(f => f.FileDataId == file.FileDataId) &&
                                 !failedDownloadsFileDataId.Contains(file.FileDataId) &&

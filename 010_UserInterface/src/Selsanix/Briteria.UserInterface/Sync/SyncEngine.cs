@@ -257,13 +257,13 @@ namespace Briteria.UserInterface.Sync
                 }
             } while (retry);
 
-            if (result is ResException && ((ResException)result)._dwec == ProtocolException.ErrorCodes.SessionExpired)
+            if (result is ResException && ((ResException)result)._dwec == ProtocolException.ErrorCodes.expiredSession)
             {
                 Logger.Logger.Default.Log($"{nameof(SyncEngine)}|{nameof(ExecuteAndRetryIfExpiredSession)}|New login attempt");
                 var loginResult = await ApiManager.LoginAsync(false, client, true, false);
-                if (loginResult != LoginResult.OperationSucceded)
+                if (loginResult != LoginResult.Success)
                 {
-                    if (loginResult == LoginResult.OtherActiveSession)
+                    if (loginResult == LoginResult.ErrorOtherActiveSession)
                     {
                         throw new OtherActiveSessionException();
                     }

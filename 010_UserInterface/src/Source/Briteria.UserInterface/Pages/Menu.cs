@@ -10,7 +10,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.App;
 using Briteria.Common;
-using Briteria.Common.App;
+using static Briteria.Common.App;
 using Briteria.UserInterface.Receivers;
 using Briteria.UserInterface.Utils;
 
@@ -28,7 +28,7 @@ namespace Briteria.UserInterface.Pages
         {
             var result = new Intent();
             result.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
-            result.PutExtra("Transition", (int)Transition.Back);
+            result.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             SetResult(Result.Canceled, result);
             Finish();
         }

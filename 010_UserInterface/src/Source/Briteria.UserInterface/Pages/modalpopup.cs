@@ -6,8 +6,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Briteria.Common;
-using Briteria.Common.App;
-using Briteria.UserInterface.Adapters;
+using static Briteria.Common.App;
 using SQLite;
 using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
@@ -43,7 +42,7 @@ namespace Briteria.UserInterface.Pages
             var result = new Intent();
             if (previousPage != null) result.PutExtra("PreviousPage", previousPage);
             else result.PutExtra("PreviousPage", Intent.GetStringExtra("PreviousPage"));
-            result.PutExtra("Transition", (int)Transition.Back);
+            result.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             result.PutExtra("step_num", _stepNum);
             result.PutExtra("ReturnedPage", "ModalPopup");
             SetResult(Result.Ok, result);

@@ -4,20 +4,23 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Briteria.Resources.UserControls;
+using Briteria.UserInterface.UserControls;
 using Briteria.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Briteria.UIEntities.Entities;
+using Briteria.UIEntities.Entities.Enum;
 using Briteria.DataBuffer;
 using Briteria.BusinessLogic;
-using Briteria.UserInterface.Resources.Receivers;
-using Briteria.UserInterface.Resources.pages;
 using Android.Graphics;
+using RRConstants = Briteria.Common.RRConstants;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
+    using Storage = Briteria.DataBuffer.Storage;
+    using Common = Briteria.DataBuffer.Common;
+
     [Activity(Label = "Activity Details", Icon = "@drawable/BriteriaLogo", Theme = "@style/Theme.NoTitle")]
     internal class ActivityDetails : UActivity, GestureDetector.IOnGestureListener
     {
@@ -76,15 +79,15 @@ namespace Briteria.Resources.Pages
                 }
                 else
                 {
-                    ActivityAttachmentList = await UILockManager.Execute(RepoManager.ActivityAttachmentRepository.GetAttachmentListFromActivity(Storage.CurrentScheduledActivity.Activity.ActivityId));
+                    ActivityAttachmentList = await UILockManager.Execute(RepoManager.ActivityAttachmentRepository.GetAttachmentListFromActivity(Storage.CurrentScheduledActivity.ActivityId));
                 }
                 if (Storage.ScheduledActivityList[_ScheduledActivityListPosition].Value != (int)rides.protocol.ActivityState.Running)
                 {
                     if (ActivityAttachmentList != null)
                     {
-                        changePage.PutExtra("AttachmentsManualsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Manuali));
-                        changePage.PutExtra("AttachmentsDrawingsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Disegni));
-                        changePage.PutExtra("AttachmentsDocumentsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Documenti));
+                        changePage.PutExtra("AttachmentsManualsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Manuals));
+                        changePage.PutExtra("AttachmentsDrawingsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Drawings));
+                        changePage.PutExtra("AttachmentsDocumentsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Documents));
                     }
                 }
                 else
@@ -94,16 +97,15 @@ namespace Briteria.Resources.Pages
                 }
                 if (ActivityAttachmentList != null)
                 {
-                    changePage.PutExtra("AttachmentsImagesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Foto));
-                    changePage.PutExtra("AttachmentsVideosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Video));
-                    changePage.PutExtra("AttachmentsToolsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Attrezzature));
-                    changePage.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Files
-                    || Attachments.Content.ContentId == (int)RRContents.Documenti
-                    || Attachments.Content.ContentId == (int)RRContents.Disegni
-                    || Attachments.Content.ContentId == (int)RRContents.Manuali
-                    || Attachments.Content.ContentId == (int)RRContents.Altro
-                    || Attachments.Content.ContentId == (int)RRContents.Attrezzature));
-                    changePage.PutExtra("AttachmentsAudiosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Audio));
+                    changePage.PutExtra("AttachmentsImagesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Images));
+                    changePage.PutExtra("AttachmentsVideosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Videos));
+                    changePage.PutExtra("AttachmentsToolsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Tools));
+                    changePage.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Files
+                    || Attachments.Content.ContentId == (int)ConstContent.Documents
+                    || Attachments.Content.ContentId == (int)ConstContent.Drawings
+                    || Attachments.Content.ContentId == (int)ConstContent.Manuals
+                    || Attachments.Content.ContentId == (int)ConstContent.Tools));
+                    changePage.PutExtra("AttachmentsAudiosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Audios));
                 }
             }
 
@@ -115,6 +117,13 @@ namespace Briteria.Resources.Pages
         /// Set the first layout to put in the page
         /// </summary>
         /// <returns>Return the first layout</returns>
+        protected int ConvertDpToPixels(double dpValue)
+        {
+            // Get the screen's density scale
+            var scale = Resources.DisplayMetrics.Density;
+            return (int)(dpValue * scale);
+        }
+
         protected override int TopLayoutResourceId()
         {
             return Resource.Layout.ActivityDetailsTop;
@@ -193,52 +202,52 @@ namespace Briteria.Resources.Pages
             _ActivityTitle.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
             _ActivityTitle.SetTableSize(1, 1);
             _ActivityTitle.SetTextBold(0, 0, true);
-            _ActivityTitle.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
+            _ActivityTitle.SetSeparatorSize(1, (3 * WidthScreen) / 8);
 
             _ActivityDeadLine = new UGen_TableTextView(ApplicationContext);
             _ActivityDeadLine.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
             _ActivityDeadLine.SetTableSize(1, 1);
             _ActivityDeadLine.SetTextBold(0, 0, true);
-            _ActivityDeadLine.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
+            _ActivityDeadLine.SetSeparatorSize(1, (3 * WidthScreen) / 8);
 
             _ActivityPriority = new UGen_TableCheckBox(ApplicationContext);
             _ActivityPriority.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
             _ActivityPriority.SetTableSize(1, 1);
             _ActivityPriority.SetTextBold(0, 0, true);
-            _ActivityPriority.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
+            _ActivityPriority.SetSeparatorSize(1, (3 * WidthScreen) / 8);
 
             _ActivityCategory = new UGen_TableTextView(ApplicationContext);
             _ActivityCategory.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
             _ActivityCategory.SetTableSize(1, 1);
             _ActivityCategory.SetTextBold(0, 0, true);
-            _ActivityCategory.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
+            _ActivityCategory.SetSeparatorSize(1, (3 * WidthScreen) / 8);
 
             _ActivityType = new UGen_TableCheckBox(ApplicationContext);
             _ActivityType.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
             _ActivityType.SetTableSize(1, 1);
             _ActivityType.SetTextBold(0, 0, true);
-            _ActivityType.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
+            _ActivityType.SetSeparatorSize(1, (3 * WidthScreen) / 8);
 
-            if (Storage.CurrentScheduledActivity != null && Storage.CurrentScheduledActivity.Activity != null)
+            if (Storage.CurrentScheduledActivity != null)
             {
-                if (Storage.CurrentScheduledActivity.Activity.InsertByOperator != true)
+                if (Storage.CurrentScheduledActivity.ActivityInsertByOperator != true)
                 {
                     _ActivitySpecialTools = new UGen_TableCheckBox(ApplicationContext);
                     _ActivitySpecialTools.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
                     _ActivitySpecialTools.SetTableSize(1, 1);
                     _ActivitySpecialTools.SetTextBold(0, 0, true);
-                    _ActivitySpecialTools.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
+                    _ActivitySpecialTools.SetSeparatorSize(1, (3 * WidthScreen) / 8);
 
                     _ActivitySpareParts = new UGen_TableCheckBox(ApplicationContext);
                     _ActivitySpareParts.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
                     _ActivitySpareParts.SetTableSize(1, 1);
                     _ActivitySpareParts.SetTextBold(0, 0, true);
-                    _ActivitySpareParts.SetSeparatorSize(1, (3 * _WidthScreen) / 8);
+                    _ActivitySpareParts.SetSeparatorSize(1, (3 * WidthScreen) / 8);
                 }
             }
 
             //Mostro descrizione solo se esiste
-            if (Storage.CurrentScheduledActivity != null && Storage.CurrentScheduledActivity.Activity != null && Storage.CurrentScheduledActivity.Activity.LongDescr != null && Storage.CurrentScheduledActivity.Activity.LongDescr != string.Empty)
+            if (Storage.CurrentScheduledActivity != null && Storage.CurrentScheduledActivity.ActivityLongDescr != null && Storage.CurrentScheduledActivity.ActivityLongDescr != string.Empty)
             {
                 _ActivityDescription = new UGen_TableTextView(ApplicationContext);
                 _ActivityDescription.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
@@ -247,12 +256,12 @@ namespace Briteria.Resources.Pages
                 _ActivityDescription.SetSeparatorSize(2, 0);
             }
 
-            if (Storage.CurrentScheduledActivity != null && Storage.CurrentScheduledActivity.Activity != null)
+            if (Storage.CurrentScheduledActivity != null)
             {
-                if (Storage.CurrentScheduledActivity.Activity.InsertByOperator != true)
+                if (Storage.CurrentScheduledActivity.ActivityInsertByOperator != true)
                 {
                     //Mostro passi solo se esistono
-                    if (Storage.CurrentScheduledActivity.Activity.ActivitySteps != null)
+                    if (Storage.CurrentScheduledActivity.ActivitySteps != null)
                     {
                         _ActivityListSteps = new UGen_TableTextView(ApplicationContext);
                         _ActivityListSteps.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
@@ -261,7 +270,7 @@ namespace Briteria.Resources.Pages
                         _ActivityListSteps.SetSeparatorSize(2, 0);
                     }
                     //Mostro particolare attenzione solo se esiste
-                    if (Storage.CurrentScheduledActivity.Activity.NoteParticularAttention != null && Storage.CurrentScheduledActivity.Activity.NoteParticularAttention != string.Empty)
+                    if (Storage.CurrentScheduledActivity.ActivityNoteParticularAttention != null && Storage.CurrentScheduledActivity.ActivityNoteParticularAttention != string.Empty)
                     {
                         _ActivityAttention = new UGen_TableTextView(ApplicationContext);
                         _ActivityAttention.Init(FindViewById<LinearLayout>(Resource.Id.CentralLayout), true);
@@ -293,17 +302,17 @@ namespace Briteria.Resources.Pages
                     _ManualButton = new ImageView(this);
                     _ManualButton.Click += delegate (object s, System.EventArgs arg)
                     {
-                        OpenAttachment((int)RRContents.Manuali);
+                        OpenAttachment((int)ConstContent.Manuals);
                     };
                     _DocumentButton = new ImageView(this);
                     _DocumentButton.Click += delegate (object s, System.EventArgs arg)
                     {
-                        OpenAttachment((int)RRContents.Documenti);
+                        OpenAttachment((int)ConstContent.Documents);
                     };
                     _DrawingButton = new ImageView(this);
                     _DrawingButton.Click += delegate (object s, System.EventArgs arg)
                     {
-                        OpenAttachment((int)RRContents.Disegni);
+                        OpenAttachment((int)ConstContent.Drawings);
                     };
                     _SparePartButton = new ImageView(this);
                     _SparePartButton.Click += delegate (object s, System.EventArgs arg)
@@ -312,7 +321,7 @@ namespace Briteria.Resources.Pages
                     _ToolButton = new ImageView(this);
                     _ToolButton.Click += delegate (object s, System.EventArgs arg)
                     {
-                        OpenAttachment((int)RRContents.Attrezzature);
+                        OpenAttachment((int)ConstContent.Tools);
                     };
                     _ImageButton = new ImageView(this);
                     _ImageButton.Click += delegate (object s, System.EventArgs arg)
@@ -320,7 +329,7 @@ namespace Briteria.Resources.Pages
                         Intent changePage = new Intent(this, typeof(ActivityAttachments));
                         changePage.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityDetailsPath").ToList());
                         changePage.PutExtra("PreviousPage", "ActivityDetails");
-                        changePage.PutExtra("AttachmentsType", (int)RRContents.Foto);
+                        changePage.PutExtra("AttachmentsType", (int)ConstContent.Images);
                         changePage.PutExtra("AttachmentsNumber", Intent.GetIntExtra("AttachmentsImagesNumber", 0));
                         changePage.PutExtra("IsAttachmentFromScheduledActivity", false);
                         changePage.PutExtra("CanAddAttachment", false);
@@ -330,17 +339,17 @@ namespace Briteria.Resources.Pages
                     _VideoButton = new ImageView(this);
                     _VideoButton.Click += delegate (object s, System.EventArgs arg)
                     {
-                        OpenAttachment((int)RRContents.Video);
+                        OpenAttachment((int)ConstContent.Videos);
                     };
                     _AudioButton = new ImageView(this);
                     _AudioButton.Click += delegate (object s, System.EventArgs arg)
                     {
-                        OpenAttachment((int)RRContents.Audio);
+                        OpenAttachment((int)ConstContent.Audios);
                     };
                     _FileButton = new ImageView(this);
                     _FileButton.Click += delegate (object s, System.EventArgs arg)
                     {
-                        OpenAttachment((int)RRContents.Files);
+                        OpenAttachment((int)ConstContent.Files);
                     };
                     _ActivityAttachments.SetImageNumber(0, 0, Intent.GetIntExtra("AttachmentsManualsNumber", 0).ToString(), _ManualButton, Resource.Drawable.Oval);
                     _ActivityAttachments.SetImageNumber(0, 1, Intent.GetIntExtra("AttachmentsDocumentsNumber", 0).ToString(), _DocumentButton, Resource.Drawable.Oval);
@@ -383,17 +392,16 @@ namespace Briteria.Resources.Pages
                             ActivityAttachmentList = await UILockManager.Execute(RepoManager.ActivityAttachmentRepository.GetAttachmentListFromScheduledActivity(Storage.CurrentScheduledActivity.ScheduledActivityId));
                             if (ActivityAttachmentList != null)
                             {
-                                changePage.PutExtra("AttachmentsImagesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Foto));
-                                changePage.PutExtra("AttachmentsVideosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Video));
-                                changePage.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Files));
-                                changePage.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Files
-                                || Attachments.Content.ContentId == (int)RRContents.Documenti
-                                || Attachments.Content.ContentId == (int)RRContents.Disegni
-                                || Attachments.Content.ContentId == (int)RRContents.Manuali
-                                || Attachments.Content.ContentId == (int)RRContents.Altro
-                                || Attachments.Content.ContentId == (int)RRContents.Attrezzature));
-                                changePage.PutExtra("AttachmentsAudiosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Audio));
-                                changePage.PutExtra("AttachmentsToolsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)RRContents.Attrezzature));
+                                changePage.PutExtra("AttachmentsImagesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Images));
+                                changePage.PutExtra("AttachmentsVideosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Videos));
+                                changePage.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Files));
+                                changePage.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Files
+                                || Attachments.Content.ContentId == (int)ConstContent.Documents
+                                || Attachments.Content.ContentId == (int)ConstContent.Drawings
+                                || Attachments.Content.ContentId == (int)ConstContent.Manuals
+                                || Attachments.Content.ContentId == (int)ConstContent.Tools));
+                                changePage.PutExtra("AttachmentsAudiosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Audios));
+                                changePage.PutExtra("AttachmentsToolsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Tools));
                             }
                             RunningActivityAdditionalInformation vRunningActivityAdditionalInformation = await UILockManager.Execute(RepoManager.ScheduledActivityRepository.GetRunningActivityAdditionalInformation(Storage.CurrentScheduledActivity.ActivityPartecipation));
                             Storage.CurrentRunningActivityAdditionalInformation = vRunningActivityAdditionalInformation;
@@ -422,11 +430,11 @@ namespace Briteria.Resources.Pages
             {
                 _ActivityTitle.SetElement(0, 0, "TITLE:   ", "ALARM 21 - FR8");
                 _ActivityDeadLine.SetElement(0, 0, "SCHEDULED:   ", System.DateTime.Now.ToString("dddd, MMMM dd yyyy"));
-                _ActivityPriority.SetElement(0, 0, "PRIORITY:   ", "High", Resource.Drawable.Red_record);
+                _ActivityPriority.SetElement(0, 0, "PRIORITY:   ", "High", Resource.Drawable.Red_record, null);
                 _ActivityCategory.SetElement(0, 0, "CATEGORY/RIDE:   ", "Loop 395");
-                _ActivityType.SetElement(0, 0, "TYPE:   ", "Alarm", Resource.Drawable.Alarm_bell);
-                _ActivitySpecialTools.SetElement(0, 0, "SPECIAL TOOLS:   ", "Not required", Resource.Drawable.Wrench_and_screwdriver);
-                _ActivitySpareParts.SetElement(0, 0, "SPARE PARTS:   ", "Required", Resource.Drawable.Gearwheel);
+                _ActivityType.SetElement(0, 0, "TYPE:   ", "Alarm", Resource.Drawable.Alarm_bell, null);
+                _ActivitySpecialTools.SetElement(0, 0, "SPECIAL TOOLS:   ", "Not required", Resource.Drawable.Wrench_and_screwdriver, null);
+                _ActivitySpareParts.SetElement(0, 0, "SPARE PARTS:   ", "Required", Resource.Drawable.Gearwheel, null);
                 _ActivityDescription.SetElement(0, 0, "ACTIVITY DESCRIPTION:", "Relay FR8 located inside the control panel Q1 tripped OFF.\nThis alarm perform a stop of the cycle.\nIn some particular operating condition to this alarm can follow a running overtime alarm of the inverter INV1.");
                 _ActivityListSteps.SetElement(0, 0, "ACTIVITY STEPS", "Restore:\n - the alarm pressing the blu push button on the unit FR8\n - Check the motor M8 and its gear box");
                 _ActivityAttention.SetElement(0, 0, "ATTENTION:", "Be careful not to get a shock in the control cabinet!");
@@ -437,106 +445,106 @@ namespace Briteria.Resources.Pages
         protected override void OnResume()
         {
             base.OnResume();
-            Receivers.BR.updateReceiverContext(this);
-            refreshNetworkStatus();
+            DradeTo.Broadcast.UpdateReceiverContext(this);
+            RefreshNetworkStatus();
         }
 
         private void RefreshUI()
         {
-            if (Storage.CurrentScheduledActivity != null && Storage.CurrentScheduledActivity.Activity != null)
+            if (Storage.CurrentScheduledActivity != null)
             {
-                _ActivityTitle.SetElement(0, 0, "TITLE:   ", Storage.CurrentScheduledActivity.Activity.ShortDescr);
+                _ActivityTitle.SetElement(0, 0, "TITLE:   ", Storage.CurrentScheduledActivity.ActivityShortDescr);
                 _ActivityDeadLine.SetElement(0, 0, "SCHEDULED:   ", Storage.CurrentScheduledActivity.ExecutionDate.ToString("dddd, dd MMMM yyyy"));
                 Bitmap bitmap = Bitmap.CreateBitmap(ConvertDpToPixels(128), ConvertDpToPixels(128), Bitmap.Config.Argb8888);
                 Paint paintColor = new Paint();
                 paintColor.AntiAlias = true;
-                paintColor.Color = new Color(System.Convert.ToInt32(Storage.CurrentScheduledActivity.Activity.UrgencyCode.Color.Substring(0, 2), 16), System.Convert.ToInt32(Storage.CurrentScheduledActivity.Activity.UrgencyCode.Color.Substring(2, 2), 16), System.Convert.ToInt32(Storage.CurrentScheduledActivity.Activity.UrgencyCode.Color.Substring(4, 2), 16)); //Il colore in formato RGB imposto è RRGGBB
+                paintColor.Color = new Color(System.Convert.ToInt32(Storage.CurrentScheduledActivity.UrgencyCode.Color.Substring(0, 2), 16), System.Convert.ToInt32(Storage.CurrentScheduledActivity.UrgencyCode.Color.Substring(2, 2), 16), System.Convert.ToInt32(Storage.CurrentScheduledActivity.UrgencyCode.Color.Substring(4, 2), 16)); //Il colore in formato RGB imposto è RRGGBB
                 Canvas colorCanvas = new Canvas(bitmap);
                 colorCanvas.DrawCircle(ConvertDpToPixels(64), ConvertDpToPixels(64), ConvertDpToPixels(64), paintColor);
-                _ActivityPriority.SetElement(0, 0, "PRIORITY:   ", Storage.CurrentScheduledActivity.Activity.UrgencyCode.Description + " ", bitmap);
+                _ActivityPriority.SetElement(0, 0, "PRIORITY:   ", Storage.CurrentScheduledActivity.UrgencyCode.Description + " ", bitmap, null);
                 _ActivityCategory.SetElement(0, 0, "CATEGORY/RIDE:   ", string.Empty);
-                if (Storage.CurrentScheduledActivity.Activity.Ride != null)
+                if (Storage.CurrentScheduledActivity.Ride != null)
                 {
-                    _ActivityCategory.SetElement(0, 0, "RIDE:   ", Storage.CurrentScheduledActivity.Activity.Ride.Name);
+                    _ActivityCategory.SetElement(0, 0, "RIDE:   ", Storage.CurrentScheduledActivity.Ride.Name);
                 }
-                else if (Storage.CurrentScheduledActivity.Activity.Category != null)
+                else if (Storage.CurrentScheduledActivity.Category != null)
                 {
-                    _ActivityCategory.SetElement(0, 0, "CATEGORY:   ", Storage.CurrentScheduledActivity.Activity.Category.Description);
+                    _ActivityCategory.SetElement(0, 0, "CATEGORY:   ", Storage.CurrentScheduledActivity.Category.Description);
                 }
-                if (Storage.CurrentScheduledActivity.Activity.ActivityType != null)
+                if (Storage.CurrentScheduledActivity.ActivityType != null)
                 {
-                    if (Storage.CurrentScheduledActivity.Activity.ActivityType.ActivityTypeId == 3)    //CHECK(RONDA)
+                    if (Storage.CurrentScheduledActivity.ActivityType.ActivityTypeId == 3)    //CHECK(RONDA)
                     {
-                        _ActivityType.SetElement(0, 0, "TYPE:   ", Storage.CurrentScheduledActivity.Activity.ActivityType.Description + " ", Resource.Drawable.Sheet_with_a_pen); //Colora l'icona del tipo attività diversamente a seconda del tipo
+                        _ActivityType.SetElement(0, 0, "TYPE:   ", Storage.CurrentScheduledActivity.ActivityType.Description + " ", Resource.Drawable.Sheet_with_a_pen, null); //Colora l'icona del tipo attività diversamente a seconda del tipo
                     }
-                    else if (Storage.CurrentScheduledActivity.Activity.ActivityType.ActivityTypeId == 1)   //TASK
+                    else if (Storage.CurrentScheduledActivity.ActivityType.ActivityTypeId == 1)   //TASK
                     {
-                        _ActivityType.SetElement(0, 0, "TYPE:   ", Storage.CurrentScheduledActivity.Activity.ActivityType.Description + " ", Resource.Drawable.Two_green_file);
+                        _ActivityType.SetElement(0, 0, "TYPE:   ", Storage.CurrentScheduledActivity.ActivityType.Description + " ", Resource.Drawable.Two_green_file, null);
                     }
-                    else if (Storage.CurrentScheduledActivity.Activity.ActivityType.ActivityTypeId == 2)   //ALARM
+                    else if (Storage.CurrentScheduledActivity.ActivityType.ActivityTypeId == 2)   //ALARM
                     {
-                        _ActivityType.SetElement(0, 0, "TYPE:   ", Storage.CurrentScheduledActivity.Activity.ActivityType.Description + " ", Resource.Drawable.Alarm_bell);
+                        _ActivityType.SetElement(0, 0, "TYPE:   ", Storage.CurrentScheduledActivity.ActivityType.Description + " ", Resource.Drawable.Alarm_bell, null);
                     }
-                    else if (Storage.CurrentScheduledActivity.Activity.ActivityType.ActivityTypeId == 4)   //OPERATOR -> stessa icona di ALARM
+                    else if (Storage.CurrentScheduledActivity.ActivityType.ActivityTypeId == 4)   //OPERATOR -> stessa icona di ALARM
                     {
-                        _ActivityType.SetElement(0, 0, "TYPE:   ", Storage.CurrentScheduledActivity.Activity.ActivityType.Description + " ", Resource.Drawable.Alarm_bell);
+                        _ActivityType.SetElement(0, 0, "TYPE:   ", Storage.CurrentScheduledActivity.ActivityType.Description + " ", Resource.Drawable.Alarm_bell, null);
                     }
                 }
 
-                if (Storage.CurrentScheduledActivity.Activity.InsertByOperator != true)
+                if (Storage.CurrentScheduledActivity.ActivityInsertByOperator != true)
                 {
-                    if (Storage.CurrentScheduledActivity.Activity.Instrument != null && Storage.CurrentScheduledActivity.Activity.Instrument.Count > 0)
+                    if (Storage.CurrentScheduledActivity.Instrument != null && Storage.CurrentScheduledActivity.Instrument.Count > 0)
                     {
-                        _ActivitySpecialTools.SetElement(0, 0, "SPECIAL TOOLS:   ", "Required ", Resource.Drawable.Wrench);
-                        if (Storage.CurrentScheduledActivity.Activity.Instrument.Count > 0)
+                        _ActivitySpecialTools.SetElement(0, 0, "SPECIAL TOOLS:   ", "Required ", Resource.Drawable.Wrench, null);
+                        if (Storage.CurrentScheduledActivity.Instrument.Count > 0)
                         {
-                            _ActivityAttachments.SetImageNumber(1, 0, Storage.CurrentScheduledActivity.Activity.Instrument.Count.ToString(), Resource.Drawable.Oval);
+                            _ActivityAttachments.SetImageNumber(1, 0, Storage.CurrentScheduledActivity.Instrument.Count.ToString(), Resource.Drawable.Oval);
                         }
                     }
                     else
                     {
-                        _ActivitySpecialTools.SetElement(0, 0, "SPECIAL TOOLS:   ", "Not required ", Resource.Drawable.Wrench_and_screwdriver);
+                        _ActivitySpecialTools.SetElement(0, 0, "SPECIAL TOOLS:   ", "Not required ", Resource.Drawable.Wrench_and_screwdriver, null);
                     }
-                    if (Storage.CurrentScheduledActivity.Activity.SpareParts != null && Storage.CurrentScheduledActivity.Activity.SpareParts.Count > 0)
+                    if (Storage.CurrentScheduledActivity.SpareParts != null && Storage.CurrentScheduledActivity.SpareParts.Count > 0)
                     {
-                        _ActivitySpareParts.SetElement(0, 0, "SPARE PARTS:   ", "Required ", Resource.Drawable.Gearwheel);
-                        if (Storage.CurrentScheduledActivity.Activity.SpareParts.Count > 0)
+                        _ActivitySpareParts.SetElement(0, 0, "SPARE PARTS:   ", "Required ", Resource.Drawable.Gearwheel, null);
+                        if (Storage.CurrentScheduledActivity.SpareParts.Count > 0)
                         {
-                            _ActivityAttachments.SetImageNumber(0, 3, Storage.CurrentScheduledActivity.Activity.SpareParts.Count.ToString(), Resource.Drawable.Oval);
+                            _ActivityAttachments.SetImageNumber(0, 3, Storage.CurrentScheduledActivity.SpareParts.Count.ToString(), Resource.Drawable.Oval);
                         }
                     }
                     else
                     {
-                        _ActivitySpareParts.SetElement(0, 0, "SPARE PARTS:   ", "Not required ", Resource.Drawable.Gearwheel_right);
+                        _ActivitySpareParts.SetElement(0, 0, "SPARE PARTS:   ", "Not required ", Resource.Drawable.Gearwheel_right, null);
                     }
                 }
 
-                if (Storage.CurrentScheduledActivity.Activity.LongDescr != null && Storage.CurrentScheduledActivity.Activity.LongDescr != string.Empty)
+                if (Storage.CurrentScheduledActivity.ActivityLongDescr != null && Storage.CurrentScheduledActivity.ActivityLongDescr != string.Empty)
                 {
-                    _ActivityDescription.SetElement(0, 0, "ACTIVITY DESCRIPTION:", Storage.CurrentScheduledActivity.Activity.LongDescr);
+                    _ActivityDescription.SetElement(0, 0, "ACTIVITY DESCRIPTION:", Storage.CurrentScheduledActivity.ActivityLongDescr);
                 }
 
-                if (Storage.CurrentScheduledActivity.Activity.InsertByOperator != true)
+                if (Storage.CurrentScheduledActivity.ActivityInsertByOperator != true)
                 {
                     //Mostro passi solo se esistono
-                    if (Storage.CurrentScheduledActivity.Activity.ActivitySteps != null)
+                    if (Storage.CurrentScheduledActivity.ActivitySteps != null)
                     {
                         StringBuilder ActivityStepsStringBuilder = new StringBuilder();
-                        for (int i = 0; i < Storage.CurrentScheduledActivity.Activity.ActivitySteps.Count; i++)
+                        for (int i = 0; i < Storage.CurrentScheduledActivity.ActivitySteps.Count; i++)
                         {
                             if (i != 0)
                             {
                                 ActivityStepsStringBuilder.AppendFormat("\n");
                             }
-                            ActivityStepsStringBuilder.AppendFormat("{0}) {1}", i + 1, Storage.CurrentScheduledActivity.Activity.ActivitySteps[i].ShortDescr);
+                            ActivityStepsStringBuilder.AppendFormat("{0}) {1}", i + 1, Storage.CurrentScheduledActivity.ActivitySteps[i].ShortDescr);
                         }
 
                         _ActivityListSteps.SetElement(0, 0, "ACTIVITY STEPS", ActivityStepsStringBuilder.ToString());
                     }
                     //Mostro particolare attenzione solo se esiste
-                    if (Storage.CurrentScheduledActivity.Activity.NoteParticularAttention != null && Storage.CurrentScheduledActivity.Activity.NoteParticularAttention != string.Empty)
+                    if (Storage.CurrentScheduledActivity.ActivityNoteParticularAttention != null && Storage.CurrentScheduledActivity.ActivityNoteParticularAttention != string.Empty)
                     {
-                        _ActivityAttention.SetElement(0, 0, "ATTENTION:", Storage.CurrentScheduledActivity.Activity.NoteParticularAttention);
+                        _ActivityAttention.SetElement(0, 0, "ATTENTION:", Storage.CurrentScheduledActivity.ActivityNoteParticularAttention);
                     }
 
                     _ActivityAttachments.SetImageNumber(0, 0, Intent.GetIntExtra("AttachmentsManualsNumber", 0).ToString(), Resource.Drawable.Oval);
@@ -625,7 +633,7 @@ namespace Briteria.Resources.Pages
 
             public override bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY)
             {
-                if (e1.GetX() - e2.GetX() > _ActivityDetails.ConvertDpToPixels(RRConstants.DISTANCE_THRESHOLD) && System.Math.Abs(velocityX) > _ActivityDetails.ConvertDpToPixels(RRConstants.VELOCITY_THRESHOLD))
+                if (e1.GetX() - e2.GetX() > _ActivityDetails.ConvertDpToPixels(RRConstants.DistanceThreshold) && System.Math.Abs(velocityX) > _ActivityDetails.ConvertDpToPixels(RRConstants.VelocityThreshold))
                 {
                     if (_ActivityDetails._ScheduledActivityListPosition < Storage.ScheduledActivityList.Count - 1)
                     {
@@ -634,7 +642,7 @@ namespace Briteria.Resources.Pages
                     }
                     return false;
                 }
-                else if (e2.GetX() - e1.GetX() > _ActivityDetails.ConvertDpToPixels(RRConstants.DISTANCE_THRESHOLD) && System.Math.Abs(velocityX) > _ActivityDetails.ConvertDpToPixels(RRConstants.VELOCITY_THRESHOLD))
+                else if (e2.GetX() - e1.GetX() > _ActivityDetails.ConvertDpToPixels(RRConstants.DistanceThreshold) && System.Math.Abs(velocityX) > _ActivityDetails.ConvertDpToPixels(RRConstants.VelocityThreshold))
                 {
                     if (_ActivityDetails._ScheduledActivityListPosition > 0)
                     {
@@ -655,11 +663,11 @@ namespace Briteria.Resources.Pages
                 UILockManager _SourceObject = sender as UILockManager;
                 if (_SourceObject != null && _SourceObject.IsBusy)
                 {
-                    PresentationManager.ShowMessageDialog(this, "Busy", "Retrieving ....", false);
+                    PresentationManager.ShowWaitDialog(this, "Busy", "Retrieving ....", false);
                 }
                 else
                 {
-                    PresentationManager.HideMessageDialog();
+                    PresentationManager.HideWaitDialog();
                 }
                 if (_SourceObject != null)
                 {

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Briteria.UserInterface.Controls;
 using Briteria.UserInterface.Pages;
 
 namespace Briteria.UserInterface.UserControls

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Environment = System.Environment;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;

@@ -12,18 +12,14 @@ using Android.Views.InputMethods;
 using Android.Graphics;
 using Android.Content.PM;
 
-using DradeTo = Briteria.BusinessLogic.Application.BriteriaApp;
 using App = Briteria.Common.App;
 using Briteria.UserInterface.Utils;
 using Briteria.UserInterface.UserControls;
 using Briteria.Storage;
 using Briteria.UIEntities.Entities;
-using Briteria.BusinessLogic.BusinessControl;
-using Briteria.BusinessLogic.UseCases;
 using Briteria.Logger;
 using Briteria.Common;
 using rides.protocol;
-using Briteria.Logger.EventEnums;
 using Briteria.Storage.Repositories;
 
 namespace Briteria.UserInterface.Pages
@@ -90,7 +86,7 @@ namespace Briteria.UserInterface.Pages
         {
             Intent returnIntent = new Intent();
             returnIntent.PutExtra("PreviousPage", previousPage ?? this.Intent.GetStringExtra("PreviousPage"));
-            returnIntent.PutExtra("Transition", (int)Transitions.Back);
+            returnIntent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             SetResult(Result.Canceled, returnIntent);
             Finish();
         }
@@ -196,7 +192,7 @@ namespace Briteria.UserInterface.Pages
                     returnTrip.PutStringArrayListExtra("SelectSubject_SelectedDescriptions", _adapter.SelectedDescriptions);
                     returnTrip.PutExtra("ReturnedPage", "SelectSubject");
                     returnTrip.PutExtra("PreviousPage", "SelectSubject");
-                    returnTrip.PutExtra("Transition", (int)Transitions.Back);
+                    returnTrip.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
                     if (this.Intent.HasExtra("CustomStep_ControlId"))
                         returnTrip.PutExtra("CustomStep_ControlId", this.Intent.GetIntExtra("CustomStep_ControlId", -1));
 

@@ -7,14 +7,13 @@ using Android.Widget;
 using Android.OS;
 using Android.Content.PM;
 using Android.Views;
+using Android.Runtime;
 
-using DradeTo = Briteria.BusinessLogic.Application.BriteriaApp;
 using Briteria.UserInterface.Utils;
 using Briteria.UIEntities.Entities;
 using Briteria.Storage;
 using Briteria.UserInterface.UserControls;
 using Briteria.Common;
-using Briteria.Common.DataTransferObjects;
 
 namespace Briteria.UserInterface.Pages
 {
@@ -47,7 +46,7 @@ namespace Briteria.UserInterface.Pages
             Intent returnTrip = new Intent();
             returnTrip.PutExtra("ReturnedPage", "TravelDetails");
             returnTrip.PutExtra("PreviousPage", previousPage ?? this.Intent.GetStringExtra("PreviousPage"));
-            returnTrip.PutExtra("Transition", (int)Transitions.Back);
+            returnTrip.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             if (_saveChanges)
             {
                 returnTrip.PutExtra(PartecipationIntentName, Briteria.Storage.SerDes.ObjectToXmlString(_partecipation));

@@ -11,12 +11,11 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using Briteria.Resources.Pages;
-using Briteria.Resources.UserControls;
+using Briteria.UserInterface.UserControls;
 using Briteria.Utils;
 using String = System.String;
 
-namespace Briteria.UserInterface.Resources.pages
+namespace Briteria.UserInterface.Pages
 {
     [Activity(Label = "Config", Icon = "@drawable/BriteriaLogo", Theme = "@style/Theme.NoTitle")]
     class Config : UActivity
@@ -53,8 +52,8 @@ namespace Briteria.UserInterface.Resources.pages
             Dictionary<string, string> dict = xDoc.Elements("add").ToDictionary(a => (string)a.Attribute("key"),
             a => (string)a.Attribute("value"));
 
-            string localWebServiceURL = dict.FirstOrDefault(x => x.Key == "LocalWebServiceURL").Value;
-            string remoteWebServiceURL = dict.FirstOrDefault(x => x.Key == "RemoteWebServiceURL").Value;
+            string localWebServiceURL = dict.FirstOrDefault(x => x.Key == "LocalWebServiceUrl0").Value;
+            string remoteWebServiceURL = dict.FirstOrDefault(x => x.Key == "RemoteWebServiceUrl0").Value;
             list.Add(localWebServiceURL);
             list.Add(remoteWebServiceURL);
             return list;
@@ -66,7 +65,7 @@ namespace Briteria.UserInterface.Resources.pages
             Dictionary<string, string> dict = xDoc.Elements("add").ToDictionary(a => (string)a.Attribute("key"),
             a => (string)a.Attribute("value"));
 
-            string compressValue = dict.FirstOrDefault(x => x.Key == "Compress").Value;
+            string compressValue = dict.FirstOrDefault(x => x.Key == "Compress0").Value;
 
             return compressValue;
         }
@@ -94,7 +93,7 @@ namespace Briteria.UserInterface.Resources.pages
 
             if (text == "IsFromMainPage")
             {
-                string dataPathConfig = Path.Combine(Utils.RRConstants.ConfigFolderPath, "Config.xml");
+                string dataPathConfig = Path.Combine(Briteria.Common.App.Global.ConfigDataPath, "Config.xml");
 
                 FindViewById<TextView>(Resource.Id.editSainoEditText).Text = GetRemoteAndLocalUrl(dataPathConfig)[0].Replace("http://", "").Replace("/DeviceService.asmx", "");
                 FindViewById<TextView>(Resource.Id.editSainoEditTextEstero).Text = GetRemoteAndLocalUrl(dataPathConfig)[1].Replace("http://", "").Replace("/DeviceService.asmx", "");
@@ -131,7 +130,7 @@ namespace Briteria.UserInterface.Resources.pages
                     return;
                 }
 
-                string dataPathConfig = Path.Combine(Utils.RRConstants.ConfigFolderPath, "Config.xml");
+                string dataPathConfig = Path.Combine(Briteria.Common.App.Global.ConfigDataPath, "Config.xml");
                 string dataDownloadConfig = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, "Config.xml");
 
                 SaveXml(dataPathConfig, localUrl, remoteUrl, checkedText);
@@ -164,19 +163,19 @@ namespace Briteria.UserInterface.Resources.pages
             doc.Descendants("add")
                     .Where(d =>
                         d.Attribute("key") != null &&
-                        d.Attribute("key").Value == "LocalWebServiceURL")
+                        d.Attribute("key").Value == "LocalWebServiceUrl0")
                         .First().Attribute("value").Value = "http://" + localUrlValue + "/DeviceService.asmx";
 
             doc.Descendants("add")
                 .Where(d =>
                     d.Attribute("key") != null &&
-                    d.Attribute("key").Value == "RemoteWebServiceURL")
+                    d.Attribute("key").Value == "RemoteWebServiceUrl0")
                     .First().Attribute("value").Value = "http://" + remoteUrlValue + "/DeviceService.asmx";
 
             doc.Descendants("add")
                 .Where(d =>
                     d.Attribute("key") != null &&
-                    d.Attribute("key").Value == "Compress")
+                    d.Attribute("key").Value == "Compress0")
                     .First().Attribute("value").Value = compressValue;
             doc.Save(xmlPath);
         }

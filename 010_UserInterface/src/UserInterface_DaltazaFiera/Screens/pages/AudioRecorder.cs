@@ -6,11 +6,10 @@ using Android.Views;
 using Android.OS;
 using Android.Widget;
 using Android.Media;
-using Briteria.Resources.UserControls;
-using Briteria.Resources.Pages;
+using Briteria.UserInterface.UserControls;
 using System.IO;
 
-namespace Briteria.UserInterface.Resources.pages
+namespace Briteria.UserInterface.Pages
 {
     [Activity(Label = "AudioRecorder")]
     class AudioRecorder : UActivity

@@ -48,7 +48,7 @@ namespace Briteria.UserInterface.Datastore
 
             options.InJustDecodeBounds = false;
             options.InSampleSize = calculateInSampleSize(options, ImageLimit.Width, ImageLimit.Height);
-            Logger.Logger.Default.Log("GetBitmap - Scale 1/" + options.InSampleSize, LogType.Information);
+            Logger.Logger.Default.Log("GetBitmap - Scale 1/" + options.InSampleSize, LogType.Info);
 
             if (!ignoreAutoRotation)
             {
@@ -98,7 +98,7 @@ namespace Briteria.UserInterface.Datastore
             {
                 string manufacturer = Build.Manufacturer.ToUpperInvariant();
                 string device = Build.Device;
-                Logger.Logger.Default.Log("Rotate | Image " + path + " | Manufacturer " + manufacturer + " | Device " + device, LogType.Information);
+                Logger.Logger.Default.Log("Rotate | Image " + path + " | Manufacturer " + manufacturer + " | Device " + device, LogType.Info);
                 if (!manufacturer.Equals(ManufacturerSamsung))
                 {
                     // Rotation not required

@@ -18,6 +18,7 @@ using static Briteria.Storage.SerDes;
 using Briteria.UIEntities;
 using Briteria.UIEntities.Entities;
 using Briteria.UIEntities.Enums;
+using Briteria.UIEntities.Entities.Enum;
 using Briteria.UserInterface.Datastore;
 using SQLite;
 using System;
@@ -191,7 +192,7 @@ namespace Briteria.UserInterface.Pages
 
                                 stepStateRepo.UpdateStepStateFromApp(stepState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);
                                 SetStepPicNoteIcon(_selectedStepPosition, step.StepId, step.LocalStepId);
-                                var allImages = _attachments.Count(a => a.ContentId == TypeAttachment.Image && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
+                                var allImages = _attachments.Count(a => a.ContentId == (int)ConstContent.Images && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
                                 _attachmentsView.SetImageNumber(0, 0, allImages.ToString(), Resource.Color.WhiteSmoke);
 
                                 ScrollView sv = FindViewById<ScrollView>(Resource.Id.activity_content);
@@ -282,21 +283,21 @@ namespace Briteria.UserInterface.Pages
                                     foreach (string element in data.GetStringArrayListExtra("UnsavedAttachments"))
                                     {
                                         var encoding = XmlEncoding.None;
-                                        DB_Attachment att = XmlStringToObject<DB_Attachment>(element, out encoding);
+                                        DB_Attachment att = SerDes.XmlStringToObject<DB_Attachment>(element, out encoding);
                                         attachments.Add(att);
                                     }
 
                                     switch (data.GetIntExtra("AttachmentsType", -1))
                                     {
-                                        case TypeAttachment.Image:
+                                        case (int)ConstContent.Images:
                                             _pendingAttImages.Clear();
                                             _pendingAttImages = attachments;
                                             break;
-                                        case TypeAttachment.Audio:
+                                        case (int)ConstContent.Audios:
                                             _pendingAttAudios.Clear();
                                             _pendingAttAudios = attachments;
                                             break;
-                                        case TypeAttachment.Video:
+                                        case (int)ConstContent.Videos:
                                             _pendingAttVideos.Clear();
                                             _pendingAttVideos = attachments;
                                             break;
@@ -319,30 +320,30 @@ namespace Briteria.UserInterface.Pages
 
 
                                 // update images count
-                                var imagesCount = _attachments.Count(a => a.ContentId == TypeAttachment.Image && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
+                                var imagesCount = _attachments.Count(a => a.ContentId == (int)ConstContent.Images && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
                                 if (imagesCount == 0)
                                     _attachmentsView.SetImageNumber(0, 0, "+", Resource.Color.GrayDark);
                                 else
                                     _attachmentsView.SetImageNumber(0, 0, imagesCount.ToString(), Resource.Color.WhiteSmoke);
 
                                 // update videos count
-                                var videosCount = _attachments.Count(a => a.ContentId == TypeAttachment.Video && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttVideos.Count;
+                                var videosCount = _attachments.Count(a => a.ContentId == (int)ConstContent.Videos && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttVideos.Count;
                                 if (videosCount == 0)
                                     _attachmentsView.SetImageNumber(0, 1, "+", Resource.Color.GrayDark);
                                 else
                                     _attachmentsView.SetImageNumber(0, 1, videosCount.ToString(), Resource.Color.WhiteSmoke);
 
                                 // update sound count
-                                var soundCount = _attachments.Count(a => a.ContentId == TypeAttachment.Audio && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttAudios.Count;
+                                var soundCount = _attachments.Count(a => a.ContentId == (int)ConstContent.Audios && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttAudios.Count;
                                 if (soundCount == 0)
                                     _attachmentsView.SetImageNumber(0, 2, "+", Resource.Color.GrayDark);
                                 else
                                     _attachmentsView.SetImageNumber(0, 2, soundCount.ToString(), Resource.Color.WhiteSmoke);
 
                                 // update files count
-                                var filesCount = _attachments.Count(a => a.ContentId != TypeAttachment.Image &&
-                                                                                 a.ContentId != TypeAttachment.Video &&
-                                                                                 a.ContentId != TypeAttachment.Audio && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttFiles.Count;
+                                var filesCount = _attachments.Count(a => a.ContentId != (int)ConstContent.Images &&
+                                                                                 a.ContentId != (int)ConstContent.Videos &&
+                                                                                 a.ContentId != (int)ConstContent.Audios && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttFiles.Count;
                                 if (filesCount == 0)
                                     _attachmentsView.SetImageNumber(1, 0, "+", Resource.Color.GrayDark);
                                 else
@@ -367,7 +368,7 @@ namespace Briteria.UserInterface.Pages
                                 _pendingAttImages.Add(att);
 
                                 // update images count
-                                var imagesCount = _attachments.Count(a => a.ContentId == TypeAttachment.Image && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
+                                var imagesCount = _attachments.Count(a => a.ContentId == (int)ConstContent.Images && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
                                 _attachmentsView.SetImageNumber(0, 0, imagesCount.ToString(), Resource.Color.WhiteSmoke);
                                 break;
                             }
@@ -419,7 +420,7 @@ namespace Briteria.UserInterface.Pages
                                 // RELOAD ATTACHMENT, and update image        
                                 var attachmentRepo = new AttachmentDbRepo(dbCon);
                                 _attachments = attachmentRepo.GetScheduledActivityAttachments(_activity.ScheduledActivityId);
-                                var allImages = _attachments.Count(a => a.ContentId == TypeAttachment.Image && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
+                                var allImages = _attachments.Count(a => a.ContentId == (int)ConstContent.Images && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
                                 _attachmentsView.SetImageNumber(0, 0, allImages.ToString(), Resource.Color.WhiteSmoke);
                             }
                             catch (System.Exception ex)
@@ -502,9 +503,9 @@ namespace Briteria.UserInterface.Pages
             {
                 RRConstants.Transition transitionMode = (RRConstants.Transition)(data.GetIntExtra("Transition", 0));
 
-                if (transitionMode == RRConstants.Transition.FORWARDING)
+                if (transitionMode == RRConstants.Transition.RightToLeft)
                     OverridePendingTransition(Resource.Animation.trans_right_in, Resource.Animation.trans_right_out);
-                else if (transitionMode == RRConstants.Transition.BACKWARD)
+                else if (transitionMode == RRConstants.Transition.LeftToRight)
                     OverridePendingTransition(Resource.Animation.trans_left_in, Resource.Animation.trans_left_out);
 
                 if (String.Equals(data.GetStringExtra("PreviousPage"), "MainMenu", StringComparison.InvariantCultureIgnoreCase))

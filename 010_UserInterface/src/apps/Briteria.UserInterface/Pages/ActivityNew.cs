@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Android.Views;
 using Android.Text;
 using Android.Widget;
-using Android.Text.Method;
 using Android.Views.InputMethods;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -22,11 +21,13 @@ using Briteria.Logger;
 using Briteria.Common;
 using Briteria.UIEntities.Entities;
 using Briteria.UIEntities.Enums;
+using Briteria.UIEntities.Entities.Enum;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Sync;
 using Briteria.UserInterface.Helpers;
 using Android.Content.PM;
 using rides.protocol;
+using ActivityType = Briteria.UIEntities.Enums.ActivityType;
 
 namespace Briteria.UserInterface.Pages
 {		
@@ -103,12 +104,12 @@ namespace Briteria.UserInterface.Pages
             if(previous)
             {
                 _currentPosition--;
-                resultIntent.PutExtra("TransitionForNextPage", (int)Common.RRConstants.Transition.ToLeft);
+                resultIntent.PutExtra("TransitionForNextPage", (int)Common.RRConstants.Transition.LeftToRight);
             }
             else
             {
                 _currentPosition++;
-                resultIntent.PutExtra("TransitionForNextPage", (int)Common.RRConstants.Transition.FromRight);
+                resultIntent.PutExtra("TransitionForNextPage", (int)Common.RRConstants.Transition.RightToLeft);
             }
 			resultIntent.PutExtra("ActivityListPosition", _currentPosition);
             resultIntent.PutExtra("ActivityChanged", false);
@@ -125,7 +126,7 @@ namespace Briteria.UserInterface.Pages
 		{
 			var resultIntent = new Intent ();
 			resultIntent.PutExtra ("PreviousPage", previousPage != null?previousPage:this.Intent.GetStringExtra ("PreviousPage"));
-			resultIntent.PutExtra ("Transition", (int)Common.RRConstants.Transition.ToLeft);
+			resultIntent.PutExtra ("Transition", (int)Common.RRConstants.Transition.LeftToRight);
             resultIntent.PutExtra("ActivityChanged", _activityStateChanged);
 			SetResult (Result.Canceled, resultIntent);			
 			Finish ();
@@ -175,7 +176,7 @@ namespace Briteria.UserInterface.Pages
 					activityNewPath[activityNewPath.Count-1] = string.Format("{0} Id: {1}", activityNewPath[activityNewPath.Count-1], _activityIds[_currentPosition]);
 				}
 				var userId = AppSettings.CurrentUser.UserId;
-				var dbConn = DradeTo.Storage.NewDbConnection (userId);
+				var dbConn = App.Storage.NewDbConnection (userId);
 				var actDbRepo = new ActivityDbRepo (dbConn);
                 var utilDbRepo = new UtilDbRepo(dbConn);
                 int? localId = (string.IsNullOrEmpty(_activityLocalIds[_currentPosition])?(int?)null:(int?)Convert.ToInt32(_activityLocalIds[_currentPosition]));
@@ -246,7 +247,7 @@ namespace Briteria.UserInterface.Pages
 
             if (qrCode.EntityCodeType == QrCodeEntityType.Ride || qrCode.EntityCodeType == QrCodeEntityType.Category)
             {
-                var categoryTree = new UtilDbRepo(DradeTo.Storage.NewDbConnection(AppSettings.CurrentUser.UserId)).GetCategoryTree();
+                var categoryTree = new UtilDbRepo(App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId)).GetCategoryTree();
                 if (categoryTree.ChildNodes[0].ChildNodes != null && categoryTree.ChildNodes[0].ChildNodes.Count > 0)
                 {
                     has_child = true;
@@ -257,7 +258,7 @@ namespace Briteria.UserInterface.Pages
             }
             else if (qrCode.EntityCodeType == QrCodeEntityType.SparePart)
             {
-                var ridesList = new UtilDbRepo(DradeTo.Storage.NewDbConnection(AppSettings.CurrentUser.UserId)).GetRideWithSpareParts(false);
+                var ridesList = new UtilDbRepo(App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId)).GetRideWithSpareParts(false);
                 if(ridesList.Count > 0)
                 {
                     _selectedRideId = ridesList[0].RideId;
@@ -270,7 +271,7 @@ namespace Briteria.UserInterface.Pages
 			{			
                 _selectSubjectView.SetImageArrow(Resource.Drawable.arrow_blue_right);
                 _selectSubjectView.View.Click += (object sender, EventArgs arg) => {
-                    if (qrCode.EntityCodeType != QrCodeEntityType.No_Qr && (qrCode.EntityCodeType == QrCodeEntityType.Ride || qrCode.EntityCodeType == QrCodeEntityType.SparePart || !has_child))
+                    if (qrCode.EntityCodeType != QrCodeEntityType.None && (qrCode.EntityCodeType == QrCodeEntityType.Ride || qrCode.EntityCodeType == QrCodeEntityType.SparePart || !has_child))
                     {
                         return;
                     }
@@ -293,7 +294,7 @@ namespace Briteria.UserInterface.Pages
 			}
             else if (_activity == null && Intent.HasExtra("RideId"))
 			{
-				var conn = DradeTo.Storage.NewDbConnection (AppSettings.CurrentUser.UserId);
+				var conn = App.Storage.NewDbConnection (AppSettings.CurrentUser.UserId);
 				_selectedRideId = Intent.GetIntExtra("RideId", 0);
 				_plcAlarmRide = conn.Find<DB_Ride>(_selectedRideId.GetValueOrDefault());
 				if(_plcAlarmRide != null)
@@ -390,11 +391,11 @@ namespace Briteria.UserInterface.Pages
             _attachmentsView.SetTitle(AppResources.AttachmentOperation_add_generic);           
             _attachmentsView.SetTitleBold(true);
             //images
-            int numImg = _attachments.Count(a => a.ContentId == (int)DB_Attachment.ContentType.Image);
+            int numImg = _attachments.Count(a => a.ContentId == (int)ConstContent.Images);
             var btnImg = new ImageView(this);
             btnImg.Click += (object sender, EventArgs arg) => {
                 var parameter = new List<string>();                
-                foreach(var att in _attachments.Where(a => (a.ContentId == (int)DB_Attachment.ContentType.Image) && !_deletedAttachmentIds.Contains(a.Id)))
+                foreach(var att in _attachments.Where(a => (a.ContentId == (int)ConstContent.Images) && !_deletedAttachmentIds.Contains(a.Id)))
                 {
                     var attXml = SerDes.ObjectToXmlString(att);
                     parameter.Add(attXml);                    
@@ -408,7 +409,7 @@ namespace Briteria.UserInterface.Pages
                 Intent activityAttachments = new Intent(this, typeof(ActivityAttachments));
                 activityAttachments.PutStringArrayListExtra ("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityNewPath"));
                 activityAttachments.PutExtra("PreviousPage", "ActivityNew");
-                activityAttachments.PutExtra ("AttachmentsType", (int)DB_Attachment.ContentType.Image);
+                activityAttachments.PutExtra ("AttachmentsType", (int)ConstContent.Images);
                 activityAttachments.PutStringArrayListExtra ("Attachments", parameter);
                 activityAttachments.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsShow);
                 activityAttachments.PutExtra ("CanAddAttachment", true);
@@ -426,11 +427,11 @@ namespace Briteria.UserInterface.Pages
                 _attachmentsView.SetImageNumber(0, 0, numImg.ToString(), btnImg, Resource.Drawable.attachment_number_badge_full);
             }
             //videos
-            int numVideo = _attachments.Count(a => a.ContentId == (int)DB_Attachment.ContentType.Video);
+            int numVideo = _attachments.Count(a => a.ContentId == (int)ConstContent.Videos);
             var btnVideo = new ImageView(this);
             btnVideo.Click += (object sender, EventArgs arg) => {               
                 var parameter = new List<string>();                
-                foreach(var att in _attachments.Where(a => (a.ContentId == (int)DB_Attachment.ContentType.Video) && !_deletedAttachmentIds.Contains(a.Id)))
+                foreach(var att in _attachments.Where(a => (a.ContentId == (int)ConstContent.Videos) && !_deletedAttachmentIds.Contains(a.Id)))
                     {
                     var attXml = SerDes.ObjectToXmlString(att);
                     parameter.Add(attXml);                    
@@ -444,7 +445,7 @@ namespace Briteria.UserInterface.Pages
                 Intent activityAttachments = new Intent(this, typeof(ActivityAttachments));
                 activityAttachments.PutStringArrayListExtra ("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityNewPath"));
                 activityAttachments.PutExtra("PreviousPage", "ActivityNew");
-                activityAttachments.PutExtra ("AttachmentsType", (int)DB_Attachment.ContentType.Video);
+                activityAttachments.PutExtra ("AttachmentsType", (int)ConstContent.Videos);
                 activityAttachments.PutStringArrayListExtra ("Attachments", parameter);
                 activityAttachments.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsShow);
                 activityAttachments.PutExtra ("CanAddAttachment", true);
@@ -462,11 +463,11 @@ namespace Briteria.UserInterface.Pages
                 _attachmentsView.SetImageNumber(0, 1, numVideo.ToString(), btnVideo, Resource.Drawable.attachment_number_badge_full);
             }
             //audios
-            int numAudio = _attachments.Count(a => a.ContentId == (int)DB_Attachment.ContentType.Audio);
+            int numAudio = _attachments.Count(a => a.ContentId == (int)ConstContent.Audios);
             var btnAudio = new ImageView(this);
             btnAudio.Click += (object sender, EventArgs arg) => {
                 var parameter = new List<string>();                
-                foreach(var att in _attachments.Where(a => (a.ContentId == (int)DB_Attachment.ContentType.Audio) && !_deletedAttachmentIds.Contains(a.Id)))
+                foreach(var att in _attachments.Where(a => (a.ContentId == (int)ConstContent.Audios) && !_deletedAttachmentIds.Contains(a.Id)))
                 {
                     var attXml = SerDes.ObjectToXmlString(att);
                     parameter.Add(attXml);                    
@@ -480,7 +481,7 @@ namespace Briteria.UserInterface.Pages
                 Intent activityAttachments = new Intent(this, typeof(ActivityAttachments));
                 activityAttachments.PutStringArrayListExtra ("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityNewPath"));
                 activityAttachments.PutExtra("PreviousPage", "ActivityNew");
-                activityAttachments.PutExtra ("AttachmentsType", (int)DB_Attachment.ContentType.Audio);
+                activityAttachments.PutExtra ("AttachmentsType", (int)ConstContent.Audios);
                 activityAttachments.PutStringArrayListExtra ("Attachments", parameter);
                 activityAttachments.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsShow);
                 activityAttachments.PutExtra ("CanAddAttachment", true);
@@ -498,11 +499,11 @@ namespace Briteria.UserInterface.Pages
                 _attachmentsView.SetImageNumber(0, 2, numAudio.ToString(), btnAudio, Resource.Drawable.attachment_number_badge_full);
             }
             //files
-            int numFile = _attachments.Count(a => (a.ContentId != (int)DB_Attachment.ContentType.Image) && (a.ContentId != (int)DB_Attachment.ContentType.Audio) && (a.ContentId != (int)DB_Attachment.ContentType.Video));
+            int numFile = _attachments.Count(a => (a.ContentId != (int)ConstContent.Images) && (a.ContentId != (int)ConstContent.Audios) && (a.ContentId != (int)ConstContent.Videos));
 			var btnFile = new ImageView(this);
             btnFile.Click += (object sender, EventArgs arg) => {
                 var parameter = new List<string>();
-                foreach (var att in _attachments.Where(a => (a.ContentId != (int)DB_Attachment.ContentType.Image) && (a.ContentId != (int)DB_Attachment.ContentType.Audio) && (a.ContentId != (int)DB_Attachment.ContentType.Video) && !_deletedAttachmentIds.Contains(a.Id)))
+                foreach (var att in _attachments.Where(a => (a.ContentId != (int)ConstContent.Images) && (a.ContentId != (int)ConstContent.Audios) && (a.ContentId != (int)ConstContent.Videos) && !_deletedAttachmentIds.Contains(a.Id)))
                 {
                     var attXml = SerDes.ObjectToXmlString(att);
                     parameter.Add(attXml);
@@ -516,7 +517,7 @@ namespace Briteria.UserInterface.Pages
                 Intent activityAttachments = new Intent(this, typeof(ActivityAttachments));
                 activityAttachments.PutStringArrayListExtra ("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityNewPath"));
                 activityAttachments.PutExtra("PreviousPage", "ActivityNew");
-                activityAttachments.PutExtra ("AttachmentsType", (int)DB_Attachment.ContentType.UnknownOrFile);
+                activityAttachments.PutExtra ("AttachmentsType", (int)ConstContent.Files);
                 activityAttachments.PutStringArrayListExtra ("Attachments", parameter);
                 activityAttachments.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsShow);
                 activityAttachments.PutExtra ("CanAddAttachment", true);
@@ -658,7 +659,7 @@ namespace Briteria.UserInterface.Pages
                         var btnYes = new Button(this.ApplicationContext);
                         btnYes.Text = AppResources.ButtonGeneric_yes;
                         btnYes.Click += async (sender1, arg1) => {
-							await UILockManager.Execute (SaveChangesAndSetActivityState (ActivityState.Completed));
+							await UILockManager.Execute (SaveChangesAndSetActivityState (ActivityState.Finished));
                             _activityStateChanged = true;
 							OnBack ();							
 						};
@@ -693,7 +694,7 @@ namespace Briteria.UserInterface.Pages
 							await UILockManager.Execute (SaveChangesAndSetActivityState (ActivityState.Paused));
                             _activityStateChanged = true;
                             var resultIntent = new Intent();
-                            resultIntent.PutExtra("TransitionForNextPage", (int)Common.RRConstants.Transition.ToRight);
+                            resultIntent.PutExtra("TransitionForNextPage", (int)Common.RRConstants.Transition.RightToLeft);
                             resultIntent.PutExtra("ActivityListPosition", _currentPosition);
                             resultIntent.PutExtra("ActivityChanged", _activityStateChanged);
                             SetResult(Result.Canceled, resultIntent);
@@ -727,7 +728,7 @@ namespace Briteria.UserInterface.Pages
 		private async Task<bool> CreateAndSaveActivityNew()
 		{
 			var userId = AppSettings.CurrentUser.UserId;
-			var actDbRepoAsync = new ActivityDbRepoAsync (DradeTo.Storage.NewAsyncDbConnection (userId));
+			var actDbRepoAsync = new ActivityDbRepoAsync (App.Storage.NewAsyncDbConnection (userId));
             var newParam = new CreateNewActivityParameter
             {
                     UserId = userId,
@@ -736,7 +737,7 @@ namespace Briteria.UserInterface.Pages
                     PriorityId = (int)GetSelectedPriority (),
                     TypeId = (int)GetSelectedActivityType (),
                     Notes = _myNotesView.GetBody (),
-                    ActivityState = ActivityState.New,
+                    ActivityState = ActivityState.ToPerform,
                     IsTicket = _ticketMode
             };
             if (_ticketMode)
@@ -751,7 +752,7 @@ namespace Briteria.UserInterface.Pages
 
                 if (AreAttachmentsChanged)
                 {
-                    var attDbRepo = new AttachmentDbRepo(DradeTo.Storage.NewDbConnection(userId));
+                    var attDbRepo = new AttachmentDbRepo(App.Storage.NewDbConnection(userId));
                     //Delete from the database
                     attDbRepo.DeleteAttachmentsFromApp(_deletedAttachmentIds);
                     //we don't save what's in _attachments, since it contains attachments also belonging to other partecipations
@@ -759,25 +760,25 @@ namespace Briteria.UserInterface.Pages
                     //images
                     foreach(var attImage in _pendingAttImages)
                     {
-                        attImage.ContentId = (int)DB_Attachment.ContentType.Image;
+                        attImage.ContentId = (int)ConstContent.Images;
                         pendingAttachments.Add(attImage);
                     }
                     //videos
                     foreach(var attVideo in _pendingAttVideos)
                     {
-                        attVideo.ContentId = (int)DB_Attachment.ContentType.Video;
+                        attVideo.ContentId = (int)ConstContent.Videos;
                         pendingAttachments.Add(attVideo);
                     }
                     //audios
                     foreach(var attAudio in _pendingAttAudios)
                     {
-                        attAudio.ContentId = (int)DB_Attachment.ContentType.Audio;
+                        attAudio.ContentId = (int)ConstContent.Audios;
                         pendingAttachments.Add(attAudio);
                     }
                     //files
                     foreach(var attFile in _pendingAttFiles)
                     {
-                        attFile.ContentId = (int)DB_Attachment.ContentType.UnknownOrFile;
+                        attFile.ContentId = (int)ConstContent.Files;
                         pendingAttachments.Add(attFile);
                     }
                     foreach(var att in pendingAttachments)
@@ -801,7 +802,7 @@ namespace Briteria.UserInterface.Pages
 
             if (_activity != null && _partecipation != null)
 			{					
-				await SaveChangesAndSetActivityState (ActivityState.New);
+				await SaveChangesAndSetActivityState (ActivityState.ToPerform);
 				return true;
 			}
 			return false;
@@ -810,7 +811,7 @@ namespace Briteria.UserInterface.Pages
 		private async Task<bool> CreateAndExecuteActivityNew()
 		{
 			var userId = AppSettings.CurrentUser.UserId;
-            var actDbRepoAsync = new ActivityDbRepoAsync(DradeTo.Storage.NewAsyncDbConnection(userId));
+            var actDbRepoAsync = new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(userId));
             var newParam = new CreateNewActivityParameter
             {
                 UserId = userId,
@@ -825,7 +826,7 @@ namespace Briteria.UserInterface.Pages
 			_partecipation = _activity.Partecipations.FirstOrDefault(p => p.User.UserId == userId);
 			if (_activity != null && _partecipation != null)
 			{
-				await SaveChangesAndSetActivityState (ActivityState.Executed);					
+				await SaveChangesAndSetActivityState (ActivityState.Finished);					
 				return true;
 			}
 			return false;
@@ -840,7 +841,7 @@ namespace Briteria.UserInterface.Pages
 				var newType = GetSelectedActivityType();
 				if (_activity == null)
 				{
-					return !(string.IsNullOrEmpty(title) && (_selectedRideId == null || Intent.HasExtra("RideId")) && _selectedCategoryId == null && newPriority == ActivityUrgency.None && newType == ActivityType.None);
+					return !(string.IsNullOrEmpty(title) && (_selectedRideId == null || Intent.HasExtra("RideId")) && _selectedCategoryId == null && newPriority == ActivityUrgency.None && newType == ActivityType.Undefined);
 				}
 
 				int? rideId = null;
@@ -890,7 +891,7 @@ namespace Briteria.UserInterface.Pages
 				btnYes.Click += (sender, args) => {
 					// save partecipation and activity
 					var userId = AppSettings.CurrentUser.UserId;
-					var conn = DradeTo.Storage.NewDbConnection (userId);
+					var conn = App.Storage.NewDbConnection (userId);
 					var actDbRepo = new ActivityDbRepo (conn);
 					if (_activity == null)
 					{			
@@ -941,25 +942,25 @@ namespace Briteria.UserInterface.Pages
                         //images
                         foreach(var attImage in _pendingAttImages)
                         {
-                            attImage.ContentId = (int)DB_Attachment.ContentType.Image;
+                            attImage.ContentId = (int)ConstContent.Images;
                             pendingAttachments.Add(attImage);
                         }
                         //videos
                         foreach(var attVideo in _pendingAttVideos)
                         {
-                            attVideo.ContentId = (int)DB_Attachment.ContentType.Video;
+                            attVideo.ContentId = (int)ConstContent.Videos;
                             pendingAttachments.Add(attVideo);
                         }
                         //audios
                         foreach(var attAudio in _pendingAttAudios)
                         {
-                            attAudio.ContentId = (int)DB_Attachment.ContentType.Audio;
+                            attAudio.ContentId = (int)ConstContent.Audios;
                             pendingAttachments.Add(attAudio);
                         }
                         //files
                         foreach(var attFile in _pendingAttFiles)
                         {
-                            attFile.ContentId = (int)DB_Attachment.ContentType.UnknownOrFile;
+                            attFile.ContentId = (int)ConstContent.Files;
                             pendingAttachments.Add(attFile);
                         }
 
@@ -1058,7 +1059,7 @@ namespace Briteria.UserInterface.Pages
 		private async Task SaveChangesAndSetActivityState(ActivityState newState)
 		{
 			var userId = AppSettings.CurrentUser.UserId;
-            var db = DradeTo.Storage.NewAsyncDbConnection(userId);
+            var db = App.Storage.NewAsyncDbConnection(userId);
 			var actDbRepo = new ActivityDbRepoAsync (db);
 			if (_partecipation == null)
 			{
@@ -1075,25 +1076,25 @@ namespace Briteria.UserInterface.Pages
                 //images
                 foreach (var attImage in _pendingAttImages)
                 {
-                    attImage.ContentId = (int)DB_Attachment.ContentType.Image;
+                    attImage.ContentId = (int)ConstContent.Images;
                     pendingAttachments.Add(attImage);
                 }
                 //videos
                 foreach (var attVideo in _pendingAttVideos)
                 {
-                    attVideo.ContentId = (int)DB_Attachment.ContentType.Video;
+                    attVideo.ContentId = (int)ConstContent.Videos;
                     pendingAttachments.Add(attVideo);
                 }
                 //audios
                 foreach (var attAudio in _pendingAttAudios)
                 {
-                    attAudio.ContentId = (int)DB_Attachment.ContentType.Audio;
+                    attAudio.ContentId = (int)ConstContent.Audios;
                     pendingAttachments.Add(attAudio);
                 }
                 //files
                 foreach (var attFile in _pendingAttFiles)
                 {
-                    attFile.ContentId = (int)DB_Attachment.ContentType.UnknownOrFile;
+                    attFile.ContentId = (int)ConstContent.Files;
                     pendingAttachments.Add(attFile);
                 }
                 foreach (var att in pendingAttachments)
@@ -1116,7 +1117,7 @@ namespace Briteria.UserInterface.Pages
         private async Task TicketAttachmentsSaveChanges(int? localTicketId)
         {
             var userId = AppSettings.CurrentUser.UserId;
-            var db = DradeTo.Storage.NewAsyncDbConnection(userId);
+            var db = App.Storage.NewAsyncDbConnection(userId);
             var actDbRepo = new ActivityDbRepoAsync(db);            
 
             if (_pendingAttImages.Count > 0 || _pendingAttVideos.Count > 0 || _pendingAttAudios.Count > 0 || _pendingAttFiles.Count > 0 || _deletedAttachmentIds.Count > 0)
@@ -1129,25 +1130,25 @@ namespace Briteria.UserInterface.Pages
                 //images
                 foreach (var attImage in _pendingAttImages)
                 {
-                    attImage.ContentId = (int)DB_Attachment.ContentType.Image;
+                    attImage.ContentId = (int)ConstContent.Images;
                     pendingAttachments.Add(attImage);
                 }
                 //videos
                 foreach (var attVideo in _pendingAttVideos)
                 {
-                    attVideo.ContentId = (int)DB_Attachment.ContentType.Video;
+                    attVideo.ContentId = (int)ConstContent.Videos;
                     pendingAttachments.Add(attVideo);
                 }
                 //audios
                 foreach (var attAudio in _pendingAttAudios)
                 {
-                    attAudio.ContentId = (int)DB_Attachment.ContentType.Audio;
+                    attAudio.ContentId = (int)ConstContent.Audios;
                     pendingAttachments.Add(attAudio);
                 }
                 //files
                 foreach (var attFile in _pendingAttFiles)
                 {
-                    attFile.ContentId = (int)DB_Attachment.ContentType.UnknownOrFile;
+                    attFile.ContentId = (int)ConstContent.Files;
                     pendingAttachments.Add(attFile);
                 }
                 foreach (var att in pendingAttachments)
@@ -1242,7 +1243,7 @@ namespace Briteria.UserInterface.Pages
 
 		private bool CheckIfAllFieldsArePopulated()
 		{
-			return !string.IsNullOrEmpty (GetActivityTitle ()) && GetSelectedPriority() != ActivityUrgency.None && (_selectedRideId != null || _selectedCategoryId != null) && GetSelectedActivityType () != ActivityType.None && !string.IsNullOrEmpty (_myNotesView.GetBody ()) && (_selectTimeView.GetTime().Hour > 0 || _selectTimeView.GetTime().Minute > 0);
+			return !string.IsNullOrEmpty (GetActivityTitle ()) && GetSelectedPriority() != ActivityUrgency.None && (_selectedRideId != null || _selectedCategoryId != null) && GetSelectedActivityType () != ActivityType.Undefined && !string.IsNullOrEmpty (_myNotesView.GetBody ()) && (_selectTimeView.GetTime().Hour > 0 || _selectTimeView.GetTime().Minute > 0);
 		}
 
 		private bool CheckIfMandatoryFieldsArePopulated()
@@ -1302,17 +1303,17 @@ namespace Briteria.UserInterface.Pages
                             newAttachments.Add(att);
                         }
                         var attachmentsType = data.GetIntExtra ("AttachmentsType", -1);
-                        switch ((DB_Attachment.ContentType)attachmentsType)
+                        switch ((ConstContent)attachmentsType)
                         {
-                            case DB_Attachment.ContentType.Image:
+                            case ConstContent.Images:
                                 _pendingAttImages.Clear();
                                 _pendingAttImages = newAttachments;
                                 break;
-                            case DB_Attachment.ContentType.Audio:
+                            case ConstContent.Audios:
                                 _pendingAttAudios.Clear();
                                 _pendingAttAudios = newAttachments;
                                 break;
-                            case DB_Attachment.ContentType.Video:
+                            case ConstContent.Videos:
                                 _pendingAttVideos.Clear();
                                 _pendingAttVideos = newAttachments;
                                 break;
@@ -1332,7 +1333,7 @@ namespace Briteria.UserInterface.Pages
                             }
                         }
                     }
-                    int numImg = _attachments.Count(a => a.ContentId == (int)DB_Attachment.ContentType.Image && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
+                    int numImg = _attachments.Count(a => a.ContentId == (int)ConstContent.Images && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
                     if (numImg == 0)
                     {
                         _attachmentsView.SetImageNumber(0, 0, "+", Resource.Drawable.attachment_number_badge);
@@ -1341,7 +1342,7 @@ namespace Briteria.UserInterface.Pages
                     {                        
                         _attachmentsView.SetImageNumber(0, 0, numImg.ToString(), Resource.Drawable.attachment_number_badge_full);
                     }                    
-                    int numVideo = _attachments.Count(a => a.ContentId == (int)DB_Attachment.ContentType.Video && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttVideos.Count;
+                    int numVideo = _attachments.Count(a => a.ContentId == (int)ConstContent.Videos && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttVideos.Count;
                     if (numVideo == 0)
                     {
                         _attachmentsView.SetImageNumber(0, 1, "+", Resource.Drawable.attachment_number_badge);
@@ -1350,7 +1351,7 @@ namespace Briteria.UserInterface.Pages
                     {
                         _attachmentsView.SetImageNumber(0, 1, numVideo.ToString(), Resource.Drawable.attachment_number_badge_full);
                     }
-                    int numAudio = _attachments.Count(a => a.ContentId == (int)DB_Attachment.ContentType.Audio && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttAudios.Count;
+                    int numAudio = _attachments.Count(a => a.ContentId == (int)ConstContent.Audios && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttAudios.Count;
                     if (numAudio == 0)
                     {
                         _attachmentsView.SetImageNumber(0, 2, "+", Resource.Drawable.attachment_number_badge);
@@ -1359,7 +1360,7 @@ namespace Briteria.UserInterface.Pages
                     {
                         _attachmentsView.SetImageNumber(0, 2, numAudio.ToString(), Resource.Drawable.attachment_number_badge_full);
                     }
-                    int numFile = _attachments.Count(a => (a.ContentId != (int)DB_Attachment.ContentType.Image) && (a.ContentId != (int)DB_Attachment.ContentType.Video) && (a.ContentId != (int)DB_Attachment.ContentType.Audio) && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttFiles.Count;
+                    int numFile = _attachments.Count(a => (a.ContentId != (int)ConstContent.Images) && (a.ContentId != (int)ConstContent.Videos) && (a.ContentId != (int)ConstContent.Audios) && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttFiles.Count;
                     if (numFile == 0)
                     {
                         _attachmentsView.SetImageNumber(0, 3, "+", Resource.Drawable.attachment_number_badge);
@@ -1374,11 +1375,11 @@ namespace Briteria.UserInterface.Pages
             if(data != null)
 			{
 				var transition = (RRConstants.Transition)data.GetIntExtra("Transition", 0);
-				if (transition == RRConstants.Transition.ToLeft)
+				if (transition == RRConstants.Transition.LeftToRight)
 				{
 					OverridePendingTransition (Resource.Animation.stay, Resource.Animation.slide_out_right);
 				}
-				else if (transition == RRConstants.Transition.ToRight)
+				else if (transition == RRConstants.Transition.RightToLeft)
 				{
 					OverridePendingTransition (Resource.Animation.stay, Resource.Animation.slide_out_left);
 				}

@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Provider;
 using Android.Runtime;
 using Android.Text;
-using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using Java.Util;
@@ -17,25 +16,21 @@ using Java.Util;
 using Plugin.NFC;
 
 using Briteria.BusinessLogic;
-using Briteria.BusinessLogic.Entities;
 using Briteria.DataLogic;
 using Briteria.Logger;
 using Briteria.Storage.Entities;
-using Briteria.Storage.Extensions;
+using static Briteria.Storage.Extensions;
 using Briteria.Storage.Repositories;
 using Briteria.UserInterface.Datastore;
-using Briteria.UserInterface.Entities;
-using Briteria.UserInterface.ToolBox.Barcode;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 
-using rides.context;
 using rides.protocol;
 using rides.step.def;
 
-using ZXing.Net.Mobile.Android;
 
 using D = System.Diagnostics;
+using Activity = Android.App.Activity;
 using IO = System.IO;
 
 
@@ -182,7 +177,7 @@ namespace Briteria.UserInterface.Pages
         {
             var returnIntent = new Intent();
             returnIntent.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
-            returnIntent.PutExtra("Transition", (int)Transition.BackLeftRight);
+            returnIntent.PutExtra("Transition", (int)Common.RRConstants.Transition.LeftToRight);
 
             SetResult(Result.Canceled, returnIntent);
             Finish();
@@ -228,7 +223,7 @@ namespace Briteria.UserInterface.Pages
 
                 returnIntent.PutStringArrayListExtra(PathIntentName, data.GetStringArrayListExtra(PathIntentName));
                 returnIntent.PutExtra("PreviousPage", data.GetStringExtra("PreviousPage"));
-                returnIntent.PutExtra("Transition", (int)Transition.BackLeftRight);
+                returnIntent.PutExtra("Transition", (int)Common.RRConstants.Transition.LeftToRight);
 
                 returnIntent.PutExtra(FileNameIntentName, data.GetStringExtra(FileNameIntentName));
                 returnIntent.PutExtra(PositionIntentName, data.GetStringExtra(PositionIntentName));

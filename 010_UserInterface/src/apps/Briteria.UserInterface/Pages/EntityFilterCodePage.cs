@@ -323,7 +323,7 @@ namespace Briteria.UserInterface.Pages
                 // If a category has been selected
                 if (selectedCategoryIds.Length > 0)
                 {
-                    entityType = QrCodeEntityType.AssetCategory;
+                    entityType = QrCodeEntityType.Category;
 
                     // Get category id
                     assetId = (int)selectedCategoryIds[0];

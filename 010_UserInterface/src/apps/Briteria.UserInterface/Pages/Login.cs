@@ -20,10 +20,8 @@ using Briteria.Common.Entities;
 using Briteria.DataBuffer;
 using Briteria.Logger;
 using Briteria.Storage;
-using Briteria.Storage.Exceptions;
 using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
-using Briteria.Storage.Repositories.TechnicalException;
 using Briteria.UserInterface.Receivers;
 using Briteria.UserInterface.Services;
 using Briteria.UserInterface.Sync;
@@ -158,8 +156,8 @@ namespace Briteria.UserInterface.Pages
 
             Logger.Logger.Default.LogFolderPath = App.Global.LogsDataPath;
             Logger.Logger.Default.LogFileNamePrefix = "0peraApp";
-            Logger.Logger.Default.Log("Start Opera " + App.Global.AppVersion, LogType.Warning);
-            Logger.Logger.Default.Log(string.Format("Android API Version {0}", Build.VERSION.SdkInt), LogType.Warning);
+            Logger.Logger.Default.Log("Start Opera " + App.Global.AppVersion, LogType.Info);
+            Logger.Logger.Default.Log(string.Format("Android API Version {0}", Build.VERSION.SdkInt), LogType.Info);
             App.Global.PackageName = PackageName;
             App.Global.UseSdCard = SdCardHelper.GetUseSdCard();
             var messageParam = Intent.GetBooleanExtra("AlarmNotificationPresent", false);
@@ -628,11 +626,11 @@ namespace Briteria.UserInterface.Pages
 
                     if (closeOtherSession)
                     {
-                        resultLogin = await ApiManager.LoginAsync(closeOtherSession: true, useLocalServer: true);
+                        resultLogin = await ApiManager.LoginAsync(closeOtherSessions: true);
                     }
                     else
                     {
-                        resultLogin = await ApiManager.LoginAsync(useLocalServer: false);
+                        resultLogin = await ApiManager.LoginAsync();
                     }
 
                     switch (resultLogin)
@@ -719,7 +717,7 @@ namespace Briteria.UserInterface.Pages
 
                                 await ApiManager.RegisterDeviceForNotificationAsync();
                                 DataMigrationHandler.Execute();
-                                await utilDbRepo.ReleaseLocks(LockRequest.Company | LockRequest.Attachments | LockRequest.Notifications);
+                                await utilDbRepo.ReleaseLocks(LockRequest.All);
                                 
                                 if (AppSettings.DiskSpaceIsRunningOut)
                                 {
@@ -731,7 +729,7 @@ namespace Briteria.UserInterface.Pages
                                 break;
                             }
 
-                        case LoginResult.AnotherSessionActive:
+                        case LoginResult.ErrorOtherActiveSession:
                             {
                                 var buttonDiscard = new Button(this);
                                 ((TextView) buttonDiscard).Text = AppResources.ButtonGeneric_no;
@@ -749,13 +747,13 @@ namespace Briteria.UserInterface.Pages
                                 break;
                             }
 
-                        case LoginResult.InvalidCredential:
+                        case LoginResult.ErrorInvalidCredentials:
                         {
                             Toast.MakeText(this, AppResources.Msg_Login_invalid_credential, ToastLength.Long).Show();
                             break;
                         }
 
-                        case LoginResult.WrongDevice:
+                        case LoginResult.ErrorIncorrectDevice:
                         {
                             var buttonOk = new Button(this) {Text = AppResources.ButtonGeneric_ok};
                                 View view = LayoutInflater.Inflate(Resource.Layout.stRIRepairDetail, null);
@@ -769,7 +767,7 @@ namespace Briteria.UserInterface.Pages
                                 builder.Create().Show();
                             break;
                         }
-                        case LoginResult.DeviceNotEnebloedOrNotSprecified:
+                        case LoginResult.DeviceNotEnabled:
                         {
                             Button buttonOk = new Button(this) { Text = AppResources.ButtonGeneric_ok };
                             View view = LayoutInflater.Inflate(Resource.Layout.stRIRepairCatalogHead, null);
@@ -782,14 +780,14 @@ namespace Briteria.UserInterface.Pages
                                 builder.Create().Show();
                                 break;
                         }
-                        case LoginResult.WrongTime:
+                        case LoginResult.utcTimeOutOfSync:
                             {
                                 var buttonOk = new Button(this) {Text = AppResources.ButtonGeneric_ok};
                                 new UAlertDialog(this, AppResources.Msg_Generic_warning, AppResources.Msg_Login_warning_time_settings, buttonOk, false);
                                 break;
                             }
 
-                        case LoginResult.OperaDeprecated:
+                        case LoginResult.ErrorClientOutOfDate:
                             {
                                 var buttonOk = new Button(this) {Text = AppResources.Msg_Login_go_to_store};
                                 buttonOk.Click += (sender, e) =>
@@ -802,14 +800,14 @@ namespace Briteria.UserInterface.Pages
                                 break;
                             }
                             
-                        case LoginResult.SpaceExceeded:
+                        case LoginResult.ErrorDiskIsFull:
                         {
                             var buttonOk = new Button(this) {Text = AppResources.ButtonGeneric_ok};
                             new UAlertDialog(this, AppResources.Msg_Generic_warning,
                                 GuiHelper.ReplaceSpecialCharacters(AppResources.Msg_Login_disk_space_full), buttonOk, false);
                             break;
                         }
-                        case LoginResult.Suspended:
+                        case LoginResult.ErrorTemporarilySuspended:
                         {
                             var buttonOk = new Button(this) {Text = AppResources.ButtonGeneric_ok};
                             new UAlertDialog(this, AppResources.Msg_Generic_warning,
@@ -875,7 +873,7 @@ namespace Briteria.UserInterface.Pages
                                 AppSettings.LdapEnabled = await customstepDbRepo.GetLdapStatusEnabled();
                                 await CryptoHelper.ClearFolderAsync();
                                 DataMigrationHandler.Execute();
-                                await utilDbRepo.ReleaseLocks(LockRequest.Company | LockRequest.Attachments | LockRequest.Notifications);
+                                await utilDbRepo.ReleaseLocks(LockRequest.All);
                                 StartActivity(typeof(MainMenu));
                                 OverridePendingTransition(Resource.Animation.slidein_left, Resource.Animation.slideout_left);
                             }

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 using rides.protocol;
 using Briteria.BusinessLogic;
 using Briteria.Common;
-using Briteria.Common.App;
+using static Briteria.Common.App;
 using Briteria.DataBuffer;
 using Briteria.Storage.Repositories;
 using Briteria.UIEntities.Entities;
@@ -143,8 +143,8 @@ namespace Briteria.UserInterface.Pages
                     if (_uDialog == null ||
                         !_uDialog.IsShowing)
                     {
-                        bool outOfDate = (DradeTo.Sync.LastFileTransferInfo.ApiErrorCode == ProtocolException.ErrorCodes.OutOfDateCodeVersion ||
-                                          DradeTo.Sync.LastDbSyncInfo.ApiErrorCode == ProtocolException.ErrorCodes.OutOfDateCodeVersion);
+                        bool outOfDate = (DradeTo.Sync.LastFileTransferInfo.ApiErrorCode == ProtocolException.ErrorCodes.clientOutOfDate ||
+                                          DradeTo.Sync.LastDbSyncInfo.ApiErrorCode == ProtocolException.ErrorCodes.clientOutOfDate);
                         bool otherActiveSession = (DradeTo.Sync.LastFileTransferInfo.ErrorCode == TaskErrorCode.OtherActiveSession ||
                                                    DradeTo.Sync.LastDbSyncInfo.ErrorCode == TaskErrorCode.OtherActiveSession);
 
@@ -405,7 +405,7 @@ namespace Briteria.UserInterface.Pages
 
             var qrCode = QrCodeHelper.CurrentQrCode;
 
-            if (qrCode.EntityCodeType == QrCodeEntityType.TYPE_NONE)
+            if (qrCode.EntityCodeType == QrCodeEntityType.None)
             {
                 Logger.Default.Log($"QR Code not valid: '{qrCode.ReadText}'");
 
@@ -426,7 +426,7 @@ namespace Briteria.UserInterface.Pages
             var conn = Briteria.Common.App.Storage.NewAsyncDbConnection(user.UserId);
 
             // LOGICS - SET VALUES
-            if (qrCode.EntityCodeType == QrCodeEntityType.TYPE_ASSET)
+            if (qrCode.EntityCodeType == QrCodeEntityType.Ride)
             {
                 var asset = await new RideDbRepoAsync(conn).Get(qrCode.EntityId);
                 if (asset == null)
@@ -455,7 +455,7 @@ namespace Briteria.UserInterface.Pages
 
 
             }
-            if (qrCode.EntityCodeType == QrCodeEntityType.TYPE_CATEGORY)
+            if (qrCode.EntityCodeType == QrCodeEntityType.Category)
             {
                 var category = await new DatabaseManager.DB.CategoryDbRepoAsync(conn).Get(qrCode.EntityId);
                 if (category == null)
@@ -482,7 +482,7 @@ namespace Briteria.UserInterface.Pages
 
                 await new UtilDbRepoAsync(conn).SetQrCodeByCategoryId(qrCode.EntityId);
             }
-            if (qrCode.EntityCodeType == QrCodeEntityType.TYPE_SPAREPART)
+            if (qrCode.EntityCodeType == QrCodeEntityType.SparePart)
             {
                 var sp = await new SparePartDbRepoAsync(conn).Get(qrCode.EntityId);
                 if (sp == null)
@@ -568,7 +568,7 @@ namespace Briteria.UserInterface.Pages
             
             var qrCode = QrCodeHelper.CurrentQrCode;
 
-            if (qrCode.EntityCodeType == QrCodeEntityType.TYPE_NONE)
+            if (qrCode.EntityCodeType == QrCodeEntityType.None)
             {
                 Toast.MakeText(this, AppResources.NFCQRCODE_QRCODE_Not_Found, ToastLength.Short).Show();
                 return;
@@ -576,7 +576,7 @@ namespace Briteria.UserInterface.Pages
 
             var user = AppSettings.CurrentUser;
             var conn = Briteria.Common.App.Storage.NewAsyncDbConnection(user.UserId);
-            if (qrCode.EntityCodeType == QrCodeEntityType.TYPE_ASSET)
+            if (qrCode.EntityCodeType == QrCodeEntityType.Ride)
             {
                 var asset = await new RideDbRepoAsync(conn).Get(qrCode.EntityId);
                 if (asset == null)
@@ -603,7 +603,7 @@ namespace Briteria.UserInterface.Pages
 
                 await new UtilDbRepoAsync(conn).SetQrCodeByAssetId(qrCode.EntityId);
             }
-            if (qrCode.EntityCodeType == QrCodeEntityType.TYPE_CATEGORY)
+            if (qrCode.EntityCodeType == QrCodeEntityType.Category)
             {
                 var category = await new DatabaseManager.DB.CategoryDbRepoAsync(conn).Get(qrCode.EntityId);
                 if (category == null)
@@ -631,7 +631,7 @@ namespace Briteria.UserInterface.Pages
 
                 await new UtilDbRepoAsync(conn).SetQrCodeByCategoryId(qrCode.EntityId);
             }
-            if (qrCode.EntityCodeType == QrCodeEntityType.TYPE_SPAREPART)
+            if (qrCode.EntityCodeType == QrCodeEntityType.SparePart)
             {
                 var sp = await new SparePartDbRepoAsync(conn).Get(qrCode.EntityId);
                 if (sp == null)
@@ -1053,7 +1053,7 @@ namespace Briteria.UserInterface.Pages
                 Intent intent = new Intent(this, typeof(NavigationInSpareParts));
                 intent.PutStringArrayListExtra("NavigationInSpareParts_Path", new List<string> { AppResources.MainMenu_Category_path_spare_parts });
                 intent.PutExtra("NavigationInSpareParts_Position", string.Empty);
-                intent.PutExtra("NavigationInSpareParts_FolderType", (int)UIEntities.Entities.FolderStructureLink.FolderType.SparePartPhotos);
+                intent.PutExtra("NavigationInSpareParts_FolderType", (int)SparePartsListAdapter.FolderType.None);
                 StartActivityForResult(intent, 0);
                 OverridePendingTransition(Resource.Animation.LeftScrollIn, Resource.Animation.LeftScrollOut);
             };
@@ -1064,7 +1064,7 @@ namespace Briteria.UserInterface.Pages
                 intent.PutStringArrayListExtra("NavigationInFolder_Path", new List<string> { AppResources.MainMenu_Category_path_documents });
                 intent.PutExtra("NavigationInFolder_Position", string.Empty);
                 intent.PutExtra("NavigationInFolder_Label", string.Empty);
-                intent.PutExtra("NavigationInFolder_FolderType", (int)UIEntities.Entities.FolderStructureLink.FolderType.Documents);
+                intent.PutExtra("NavigationInFolder_FolderType", (int)DirectoryListAdapter.FolderType.Root);
                 intent.PutExtra("NavigationInFolder_ReadonlyMode", AppSettings.CurrentUser.IsGuest);
                 StartActivityForResult(intent, 0);
                 OverridePendingTransition(Resource.Animation.LeftScrollIn, Resource.Animation.LeftScrollOut);
@@ -1329,7 +1329,7 @@ namespace Briteria.UserInterface.Pages
                             }
                         }
 
-                        if (plcs.Any(p => p.ConnectionState_Value == (int)PlcConnState.AlarmPresentCommErrorToSolve))
+                        if (plcs.Any(p => p.ConnectionState_Value == (int)RS.StatusAlarm))
                         {
                             NotificationStorage.AddAlarmNotification();
                         }

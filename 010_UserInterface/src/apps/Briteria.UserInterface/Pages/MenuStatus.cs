@@ -35,7 +35,7 @@ namespace Briteria.UserInterface.Pages
         {
             var intent = new Android.Content.Intent();
             intent.PutExtra("PreviousPage", (previousPage == null) ? Intent.GetStringExtra("PreviousPage") : previousPage);
-            intent.PutExtra("Transition", (int)Transition.CarouselRight); // Previous activity is inserted to left
+            intent.PutExtra("Transition", (int)Common.RRConstants.Transition.LeftToRight); // Previous activity is inserted to left
             SetResult(Android.App.Result.Ok, intent);
             Finish();
         }

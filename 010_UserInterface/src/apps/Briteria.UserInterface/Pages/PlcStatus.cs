@@ -21,6 +21,7 @@ using ID = Briteria.UserInterface.Resource.Id;
 using System.Threading.Tasks;
 using Briteria.BusinessLogic;
 using rides.protocol;
+using Activity = Android.App.Activity;
 using rides.step.def;
 
 namespace Briteria.UserInterface.Pages
@@ -82,7 +83,7 @@ namespace Briteria.UserInterface.Pages
             StopPollingAndWaitForCompletion();
             var intent = new Android.Content.Intent();
             intent.PutExtra("PreviousPage", (previousPage == null) ? Intent.GetStringExtra("PreviousPage") : previousPage);
-            intent.PutExtra("Transition", (int)Transition.CarouselRight); // Previous activity is inserted to left
+            intent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight); // Previous activity is inserted to left
             SetResult(Android.App.Result.Ok, intent);
             Finish();
         }
@@ -226,7 +227,7 @@ namespace Briteria.UserInterface.Pages
                         ActivityState_Value = await RepoManager.RideRepository.GetRideActivityStatusForUI(_rideList[i])
                     };
 
-                    item.ConnectionState_Value = await RepoManager.RideRepository.GetRideStatusForUI(_rideList[i]);
+                    item.ConnectionState_Value = await RepoManager.RideRepository.GetRideStatusForUI(_rideList[i], false);
                     _plcList.Add(item);
                 }
             }
@@ -292,7 +293,7 @@ namespace Briteria.UserInterface.Pages
                         }
 
                         // Recupero status
-                        var status = RepoManager.RideRepository.GetRideStatusForUI(_rideList[i], ipdown: true).Result;
+                        var status = RepoManager.RideRepository.GetRideStatusForUI(_rideList[i], true).Result;
 
                         var connectionState = new KeyValuePair<int, int>(_rideList[i].RideId, status);
                         states.Add(connectionState);

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
-using AppResourcesModule;
 using Briteria.UserInterface.Pages;
 using System;
 using System.Globalization;

@@ -54,7 +54,7 @@ namespace Briteria.UserInterface.Utils
             }
             catch (Exception ex)
             {
-                Logger.Logger.Default.Log("Unable to get device connection status", LogType.Warning, ex, null);
+                Logger.Logger.Default.Log("Unable to get device connection status", LogType.Info, ex, null);
             }
 
             return false;

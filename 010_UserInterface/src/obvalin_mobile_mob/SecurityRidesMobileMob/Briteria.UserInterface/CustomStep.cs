@@ -16,26 +16,17 @@ using Android.Views.InputMethods;
 using Android.Webkit;
 using Android.Widget;
 using AndroidX.Core.Content;
-using Briteria.BusinessLogic.CommonClasses;
-using Briteria.BusinessLogic.CommonClasses.Settings;
-using Briteria.BusinessLogic.Global;
-using Briteria.BusinessLogic.Global.SSO;
 using Briteria.Common;
 using Briteria.DataLogic;
-using Briteria.Storage.Database;
 using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
 using Briteria.UserInterface.Datastore;
-using Briteria.UserInterface.Datastore.SSO;
-using Briteria.UserInterface.Fragments;
-using Briteria.UserInterface.InterfaceManager;
 using Briteria.UserInterface.Services;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 using rides.protocol;
 using rides.step.def;
 using SQLite;
-using static Briteria.Common.ActivityCommon;
 using TypeDef = rides.step.def.TypeDef;
 
 namespace Briteria.UserInterface.Pages
@@ -165,7 +156,7 @@ namespace Briteria.UserInterface.Pages
                         foreach (rides.step.def.FieldDef fieldDef in item.Fields)
                         {
                             //skip linked master
-                            if (!(fieldDef.Type == TypeDef.LinkedMaster))
+                            if (!(fieldDef.Type == TypeDef.HyperLinkMaster))
                             {
                                 //It is a string or a list?
                                 if (fieldDef.Type == TypeDef.String || fieldDef.Type == TypeDef.ListOfActions)
@@ -366,7 +357,7 @@ namespace Briteria.UserInterface.Pages
                                 }
 
                                 //It is a bool
-                                if (fieldDef.Type.Equals(TypeDef.Bool))
+                                if (fieldDef.Type.Equals(TypeDef.Boolean))
                                 {
                                     LinearLayout.LayoutParams parameters__bool = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,
                                                                                                                LinearLayout.LayoutParams.WrapContent);
@@ -424,7 +415,7 @@ namespace Briteria.UserInterface.Pages
                                     checkbox.Enabled &= _enable;
                                 }
                                 //It is int or double
-                                if (fieldDef.Type.Equals(TypeDef.Int) || fieldDef.Type.Equals(TypeDef.Double))
+                                if (fieldDef.Type.Equals(TypeDef.Int32) || fieldDef.Type.Equals(TypeDef.Double))
                                 {
                                     LinearLayout.LayoutParams parameters_int_double = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,
                                                                                                                     LinearLayout.LayoutParams.WrapContent);
@@ -442,7 +433,7 @@ namespace Briteria.UserInterface.Pages
                                     principalview.AddView(label, parameters_int_double);
 
                                     EditText editText = new EditText(this) { Focusable = true };
-                                    if (fieldDef.Type.Equals(TypeDef.Int))
+                                    if (fieldDef.Type.Equals(TypeDef.Int32))
                                     {
                                         editText.InputType = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal;
                                     }
@@ -456,7 +447,7 @@ namespace Briteria.UserInterface.Pages
                                     var myl = await dbDataRepo.UpdateActivityDataControlId(editText.Id, _scheduledActivityId, _activityDataList.Where(p => p.FieldName.Equals(fieldDef.Name)).ToList());
                                     if (myl.Count > 0)
                                     {
-                                        if (fieldDef.Type.Equals(TypeDef.Int))
+                                        if (fieldDef.Type.Equals(TypeDef.Int32))
                                         {
                                             if (myl.FirstOrDefault().ValueInt32 != null)
                                             {
@@ -511,7 +502,7 @@ namespace Briteria.UserInterface.Pages
                                     principalview.AddView(label, parameters_datetime);
 
                                     //DATE
-                                    if (fieldDef.Format.Equals(FormatDef.Date))
+                                    if (fieldDef.Format.Equals(FormatDef.DateOnly))
                                     {
                                         EditText editText = new EditText(this)
                                         {
@@ -571,7 +562,7 @@ namespace Briteria.UserInterface.Pages
                                         editText.Enabled &= _enable;
                                     }
                                     //TIME
-                                    if (fieldDef.Format.Equals(FormatDef.Time))
+                                    if (fieldDef.Format.Equals(FormatDef.TimeOnly))
                                     {
                                         EditText editText = new EditText(this)
                                         {
@@ -643,7 +634,7 @@ namespace Briteria.UserInterface.Pages
                                         editText.Enabled &= _enable;
                                     }
                                     //DATE & TIME
-                                    if (fieldDef.Format.Equals(FormatDef.DateTime))
+                                    if (fieldDef.Format.Equals(FormatDef.DateAndTime))
                                     {
                                         EditText editText = new EditText(this)
                                         {
@@ -968,7 +959,7 @@ namespace Briteria.UserInterface.Pages
                                 }
 
                                 //Is it a document?
-                                if (fieldDef.Type.Equals(TypeDef.Document))
+                                if (fieldDef.Type.Equals(TypeDef.File))
                                 {
                                     LinearLayout.LayoutParams linparams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,
                                                                                                         LinearLayout.LayoutParams.WrapContent);
@@ -1092,7 +1083,7 @@ namespace Briteria.UserInterface.Pages
                                 }
 
                                 //It is a reference to a database value
-                                if (fieldDef.Type.Equals(TypeDef.DbReference) || fieldDef.Type.Equals(TypeDef.DbReferenceList))
+                                if (fieldDef.Type.Equals(TypeDef.TableReference) || fieldDef.Type.Equals(TypeDef.DbReferenceList))
                                 {
                                     View customDbRef = LayoutInflater.From(Android.App.Application.Context).Inflate(Resource.Layout.dynamic_db_ref_control, null);
 
@@ -1251,7 +1242,7 @@ namespace Briteria.UserInterface.Pages
                                 }
 
                                 //It is linked to a step
-                                if (fieldDef.Type.Equals(TypeDef.LinkMaster))
+                                if (fieldDef.Type.Equals(TypeDef.HyperLinkMaster))
                                 {
                                     var activity = LayoutInflater.From(Android.App.Application.Context);
                                     var customMaster = activity.Inflate(Resource.Layout.layout_custom_multi_add_stepref, null);
@@ -1328,7 +1319,7 @@ namespace Briteria.UserInterface.Pages
                                 }
 
                                 //It is linked to a single step
-                                if (fieldDef.Type.Equals(TypeDef.LinkSlave))
+                                if (fieldDef.Type.Equals(TypeDef.HyperLinkSlave))
                                 {
                                     LinearLayout.LayoutParams layoutparams_step = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,
                                                                                                                 LinearLayout.LayoutParams.WrapContent);
@@ -1600,7 +1591,7 @@ namespace Briteria.UserInterface.Pages
                                 {
                                     if (required_action_showed_message == false)
                                     {
-                                        CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Title);
+                                        CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
                                         customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                         {
                                             customAlertDialog.Dismiss();
@@ -1638,7 +1629,7 @@ namespace Briteria.UserInterface.Pages
                             }
                             if (required_action_showed_message == false)
                             {
-                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Title);
+                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                 {
                                     customAlertDialog.Dismiss();
@@ -1677,7 +1668,7 @@ namespace Briteria.UserInterface.Pages
                                         {
                                             if (required_action_showed_message == false)
                                             {
-                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_image_required_message + " " + _activityDef.StepList[_stepIndex].Title);
+                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_image_required_message + " " + _activityDef.StepList[_stepIndex].Name);
                                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                                 {
                                                     customAlertDialog.Dismiss();
@@ -1709,7 +1700,7 @@ namespace Briteria.UserInterface.Pages
                                         {
                                             if (required_action_showed_message == false)
                                             {
-                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Title);
+                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
                                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                                 {
                                                     customAlertDialog.Dismiss();

@@ -2,9 +2,9 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
-using Briteria.DataSync;
 using System;
 using System.Linq;
+using Environment = System.Environment;
 
 namespace Briteria.UserInterface.Sync
 {

@@ -1,9 +1,8 @@
 // Stand-in for Android.Content.PM.ApplicationInfo (Mono.Android).
 namespace Android.Content.PM
 {
-    public class ApplicationInfo : Java.Lang.Object
+    public class ApplicationInfo : PackageItemInfo
     {
-        public string PackageName { get; set; }
         internal string Label { get; set; }
     }
 }

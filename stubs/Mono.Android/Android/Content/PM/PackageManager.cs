@@ -25,6 +25,12 @@ namespace Android.Content.PM
             return new ApplicationInfo { PackageName = packageName, Label = (string)Manifest()?.Element("application")?.Attribute(A + "label") };
         }
 
+        /// <summary>No other app is installed on the device: nothing handles an outside intent by name.</summary>
+        public virtual System.Collections.Generic.IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
+        {
+            return new System.Collections.Generic.List<ResolveInfo>();
+        }
+
         public string GetApplicationLabel(ApplicationInfo info)
         {
             return info.Label ?? info.PackageName;

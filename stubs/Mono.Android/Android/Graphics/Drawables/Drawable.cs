@@ -6,5 +6,9 @@ namespace Android.Graphics.Drawables
         public virtual int IntrinsicWidth { get; protected set; } = -1;
 
         public virtual int IntrinsicHeight { get; protected set; } = -1;
+
+        public virtual void Draw(Canvas canvas) { }
+
+        public virtual void SetColorFilter(Color color, PorterDuff.Mode mode) { }
     }
 }

@@ -15,15 +15,19 @@ using Android.Util;
 
 using Briteria.DataBuffer;
 using Briteria.BusinessLogic;
-using Briteria.Resources.UserControls;
+using Briteria.UserInterface.UserControls;
 using Briteria.Utils;
 using Briteria.UIEntities.Entities;
+using Briteria.UIEntities.Entities.Enum;
 
 
-using Logger;
+using RRConstants = Briteria.Common.RRConstants;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
+    using Storage = Briteria.DataBuffer.Storage;
+    using Common = Briteria.DataBuffer.Common;
+
     [Activity(Label = "Activity Details", Icon = "@drawable/BriteriaLogo", Theme = "@style/Theme.NoTitle")]
     class HistoryActivityDetails : UActivity, GestureDetector.IOnGestureListener
     {
@@ -42,7 +46,7 @@ namespace Briteria.Resources.Pages
 
             public override bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY)
             {
-                if (e1.GetX() - e2.GetX() > _HistoryActivityDetails.ConvertDpToPixels(RRConstants.DISTANCE_THRESHOLD) && System.Math.Abs(velocityX) > _HistoryActivityDetails.ConvertDpToPixels(RRConstants.VELOCITY_THRESHOLD))
+                if (e1.GetX() - e2.GetX() > _HistoryActivityDetails.ConvertDpToPixels(RRConstants.DistanceThreshold) && System.Math.Abs(velocityX) > _HistoryActivityDetails.ConvertDpToPixels(RRConstants.VelocityThreshold))
                 {
                     if (_HistoryActivityDetails._ScheduledHistoryActivityListPosition < Briteria.DataBuffer.Storage.ScheduledActivityList.Count - 1)
                     {
@@ -54,7 +58,7 @@ namespace Briteria.Resources.Pages
                         return false;
                     }
                 }
-                else if (e2.GetX() - e1.GetX() > _HistoryActivityDetails.ConvertDpToPixels(RRConstants.DISTANCE_THRESHOLD) && System.Math.Abs(velocityX) > _HistoryActivityDetails.ConvertDpToPixels(RRConstants.VELOCITY_THRESHOLD))
+                else if (e2.GetX() - e1.GetX() > _HistoryActivityDetails.ConvertDpToPixels(RRConstants.DistanceThreshold) && System.Math.Abs(velocityX) > _HistoryActivityDetails.ConvertDpToPixels(RRConstants.VelocityThreshold))
                 {
                     if (_HistoryActivityDetails._ScheduledHistoryActivityListPosition > 0)
                     {
@@ -101,16 +105,23 @@ namespace Briteria.Resources.Pages
 
                 if (ActivityAttachmentList != null)
                 {
-                    changePage.PutExtra("AttachmentsImagesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Photo));
-                    changePage.PutExtra("AttachmentsVideosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Video));
-                    changePage.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.File));
-                    changePage.PutExtra("AttachmentsAudiosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Audio));
+                    changePage.PutExtra("AttachmentsImagesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Images));
+                    changePage.PutExtra("AttachmentsVideosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Videos));
+                    changePage.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Files));
+                    changePage.PutExtra("AttachmentsAudiosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Audios));
                 }
 
             }
 
             SetResult(Android.App.Result.Canceled, changePage);
             Finish();
+        }
+
+        protected int ConvertDpToPixels(double dpValue)
+        {
+            // Get the screen's density scale
+            var scale = Resources.DisplayMetrics.Density;
+            return (int)(dpValue * scale);
         }
 
         protected override int TopLayoutResourceId()
@@ -141,13 +152,13 @@ namespace Briteria.Resources.Pages
         {
             base.OnResume();
 
-            Briteria.UserInterface.Resources.Receivers.Receivers.BR.updateReceiverContext(this);
-            refreshNetworkStatus();
+            DradeTo.Broadcast.UpdateReceiverContext(this);
+            RefreshNetworkStatus();
         }
 
         protected async override void OnCreate(Bundle bundle)
         {
-            ((Briteria.UserInterface.Resources.pages.UnhandledExceptionApplication)this.Application).CurrentActivity = this;
+            ((UnhandledExceptionApplication)this.Application).CurrentActivity = this;
 
             base.OnCreate(bundle);
 
@@ -186,9 +197,9 @@ namespace Briteria.Resources.Pages
             UGen_TableTextView TTW_ActivityTitle = new UGen_TableTextView(this.ApplicationContext);
             TTW_ActivityTitle.Init(FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body), true);
             TTW_ActivityTitle.SetTableSize(1, 1);
-            TTW_ActivityTitle.SetElement(0, 0, "TITLE:   ", Storage.CurrentScheduledActivity.Activity.ShortDescr);
+            TTW_ActivityTitle.SetElement(0, 0, "TITLE:   ", Storage.CurrentScheduledActivity.ActivityShortDescr);
             TTW_ActivityTitle.SetTextBold(0, 0, true, true);
-            TTW_ActivityTitle.SetSeparatorSize(1, 3 * _WidthScreen / 8);
+            TTW_ActivityTitle.SetSeparatorSize(1, 3 * WidthScreen / 8);
 
             /*--------------------------------------------------------
             * Scheduled Activity Ride or Category (UGen_TableTextView)
@@ -196,16 +207,16 @@ namespace Briteria.Resources.Pages
             UGen_TableTextView TTW_ActivityRide = new UGen_TableTextView(this.ApplicationContext);
             TTW_ActivityRide.Init(FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body), true);
             TTW_ActivityRide.SetTableSize(1, 1);
-            if (Storage.CurrentScheduledActivity.Activity.Ride != null)
+            if (Storage.CurrentScheduledActivity.Ride != null)
             {
-                TTW_ActivityRide.SetElement(0, 0, "RIDE:   ", Storage.CurrentScheduledActivity.Activity.Ride.Name);
+                TTW_ActivityRide.SetElement(0, 0, "RIDE:   ", Storage.CurrentScheduledActivity.Ride.Name);
             }
-            else if (Storage.CurrentScheduledActivity.Activity.Category != null)
+            else if (Storage.CurrentScheduledActivity.Category != null)
             {
-                TTW_ActivityRide.SetElement(0, 0, "CATEGORY:   ", Storage.CurrentScheduledActivity.Activity.Category.Description);
+                TTW_ActivityRide.SetElement(0, 0, "CATEGORY:   ", Storage.CurrentScheduledActivity.Category.Description);
             }
             TTW_ActivityRide.SetTextBold(0, 0, true, true);
-            TTW_ActivityRide.SetSeparatorSize(1, 3 * _WidthScreen / 8);
+            TTW_ActivityRide.SetSeparatorSize(1, 3 * WidthScreen / 8);
 
             /*--------------------------------------------------------
              * Scheduled Activity Urgency Code (UGen_TableCheckBox)
@@ -218,15 +229,15 @@ namespace Briteria.Resources.Pages
             Paint p = new Paint();
             p.AntiAlias = true;
             p.Color = new Android.Graphics.Color(
-                Convert.ToInt32(Storage.CurrentScheduledActivity.Activity.UrgencyCode.Color.Substring(0, 2), 16),
-                Convert.ToInt32(Storage.CurrentScheduledActivity.Activity.UrgencyCode.Color.Substring(2, 2), 16),
-                Convert.ToInt32(Storage.CurrentScheduledActivity.Activity.UrgencyCode.Color.Substring(4, 2), 16)
+                Convert.ToInt32(Storage.CurrentScheduledActivity.UrgencyCode.Color.Substring(0, 2), 16),
+                Convert.ToInt32(Storage.CurrentScheduledActivity.UrgencyCode.Color.Substring(2, 2), 16),
+                Convert.ToInt32(Storage.CurrentScheduledActivity.UrgencyCode.Color.Substring(4, 2), 16)
             );
             new Canvas(bmpClr).DrawCircle(ConvertDpToPixels(64), ConvertDpToPixels(64), ConvertDpToPixels(64), p);
 
-            TCB_ActivityUrgencyCode.SetElement(0, 0, "PRIORITY:   ", Storage.CurrentScheduledActivity.Activity.UrgencyCode.Description + " ", bmpClr);
+            TCB_ActivityUrgencyCode.SetElement(0, 0, "PRIORITY:   ", Storage.CurrentScheduledActivity.UrgencyCode.Description + " ", bmpClr, null);
             TCB_ActivityUrgencyCode.SetTextBold(0, 0, true, true);
-            TCB_ActivityUrgencyCode.SetSeparatorSize(1, 3 * _WidthScreen / 8);
+            TCB_ActivityUrgencyCode.SetSeparatorSize(1, 3 * WidthScreen / 8);
 
 
             /*-------------------------------------------------------------
@@ -239,7 +250,7 @@ namespace Briteria.Resources.Pages
             UILisBtn_Activity.Set(null, "ACTIVITY DETAILS:", true);
             UILisBtn_Activity.SetTextBold(true, true);
             UILisBtn_Activity.SetSeparatorSize(0, 0);
-            UILisBtn_Activity._View.Click += async (object o, EventArgs e) =>
+            UILisBtn_Activity.View.Click += async (object o, EventArgs e) =>
             {
                 Intent exchangeData = new Intent(this, typeof(ActivityDetails));
                 exchangeData.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
@@ -248,17 +259,17 @@ namespace Briteria.Resources.Pages
                 if (Storage.CurrentScheduledActivity != null)
                 {
                     List<rides.protocol.Attachment> ActivityAttachmentList = new List<rides.protocol.Attachment>();
-                    ActivityAttachmentList = await UILockManager.Execute(RepoManager.ActivityAttachmentRepository.GetAttachmentListFromActivity(Storage.CurrentScheduledActivity.Activity.ActivityId));
+                    ActivityAttachmentList = await UILockManager.Execute(RepoManager.ActivityAttachmentRepository.GetAttachmentListFromActivity(Storage.CurrentScheduledActivity.ActivityId));
 
                     if (ActivityAttachmentList != null)
                     {
-                        exchangeData.PutExtra("AttachmentsManualsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Manual));
-                        exchangeData.PutExtra("AttachmentsDrawingsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Drawing));
-                        exchangeData.PutExtra("AttachmentsDocumentsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Document));
-                        exchangeData.PutExtra("AttachmentsImagesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Photo));
-                        exchangeData.PutExtra("AttachmentsVideosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Video));
-                        exchangeData.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.File));
-                        exchangeData.PutExtra("AttachmentsAudiosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)FileContent.Audio));
+                        exchangeData.PutExtra("AttachmentsManualsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Manuals));
+                        exchangeData.PutExtra("AttachmentsDrawingsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Drawings));
+                        exchangeData.PutExtra("AttachmentsDocumentsNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Documents));
+                        exchangeData.PutExtra("AttachmentsImagesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Images));
+                        exchangeData.PutExtra("AttachmentsVideosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Videos));
+                        exchangeData.PutExtra("AttachmentsFilesNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Files));
+                        exchangeData.PutExtra("AttachmentsAudiosNumber", ActivityAttachmentList.Count(Attachments => Attachments.Content.ContentId == (int)ConstContent.Audios));
                     }
                 }
                 exchangeData.PutExtra("ActivityDetailsUseExecuteButton", false);
@@ -267,7 +278,7 @@ namespace Briteria.Resources.Pages
                 this.StartActivityForResult(exchangeData, 0);
                 this.OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left);
             };
-            FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(UILisBtn_Activity._View, Params);
+            FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(UILisBtn_Activity.View, Params);
 
             /*------------------------------------------------------------
              * Scheduled Activity Notes
@@ -278,7 +289,7 @@ namespace Briteria.Resources.Pages
                 UGen_TableTextView TTW_ActivityNotes = new UGen_TableTextView(this.ApplicationContext);
                 TTW_ActivityNotes.Init(FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body), false);
                 TTW_ActivityNotes.SetTableSize(UserNoteList.Count + 1, 1, true);
-                TTW_ActivityNotes.SetSeparatorSize(1, 3 * _WidthScreen / 8);
+                TTW_ActivityNotes.SetSeparatorSize(1, 3 * WidthScreen / 8);
 
                 TTW_ActivityNotes.SetTextBold(0, 0, true, true);
                 TTW_ActivityNotes.SetElement(0, 0, "NOTES:", null);
@@ -292,7 +303,7 @@ namespace Briteria.Resources.Pages
 
                 }
 
-                FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TTW_ActivityNotes._View, Params);
+                FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TTW_ActivityNotes.View, Params);
             }
 
 
@@ -307,7 +318,7 @@ namespace Briteria.Resources.Pages
                 TTV_Steps.SetTextBold(0, 0, true, true);
                 TTV_Steps.SetElement(0, 0, "STEPS", null);
                 TTV_Steps.SetSeparatorSize(0, 0);
-                FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TTV_Steps._View, Params);
+                FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TTV_Steps.View, Params);
 
                 /*------------------------------------------------------------
                  * Inflate Step details 
@@ -318,7 +329,7 @@ namespace Briteria.Resources.Pages
                 /*------------------------------------------------------------
                  * Draw scheduled activity Steps
                 -------------------------------------------------------------*/
-                var steps = Storage.CurrentScheduledActivity.Activity.ActivitySteps;
+                var steps = Storage.CurrentScheduledActivity.ActivitySteps;
                 if (steps != null)
                 {
                     List<string> _StepsNotes = new List<string>();
@@ -339,15 +350,15 @@ namespace Briteria.Resources.Pages
 
                         switch (SS.State)
                         {
-                            case rides.protocol.StepState.CheckState.NA:
+                            case rides.protocol.StepCheckState.None:
                             default:
                                 ActivityStep.SetCheckBox_RL(false);
                                 ActivityStep.SetCheckBox_RR(false);
                                 break;
-                            case rides.protocol.StepState.CheckState.OK:
+                            case rides.protocol.StepCheckState.Pass:
                                 ActivityStep.SetCheckBox_RL(true);
                                 break;
-                            case rides.protocol.StepState.CheckState.NOK:
+                            case rides.protocol.StepCheckState.Fail:
                                 ActivityStep.SetCheckBox_RR(true);
                                 break;
                         }
@@ -359,7 +370,7 @@ namespace Briteria.Resources.Pages
                         {
                             ActivityStep.SetArrowColor(Resource.Color.orange);
                             int position = i;
-                            ActivityStep._View.FindViewById<ImageView>(Resource.Id.TableSingleActionBtn_ImageView_Arrow).Click += (object s, EventArgs arg) =>
+                            ActivityStep.View.FindViewById<ImageView>(Resource.Id.TableSingleActionBtn_ImageView_Arrow).Click += (object s, EventArgs arg) =>
                             {
                                 Intent exchData = new Intent(this, typeof(EditTextPage));
                                 exchData.PutStringArrayListExtra("EditTextPagePath", this.Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
@@ -379,9 +390,9 @@ namespace Briteria.Resources.Pages
                             ActivityStep.SetArrowColor(Resource.Color.darkLightGray);
                         }
                         ActivityStep.ShowBorder(false);
-                        ActivityStep.SetSeparatorSize(1, 3 * _WidthScreen / 8);
+                        ActivityStep.SetSeparatorSize(1, 3 * WidthScreen / 8);
 
-                        FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(ActivityStep._View, Params);
+                        FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(ActivityStep.View, Params);
                         listSteps.Add(ActivityStep);
                     }
                 }//if steps != null 
@@ -404,7 +415,7 @@ namespace Briteria.Resources.Pages
                 Intent exchData = new Intent(this, typeof(ActivityAttachments));
                 exchData.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
                 exchData.PutExtra("PreviousPage", "ActivityDetails");
-                exchData.PutExtra("AttachmentsType", (int)FileContent.Photo);
+                exchData.PutExtra("AttachmentsType", (int)ConstContent.Images);
                 exchData.PutExtra("AttachmentsNumber", _ImagesNumber);
                 exchData.PutExtra("IsAttachmentFromScheduledActivity", true);
                 exchData.PutExtra("CanAddAttachment", false);
@@ -429,7 +440,7 @@ namespace Briteria.Resources.Pages
                 Intent exchData = new Intent(this, typeof(ActivityAttachments));
                 exchData.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
                 exchData.PutExtra("PreviousPage", "ActivityExecute");
-                exchData.PutExtra("AttachmentsType", (int)FileContent.Video);
+                exchData.PutExtra("AttachmentsType", (int)ConstContent.Videos);
                 exchData.PutExtra("AttachmentsNumber", _VideosNumber);
                 exchData.PutExtra("IsAttachmentFromScheduledActivity", true);
                 exchData.PutExtra("CanAddAttachment", false);
@@ -455,7 +466,7 @@ namespace Briteria.Resources.Pages
                 Intent exchData = new Intent(this, typeof(ActivityAttachments));
                 exchData.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
                 exchData.PutExtra("PreviousPage", "ActivityExecute");
-                exchData.PutExtra("AttachmentsType", (int)FileContent.Audio);
+                exchData.PutExtra("AttachmentsType", (int)ConstContent.Audios);
                 exchData.PutExtra("AttachmentsNumber", _AudiosNumber);
                 exchData.PutExtra("IsAttachmentFromScheduledActivity", true);
                 exchData.PutExtra("CanAddAttachment", false);
@@ -481,7 +492,7 @@ namespace Briteria.Resources.Pages
                 Intent exchData = new Intent(this, typeof(ActivityAttachments));
                 exchData.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
                 exchData.PutExtra("PreviousPage", "ActivityExecute");
-                exchData.PutExtra("AttachmentsType", (int)FileContent.File);
+                exchData.PutExtra("AttachmentsType", (int)ConstContent.Files);
                 exchData.PutExtra("AttachmentsNumber", _FilesNumber);
                 exchData.PutExtra("IsAttachmentFromScheduledActivity", true);
                 exchData.PutExtra("CanAddAttachment", false);
@@ -501,7 +512,7 @@ namespace Briteria.Resources.Pages
             }
 
             TBTN_Attachments.SetSeparatorSize(2, 0);
-            FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TBTN_Attachments._View, Params);
+            FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TBTN_Attachments.View, Params);
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -581,11 +592,11 @@ namespace Briteria.Resources.Pages
                 var UILockManager = sender as UILockManager;
                 if (UILockManager != null && UILockManager.IsBusy)
                 {
-                    PresentationManager.ShowMessageDialog(this, "Busy", "Retrieving ....", false);
+                    PresentationManager.ShowWaitDialog(this, "Busy", "Retrieving ....", false);
                 }
                 else
                 {
-                    PresentationManager.HideMessageDialog();
+                    PresentationManager.HideWaitDialog();
                 }
                 if (UILockManager != null)
                 {

@@ -1,10 +1,11 @@
 using System;
 using System.IO;
 
-using Briteria.UserInterface.Resources.Utils;
-using Briteria.Resources.Pages;
+using Briteria.UserInterface.Pages;
+using Briteria.UserInterface.Utils;
 
 using System.Collections.Generic;
+using System.Linq;
 
 using Android.App;
 using Android.Content;
@@ -16,10 +17,9 @@ using Android.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Net;
-using Java.Net;
 
 
-namespace Briteria.Resources.UserControls
+namespace Briteria.UserInterface.UserControls
 {
 	internal class UGen_ImageViewer : ImageView, View.IOnTouchListener
 	{
@@ -29,6 +29,7 @@ namespace Briteria.Resources.UserControls
 
 		private int _Index;
 		private bool allImagesinLocal = false;
+		private bool encrypted = true;
 
 		public TextView _ImageNumber;
 
@@ -177,13 +178,12 @@ namespace Briteria.Resources.UserControls
 		public override void SetImageURI (Android.Net.Uri image)
 		{
 			try {
-				AndroidEncryption _AndroidEncryption = new AndroidEncryption ();
 				if(Drawable != null){
 					((Drawable as BitmapDrawable)).Dispose ();
 					System.GC.Collect ();
 				}
-				if (allImagesinLocal) {
-					Bitmap bmp = _AndroidEncryption.ShrinkBitmapAndDecrypt (image.Path, 1027, 768);
+				if (allImagesinLocal && encrypted) {
+					Bitmap bmp = CryptoHelper.DecryptAndShrinkBitmap (image.Path, 1027, 768);
 					base.SetImageBitmap (bmp);
 
 					bmp.Dispose();
@@ -208,6 +208,8 @@ namespace Briteria.Resources.UserControls
         /// <param name="images">images(URI-String format) array </param>
         /// <param name="index">first display image index</param>
         public void SetImagesURI(IList<String> images, int index) {
+            SetToLocalPath();
+            encrypted = false;
             _ListImages.Clear();
             if (images == null)
             {
@@ -223,6 +225,18 @@ namespace Briteria.Resources.UserControls
             this.Invalidate();
             Initialize();
         }
+
+		public void SetImageInfos(IList<ImageInfo> images, int index)
+		{
+			SetImagesURI(images.Select(i => i.FilePath).ToList(), index);
+			encrypted = images.Any(i => i.Encrypted);
+			SetImageURI(_ListImages[_Index]);
+		}
+
+		public void SetImageInfo(ImageInfo image)
+		{
+			SetImageInfos(new List<ImageInfo> { image }, 0);
+		}
 
 		public void SetImagesURIFromSparePartsDrawing(IList<String> images, int index)
 		{
@@ -251,7 +265,7 @@ namespace Briteria.Resources.UserControls
 				if ((int)ImageIds[_Index] == 0) {
 					_ImageNumber.Text = (_Index + 1) + "/" + _ListImages.Count;
 				} else {
-					this.Gesture.downL.Execute (_Index,ImageIds[_Index]);
+					this.Gesture.downL.Execute (new Java.Lang.Integer(_Index),ImageIds[_Index]);
 				}
 			}
 		}	
@@ -554,7 +568,7 @@ namespace Briteria.Resources.UserControls
 				DisableOnFling = disableOnFling;
 
 				if (!_GestureOnImage.spareParts) {
-					this.downL = new DownloadFilesTask (_GestureOnImage,(ImageFullPage) _GestureOnImage.Context	              
+					this.downL = new DownloadFilesTask (_GestureOnImage,(ImageFullScreen) _GestureOnImage.Context	              
 					             );
 				}
 			  }

@@ -10,17 +10,29 @@ using Android.Provider;
 using Android.Views;
 using Android.Widget;
 using Java.IO;
-using Briteria.Resources.Pages;
-using Briteria.BusinessLogic.RepoManager;
+using Briteria.UserInterface.Pages;
+using Briteria.UserInterface.Utils;
+using static Briteria.BusinessLogic.RepoManager;
 using System.Linq;
 using Briteria.UIEntities.Entities;
-using Briteria.UserInterface.Resources.Utils;
 using Uri = Android.Net.Uri;
 
-namespace Briteria.Resources.UserControls
+namespace Briteria.UserInterface.UserControls
 {
 	internal class UGen_GridImages : UserControl
 	{
+		const int TAKE_CAMERA = 0;
+		const int TAKE_GALLERY = 1;
+
+		public class GridImagesParameter
+		{
+			public List<SparePartEx> SpareParts { get; set; }
+			public int LocalScheduledActivityId { get; set; }
+			public int ScheduledActivityId { get; set; }
+			public bool EditableUsages { get; set; }
+			public bool ShowSuggestedFirst { get; set; }
+		}
+
 		public UGen_GridImages (UActivity activity) : 
 		base (activity)
 		{ }
@@ -45,9 +57,9 @@ namespace Briteria.Resources.UserControls
 		{
 			base.Init (layout, attachToRoot);
 			
-			_Container = Resource.Id.UGen_GridImages;
-			_Title = _View.FindViewById<TextView> (Resource.Id.UGen_GridImages_TextViewTitle);
-			_GridImages = _View.FindViewById<GridView> (Resource.Id.UGen_GridImages_GridViewImages);
+			_containerResourceId = Resource.Id.UGen_GridImages;
+			_Title = View.FindViewById<TextView> (Resource.Id.UGen_GridImages_TextViewTitle);
+			_GridImages = View.FindViewById<GridView> (Resource.Id.UGen_GridImages_GridViewImages);
 		}
 		
 		public void SetNumberCols(int numCols)
@@ -56,7 +68,7 @@ namespace Briteria.Resources.UserControls
 			_GridImages.SetNumColumns (_NumCols);
 			_GridImages.Clickable = false;
 
-			gridImagesAdapter = new GridImagesAdapter (_Activity);
+			gridImagesAdapter = new GridImagesAdapter (_activity);
 			gridImagesAdapter.SetNumCols (_NumCols);
 
 			IsSparePartsDrawings = false;
@@ -87,6 +99,11 @@ namespace Briteria.Resources.UserControls
 			gridImagesAdapter.AddImage (image.ToString (),_imageInfo, backgroundColor);
 
 			gridImagesAdapter.NotifyDataSetChanged ();
+		}
+
+		public void SetSpareParts(GridImagesParameter parameter)
+		{
+			gridImagesAdapter.SetSpareParts(parameter);
 		}
 
 		public IList<string> GetList()
@@ -120,7 +137,7 @@ namespace Briteria.Resources.UserControls
 					
 					mediaScanIntent.SetData (uri);
 					
-					_Context.SendBroadcast (mediaScanIntent);
+					_context.SendBroadcast (mediaScanIntent);
 					break;
 				case TAKE_GALLERY:
 					uri = data.Data;
@@ -133,7 +150,7 @@ namespace Briteria.Resources.UserControls
 		#region Adapter
 		public class GridImagesAdapter : BaseAdapter
 		{
-			private UActivity _Activity;
+			private UActivity _activity;
 			private File _File;
 			private File _Directory;
 			private List<string> _Images;
@@ -145,12 +162,13 @@ namespace Briteria.Resources.UserControls
 			private List<Java.Lang.Integer> IdsList = new List<Java.Lang.Integer>();
 			private List<AttachmentInfo> AttachmentInfoList = new List<AttachmentInfo>();
 			public bool _IsSparePartsDrawings;
+			private GridImagesParameter _Parameter;
 			
 			public bool ShowAddElement { get; set;}
 			
 			public GridImagesAdapter (UActivity activity)
 			{
-				_Activity = activity;
+				_activity = activity;
 				_Images = new List<string>();
 				_Background = new List<int>();
 				_Thumbnail = new List<ImageView>();
@@ -161,10 +179,10 @@ namespace Briteria.Resources.UserControls
 			public void SetNumCols(int numCols)
 			{
 				_NumCols = numCols;
-				Display d = _Activity.WindowManager.DefaultDisplay;
+				Display d = _activity.WindowManager.DefaultDisplay;
 				Point pointSize = new Point ();
 				d.GetSize (pointSize);
-				ViewGroup.MarginLayoutParams gridViewLayoutParams = (ViewGroup.MarginLayoutParams)_Activity.FindViewById<GridView> (Resource.Id.UGen_GridImages_GridViewImages).LayoutParameters;
+				ViewGroup.MarginLayoutParams gridViewLayoutParams = (ViewGroup.MarginLayoutParams)_activity.FindViewById<GridView> (Resource.Id.UGen_GridImages_GridViewImages).LayoutParameters;
 				size = (pointSize.X - gridViewLayoutParams.LeftMargin - gridViewLayoutParams.RightMargin) / _NumCols - 4;
 			}
 
@@ -174,8 +192,8 @@ namespace Briteria.Resources.UserControls
 				AttachmentInfoList.Add(null);
 				_Background.Insert (2, backgroundColor);
 				
-				ImageView imageThumbnail = new ImageView (((_Activity) as Activity));
-				imageThumbnail.SetImageBitmap(Bitmap.CreateScaledBitmap(Android.Provider.MediaStore.Images.Media.GetBitmap(((_Activity) as Activity).ContentResolver, Uri.Parse(image)), size, size, false));
+				ImageView imageThumbnail = new ImageView (((_activity) as Activity));
+				imageThumbnail.SetImageBitmap(Bitmap.CreateScaledBitmap(Android.Provider.MediaStore.Images.Media.GetBitmap(((_activity) as Activity).ContentResolver, Uri.Parse(image)), size, size, false));
 				
 				imageThumbnail.SetBackgroundResource (backgroundColor);
 				
@@ -187,18 +205,35 @@ namespace Briteria.Resources.UserControls
 			
 			public void AddImage(string image, AttachmentInfo _attInf, int backgroundColor)
 			{
-				AndroidEncryption encryption = new AndroidEncryption ();
 				_Images.Insert (0, image);
 				_Background.Insert (0, backgroundColor);
 				AttachmentInfoList.Add (_attInf);
 				
-				ImageView imageThumbnail = new ImageView (((_Activity) as Activity));
-				imageThumbnail.SetImageBitmap(encryption.ShrinkBitmapAndDecrypt(image, size, size));
+				ImageView imageThumbnail = new ImageView (((_activity) as Activity));
+				imageThumbnail.SetImageBitmap(CryptoHelper.DecryptAndShrinkBitmap(image, size, size));
 				imageThumbnail.SetBackgroundResource (backgroundColor);
 				
 				_Thumbnail.Insert (0, imageThumbnail);
 			}
 			
+			public void SetSpareParts(GridImagesParameter parameter)
+			{
+				_Parameter = parameter;
+				_IsSparePartsDrawings = true;
+				ShowAddElement = false;
+				_Images.Clear ();
+				_Thumbnail.Clear ();
+				foreach (var sparePart in parameter.SpareParts)
+				{
+					_Images.Add (sparePart.FilePath);
+					ImageView imageThumbnail = new ImageView (((_activity) as Activity));
+					if (sparePart.FileDownloaded && System.IO.File.Exists (sparePart.FilePath))
+						imageThumbnail.SetImageBitmap (Bitmap.CreateScaledBitmap (BitmapFactory.DecodeFile (sparePart.FilePath), size, size, false));
+					_Thumbnail.Add (imageThumbnail);
+				}
+				NotifyDataSetChanged ();
+			}
+
 			public List<string> GetList()
 			{
 				if (ShowAddElement) {
@@ -230,7 +265,7 @@ namespace Briteria.Resources.UserControls
 			{
 				Intent intent = new Intent (Android.Provider.MediaStore.ActionImageCapture);
 				IList<ResolveInfo> availableActivities =
-					((_Activity) as Context).PackageManager.QueryIntentActivities (intent, PackageInfoFlags.MatchDefaultOnly);
+					((_activity) as Context).PackageManager.QueryIntentActivities (intent, PackageInfoFlags.MatchDefaultOnly);
 				return availableActivities != null && availableActivities.Count > 0;
 			}
 
@@ -250,7 +285,7 @@ namespace Briteria.Resources.UserControls
 
 				if (convertView == null)
 				{
-					imageView = new ImageView (((_Activity) as Activity));
+					imageView = new ImageView (((_activity) as Activity));
 					
 					imageView.LayoutParameters = new AbsListView.LayoutParams (size, size);
 					imageView.SetScaleType (ImageView.ScaleType.FitCenter);
@@ -260,17 +295,20 @@ namespace Briteria.Resources.UserControls
 
 						if (_IsSparePartsDrawings) {
 
-							Intent intent = new Intent (_Activity, typeof(SparePartsDrawing));
+							Intent intent = new Intent (_activity, typeof(SparePartsDrawing));
 
-							intent.PutStringArrayListExtra ("SparePartsDrawingPath", _Activity.Intent.GetStringArrayListExtra ("SparePartsGalleryPath").ToList ());
+							intent.PutStringArrayListExtra (SparePartsDrawing.PathIntentName, _activity.Intent.GetStringArrayListExtra (SparePartsGallery.PathIntentName).ToList ());
 
 							intent.PutExtra ("PreviousPage", "SparePartsGallery");
 
-							intent.PutExtra ("SparePartsDrawing_Position", _Images [(int)imageView.Tag]);
+							intent.PutStringArrayListExtra (SparePartsDrawing.SparePartListIntentName, _Parameter.SpareParts.Select (sp => Briteria.Storage.SerDes.ObjectToXmlString (sp)).ToList ());
 
-							intent.PutExtra ("SparePartsDrawing_ImageNumber", (int)imageView.Tag);
+							intent.PutExtra (SparePartsDrawing.SparePartIndexIntentName, (int)imageView.Tag);
 
-							intent.PutStringArrayListExtra ("SparePartsDrawing_Images", _Images);
+							intent.PutExtra (SparePartsDrawing.ScheduledActivityIdIntentName, _Parameter.ScheduledActivityId);
+							intent.PutExtra (SparePartsDrawing.LocalScheduledActivityIdIntentName, _Parameter.LocalScheduledActivityId);
+							intent.PutExtra (SparePartsDrawing.EditUsagesIntentName, _Parameter.EditableUsages);
+							intent.PutExtra (SparePartsDrawing.ShowSuggestedIntentName, _Parameter.ShowSuggestedFirst);
 
 							intent.PutExtra ("ShowBasket", false);
 
@@ -284,11 +322,11 @@ namespace Briteria.Resources.UserControls
 							intent.PutIntegerArrayListExtra("ImageIDs", IdsList);
 							intent.PutExtra ("SparePartsDrawing_ImageID", 1);
 
-							_Activity.StartActivityForResult (intent, 0);
-							_Activity.OverridePendingTransition (Resource.Animation.notifications_sliding_in, Resource.Animation.notifications_sliding_out);
+							_activity.StartActivityForResult (intent, 0);
+							_activity.OverridePendingTransition (Resource.Animation.notifications_sliding_in, Resource.Animation.notifications_sliding_out);
 
 						} else {
-							if (_Images [(int)imageView.Tag].CompareTo (Uri.Parse ("android.resource://" + ((_Activity) as Context).Resources.GetResourcePackageName (Resource.Drawable.ImageTakeCamera) + '/' + ((_Activity) as Context).Resources.GetResourceTypeName (Resource.Drawable.ImageTakeCamera) + '/' + ((_Activity) as Context).Resources.GetResourceEntryName (Resource.Drawable.ImageTakeCamera)).ToString ()) == 0) {
+							if (_Images [(int)imageView.Tag].CompareTo (Uri.Parse ("android.resource://" + ((_activity) as Context).Resources.GetResourcePackageName (Resource.Drawable.ImageTakeCamera) + '/' + ((_activity) as Context).Resources.GetResourceTypeName (Resource.Drawable.ImageTakeCamera) + '/' + ((_activity) as Context).Resources.GetResourceEntryName (Resource.Drawable.ImageTakeCamera)).ToString ()) == 0) {
 
 								if (IsThereAnAppToTakePictures ()) {
 
@@ -300,19 +338,19 @@ namespace Briteria.Resources.UserControls
 
 									photoIntent.PutExtra (MediaStore.ExtraOutput, Uri.FromFile (_File));
 	
-									_Activity.StartActivityForResult (photoIntent, 0);
+									_activity.StartActivityForResult (photoIntent, 0);
 
 								}
 							} else {
-								if (_Images [(int)imageView.Tag].CompareTo (Uri.Parse ("android.resource://" + ((_Activity) as Context).Resources.GetResourcePackageName (Resource.Drawable.ImageGallery) + '/' + ((_Activity) as Context).Resources.GetResourceTypeName (Resource.Drawable.ImageGallery) + '/' + ((_Activity) as Context).Resources.GetResourceEntryName (Resource.Drawable.ImageGallery)).ToString ()) == 0) {
+								if (_Images [(int)imageView.Tag].CompareTo (Uri.Parse ("android.resource://" + ((_activity) as Context).Resources.GetResourcePackageName (Resource.Drawable.ImageGallery) + '/' + ((_activity) as Context).Resources.GetResourceTypeName (Resource.Drawable.ImageGallery) + '/' + ((_activity) as Context).Resources.GetResourceEntryName (Resource.Drawable.ImageGallery)).ToString ()) == 0) {
 
 									Intent intent = new Intent (Intent.ActionPick);
 									intent.SetType ("image/*");
 									intent.SetAction (Intent.ActionGetContent);
-									_Activity.StartActivityForResult (Intent.CreateChooser (intent, "Select Picture"), TAKE_GALLERY);
+									_activity.StartActivityForResult (Intent.CreateChooser (intent, "Select Picture"), TAKE_GALLERY);
 								}
 								else {
-									Intent exchangeData = new Intent (((_Activity) as Activity), typeof(Briteria.Resources.Pages.ImageFullPage));
+									Intent exchangeData = new Intent (((_activity) as Activity), typeof(ImageFullScreen));
 									
 									if (ShowAddElement) {
 										exchangeData.PutStringArrayListExtra ("ImageViewerPath", _Images);
@@ -334,7 +372,7 @@ namespace Briteria.Resources.UserControls
 										exchangeData.PutExtra ("ImageViewerNumber", _Images.Count - (int)imageView.Tag - 1);
 
 									}
-									((_Activity) as Activity).StartActivity (exchangeData);
+									((_activity) as Activity).StartActivity (exchangeData);
 								}
 							}
 						}
@@ -359,7 +397,7 @@ namespace Briteria.Resources.UserControls
 
 			private int ConvertDpToPixels(int dpValue)
 			{
-				float density = ((_Activity) as Activity).Resources.DisplayMetrics.Density;
+				float density = ((_activity) as Activity).Resources.DisplayMetrics.Density;
 
 				return (int)(dpValue * density);
 			}

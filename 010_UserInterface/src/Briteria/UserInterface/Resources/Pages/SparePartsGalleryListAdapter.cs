@@ -9,7 +9,7 @@ using Android.Widget;
 
 using Briteria.Utils;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
     class SparePartsGalleryListAdapter : BaseAdapter
     {

@@ -9,16 +9,13 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Briteria.BusinessLogic;
-using Briteria.BusinessLogic.RepoManager;
+using static Briteria.BusinessLogic.RepoManager;
 using Briteria.DataBuffer;
-using Briteria.DataLogic.RepoManager;
-using Briteria.DataBuffer.Repository;
-using Briteria.Resources.UserControls;
+using Briteria.UserInterface.UserControls;
 using Briteria.UIEntities.Entities;
 using Briteria.Utils;
-using Briteria.UserInterface.Resources.pages;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
     [Activity(Label = "Alarms", Icon="@drawable/BriteriaLogo", Theme = "@style/Theme.NoTitle")]
     class PlcAlarms : UActivity, GestureDetector.IOnGestureListener
@@ -46,7 +43,7 @@ namespace Briteria.Resources.Pages
 
         private void UpdateDateDisplay()
         {
-            _PlcAlarms_Date.SetDate(_StartDateTime, _EndDateTime);
+            _PlcAlarms_Date.SetDate(_startTime, _endTime);
         }
 
         protected override void OnStartDateSet(object sender, DatePickerDialog.DateSetEventArgs e)
@@ -65,7 +62,7 @@ namespace Briteria.Resources.Pages
 
         protected override void OnCreate(Bundle bundle)
         {
-            ((Briteria.UserInterface.Resources.pages.UnhandledExceptionApplication)this.Application).CurrentActivity = this;
+            ((UnhandledExceptionApplication)this.Application).CurrentActivity = this;
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.PagePlcAlarms);
 
@@ -82,13 +79,13 @@ namespace Briteria.Resources.Pages
             _PlcAlarms_Date.Init(FindViewById<LinearLayout>(Resource.Id.Date_PlcAlarms), true);
 
             _PlcAlarms_Date.SetPopupMenu(Resource.Menu.PopupMenuSelectPeriod);
-            _PlcAlarms_Date.ChangeDate("UNTIL NOW");
+            _PlcAlarms_Date.ChangeDate(Resource.Id.menuDateNow);
 
             FindViewById<LinearLayout>(Resource.Id.Date_Button_PlcAlarms).Click += (s, arg) =>
             {
-                _PlcAlarms_Date._SelectPeriodPopupMenu.MenuItemClick += (s1, arg1) =>
+                _PlcAlarms_Date.SelectPeriodPopupMenu.MenuItemClick += (s1, arg1) =>
                 {
-                    if (_PlcAlarms_Date._SelectedPeriodChanged == true)
+                    if (_PlcAlarms_Date.SelectedPeriodChanged == true)
                         UpdatePlcAlarmsFromServer();
                 };
             };
@@ -115,28 +112,28 @@ namespace Briteria.Resources.Pages
                     buttonRow.SetImageArrow(Resource.Drawable.icon_arrow);
                     buttonRow.ShowBorder(false);
                     buttonRow.SetTextStyleBody(Resource.Style.Body2_LightBlue);
-                    buttonRow.SetBody(plc._Plc.Description);
-                    buttonRow.SetNumber_R(plcList.Count - plc._Plc.PlcId);
-                    buttonRow._View.FindViewById<LinearLayout>(Resource.Id.UGenLVPlcImageButton).Click += (s, arg) =>
+                    buttonRow.SetBody(plc.Plc.Description);
+                    buttonRow.SetNumber_R(plcList.Count - plc.Plc.PlcId);
+                    buttonRow.View.FindViewById<LinearLayout>(Resource.Id.UGenLVPlcImageButton).Click += (s, arg) =>
                     {
                         Intent intent = new Intent(this, typeof(PlcHistoryAlarms));
                         List<string> listArgument = new List<string>();
                         listArgument.Add("Alarms");
                         intent.PutStringArrayListExtra("PlcHistoryAlarmsPath", listArgument);
                         intent.PutExtra("PreviousPage", "MenuStatus");
-                        intent.PutExtra("PlcHistoryAlarms_NumberAlarm", plcList.Count - plc._Plc.PlcId);
-                        intent.PutExtra("PlcHistoryAlarms_PlcName", plc._Plc.Description);
-                        intent.PutExtra("PlcHistoryAlarms_PlcID", plc._Plc.PlcId);
+                        intent.PutExtra("PlcHistoryAlarms_NumberAlarm", plcList.Count - plc.Plc.PlcId);
+                        intent.PutExtra("PlcHistoryAlarms_PlcName", plc.Plc.Description);
+                        intent.PutExtra("PlcHistoryAlarms_PlcID", plc.Plc.PlcId);
                         intent.PutExtra("PlcHistoryAlarms_SelectPeriod", this._PlcAlarms_Date.GetSelectPeriod());
-                        intent.PutExtra("PlcHistoryAlarms_StartDate", this._PlcAlarms_Date._StartDate.Ticks);
-                        intent.PutExtra("PlcHistoryAlarms_EndDate", this._PlcAlarms_Date._EndDate.Ticks);
+                        intent.PutExtra("PlcHistoryAlarms_StartDate", this._PlcAlarms_Date.StartDate.Ticks);
+                        intent.PutExtra("PlcHistoryAlarms_EndDate", this._PlcAlarms_Date.EndDate.Ticks);
                         StartActivityForResult(intent, 0);
                         OverridePendingTransition(Resource.Animation.SlideInRight,
                                                   Resource.Animation.SlideOutLeft);
 
                     };
                     _PlcAlarms_AlarmsFoundSection.AddView(
-                            buttonRow._View,
+                            buttonRow.View,
                             toAdd);
                 }
         }

@@ -8,17 +8,14 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Briteria.BusinessLogic;
-using Briteria.BusinessLogic.RepoManager;
+using static Briteria.BusinessLogic.RepoManager;
 using rides.protocol;
 using Briteria.DataBuffer;
-using Briteria.DataLogic.RepoManager;
-using Briteria.DataBuffer.Repository;
-using Briteria.Resources.UserControls;
+using Briteria.UserInterface.UserControls;
 using Briteria.UIEntities.Entities;
 using Briteria.Utils;
-using Briteria.UserInterface.Resources.pages;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
     [Activity(Label = "Alarms", Icon="@drawable/BriteriaLogo", Theme = "@style/Theme.NoTitle")]
     class PlcHistoryAlarms : UActivity, GestureDetector.IOnGestureListener
@@ -42,8 +39,8 @@ namespace Briteria.Resources.Pages
 
             data.PutExtra("Translation", "LeftToRight");
             data.PutExtra("PlcAlarms_SelectPeriod", _PlcHistoryAlarms_Date.GetSelectPeriod());
-            data.PutExtra("PlcAlarms_StartDate", _PlcHistoryAlarms_Date._StartDate.Ticks);
-            data.PutExtra("PlcAlarms_EndDate", _PlcHistoryAlarms_Date._EndDate.Ticks);
+            data.PutExtra("PlcAlarms_StartDate", _PlcHistoryAlarms_Date.StartDate.Ticks);
+            data.PutExtra("PlcAlarms_EndDate", _PlcHistoryAlarms_Date.EndDate.Ticks);
 
             SetResult(Result.Canceled, data);
             Finish();
@@ -51,7 +48,7 @@ namespace Briteria.Resources.Pages
 
         private void UpdateDateDisplay()
         {
-            _PlcHistoryAlarms_Date.SetDate(_StartDateTime, _EndDateTime);
+            _PlcHistoryAlarms_Date.SetDate(_startTime, _endTime);
         }
 
         protected override void OnStartDateSet(object sender, DatePickerDialog.DateSetEventArgs e)
@@ -70,7 +67,7 @@ namespace Briteria.Resources.Pages
 
         protected override void OnCreate(Bundle bundle)
         {
-            ((Briteria.UserInterface.Resources.pages.UnhandledExceptionApplication)this.Application).CurrentActivity = this;
+            ((UnhandledExceptionApplication)this.Application).CurrentActivity = this;
             base.OnCreate(bundle);
 
             SetContentView(Resource.Layout.PagePlcHistoryAlarms);
@@ -93,18 +90,18 @@ namespace Briteria.Resources.Pages
                 && Convert.ToInt64(Intent.GetLongExtra("PlcHistoryAlarms_EndDate", 0)) != 0)
             {
                 _PlcHistoryAlarms_Date.SetSelectPeriod(Intent.GetStringExtra("PlcHistoryAlarms_SelectPeriod"));
-                _PlcHistoryAlarms_Date._StartDate = new DateTime(Convert.ToInt64(Intent.GetLongExtra("PlcHistoryAlarms_StartDate", 0)));
-                _PlcHistoryAlarms_Date._EndDate = new DateTime(Convert.ToInt64(Intent.GetLongExtra("PlcHistoryAlarms_EndDate", 0)));
-                _PlcHistoryAlarms_Date.SetDate(_PlcHistoryAlarms_Date._StartDate, _PlcHistoryAlarms_Date._EndDate);
+                _PlcHistoryAlarms_Date.StartDate = new DateTime(Convert.ToInt64(Intent.GetLongExtra("PlcHistoryAlarms_StartDate", 0)));
+                _PlcHistoryAlarms_Date.EndDate = new DateTime(Convert.ToInt64(Intent.GetLongExtra("PlcHistoryAlarms_EndDate", 0)));
+                _PlcHistoryAlarms_Date.SetDate(_PlcHistoryAlarms_Date.StartDate, _PlcHistoryAlarms_Date.EndDate);
             }
             else
                 _PlcHistoryAlarms_Date.SetDate(DateTime.Today);
 
             FindViewById<LinearLayout>(Resource.Id.Date_Button_PlcHistoryAlarms).Click += (s, arg) =>
             {
-                _PlcHistoryAlarms_Date._SelectPeriodPopupMenu.MenuItemClick += (s1, arg1) =>
+                _PlcHistoryAlarms_Date.SelectPeriodPopupMenu.MenuItemClick += (s1, arg1) =>
                 {
-                    if (_PlcHistoryAlarms_Date._SelectedPeriodChanged == true)
+                    if (_PlcHistoryAlarms_Date.SelectedPeriodChanged == true)
                         UpdatePlcHistoryAlarmsFromServer();
                 };
             };

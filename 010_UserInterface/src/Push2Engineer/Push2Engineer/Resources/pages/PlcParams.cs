@@ -10,15 +10,13 @@ using Android.Widget;
 
 using rides.protocol;
 using Briteria.BusinessLogic;
-using Briteria.BusinessLogic.RepoManager;
+using static Briteria.BusinessLogic.RepoManager;
 using Briteria.DataBuffer;
-using Briteria.DataLogic.RepoManager;
-using Briteria.Resources.UserControls;
+using Briteria.UserInterface.UserControls;
 using Briteria.UIEntities.Entities;
 using Briteria.Utils;
-using Briteria.UserInterface.Resources.pages;
 
-namespace Briteria.Resources.Pages
+namespace Briteria.UserInterface.Pages
 {
     [Activity(Label = "Status", Icon="@drawable/BriteriaLogo", Theme = "@style/Theme.NoTitle")]
     class PlcParams : UActivity, GestureDetector.IOnGestureListener
@@ -48,7 +46,7 @@ namespace Briteria.Resources.Pages
 
         protected override void OnCreate(Bundle bundle)
         {
-            ((Briteria.UserInterface.Resources.pages.UnhandledExceptionApplication)this.Application).CurrentActivity = this;
+            ((UnhandledExceptionApplication)this.Application).CurrentActivity = this;
             base.OnCreate(bundle);
 
             SetContentView(Resource.Layout.PagePlcParams);

@@ -11,7 +11,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Briteria.BusinessLogic;
-using Briteria.BusinessLogic.RepoManager;
+using static Briteria.BusinessLogic.RepoManager;
 using Briteria.UIEntities.Entities;
 using Briteria.UserInterface.UserControls;
 
@@ -118,7 +118,7 @@ namespace Briteria.UserInterface.Pages
                 prevIntent.PutExtra("PreviousPage", this.Intent.GetStringExtra("PreviousPage"));
             }
 
-            prevIntent.PutExtra("Transition", (int)TPRTransition.Back);
+            prevIntent.PutExtra("Transition", (int)Common.RRConstants.Transition.LeftToRight);
             SetResult(Result.Canceled, prevIntent);
             Finish();
         }

@@ -49,7 +49,7 @@ namespace Briteria.UserInterface.Pages
 			Intent prevIntent = new Intent ();
 
 			prevIntent.PutExtra ("PreviousPage", previousPage ?? this.Intent.GetStringExtra ("PreviousPage"));
-			prevIntent.PutExtra ("Transition", (int)TPRTransition.Forward);
+			prevIntent.PutExtra ("Transition", (int)RRConstants.Transition.RightToLeft);
 			SetResult (Result.Canceled, prevIntent);
 			Finish ();
 		}
@@ -79,7 +79,7 @@ namespace Briteria.UserInterface.Pages
 			_scheduledId = this.Intent.GetIntExtra ("LinkedTo_ScheduledId", -1);
 
 			_searchLayoutView = new UGen_Search (this);
-			_searchLayoutView.Init (FindViewById<LinearLayout> (Resource.Id.TOPLy), allowBackButton: true);
+			_searchLayoutView.Init (FindViewById<LinearLayout> (Resource.Id.TOPLy), attachToRoot: true);
 			_searchLayoutView.SetText (AppResources.ButtonGeneric_select, string.Empty);
 
 			ActivityDbRepo repo = new ActivityDbRepo (Briteria.Common.App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId));
@@ -106,7 +106,7 @@ namespace Briteria.UserInterface.Pages
 				nextPageIntent.PutExtra ("LinkedTo_Table", this.Intent.GetStringExtra ("LinkedTo_Table"));
 				nextPageIntent.PutExtra ("ReturnedPage", "SelectSubject");
 				nextPageIntent.PutExtra ("PreviousPage", "SelectSubject");
-				nextPageIntent.PutExtra ("Transition", (int)(TPRTransition.Forward));
+				nextPageIntent.PutExtra ("Transition", (int)(RRConstants.Transition.RightToLeft));
                 
                 if (this.Intent.HasExtra("CustomStep_ControlId")) {
                     nextPageIntent.PutExtra("CustomStep_ControlId", this.Intent.GetIntExtra("CustomStep_ControlId", -1));

@@ -11,7 +11,7 @@ namespace Briteria.UserInterface.Helpers
     {
         private static readonly Dictionary<StepCheckState, string> Descriptions = new Dictionary<StepCheckState, string>
         {
-            { StepCheckState.OnHold, ""},
+            { StepCheckState.None, ""},
             { StepCheckState.Pass, AppResources.Step_header_pass },
             { StepCheckState.Fail, AppResources.Step_header_fail }
         };

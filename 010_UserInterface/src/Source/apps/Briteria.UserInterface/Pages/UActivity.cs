@@ -55,7 +55,7 @@ namespace Briteria.UserInterface.Pages
         protected override void OnCreate(Bundle savedInstanceState)
         {
            
-            Logger.Logger.Default.Log($"", LogType.InfoS);
+            Logger.Logger.Default.Log($"", LogType.Info);
 
             (this.Application as UnhandledExceptionApplication).CurrentActivity = this;
 
@@ -270,37 +270,37 @@ namespace Briteria.UserInterface.Pages
 
         protected override void OnStart()
         {
-            Logger.Logger.Default.Log($"", LogType.InfoS);
+            Logger.Logger.Default.Log($"", LogType.Info);
             base.OnStart();
         }
 
         protected override void OnRestart()
         {
-            Logger.Logger.Default.Log($"", LogType.InfoS);
+            Logger.Logger.Default.Log($"", LogType.Info);
             base.OnRestart();
         }
 
         protected override void OnResume()
         {
-            Logger.Logger.Default.Log($"", LogType.InfoS);
+            Logger.Logger.Default.Log($"", LogType.Info);
             base.OnResume();
         }
 
         protected override void OnPause()
         {
-            Logger.Logger.Default.Log($"", LogType.InfoS);
+            Logger.Logger.Default.Log($"", LogType.Info);
             base.OnPause();
         }
 
         protected override void OnDestroy()
         {
-            Logger.Logger.Default.Log($"", LogType.InfoS);
+            Logger.Logger.Default.Log($"", LogType.Info);
             base.OnDestroy();
         }
 
         protected override void OnNewIntent(Intent intent)
         {
-            Logger.Logger.Default.Log($"", LogType.InfoS);
+            Logger.Logger.Default.Log($"", LogType.Info);
             base.OnNewIntent(intent);
         }
     }

@@ -57,7 +57,7 @@ namespace Briteria.UserInterface.Pages
             this.StopPollingAndWaitForCompletion();
             Intent returnIntent = new Intent();
             returnIntent.PutExtra("PreviousPage", previousPage == null ? Intent.GetStringExtra("PreviousPage") : previousPage);
-            returnIntent.PutExtra("Transition", (int)ActivityTransition.SlideDown);
+            returnIntent.PutExtra("Transition", (int)Common.RRConstants.Transition.TopToBottom);
             SetResult(Result.Canceled, returnIntent);
             Finish();
         }
@@ -302,10 +302,10 @@ namespace Briteria.UserInterface.Pages
         #region BaseActivity Methods
         public override void Activity_OnBusy(Object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == Briteria.DataBuffer.Common.GetPropertyName(() => RepoManager.RideRepository.IsBusy))
+            if (args.PropertyName == Briteria.DataBuffer.Common.GetPropertyName(() => UILockManager.IsBusy))
             {
                 // Busy
-                if (RepoManager.RideRepository.IsBusy)
+                if (UILockManager.IsBusy)
                 {
                     PresentationManager.ShowWaitDialog(this, AppResources.Msg_Generic_busy, AppResources.Msg_Generic_retrieving);
                 }
@@ -315,7 +315,7 @@ namespace Briteria.UserInterface.Pages
                 }
 
                 // Error Message
-                string errorMessage = RepoManager.RideRepository.ErrorMessage;
+                string errorMessage = UILockManager.ErrorMessage;
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
                     Toast.MakeText(this, errorMessage, ToastLength.Long).Show();

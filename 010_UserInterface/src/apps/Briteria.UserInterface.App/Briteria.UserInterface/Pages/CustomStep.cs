@@ -15,15 +15,14 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using AutoFitTextView;
 using Newtonsoft.Json;
 using Briteria.BusinessLogic;
-using Com.Syncfusion.Pdf.Widget;
 using Briteria.Common;
 using Briteria.Storage;
 using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
 using Briteria.UIEntities.Entities;
+using Briteria.UIEntities.Entities.Enum;
 using Briteria.UserInterface.Datastore;
 using Briteria.UserInterface.Pages;
 using Briteria.UserInterface.UserControls;
@@ -67,7 +66,7 @@ namespace Briteria.UserInterface.Pages
 					dbAtt.ContentId = ada.ContentId;
 					dbAtt.FileName = ada.FileName;
 					dbAtt.FullFilePath = ada.Filepath;
-					if (ada.ContentId == (int)ContentType.Image && !string.IsNullOrEmpty(ada.ThumbImagePath))
+					if (ada.ContentId == (int)ConstContent.Images && !string.IsNullOrEmpty(ada.ThumbImagePath))
 						dbAtt.ThumbFilePath = ada.ThumbImagePath;
 
 					dbAtt.StepId = null; // Custom step fake att. non ha uno stepId
@@ -193,7 +192,7 @@ namespace Briteria.UserInterface.Pages
 
 										listItem.Filepath = Path.Combine(Briteria.Common.App.Global.TempDataPath, _currentCameraPhoto.FileName);
 										listItem.ScheduledActivityId = _scheduledActivityId;
-										listItem.ContentId = (int)ContentType.Image;
+										listItem.ContentId = (int)ConstContent.Images;
 
 										listItem.StepName = _stepName;
 										listItem.StepIndex = _stepIndex;
@@ -304,7 +303,7 @@ namespace Briteria.UserInterface.Pages
 								listItem.Filepath = path;
 								listItem.ScheduledActivityId = _scheduledActivityId;
 
-								listItem.ContentId = (int)ContentType.Image;
+								listItem.ContentId = (int)ConstContent.Images;
 
 								listItem.StepName = _stepName;
 								listItem.StepIndex = _stepIndex;
@@ -551,7 +550,7 @@ namespace Briteria.UserInterface.Pages
 
 		private void DebugAndLog(string message, params object[] paramters)
 		{
-			Briteria.Logger.Logger.Default.Log(string.Format(message, paramters), LogType.Debug);
+			Briteria.Logger.Logger.Default.Log(string.Format(message, paramters), LogType.Info);
 		}
 
 

@@ -18,7 +18,6 @@ using Briteria.UIEntities.Entities;
 using Briteria.Common;
 using Briteria.Storage.Repositories;
 using Briteria.Logger;
-using Briteria.UIEntities.Support;
 using Briteria.DataLogic;
 using Briteria.UIEntities.Enums;
 using Briteria.UserInterface.UserControls;
@@ -84,7 +83,7 @@ namespace Briteria.UserInterface.Pages
         {
             var resultIntent = new Intent();
             resultIntent.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
-            resultIntent.PutExtra("Transition", (int)MainActivity.TRANSITION.BACK);
+            resultIntent.PutExtra("Transition", (int)RRConstants.Transition.LeftToRight);
             SetResult(Result.Canceled, resultIntent);
             Finish();
         }

@@ -27,6 +27,7 @@ namespace rides.step.def
         #region Properties
         public string Name { get; set; }
         public string Description { get; set; }
+        public string StepName { get; set; }
         public int Order { get; set; }
         public TypeDef Type { get; set; }
         public FormatDef Format { get; set; }

@@ -19,7 +19,16 @@ namespace rides.step.def
         TableReference,
         HyperLinkMaster,
         HyperLinkSlave,
-        NotConformityLink
+        NotConformityLink,
+        // field kinds the custom step screen (010 CustomStep) handles
+        Pdf,
+        QuestionableFlag,
+        ActionButton,
+        ListOfActions,
+        SingleSource,
+        MandatorySingleSource,
+        DbReferenceList,
+        Parent
     }
     
     [Serializable]
@@ -43,6 +52,7 @@ namespace rides.step.def
         public StepType StepType { get; set; }
         public string Name { get; set; }
         public int Order { get; set; }
+        public int Level { get; set; }
         public List<FieldDef> Fields { get; set; }
 
         #endregion //End Properties - StepDef

@@ -14,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using RAP = Briteria.BusinessLogic;
 using rides.protocol;
+using Activity = Android.App.Activity;
 using Android.Content;
 
 namespace Briteria.UserInterface.Pages
@@ -154,7 +155,7 @@ namespace Briteria.UserInterface.Pages
                     plc.Plc.Description = RideList[r].Name;
                     plc.ConnectionState_Value = 0;
                     plc.ActivityState_Value = 0;
-                    plc.ConnectionState_Value = await RAP.RepoManager.RideRepository.GetRideStatusForUI(RideList[r]);
+                    plc.ConnectionState_Value = await RAP.RepoManager.RideRepository.GetRideStatusForUI(RideList[r], false);
                     plc.ActivityState_Value = await RAP.RepoManager.RideRepository.GetRideActivityStatusForUI(RideList[r]);
                     PlcList.Add(plc);
                 }

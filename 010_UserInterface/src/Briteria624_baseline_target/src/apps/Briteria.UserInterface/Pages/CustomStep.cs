@@ -11,9 +11,7 @@ using Briteria.UserInterface.Utils;
 using System.Linq;
 using Android.Widget;
 using Briteria.UIEntities;
-using Briteria.BusinessLogic.StepBL;
 using Android.Views;
-using Briteria.UserInterface.UserControls.GenericStepControls;
 using System.Security.Cryptography;
 using Android.Graphics;
 using Android.Util;
@@ -26,6 +24,7 @@ using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
 using AndroidX.Core.Content;
+using Result = Android.App.Result;
 
 namespace Briteria.UserInterface.Pages
 {
@@ -111,7 +110,7 @@ namespace Briteria.UserInterface.Pages
 						}
 						catch (Exception ex)
 						{
-							Logger.Default.Log("Exception during remove new step", ex);
+							Logger.Logger.Default.Log("Exception during remove new step", ex);
 						}
 
 						Intent data = new Intent();
@@ -185,7 +184,7 @@ namespace Briteria.UserInterface.Pages
 					}
 					catch (Exception ex)
 					{
-						Logger.Default.Log("Exception during remove new step", ex);
+						Logger.Logger.Default.Log("Exception during remove new step", ex);
 					}
 
 					_isModified = false;
@@ -276,7 +275,7 @@ namespace Briteria.UserInterface.Pages
 			}
 			catch (Exception ex)
 			{
-				Logger.Default.Log(ex);
+				Logger.Logger.Default.Log(ex);
 			}
 
 			return new byte[1];
@@ -329,7 +328,7 @@ namespace Briteria.UserInterface.Pages
 			}
 			catch (Exception ex)
 			{
-				Logger.Default.Log(ex);
+				Logger.Logger.Default.Log(ex);
 			}
 
 			return bitmapData;

@@ -213,9 +213,9 @@ namespace Briteria.UserInterface.Pages
 
 			var state = StepCheckState.None;
 			if (stepView.View.FindViewById<CheckBox>(Resource.Id.check_ok).Checked)
-				state = StepCheckState.Ok;
+				state = StepCheckState.Pass;
 			else if (stepView.View.FindViewById<CheckBox>(Resource.Id.check_ko).Checked)
-				state = StepCheckState.Ko;
+				state = StepCheckState.Fail;
 
 			stepState.State = state;
 			activityDbRepo.UpdateStepStateFromApp(stepState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Android.Content;
 
-namespace Briteria.Resources.DataStore
+namespace Briteria.UserInterface.Datastore
 {
     class NavigationInFolderData : Java.Lang.Object
     {

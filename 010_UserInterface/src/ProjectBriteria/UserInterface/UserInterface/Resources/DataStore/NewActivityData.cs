@@ -8,7 +8,7 @@ using Android.Views;
 using Android.Widget;
 using Android.OS;
 
-namespace Briteria.Resources.DataStore
+namespace Briteria.UserInterface.Datastore
 {
     class NewActivityData
     {

@@ -7,7 +7,7 @@ using Android.Views;
 using Android.Widget;
 using Android.OS;
 
-namespace Briteria.Resources.DataStore
+namespace Briteria.UserInterface.Datastore
 {
     class TakeActivityData
     {

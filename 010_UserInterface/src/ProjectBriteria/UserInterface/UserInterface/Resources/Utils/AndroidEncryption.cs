@@ -1,11 +1,11 @@
 using Android.Graphics;
 using Java.IO;
 using Java.Util;
-using Logger;
+using Briteria.Logger;
 using System;
 using System.Threading.Tasks;
 
-namespace Briteria.UserInterface.Resources.Utils
+namespace Briteria.UserInterface.Utils
 {
 	public class AndroidEncryption
 	{
@@ -45,7 +45,7 @@ namespace Briteria.UserInterface.Resources.Utils
             }
             catch (Exception e)
             {
-                Logger.logger.log(e.Message + e.StackTrace, LogType.Error);
+                Logger.Logger.Default.Log(e.Message + e.StackTrace, LogType.Error);
                 return null;
             }
         }
@@ -61,7 +61,7 @@ namespace Briteria.UserInterface.Resources.Utils
             }
             catch (Exception e)
             {
-                Logger.logger.log(e.Message + e.StackTrace, LogType.Error);
+                Logger.Logger.Default.Log(e.Message + e.StackTrace, LogType.Error);
                 return null;
             }
         }
@@ -76,7 +76,7 @@ namespace Briteria.UserInterface.Resources.Utils
             }
             catch (Exception e)
             {
-                Logger.logger.log(e.Message + e.StackTrace, LogType.Error);
+                Logger.Logger.Default.Log(e.Message + e.StackTrace, LogType.Error);
                 return null;
             }
         }
@@ -90,7 +90,7 @@ namespace Briteria.UserInterface.Resources.Utils
             }
             catch (Exception e)
             {
-                Logger.logger.log(e.Message + e.StackTrace, LogType.Error);
+                Logger.Logger.Default.Log(e.Message + e.StackTrace, LogType.Error);
                 return null;
             }
         }
@@ -104,7 +104,7 @@ namespace Briteria.UserInterface.Resources.Utils
             }
             catch (Exception e)
             {
-                Logger.logger.log(e.Message + e.StackTrace, LogType.Error);
+                Logger.Logger.Default.Log(e.Message + e.StackTrace, LogType.Error);
                 return null;
             }
         }
@@ -209,7 +209,7 @@ namespace Briteria.UserInterface.Resources.Utils
             }
             catch (Exception e)
             {
-                Logger.logger.log(e.Message + e.StackTrace, LogType.Error);
+                Logger.Logger.Default.Log(e.Message + e.StackTrace, LogType.Error);
                 return null;
             }
         }

@@ -2,10 +2,8 @@ using System;
 using Android.Locations;
 using Android.Content;
 using System.Threading.Tasks;
-using Android.Support.V4.App;
-using static Android.Support.V4.Content.PermissionChecker;
 
-namespace Briteria.UserInterface.Resources.Utils
+namespace Briteria.UserInterface.Utils
 {
 	public static class GPSLocationManager
 	{

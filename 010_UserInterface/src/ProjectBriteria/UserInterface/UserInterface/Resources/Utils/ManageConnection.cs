@@ -2,11 +2,10 @@ using System;
 using Briteria.UIEntities.Entities;
 using System.Threading.Tasks;
 using rides.protocol;
-using Briteria.BusinessLogic.RepoManager;
+using static Briteria.BusinessLogic.RepoManager;
 using Briteria.Utils;
-using Briteria.DataLogic.DAO;
 
-namespace Briteria.UserInterface.Resources.Utils
+namespace Briteria.UserInterface.Utils
 {
     public static class ManageConnection
     {

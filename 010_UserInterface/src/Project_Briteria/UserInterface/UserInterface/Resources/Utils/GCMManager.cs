@@ -3,7 +3,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 
-namespace Briteria.UserInterface.Resources.Utils
+namespace Briteria.UserInterface.Utils
 {
     public class GCMManager
     {

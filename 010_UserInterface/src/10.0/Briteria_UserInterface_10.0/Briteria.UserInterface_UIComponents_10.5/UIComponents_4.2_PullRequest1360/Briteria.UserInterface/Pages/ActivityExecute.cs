@@ -198,7 +198,7 @@ namespace Briteria.UserInterface.Pages
                 }
                 catch (Exception ex)
                 {
-                    ex.Log();
+                    Logger.Logger.Default.Log(ex);
                     Toast.MakeText(this, AppResources.Msg_ScheduledActivity_error_during_update_name, ToastLength.Short).Show();
                 }
             });

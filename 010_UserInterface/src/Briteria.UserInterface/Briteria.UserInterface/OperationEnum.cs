@@ -1,0 +1,14 @@
+namespace Briteria.UserInterface
+{
+    public enum OperationEnum
+    {
+        FileAdd,
+        FileOpen,
+        FileRemove,
+        DbReferenceAdd,
+        DbReferenceRemove,
+        HyperlinkAdd,
+        HyperlinkEdit,
+        HyperlinkGotoChild
+    }
+}

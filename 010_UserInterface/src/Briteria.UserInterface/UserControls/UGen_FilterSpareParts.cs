@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Android.Widget;
+using Briteria.UIEntities.Enums;
+using Briteria.UserInterface.Pages;
+
+namespace Briteria.UserInterface.UserControls
+{
+    // Filter header of the spare parts gallery: the activities filter showing one image per active filter
+    // (missing from the first commit).
+    internal class UGen_FilterSpareParts : UGen_FilterActivities
+    {
+        private int[] _filtersImages = new int[0];
+
+        public UGen_FilterSpareParts(UActivity activity) : base(activity)
+        {
+        }
+
+        public void SetFiltersImages(int[] images)
+        {
+            _filtersImages = images;
+        }
+
+        public void SetActiveFilter(SparePartFilterType filterType)
+        {
+            var flags = new[] { SparePartFilterType.AssetOnly, SparePartFilterType.GenericOnly, SparePartFilterType.SuggestedOnly, SparePartFilterType.UsedOnly, SparePartFilterType.NameFilter };
+            var images = new List<int>();
+            for (int i = 0; i < flags.Length && i < _filtersImages.Length; i++)
+            {
+                if (filterType.HasFlag(flags[i]))
+                    images.Add(_filtersImages[i]);
+            }
+            View.FindViewById<LinearLayout>(Resource.Id.Control_GenFilter_ImageContainer).RemoveAllViews();
+            SetListImages(images);
+        }
+    }
+}

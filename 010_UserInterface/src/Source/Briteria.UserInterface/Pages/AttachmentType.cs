@@ -1,0 +1,8 @@
+namespace Briteria.UserInterface.Pages
+{
+    enum AttachmentType
+    {
+        Image,
+        Video
+    }
+}

@@ -1,0 +1,9 @@
+namespace Briteria.UserInterface
+{
+    public enum RequestCodes
+    {
+        Default = 0,
+        RequestPermission = 100,
+        RequestFile = 101
+    }
+}

@@ -1,0 +1,21 @@
+namespace Briteria.UserInterface.UserControls
+{
+    // Sort direction of a column in the activity lists (missing from the first commit).
+    public enum SortingMode
+    {
+        None,
+        Up,
+        Down
+    }
+}
+
+namespace Briteria.UserInterface.Pages
+{
+    // The ids of one activity of a list, as the detail pages receive them (missing from the first commit).
+    public class ActivityListSupport
+    {
+        public int ScheduledActivityId { get; set; }
+        public int? LocalScheduledActivityId { get; set; }
+        public string LocalScheduledActivityIdStr => LocalScheduledActivityId?.ToString();
+    }
+}

@@ -1,0 +1,52 @@
+// Stand-in for Xamarin.Controls.SignaturePadView (Xamarin.Controls.SignaturePad, Android): a view with its caption,
+// prompt and background image that records the strokes drawn on it (a test "signs" with LoadStrokes). No rendering:
+// GetImage gives a blank image of the signature's size.
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Android.Content;
+using Android.Util;
+using Android.Widget;
+
+namespace Xamarin.Controls
+{
+    public class SignaturePadView : RelativeLayout
+    {
+        readonly List<PointF[]> _strokes = new List<PointF[]>();
+
+        public SignaturePadView(Context context) : this(context, null)
+        {
+        }
+
+        public SignaturePadView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            AddView(BackgroundImageView = new ImageView(context));
+            AddView(Caption = new TextView(context));
+            AddView(SignaturePrompt = new TextView(context) { Text = "X" });
+        }
+
+        public TextView Caption { get; }
+        public TextView SignaturePrompt { get; }
+        public ImageView BackgroundImageView { get; }
+        public Android.Graphics.Color StrokeColor { get; set; }
+        public Android.Graphics.Color BackgroundColor { get; set; }
+
+        public bool IsBlank => _strokes.All(s => s.Length == 0);
+        public PointF[][] Strokes => _strokes.ToArray();
+
+        public void LoadStrokes(PointF[][] strokes)
+        {
+            _strokes.AddRange(strokes);
+        }
+
+        public void Clear() => _strokes.Clear();
+
+        public Android.Graphics.Bitmap GetImage(Android.Graphics.Color strokeColor, Android.Graphics.Color fillColor, bool shouldCrop = true)
+        {
+            var points = _strokes.SelectMany(s => s).ToList();
+            int w = points.Count == 0 ? 1 : (int)(points.Max(p => p.X) - (shouldCrop ? points.Min(p => p.X) : 0)) + 1;
+            int h = points.Count == 0 ? 1 : (int)(points.Max(p => p.Y) - (shouldCrop ? points.Min(p => p.Y) : 0)) + 1;
+            return Android.Graphics.Bitmap.CreateBitmap(w, h, Android.Graphics.Bitmap.Config.Argb8888);
+        }
+    }
+}
