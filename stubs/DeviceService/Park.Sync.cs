@@ -102,7 +102,13 @@ namespace Briteria.DeviceService
             // urgency codes have no LastModify: the whole list every time
             On<CmdUpdateUrgencyCodes>((c, s) => new ResUpdateUrgencyCodes { UrgencyCodes = Data.UrgencyCodes.Select(Copy).ToList() });
             On<CmdUpdateCategories>((c, s) => { var r = new ResUpdateCategories(); r.Categories = Page(c, r, Data.Categories, x => true, x => x.LastModify, x => x.CategoryId); return r; });
-            On<CmdUpdateRides>((c, s) => { var r = new ResUpdateRides(); r.Rides = Page(c, r, Data.Rides, x => true, x => x.LastModify, x => x.RideId); return r; });
+            On<CmdUpdateRides>((c, s) =>
+            {
+                var r = new ResUpdateRides();
+                r.Rides = Page(c, r, Data.Rides, x => true, x => x.LastModify, x => x.RideId);
+                r.Rides.ForEach(x => x.SparePartIds = x.SparePartIds ?? new List<int>());
+                return r;
+            });
             On<CmdUpdateTools>((c, s) => { var r = new ResUpdateTools(); r.Tools = Page(c, r, Data.Tools, x => true, x => x.LastModify, x => x.ToolId); return r; });
             On<CmdUpdateSpareParts>(UpdateSpareParts);
             On<CmdUpdateWarehouses>(UpdateWarehouses);

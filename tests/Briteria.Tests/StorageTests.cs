@@ -14,6 +14,7 @@ using Xunit;
 namespace Briteria.Tests
 {
     // The local database of every job (008): a user database made by StorageManager as Login makes it.
+    [Collection("Device")]
     public class StorageTests : IDisposable
     {
         private const int UserId = 7;

@@ -1,160 +1,175 @@
+using Briteria.Common;
 using Briteria.DeviceService;
-using Briteria.WebServiceBKGround;
+using Briteria.Storage;
+using Briteria.Storage.Entities;
+using Briteria.Storage.Repositories;
+using Briteria.UserInterface;
+using Briteria.UserInterface.Sync;
 using rides.protocol;
-using rides.protocol.Commands;
-using rides.protocol.Entities;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace Briteria.Tests
 {
-    /// <summary>The sync commands of the park server stand-in, through the client's DeviceServiceClient.</summary>
+    /// <summary>The sync job (SyncEngine) against the park server stand-in: a device past login with an empty user database.</summary>
+    [Collection("Device")]
     public class SyncTests : IDisposable
     {
-        readonly DeviceServer _server = DeviceServer.Start(0);
-        readonly DeviceServiceClient _client = new DeviceServiceClient();
-        Guid _token;
+        const int UserId = 2;
+        readonly AppDevice _device = new AppDevice();
 
+        // Past the licence check: the helper signs in, runs the first sync as Login does and opens MainMenu (which syncs too).
         public SyncTests()
         {
-            _client.SetUrl(_server.Url);
+            _device.SignInBehindLicenceCheck();
+            Idle();
         }
 
-        public void Dispose()
+        public void Dispose() => _device.Dispose();
+
+        static SyncEngine Engine => DradeTo.Sync;
+
+        static void Idle() => Assert.True(SpinWait.SpinUntil(() => !Engine.IsDbSyncRunning && !Engine.IsFileTransferRunning, 60000));
+
+        DeviceServer Server => _device.Server;
+
+        SQLite.SQLiteConnection Db => App.Storage.NewDbConnection(UserId);
+
+        static async Task Sync(DbSyncOptions options = DbSyncOptions.All)
         {
-            _client.Dispose();
-            _server.Dispose();
+            var start = DateTime.Now;
+            await Engine.StartAwaitableDbSync(options, 10);
+            Assert.True(Engine.LastDbSyncInfo.SuccessEndTime >= start, Engine.LastDbSyncInfo.ErrorCode + " " + Engine.LastDbSyncInfo.ApiErrorCode);
         }
 
-        async Task<T> Run<T>(CmdBase cmd, string user = "mrossi", string password = "rossi2024") where T : ResBase
-        {
-            if (_token == Guid.Empty)
-                _token = ((ResLogin)await _client.ExecuteAsync(new CmdLogin { Username = user, Password = password, DeviceId = "TAB-WORKSHOP-01", ClientVersion = "9.0", UtcNow = DateTime.UtcNow, CloseOtherActiveSession = true }, 30)).TokenGuid;
-            cmd.TokenGuid = _token;
-            var res = await _client.ExecuteAsync(cmd, 30);
-            Assert.IsType<T>(res);
-            return (T)res;
-        }
+        ScheduledActivity OnServer(int id) => Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == id);
 
         [Fact]
-        public async Task Update_PagesAfterTheCursor_UntilNotToBeContinued()
+        public async Task FirstSync_FillsTheUserDatabase_ThenCommitsAStepStateChangedLocally()
         {
-            var first = await Run<ResUpdatePendingActivities>(new CmdUpdatePendingActivities { MaxItems = 1 });
-            Assert.True(first.ToBeContinued);
-            var last = first.Activities.Single();
-            var next = await Run<ResUpdatePendingActivities>(new CmdUpdatePendingActivities { MaxItems = 1, MaxLocalLastModify = last.LastModify, MaxIdOfMaxLastModify = last.ScheduledActivityId });
-
-            Assert.False(next.ToBeContinued);
-            // activity 4 belongs to another team, 3 is finished (history)
-            Assert.Equal(new[] { 1, 2 }, first.Activities.Concat(next.Activities).Select(a => a.ScheduledActivityId));
-            Assert.Equal(3, (await Run<ResUpdateHistoryActivities>(new CmdUpdateHistoryActivities())).Activities.Single().ScheduledActivityId);
-        }
-
-        [Fact]
-        public async Task Update_ReportsDeletedAndNoLongerVisibleRows()
-        {
-            var park = _server.Park;
-            park.Remove(park.Data.Categories, c => c.CategoryId, 3);
-            park.Data.Groups.Single(g => g.GroupId == 1).User.RemoveAll(u => u.UserId == 2);
-            park.Data.Activities.Single(a => a.ScheduledActivityId == 2).LastModify = park.Tick();
-            var cursor = new DateTime(2024, 3, 4, 0, 0, 0, DateTimeKind.Utc);
-
-            var categories = await Run<ResUpdateCategories>(new CmdUpdateCategories { MaxLocalLastModify = cursor, IncludeDeleted = true });
-            var activities = await Run<ResUpdatePendingActivities>(new CmdUpdatePendingActivities { MaxLocalLastModify = cursor, IncludeUnauthorized = true });
-
-            Assert.Equal(new[] { 3 }, categories.Deleted);
-            Assert.Equal(new[] { 2 }, activities.Unauthorized);
-            Assert.Equal(new[] { 2, 4 }, (await Run<ResGetUnhautorizedActivities>(new CmdGetUnhautorizedPendingActivities { AutorizedActivityIds = new List<int> { 1, 2, 4 } })).UnhautorizedActivityIds);
-        }
-
-        [Fact]
-        public async Task CommitOfANewActivity_MapsNegativeIds_OnceEvenIfResent()
-        {
-            var token = Guid.NewGuid();
-            var cmd = new CmdCommitActivity
+            using (var db = Db)
             {
-                ScheduledActivityId = -3011200,
-                State = ActivityState.Running,
-                StateLastModify = DateTime.UtcNow,
-                ActivityCreated = new ActivityCreated { LocalToken = token, RideId = 1, ActivityShortDescr = "Squeaking wheel", ActivitySteps = new List<ActivityStep> { new ActivityStep { ActivityStepId = -3011201, ShortDescr = "Check" } } },
-                ActivityPartecipation = new ActivityPartecipation { ActivityPartecipationId = -3011202, Note = "found a loose bolt" },
-                ActivityPartecipationSteps = { new ActivityPartecipationStep { ActivityStepId = -3011201, State = StepCheckState.Pass, CheckedUtcDate = DateTime.UtcNow } }
-            };
-
-            var map = (await Run<ResCommitActivity>(cmd)).IdMap;
-            var again = (await Run<ResCommitActivity>(cmd)).IdMap;
-
-            Assert.Equal(-3011200, map.ScheduledActivityIds.ClientId);
-            Assert.Equal(5, map.ScheduledActivityIds.ServerId);
-            Assert.Equal(5, again.ScheduledActivityIds.ServerId);
-            var step = map.ActivityStepIds.Single(m => m.ClientId == -3011201);
-            Assert.True(step.ServerId > 0);
-            Assert.Equal(-3011202, map.ActivityPartecipationIds.ClientId);
-            var created = _server.Park.Data.Activities.Single(a => a.LocalToken == token);
-            Assert.Equal(StepCheckState.Pass, created.ActivityPartecipationSteps.Single(s => s.ActivityStepId == step.ServerId).State);
-        }
-
-        [Fact]
-        public async Task CommitOfAnOldVersion_IsOutOfDate_AndChangesNothing()
-        {
-            var res = await Run<ResCommitActivity>(new CmdCommitActivity { ScheduledActivityId = 2, Version = 1, State = ActivityState.Finished, StateLastModify = DateTime.UtcNow });
-
-            Assert.True(res.OutOfDate);
-            Assert.Equal(2, res.IdMap.ScheduledActivityIds.ServerId);
-            Assert.Equal(ActivityState.Running, _server.Park.Data.Activities.Single(a => a.ScheduledActivityId == 2).State);
-        }
-
-        [Fact]
-        public async Task Upload_InChunks_ArrivesWhole_AndARestartIsAnsweredWithTheAttachment()
-        {
-            var bytes = Enumerable.Range(0, 250000).Select(i => (byte)(i * 7)).ToArray();
-            var token = Guid.NewGuid();
-            var start = await Run<ResStartAttUpload>(new CmdStartAttUpload { LocalAttachmentId = 9, LocalToken = token });
-            foreach (var chunk in bytes.Chunk(102400))
-                await Run<ResUploadAttChunck>(new CmdUploadAttChunck { PendingAttachmentId = start.PendingAttachmentId.Value, Data = chunk });
-            var done = await Run<ResCompleteAttUpload>(new CmdCompleteAttUpload { PendingAttachmentId = start.PendingAttachmentId.Value, ScheduledActivityId = 1, ContentId = 1, Filename = "log.bin" });
-
-            Assert.Equal(bytes, _server.Park.Blob(done.FileDataId));
-            var restart = await Run<ResStartAttUpload>(new CmdStartAttUpload { LocalAttachmentId = 9, LocalToken = token });
-            Assert.Equal(done.AttachmentId, restart.AttachmentId);
-            Assert.Equal(15, (int)(await _client.ExecuteAsync(new CmdUploadAttChunck { TokenGuid = _token, PendingAttachmentId = 999 }, 30) as ResException)._dwec);
-        }
-
-        [Fact]
-        public async Task Download_GivesChunksOfTheFile_AndAThumbnailThatFits()
-        {
-            var seedPng = _server.Park.Blob(1);
-            var chunk = await Run<ResDownloadAttChunk>(new CmdDownloadAttChunk { AttachmentId = 1, Offset = 1000, Length = 102400 });
-            var thumb = await Run<ResDownloadThumbnail>(new CmdDownloadThumbnail { AttachmentId = 1, Width = 300, Height = 300 });
-
-            Assert.Equal(seedPng.Skip(1000), chunk.Data);
-            Assert.Equal(300, thumb.Data[16] << 24 | thumb.Data[17] << 16 | thumb.Data[18] << 8 | thumb.Data[19]);
-            Assert.Equal(225, thumb.Data[20] << 24 | thumb.Data[21] << 16 | thumb.Data[22] << 8 | thumb.Data[23]);
-            var pdfThumb = await _client.ExecuteAsync(new CmdDownloadThumbnail { TokenGuid = _token, AttachmentId = 2, Width = 300, Height = 300 }, 30);
-            Assert.Equal(ProtocolException.ErrorCodes.invalidInput, ((ResException)pdfThumb)._dwec);
-        }
-
-        [Fact]
-        public async Task SupportFiles_AreCheckedByMd5_AndLogsGoIntoOneZip()
-        {
-            var container = "Park_20240301_100000_u2_LOGS.zip";
-            foreach (var name in new[] { "0peraApp-1.log", "0peraApp-2.log" })
-            {
-                var bytes = System.Text.Encoding.UTF8.GetBytes("log of " + name);
-                var token = Guid.NewGuid();
-                await Run<ResStartSupportUpload>(new CmdStartSupportUpload { FileName = name, LocalToken = token });
-                await Run<ResUploadSupportChunk>(new CmdUploadSupportChunk { FileToken = token, Data = bytes });
-                await Run<ResCompleteSupportUpload>(new CmdCompleteSupportUpload { FileToken = token, ContainerFilename = container, Compress = true, FileHash = Convert.ToHexString(MD5.HashData(bytes)) });
+                // activity 4 belongs to another team, attachment 3 to that activity
+                Assert.Equal(new[] { 1, 2, 3 }, db.Table<DB_ScheduledActivity>().OrderBy(a => a.ScheduledActivityId).Select(a => a.ScheduledActivityId));
+                Assert.Equal(3, db.Table<DB_Category>().Count());
+                Assert.Equal(new[] { 1, 2 }, db.Table<DB_Attachment>().OrderBy(a => a.AttachmentId).Select(a => a.AttachmentId));
+                Assert.Equal(3, db.Table<DB_ActivityStep>().Count(s => s.ScheduledActivityId == 1));
             }
 
-            using (var zip = new ZipArchive(new MemoryStream(_server.Park.SupportFiles[container])))
-                Assert.Equal(new[] { "0peraApp-1.log", "0peraApp-2.log" }, zip.Entries.Select(e => e.Name));
+            using (var db = Db)
+            {
+                // as ActivityExecute does
+                var repo = new ActivityDbRepo(db);
+                var step = repo.GetScheduledActivity(1, null).Steps.Single(s => s.StepId == 102);
+                var state = repo.InsertStepStateFromApp(step, UserId);
+                state.State = StepCheckState.Pass;
+                state.Note = "fins ok";
+                repo.UpdateStepStateFromApp(state);
+            }
+            await new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(UserId)).MarkScheduledActivityToBeCommitted(1);
+            await Sync();
+
+            var onServer = OnServer(1).ActivityPartecipationSteps.Single(s => s.ActivityStepId == 102 && s.UserId == UserId);
+            Assert.Equal(StepCheckState.Pass, onServer.State);
+            Assert.Equal("fins ok", onServer.Note);
+            using (var db = Db)
+                Assert.Empty(db.Table<DB_ScheduledActivity>().Where(a => a.Dirty));
+        }
+
+        [Fact]
+        public async Task FileTransfer_UploadsALocalFileInChunks_AndDownloadsTheParksFilesWithThumbnails()
+        {
+            var bytes = Enumerable.Range(0, 250000).Select(i => (byte)(i % 251)).ToArray();
+            var path = Path.Combine(App.Global.TempDataPath, "noise.bin");
+            File.WriteAllBytes(path, bytes);
+            await new AttachmentDbRepoAsync(App.Storage.NewAsyncDbConnection(UserId)).InsertAttachmentsFromApp(new List<DB_Attachment>
+            {
+                new DB_Attachment { FileName = "noise.bin", FullFilePath = path, FileSize = bytes.Length, ContentId = 1, ScheduledActivityId = 1, ToUpload = true, FileLocalAvailable = true }
+            });
+
+            await Engine.StartAwaitableFileTransfer();
+
+            var uploaded = Server.Park.Data.Attachments.Single(a => a.FileName == "noise.bin");
+            Assert.Equal(bytes, Server.Park.Blob(uploaded.FileDataId));
+            using (var db = Db)
+            {
+                Assert.Equal(uploaded.AttachmentId, db.Table<DB_Attachment>().Single(a => a.FileName == "noise.bin").AttachmentId);
+                var image = db.Table<DB_Attachment>().Single(a => a.AttachmentId == 1);
+                var manual = db.Table<DB_Attachment>().Single(a => a.AttachmentId == 2);
+                Assert.True(image.FileLocalAvailable && manual.FileLocalAvailable);
+                Assert.True(File.Exists(image.ThumbFilePath) && File.Exists(manual.FullFilePath));
+            }
+        }
+
+        [Fact]
+        public async Task SessionExpiredMidSync_SignsInAgainAndFinishes()
+        {
+            var expired = AppSettings.SessionToken;
+            Server.Park.ExpireSessions();
+            Server.Park.Data.Categories.Add(new Category { CategoryId = 9, Description = "Kiddie rides", LastModify = Server.Park.Tick() });
+
+            await Sync();
+
+            Assert.NotEqual(expired, AppSettings.SessionToken);
+            using (var db = Db)
+                Assert.Contains(9, db.Table<DB_Category>().Select(c => c.CategoryId));
+        }
+
+        [Fact]
+        public async Task Update_PagesUntilNotToBeContinued()
+        {
+            var clock = new DateTime(2024, 4, 1, 0, 0, 0, DateTimeKind.Utc);
+            for (int i = 10; i < 35; i++)
+                Server.Park.Data.Categories.Add(new Category { CategoryId = i, Description = "Area " + i, LastModify = clock });
+
+            await Sync();
+
+            using (var db = Db)
+                Assert.Equal(28, db.Table<DB_Category>().Count());
+        }
+
+        [Fact]
+        public async Task Commit_OfAnActivityCreatedOffline_TakesTheServerIds()
+        {
+            var repo = new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(UserId));
+            var local = await repo.InsertScheduledActivityFromApp(new CreateNewActivityParameter
+            {
+                UserId = UserId, Description = "Squeaking wheel", CategoryRide = new CategoryNode { RideId = 1 }, PriorityId = 1, TypeId = 1, ActivityState = ActivityState.Running
+            });
+            Assert.True(local.ScheduledActivityId < 0);
+
+            await Sync();
+
+            var created = Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Squeaking wheel");
+            using (var db = Db)
+            {
+                var row = db.Table<DB_ScheduledActivity>().Single(a => a.ScheduledActivityName == "Squeaking wheel");
+                Assert.Equal(created.ScheduledActivityId, row.ScheduledActivityId);
+                Assert.False(row.Dirty);
+                Assert.Equal(created.ActivitySteps.Single().ActivityStepId, db.Table<DB_ActivityStep>().Single(s => s.ScheduledActivityId == row.ScheduledActivityId).StepId);
+            }
+        }
+
+        [Fact]
+        public async Task Update_RemovesDeletedAndNoLongerVisibleRows()
+        {
+            var park = Server.Park;
+            park.Remove(park.Data.Categories, c => c.CategoryId, 3);
+            park.Data.Groups.Single(g => g.GroupId == 1).User.RemoveAll(u => u.UserId == UserId);
+            OnServer(2).LastModify = park.Tick();
+
+            await Sync();
+
+            using (var db = Db)
+            {
+                Assert.DoesNotContain(3, db.Table<DB_Category>().Select(c => c.CategoryId));
+                Assert.Empty(db.Table<DB_ScheduledActivity_User_Permission>().Where(p => p.ScheduledActivityId == 2));
+            }
         }
     }
 }

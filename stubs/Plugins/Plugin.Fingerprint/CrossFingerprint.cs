@@ -24,6 +24,7 @@ namespace Plugin.Fingerprint
 
             public async Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default(CancellationToken))
             {
+                await Task.Yield(); // the prompt is answered after the caller goes on, as on a phone
                 var availability = await GetAvailabilityAsync();
                 var ok = availability == FingerprintAvailability.Available && Android.Device.FingerprintAccepted;
                 return new FingerprintAuthenticationResult

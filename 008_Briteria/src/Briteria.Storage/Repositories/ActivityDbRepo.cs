@@ -366,6 +366,7 @@ LEFT JOIN Ride AS r ON r.RideId = a.RideId ";
                         step.ValoreMinimo = stepEntity.ValoreMinimo;
                         step.PictureRequired = stepEntity.PictureRequired;
                         step.LocalStepId = stepEntity.LocalStepId;
+                        step.ScheduledActivityId = stepEntity.ScheduledActivityId;
                         step.LocalScheduledActivityId = stepEntity.LocalScheduledActivityId;
                         scheduledActivity.Steps.Add(step);
                     }

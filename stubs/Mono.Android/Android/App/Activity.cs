@@ -27,7 +27,8 @@ namespace Android.App
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed => LifeState == State.Destroyed;
         public virtual bool IsTaskRoot => Device.IsTaskRoot(this);
-        public string Title { get; set; }
+        string _title;
+        public string Title { get => _title ?? (_title = (Attribute.GetCustomAttribute(GetType(), typeof(ActivityAttribute)) as ActivityAttribute)?.Label); set => _title = value; } // the manifest label by default
         public virtual ScreenOrientation RequestedOrientation { get; set; }
         public virtual Window Window => _window ?? (_window = new Window(this));
         public virtual IWindowManager WindowManager => new WindowManager();

@@ -34,9 +34,11 @@ namespace Briteria.UserInterface.Sync
                 return res.Users?.Count ?? 0;
             });
 
+            // urgency codes have no LastModify: the whole list replaces the stored one
             var utilRepo = new UtilDbRepoAsync(asyncConn);
             await ExecuteDbSyncUpdatePhase(DbSyncPhase.UpdateUrgencyCodes, new CmdUpdateUrgencyCodes(), () => Task.FromResult(new Tuple<DateTime, int>(DateTime.MinValue, 0)), async (ResUpdateUrgencyCodes res) =>
             {
+                await utilRepo.ClearUrgencyCodes();
                 await utilRepo.InsertUrgencyCodes(res.UrgencyCodes);
                 return res.UrgencyCodes?.Count ?? 0;
             });
