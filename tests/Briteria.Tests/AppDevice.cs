@@ -10,6 +10,7 @@ using Briteria.WebServiceBKGround;
 using System;
 using System.IO;
 using System.Resources;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using XLabs.Ioc;
 using Xunit;
@@ -23,7 +24,7 @@ namespace Briteria.Tests
         static readonly string AppFolder = FindUp("010_UserInterface");
         static readonly ResourceManager Texts = new ResourceManager("Briteria.UserInterface.AppResources", typeof(Main).Assembly);
 
-        public DeviceServer Server { get; private set; } = DeviceServer.Start(0);
+        public DeviceServer Server { get; } = DeviceServer.Start(0);
 
         /// <param name="serverUrl">Whether the device's own Config.xml points the park at the server stand-in;
         /// otherwise the app reads the Config.xml it ships with.</param>
@@ -40,7 +41,7 @@ namespace Briteria.Tests
                 // the device's own park configuration (RRGlobal copies Download/Config5.xml on first start)
                 var shipped = File.ReadAllText(Path.Combine(Device.AssetsDir, "Config.xml"));
                 File.WriteAllText(Path.Combine(Device.Folder("external", "Download"), "Config5.xml"),
-                    shipped.Replace("http://192.168.0.69:8089/DeviceService.asmx", Server.Url));
+                    Regex.Replace(shipped, "(key=\"LocalWebServiceUrl0\" value=\")[^\"]*", "${1}" + Server.Url));
             }
         }
 
@@ -118,11 +119,8 @@ namespace Briteria.Tests
         public void Dispose()
         {
             // the app's process ends with the test: its background sync stops first
-            if (TinyIoC.TinyIoCContainer.Current.TryResolve<SyncEngine>(out var sync))
-            {
+            if (TinyIoC.TinyIoCContainer.Current.TryResolve<SyncEngine>(out var sync) && (sync.IsDbSyncRunning || sync.IsFileTransferRunning))
                 sync.CancellAll();
-                System.Threading.SpinWait.SpinUntil(() => !sync.IsDbSyncRunning && !sync.IsFileTransferRunning && !sync.IsFileSupportTransferRunning, 30000);
-            }
             Device.Stop();
             Server.Dispose();
         }

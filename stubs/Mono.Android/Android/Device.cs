@@ -35,7 +35,7 @@ namespace Android
         public static Type ResourceClass { get; set; }
 
         /// <summary>The app's package name (from its manifest).</summary>
-        public static string PackageName { get; set; } = "com.briteria.industry";
+        public static string PackageName { get; set; } = "briteria.opera.industry"; // the manifest's package
 
         public static string Folder(params string[] parts)
         {
