@@ -61,6 +61,7 @@ namespace Briteria.DeviceService
             Data = data;
             RegisterSession();
             RegisterSync();
+            RegisterMenu();
         }
 
         public static Park Load(string seedPath)

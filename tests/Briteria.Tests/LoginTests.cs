@@ -65,6 +65,35 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void MainMenu_Counters_AreComputedFromTheServersData()
+        {
+            // mrossi: 2 unread mail messages + 1 topic discussion with unread ones; Thunder Loop's PLC in alarm
+            // (River Rapids' alarm does not count: the ride is in test phase)
+            _device.SignInBehindLicenceCheck();
+            Assert.Equal("3", Device.Find<TextView>("textMenuBadge").Text);
+            Assert.True(WaitFor("#imgPlcAlarm image=alarm\n"), Device.Describe());
+
+            lock (_device.Server.Park)
+            {
+                _device.Server.Park.Data.MessagesRead.Add(new DeviceService.MessageRead { MessageId = 3, UserId = 2 });
+                _device.Server.Park.Data.PlcAlarmReadings.Add(new PlcAlarmRaw { PlcAlarmRawId = "5", ReadingDate = DateTime.UtcNow, PlcAlarmId = 1 });
+            }
+            Device.Click("navActivity");
+            Device.Back();
+
+            Assert.Equal("MainMenu", _device.Screen);
+            Assert.Equal("2", Device.Find<TextView>("textMenuBadge").Text);
+            Assert.True(WaitFor("#imgPlcAlarm image=no_alarm\n"), Device.Describe());
+        }
+
+        static bool WaitFor(string screenText)
+        {
+            for (int i = 0; i < 300 && !Device.Describe().Contains(screenText); i++)
+                System.Threading.Thread.Sleep(50);
+            return Device.Describe().Contains(screenText);
+        }
+
+        [Fact]
         public void MainMenu_SignOut_ClosesTheServerSession_AndReturnsToLogin()
         {
             _device.SignInBehindLicenceCheck();
