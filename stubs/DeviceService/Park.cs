@@ -62,6 +62,7 @@ namespace Briteria.DeviceService
             RegisterSession();
             RegisterSync();
             RegisterMenu();
+            RegisterMessages();
         }
 
         public static Park Load(string seedPath)

@@ -86,6 +86,28 @@ namespace Briteria.Tests
             Assert.True(WaitFor("#imgPlcAlarm image=no_alarm\n"), Device.Describe());
         }
 
+        [Fact]
+        public void MainMenu_EachTile_OpensItsScreen_AndBackReturnsToTheMenu()
+        {
+            _device.Server.Park.Data.Server.DeviceStatus = true; // the park's status tile is on
+            _device.SignInBehindLicenceCheck();
+
+            foreach (var (tile, screen) in new[] { ("navActivity", "MenuActivity"), ("navStatus", "MenuStatus"), ("navSpareParts", "NavigationInSpareParts"),
+                ("navDocuments", "NavigationInFolder"), ("navMessages", "MessagesInOut"), ("videotutorial_button", "Browser") })
+            {
+                Device.Click(tile);
+                Assert.Equal(screen, _device.Screen);
+                Device.Back();
+                Assert.Equal("MainMenu", _device.Screen);
+            }
+            Device.ScanText = "[Park]-10-1"; // Thunder Loop's QR code pins the ride on the menu
+            Device.Click("nfcqrcode_layout");
+
+            Assert.Equal("Thunder Loop", Device.Find<TextView>("description").Text);
+            Assert.Empty(Device.TakeToasts());
+            Assert.Empty(Device.Crashes);
+        }
+
         static bool WaitFor(string screenText)
         {
             for (int i = 0; i < 300 && !Device.Describe().Contains(screenText); i++)

@@ -5,6 +5,9 @@ using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
 using Briteria.UserInterface;
 using Briteria.UserInterface.Sync;
+using Briteria.UserInterface.Utils;
+using Android.Views;
+using Android.Widget;
 using rides.protocol;
 using System;
 using System.Collections.Generic;
@@ -13,6 +16,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
+using Device = Android.Device;
 
 namespace Briteria.Tests
 {
@@ -170,6 +174,38 @@ namespace Briteria.Tests
                 Assert.DoesNotContain(3, db.Table<DB_Category>().Select(c => c.CategoryId));
                 Assert.Empty(db.Table<DB_ScheduledActivity_User_Permission>().Where(p => p.ScheduledActivityId == 2));
             }
+        }
+
+        [Fact]
+        public void MainMenuSyncButton_OpensTheStatusDialog_AndTheSyncItStartsCompletes()
+        {
+            Server.Park.Data.Categories.Add(new Category { CategoryId = 9, Description = "Kiddie rides", LastModify = Server.Park.Tick() });
+            var start = DateTime.Now;
+
+            Device.Click("imgSyncMainMenu");
+            Assert.Equal(AppDevice.Text("SyncStatus_title"), Device.Find<TextView>("txtTitle").Text);
+            Idle();
+            Device.WaitIdle();
+
+            Assert.True(Engine.LastDbSyncInfo.SuccessEndTime >= start);
+            Assert.Equal(GuiHelper.FormatDate(Engine.LastDbSyncInfo.EndTime), Device.Find<TextView>("txtDbLastOpe").Text);
+            Assert.Equal(ViewStates.Gone, Device.Find("txtDbError").Visibility);
+            using (var db = Db)
+                Assert.Contains(9, db.Table<DB_Category>().Select(c => c.CategoryId));
+        }
+
+        [Fact]
+        public void SendLog_FromTheInfoMenu_UploadsTheDatabaseAndLogsToTheServer()
+        {
+            Device.Click("imgRemorBrand");
+            Device.PressDialogButton(AppDevice.Text("PopupMenu_send_log"));
+            Device.Click("sync_support_operation_button_ok");
+            Assert.True(SpinWait.SpinUntil(() => Device.Find("sync_support_operation_completation").Visibility == ViewStates.Visible, 60000));
+
+            Assert.Equal(ViewStates.Visible, Device.Find("sync_support_operation_completation_ok").Visibility);
+            Assert.Equal(new[] { "_u2_DB.zip", "_u2_LOGS.zip" }, Server.Park.SupportFiles.Keys.Select(k => k.Substring(k.LastIndexOf("_u"))).OrderBy(k => k));
+            using (var zip = new System.IO.Compression.ZipArchive(new MemoryStream(Server.Park.SupportFiles.Values.First())))
+                Assert.NotEmpty(zip.Entries);
         }
     }
 }

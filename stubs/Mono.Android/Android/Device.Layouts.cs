@@ -49,8 +49,9 @@ namespace Android
         {
             if (Names("Id").TryGetValue(name, out var id) || _runtimeIds.TryGetValue(name, out id))
                 return id;
-            if (string.Equals(name, "text1", StringComparison.OrdinalIgnoreCase))
-                return Android.Resource.Id.Text1;
+            var framework = typeof(Android.Resource.Id).GetField(name, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (framework != null)
+                return (int)framework.GetValue(null); // android:id/text1, android:id/custom
             id = 0x7f7f0000 + _runtimeIds.Count;
             _runtimeIds[name] = id;
             return id;
@@ -87,7 +88,9 @@ namespace Android
             var dir = Path.Combine(ResourcesDir, folder);
             if (!Directory.Exists(dir))
                 return null;
-            return Directory.GetFiles(dir).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
+            var files = Directory.GetFiles(dir); // the name's own case first (gen_menu and Gen_Menu are two layouts)
+            return files.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name)
+                ?? files.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The strings and colors of values/*.xml, by "string/NAME" and "color/NAME".</summary>

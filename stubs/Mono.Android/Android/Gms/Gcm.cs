@@ -1,7 +1,7 @@
 // Stand-in for Google Play services GCM (Xamarin.GooglePlayServices.Gcm): the network manager runs the scheduled
-// tasks of a GcmTaskService on worker threads (one-off after its window start, periodic every period) while the
-// device has Play services (Android.Device.PlayServicesToken); without them nothing runs, as on a phone without
-// them. Messages come only from Google: none arrive (no network calls to Google).
+// tasks of a GcmTaskService (the service started on the device, the task on a worker thread; one-off after its
+// window start, periodic every period) while the device has Play services (Android.Device.PlayServicesToken);
+// without them nothing runs, as on a phone without them. Messages come only from Google: none arrive (no network calls to Google).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -73,6 +73,12 @@ namespace Android.Gms.Gcm
         public const int ResultFailure = 2;
 
         public abstract int OnRunTask(TaskParams @params);
+
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            System.Threading.Tasks.Task.Run(() => OnRunTask(new TaskParams(intent.GetStringExtra("tag"))));
+            return StartCommandResult.NotSticky;
+        }
     }
 
     public class GcmNetworkManager : Java.Lang.Object
@@ -102,8 +108,8 @@ namespace Android.Gms.Gcm
 
         static void Run(Task task)
         {
-            var service = (GcmTaskService)Activator.CreateInstance(task.Service.Type, true);
-            service.OnRunTask(new TaskParams(task.Tag));
+            if (Device.IsRunning) // the task starts the app's service on the device (OnCreate, OnStartCommand)
+                Device.StartService(Device.App, new Intent(Device.App, task.Service.Type).SetAction("com.google.android.gms.gcm.ACTION_TASK_READY").PutExtra("tag", task.Tag));
         }
 
         public virtual void CancelTask(string tag, Class gcmTaskService)

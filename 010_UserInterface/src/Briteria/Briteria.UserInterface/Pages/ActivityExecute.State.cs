@@ -146,7 +146,7 @@ namespace Briteria.UserInterface.Pages
 
         private Color GetColorPriority(UrgencyCode urgencyCode)
         {
-            return string.IsNullOrEmpty(urgencyCode?.Color) ? Color.White : Color.ParseColor(urgencyCode.Color);
+            return string.IsNullOrEmpty(urgencyCode?.Color) ? Color.White : Color.ParseColor("#" + urgencyCode.Color); // RRGGBB, as the other pages read it
         }
 
         private string GetLocalizedPriority(UrgencyCode urgencyCode)
