@@ -31,6 +31,7 @@ namespace Briteria.DeviceService
                     var x = Copy(d);
                     x.DiscussionCreator = Data.Users.Where(u => u.UserId == d.DiscussionCreator?.UserId)
                         .Select(u => new User { UserId = u.UserId, Username = u.Username, FirstName = u.FirstName, LastName = u.LastName, UserProfile = u.UserProfile, PhotoAttachmentId = u.PhotoAttachmentId }).FirstOrDefault();
+                    x.Category = Data.Categories.Where(k => k.CategoryId == d.Category?.CategoryId).Select(Copy).FirstOrDefault();
                     x.AreThereAnyMessageNotRead = d.Messages.Any(m => ToUser(d, m) && !Data.MessagesRead.Any(r => r.MessageId == m.MessageId && r.UserId == user));
                     return x;
                 }).ToList()

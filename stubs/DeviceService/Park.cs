@@ -63,6 +63,10 @@ namespace Briteria.DeviceService
             RegisterSync();
             RegisterMenu();
             RegisterMessages();
+            RegisterMessages2();
+            RegisterPlc();
+            RegisterActivity();
+            RegisterDocuments();
         }
 
         public static Park Load(string seedPath)

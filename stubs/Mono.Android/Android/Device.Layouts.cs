@@ -206,7 +206,7 @@ namespace Android
             var attrs = new XmlAttributeSet(e);
             var view = CreateView(context, e, attrs);
             Apply(view, attrs);
-            view.LayoutParameters = view.LayoutParameters ?? new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent); // inflated views have layout params
+            view.LayoutParameters = view.LayoutParameters ?? new ViewGroup.MarginLayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent); // inflated views have (margin) layout params
             parent?.AddView(view);
             if (view is ViewGroup group)
                 foreach (var child in e.Elements())

@@ -704,7 +704,8 @@ namespace Briteria.UserInterface.Pages
                             {
                                 var intent = new Intent(this, typeof(EditTextPage));
                                 intent.PutStringArrayListExtra("EditTextPage_Path", Intent.GetStringArrayListExtra("ActivityExecutePath"));
-                                intent.PutExtra("ActivityStepId", step.LocalStepId.HasValue ? step.LocalStepId.Value : step.StepId);
+                                intent.PutExtra("EditTextPage_StepId", step.LocalStepId.HasValue ? step.LocalStepId.Value : step.StepId);
+                                intent.PutExtra("EditTextPage_StepIndex", _activity.Steps.IndexOf(step));
                                 intent.PutExtra("ActivityisLocalStep", step.LocalStepId != null);
                                 intent.PutExtra("EditTextPage_Title", step.ShortDescr);
                                 intent.PutExtra("EditTextPage_Subtitle", string.Empty);

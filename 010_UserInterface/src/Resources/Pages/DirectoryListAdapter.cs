@@ -97,7 +97,7 @@ namespace Briteria.UserInterface.Pages
         {
             return attachments.GroupBy(a => a.ContentId).Select(g => new ItemFile
             {
-                FileName = g.First().ContentDescription,
+                FileName = g.First().ContentDescription ?? ((Briteria.UIEntities.Entities.Enum.ConstContent)g.Key).ToString(),
                 FileExtension = string.Empty,
                 Type = FolderType.Content,
                 NodeId = g.Key,

@@ -138,9 +138,9 @@ namespace Briteria.UserInterface.Pages
                 }
                 sensorIntent.PutStringArrayListExtra("SelectSubject_Subjects", subjects);
                 // Just one at minimum
-                sensorIntent.PutExtra("SelectSubjectMinSelectedChecked", 1);
+                sensorIntent.PutExtra("SelectSubject_MinSelectedItems", 1);
                 // Quite all at maximum
-                sensorIntent.PutExtra("SelectSubjectMaxSelectedChecked", subjects.Count);
+                sensorIntent.PutExtra("SelectSubject_MaxSelectedItems", subjects.Count);
                 sensorIntent.PutExtra("SelectSubjectUseAll", true);
                 sensorIntent.PutIntegerArrayListExtra("SelectSubject_SelectedPositions", _SelectSubjects);
 

@@ -190,7 +190,7 @@ namespace Briteria.UserInterface.Pages
                 var item = items[i];
 
                 var view = new UGen_ListItemButton(this);
-                view.Init(_subjectGroupView);
+                view.Init(_subjectGroupView, false);
                 view.SetTextStyleBody(Resource.Style.TextView_16_Ellipsize);
                 if (item is rideProtocol.CategoryNode)
                 {

@@ -74,8 +74,8 @@ namespace Briteria.UserInterface.Pages
             _tabButton.SetButton2( Resource.Drawable.no_plc_white, AppResources.PlcAlarm_no_plc);
             _tabButton.ShowButton3 = false;
             _tabButton.MutualExclusionChecked = true;
-            _tabButton.View.FindViewById<LinearLayout>(Resource.Id.linearLayoutTabButton2).PerformClick();
-            _tabButton.View.FindViewById<LinearLayout>(Resource.Id.linearLayoutTabButton1).Click += (s, arg) =>
+            _tabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).PerformClick();
+            _tabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1).Click += (s, arg) =>
             {
                 if(_tabButton.Button1IsClick)
                 {
@@ -83,7 +83,7 @@ namespace Briteria.UserInterface.Pages
                     RefreshUI();
                 }
             };
-            _tabButton.View.FindViewById<LinearLayout>(Resource.Id.linearLayoutTabButton2).Click += (s, arg) =>
+            _tabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).Click += (s, arg) =>
             {
                 if (_tabButton.Button2IsClick)
                 {
@@ -128,7 +128,7 @@ namespace Briteria.UserInterface.Pages
                     {
                         Plc =
                         {
-                            PlcId = _rideList[i].Plc.PlcId,
+                            PlcId = _rideList[i].RideId,
                             Description = _rideList[i].Name
                         },
                         HasPlc = true,

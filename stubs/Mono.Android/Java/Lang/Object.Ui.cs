@@ -48,7 +48,7 @@ namespace Java.Lang
         }
     }
 
-    public sealed class Integer : Object
+    public sealed class Integer : Object, System.IConvertible
     {
         public Integer(int value)
         {
@@ -61,6 +61,26 @@ namespace Java.Lang
         }
 
         public static explicit operator int(Integer value) => (int)value.Boxed;
+
+        // Xamarin's Integer is an IConvertible (the app calls Convert.ToInt32 on it)
+        System.IConvertible Value => (int)Boxed;
+        public System.TypeCode GetTypeCode() => System.TypeCode.Int32;
+        public bool ToBoolean(System.IFormatProvider p) => Value.ToBoolean(p);
+        public byte ToByte(System.IFormatProvider p) => Value.ToByte(p);
+        public char ToChar(System.IFormatProvider p) => Value.ToChar(p);
+        public System.DateTime ToDateTime(System.IFormatProvider p) => Value.ToDateTime(p);
+        public decimal ToDecimal(System.IFormatProvider p) => Value.ToDecimal(p);
+        public double ToDouble(System.IFormatProvider p) => Value.ToDouble(p);
+        public short ToInt16(System.IFormatProvider p) => Value.ToInt16(p);
+        public int ToInt32(System.IFormatProvider p) => Value.ToInt32(p);
+        public long ToInt64(System.IFormatProvider p) => Value.ToInt64(p);
+        public sbyte ToSByte(System.IFormatProvider p) => Value.ToSByte(p);
+        public float ToSingle(System.IFormatProvider p) => Value.ToSingle(p);
+        public string ToString(System.IFormatProvider p) => Value.ToString(p);
+        public object ToType(System.Type t, System.IFormatProvider p) => Value.ToType(t, p);
+        public ushort ToUInt16(System.IFormatProvider p) => Value.ToUInt16(p);
+        public uint ToUInt32(System.IFormatProvider p) => Value.ToUInt32(p);
+        public ulong ToUInt64(System.IFormatProvider p) => Value.ToUInt64(p);
     }
 
     public sealed class Long : Object

@@ -677,11 +677,13 @@ namespace Briteria.UserInterface.Pages
             {
                 Intent exchangeData = new Intent(this, typeof(ActivityExecute));
                 exchangeData.PutStringArrayListExtra("ActivityExecutePath", new List<String> { "Activity" });
+                exchangeData.PutExtra("ActivityListIds", scheduledActivitiesFilteredOnServer.Select(a => a.ScheduledActivityId).ToArray());
                 for (Int32 i = 0; i < scheduledActivitiesFilteredOnServer.Count; i++)
                 {
                     if (scheduledActivitiesFilteredOnServer[i].ScheduledActivityId == Storage.CurrentScheduledActivity.ScheduledActivityId)
                     {
                         exchangeData.PutExtra("ScheduledActivityListPosition", i);
+                        exchangeData.PutExtra("ActivityListPosition", i);
                     }
                 }
                 Storage.CurrentRunningActivityAdditionalInformation = await UILockManager.Execute(RepoManager.ScheduledActivityRepository.GetRunningActivityAdditionalInformation(Storage.CurrentScheduledActivity.ActivityPartecipation));
@@ -855,6 +857,8 @@ namespace Briteria.UserInterface.Pages
                             Intent exchangeData = new Intent(this, typeof(ActivityExecute));
                             exchangeData.PutStringArrayListExtra("ActivityExecutePath", new List<String> { "Activity" });
                             exchangeData.PutExtra("ScheduledActivityListPosition", data.GetIntExtra("ScheduledActivityListPosition", 0));
+                            exchangeData.PutExtra("ActivityListIds", Storage.ScheduledActivityList.Select(a => a.Key).ToArray());
+                            exchangeData.PutExtra("ActivityListPosition", data.GetIntExtra("ScheduledActivityListPosition", 0));
                             exchangeData.PutExtra("AttachmentsImagesNumber", data.GetIntExtra("AttachmentsImagesNumber", 0));
                             exchangeData.PutExtra("AttachmentsVideosNumber", data.GetIntExtra("AttachmentsVideosNumber", 0));
                             exchangeData.PutExtra("AttachmentsFilesNumber", data.GetIntExtra("AttachmentsFilesNumber", 0));

@@ -203,7 +203,7 @@ namespace Briteria.UserInterface.Pages
 					ManageLoadOlderMess(discussUGenMessage.GetHiddenElements());
 				}
 
-				_TabButton.View.FindViewById<LinearLayout>(Resource.Id.Tabbmenu_Button1).Click += (s, arg) =>
+				_TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1).Click += (s, arg) =>
 				{
 					if (_TabButton.Button1IsClick)
 					{
@@ -223,7 +223,7 @@ namespace Briteria.UserInterface.Pages
 					}
 				};
 
-				_TabButton.View.FindViewById<LinearLayout>(Resource.Id.Tabbmenu_Button2).Click += (s, arg) =>
+				_TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).Click += (s, arg) =>
 				{
 					if (_TabButton.Button2IsClick)
 					{
@@ -312,8 +312,8 @@ namespace Briteria.UserInterface.Pages
 						{
 							#region _Val_
 							exchangeData.PutStringArrayListExtra("SelectSubjectSubjects", subjects);
-							exchangeData.PutExtra("SelectSubjectMinSelectedChecked", 1);
-							exchangeData.PutExtra("SelectSubjectMaxSelectedChecked", subjects.Count);
+							exchangeData.PutExtra("SelectSubject_MinSelectedItems", 1);
+							exchangeData.PutExtra("SelectSubject_MaxSelectedItems", subjects.Count);
 							exchangeData.PutExtra("SelectSubjectUseAll", true);
 							exchangeData.PutIntegerArrayListExtra("SelectSubject_SelectedPositions", _SelectSubjects);
 							exchangeData.PutExtra("SelectSubject_SelectedRideIds", _SelectSubject_SelectedRideIds);
@@ -344,14 +344,14 @@ namespace Briteria.UserInterface.Pages
 
 				if (QrCodeHelper.CurrentQrCode.EntityCodeType != QrCodeEntityType.None)
 				{
-					FindViewById<LinearLayout>(Resource.Id.Tabbmenu_Button1).Visibility = ViewStates.Gone;
-					FindViewById<LinearLayout>(Resource.Id.Tabbmenu_Button2).PerformClick();
+					FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1).Visibility = ViewStates.Gone;
+					FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).PerformClick();
 				}
 				else
 				{
 					if (isGuest)
 					{
-						FindViewById<LinearLayout>(Resource.Id.Tabbmenu_Button2).PerformClick();
+						FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).PerformClick();
 					}
 				}
 			}

@@ -22,7 +22,7 @@ namespace Briteria.UserInterface.Pages
         private const int RESULT_FROM_ACTIVITY_PARTECIPATION = 0x75;
         private const int RESULT_FROM_ACTIVITY_ATTACHMENT_CAMERA = 0x76;
         private const int RESULT_UPDATE_STEP_IMAGE_FROM_DETAIL = 0x77;
-        private const int RESULT_FROM_EDIT_STEP_NOTE = 0x78;
+        private const int RESULT_FROM_EDIT_STEP_NOTE = RESULT_FROM_EDIT_NOTE; // a step's note comes back as the notes do, with its step id
         private const int RESULT_FROM_EXPENSES = 0x79;
         private const int RESULT_FROM_ACTIVITY_DETAILS_EXECUTE = 0x7A;
         private const int RESULT_FROM_ACTIVITY_DETAILS_PARTIAL_EXECUTE = 0x7B;

@@ -469,7 +469,7 @@ namespace Briteria.UserInterface.Pages
                         intent.PutStringArrayListExtra("PlcStatusDetailsPath", stringList);
                         intent.PutExtra("PreviousPage", nameof(MenuStatus));
                         intent.PutExtra("PlcStatusDetails_PlcName", currentPLC.Plc.Description);
-                        intent.PutExtra("PlcStatusDetails_PlcID", currentPLC.Plc.PlcId);
+                        intent.PutExtra("PlcStatusDetails_PlcID", ctx._rideList.First(r => r.RideId == currentPLC.Plc.PlcId).Plc.PlcId); // the list keys rides by RideId
                         ((Activity)_context).StartActivityForResult(intent, 0);
                         ((Activity)_context).OverridePendingTransition(Resource.Animation.nav_default_enter_anim, Resource.Animation.activity_close_exit);
                     };

@@ -176,6 +176,14 @@ namespace Briteria.UserInterface.Pages
              * GET ScheduledActivityListPosition
             -------------------------------------------------------------*/
             _ScheduledHistoryActivityListPosition = Intent.GetIntExtra("ScheduledActivityListPosition", 0);
+            if (Intent.HasExtra("ActivityListIds"))
+            {
+                // started by HistoryActivities with its page's ids: load the activity as the old list did before starting this page
+                _ScheduledHistoryActivityListPosition = Intent.GetIntExtra("ActivityListPosition", 0);
+                Storage.ScheduledActivityList = Intent.GetIntArrayExtra("ActivityListIds").Select(id => new KeyValuePair<int, int>(id, 0)).ToList();
+                Storage.CurrentScheduledActivity = await RepoManager.ScheduledActivityRepository.GetScheduledActivity(Storage.ScheduledActivityList[_ScheduledHistoryActivityListPosition].Key);
+                Storage.CurrentRunningActivityAdditionalInformation = await RepoManager.ScheduledActivityRepository.GetRunningActivityAdditionalInformation(Storage.CurrentScheduledActivity.ActivityPartecipation);
+            }
 
             /*-------------------------------------------------------------
              * Gesture Detector for horizontal slide

@@ -114,8 +114,8 @@ namespace Briteria.UserInterface.Pages
             _TabButton.SetButton2(Resource.Drawable.tabBtn_ic_alarms, AppResources.PlcStatusDetail_alarms);
             _TabButton.ShowButton3 = false;
             _TabButton.MutualExclusionChecked = true;
-            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.Button2).PerformClick();
-            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.Button1).Click += (s, arg) =>
+            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).PerformClick();
+            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1).Click += (s, arg) =>
             {
                 if (_TabButton.Button1IsClick)
                 {
@@ -123,7 +123,7 @@ namespace Briteria.UserInterface.Pages
                 }
             };
 
-            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.Button2).Click += (s, arg) =>
+            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).Click += (s, arg) =>
             {
                 if (_TabButton.Button2IsClick)
                 {

@@ -151,7 +151,7 @@ namespace Briteria.UserInterface.Pages
                 if (RideList[r].Plc != null)
                 {
                     var plc = new PlcForUI();
-                    plc.Plc.PlcId = RideList[r].Plc.PlcId;
+                    plc.Plc.PlcId = RideList[r].RideId;
                     plc.Plc.Description = RideList[r].Name;
                     plc.ConnectionState_Value = 0;
                     plc.ActivityState_Value = 0;

@@ -1,0 +1,164 @@
+using Android;
+using Android.Views;
+using Briteria.Common;
+using Briteria.Storage.Entities;
+using Briteria.Storage.Repositories;
+using Briteria.UserInterface;
+using Briteria.UserInterface.Datastore;
+using Briteria.UserInterface.Sync;
+using rides.protocol;
+using System;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Briteria.Tests
+{
+    /// <summary>A scheduled activity from the pending list (MainMenu → MenuActivity → ActivitiesPending) executed on the
+    /// device, then committed by the sync to the park server stand-in.</summary>
+    [Collection("Device")]
+    public class ActivityTests : IDisposable
+    {
+        const int UserId = 2;
+        readonly AppDevice _device = new AppDevice();
+
+        public ActivityTests()
+        {
+            _device.SignInBehindLicenceCheck();
+            Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning, 60000));
+            Device.Click("navActivity");
+            Device.Click("activities_pending");
+        }
+
+        public void Dispose() => _device.Dispose();
+
+        ScheduledActivity OnServer(int id) => _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == id);
+
+        [Fact]
+        public void RunningActivity_OpensForExecution_AStepNoteIsKept_AndTheSyncCommitsItToTheServer()
+        {
+            // the pending list: to do and running, not the finished monthly service
+            Assert.NotNull(Device.Find("Weekly inspection"));
+            Assert.Null(Device.Find("Monthly service"));
+
+            Row("Boat check");
+            Assert.Equal("ActivityExecute", _device.Screen);
+            ClickIn("2) Check the seat belts", "runningJob_btn_camera");
+            Assert.Equal("EditTextPage", _device.Screen);
+            Device.TypeText("UI_GenericBody", "belt 4 frayed");
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+
+            Assert.Equal("ActivityExecute", _device.Screen);
+            using (var db = App.Storage.NewDbConnection(UserId))
+            {
+                var state = db.Table<DB_ActivityStepState>().Single(s => s.StepId == 202 && s.UserId == UserId);
+                Assert.Equal("belt 4 frayed", state.Note);
+                Assert.True(state.Dirty);
+            }
+            // the page keeps the state dirty; the activity is marked for the commit here (no built piece of the page marks it)
+            new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(UserId)).MarkScheduledActivityToBeCommitted(2).Wait();
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            Assert.Equal("belt 4 frayed", OnServer(2).ActivityPartecipationSteps.Single(s => s.ActivityStepId == 202 && s.UserId == UserId).Note);
+        }
+
+        [Fact]
+        public void StepNote_Cancelled_LeavesTheStepWithoutAState()
+        {
+            Row("Boat check");
+            ClickIn("2) Check the seat belts", "runningJob_btn_camera");
+            Device.TypeText("UI_GenericBody", "not kept");
+            Device.Click(AppDevice.Text("ButtonGeneric_cancel"));
+
+            Assert.Equal("ActivityExecute", _device.Screen);
+            using (var db = App.Storage.NewDbConnection(UserId))
+                Assert.Empty(db.Table<DB_ActivityStepState>().Where(s => s.StepId == 202));
+        }
+
+        [Fact]
+        public void ActivityToDo_TakingPartOnItsDetails_MakesItRunningOnTheServer_AndOpensItForExecution()
+        {
+            Row("Weekly inspection");
+            Assert.Equal("ActivityDetails", _device.Screen);
+            Device.Click("EXECUTE");
+            Device.PressDialogButton("YES");
+            Device.WaitIdle(30000);
+
+            Assert.Equal("ActivityExecute", _device.Screen);
+            Assert.NotNull(Device.Find("1) Check the chain lift"));
+            Assert.Equal(ActivityState.Running, OnServer(1).State);
+            Assert.Contains(OnServer(1).ActivityPartecipation, p => p.UserId == UserId);
+            Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void Signature_NeedsANameAndStrokes_ThenIsSavedAsAnImage()
+        {
+            Row("Boat check");
+            Row(AppDevice.Text("ActivitiesExecute_signature"));
+            Assert.Equal("FirmaDigitale", _device.Screen);
+            var save = AppDevice.Text("ButtonGeneric_save");
+
+            Device.Click(save);
+            Assert.Contains(AppDevice.Text("Msg_FirmDigitale_insert_name"), Device.Describe());
+            Device.PressDialogButton("Neutral");
+            Device.TypeText("FirmaDigitale_UserName", "Mario Rossi");
+            Device.Click(save);
+            Assert.Contains(AppDevice.Text("Msg_FirmDigitale_no_signature_saved"), Device.Describe());
+            Device.PressDialogButton("Neutral");
+            var pad = Device.Find<Xamarin.Controls.SignaturePadView>("signatureView");
+            Device.Run(() => pad.LoadStrokes(new[] { new[] { new System.Drawing.PointF(1, 1), new System.Drawing.PointF(40, 20) } }));
+            Device.Click(save);
+
+            Assert.Equal("ActivityExecute", _device.Screen);
+            Assert.Contains(AppDevice.Text("Msg_FirmDigitale_signature_saved"), Device.TakeToasts());
+            Assert.True(Globals.IfSignatureExist);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath, "Opera", Globals.SignatureName)));
+        }
+
+        [Fact]
+        public void PendingFilter_ByPriority_KeepsOnlyTheActivitiesOfTheCheckedPriorities()
+        {
+            Assert.Equal(ViewStates.Gone, Device.Find("ActivitiesPending_FilterSectionBackground").Visibility);
+            Row("Filter activities by:");
+            ClickBeside("Medium");
+            Device.Click("Confirm");
+
+            Assert.NotNull(Device.Find("Weekly inspection"));
+            Assert.Null(Device.Find("Boat check"));
+            Assert.Equal("1", Device.Find<Android.Widget.TextView>("Control_GenFilter_Text_Number_R").Text);
+        }
+
+        /// <summary>A tap on the list row that shows this text (the row takes the tap).</summary>
+        static void Row(string text)
+        {
+            var v = Device.Find(text) ?? throw new InvalidOperationException("no row " + text);
+            Device.Run(() => { for (var p = v; p != null && !p.PerformClick(); p = p.Parent as View) { } });
+            Device.WaitIdle(30000);
+        }
+
+        /// <summary>A tap on the view <paramref name="id"/> of the item that shows this text.</summary>
+        static void ClickIn(string text, string id)
+        {
+            var v = Device.Find(text) ?? throw new InvalidOperationException("no item " + text);
+            Device.Run(() =>
+            {
+                for (var p = v; p != null; p = p.Parent as View)
+                    if (p.FindViewById(Device.IdOf(id)) is View target)
+                    {
+                        target.PerformClick();
+                        return;
+                    }
+            });
+            Device.WaitIdle(30000);
+        }
+
+        /// <summary>A tap on the check box beside the text <paramref name="label"/>.</summary>
+        static void ClickBeside(string label)
+        {
+            var v = Device.Find(label) ?? throw new InvalidOperationException("no " + label);
+            var row = (ViewGroup)v.Parent;
+            Device.Run(() => Enumerable.Range(0, row.ChildCount).Select(row.GetChildAt).OfType<Android.Widget.CheckBox>().Single().PerformClick());
+            Device.WaitIdle(30000);
+        }
+    }
+}

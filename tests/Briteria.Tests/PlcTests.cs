@@ -1,0 +1,149 @@
+using Android;
+using Android.Views;
+using Android.Widget;
+using System;
+using System.Diagnostics;
+using Xunit;
+
+namespace Briteria.Tests
+{
+    /// <summary>The status menu and its PLC pages on the device stand-in against the park server stand-in
+    /// (seed: Thunder Loop = PLC 1 with an active alarm, River Rapids = PLC 2 in test phase, Mini Dragon without PLC).</summary>
+    [Collection("Device")]
+    public class PlcTests : IDisposable
+    {
+        readonly AppDevice _device = new AppDevice();
+
+        public PlcTests()
+        {
+            _device.Server.Park.Data.Server.DeviceStatus = true; // the park's status tile is on
+        }
+
+        public void Dispose()
+        {
+            // the PLC pages poll the server until they are left
+            while (_device.Screen is "PlcStatusDetails" or "PlcStatus" or "PlcAlarm" or "PlcTest")
+                Device.Back();
+            _device.Dispose();
+        }
+
+        static View Row(string list, int position) => Device.Run(() => Device.Find<ListView>(list).GetChildAt(position));
+
+        static string Text(View row, string id) => Device.Run(() => row.FindViewById<TextView>(Device.IdOf(id)).Text);
+
+        /// <summary>What the screen shows of a list's row (its views as text, images by name).</summary>
+        static string Shown(string list, int position)
+        {
+            var screen = Device.Describe();
+            int from = screen.IndexOf("[" + position + "] ", screen.IndexOf("#" + list)), to = screen.IndexOf("[" + (position + 1) + "] ", from);
+            return to < 0 ? screen.Substring(from) : screen.Substring(from, to - from);
+        }
+
+        static void Tap(View row, string id)
+        {
+            Device.Run(() => row.FindViewById<View>(Device.IdOf(id)).PerformClick());
+            Device.WaitIdle();
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            for (var watch = Stopwatch.StartNew(); !condition() && watch.ElapsedMilliseconds < 15000;)
+                System.Threading.Thread.Sleep(100);
+            Assert.True(condition(), Device.Describe());
+        }
+
+        void OpenFromStatusMenu(string button, string screen)
+        {
+            _device.SignInBehindLicenceCheck();
+            Device.Click("navStatus");
+            Device.Click(button);
+            Assert.Equal(screen, _device.Screen);
+        }
+
+        [Fact]
+        public void PlcStatus_ListsTheRidesWithPlc_AndTheirDetailsTabsShowParametersAndAlarms()
+        {
+            OpenFromStatusMenu("MenuStatus_plc_status_button", "PlcStatus");
+            Assert.Equal(new[] { "Thunder Loop", "River Rapids" }, new[] { Text(Row("plcFoundList", 0), "rideName"), Text(Row("plcFoundList", 1), "rideName") });
+            Assert.Contains("#blink image=status_error", Shown("plcFoundList", 0));           // active alarm
+            Assert.Contains("#blink image=ic_green_stop_icon", Shown("plcFoundList", 1));     // in test phase
+
+            Tap(Row("plcFoundList", 1), "grid_background"); // River Rapids: ride 3, PLC 2
+            Assert.Equal("PlcStatusDetails", _device.Screen);
+            WaitFor(() => Row("PlcStatusDetails_Details", 0) is View r && Text(r, "Machine_Description") == "Main pump flow");
+            Assert.Equal("120.00", Text(Row("PlcStatusDetails_Details", 0), "Machine_CurrentValue"));
+
+            Device.Click("UGen_TabButton_Button2");
+            WaitFor(() => Row("PlcStatusDetails_Details", 0) is View r && Text(r, "RideError_Code") == "Main pump pressure low");
+            Device.Click("UGen_TabButton_Button1");
+            WaitFor(() => Row("PlcStatusDetails_Details", 0) is View r && Text(r, "Machine_Description") == "Main pump flow");
+            Device.Back();
+            Assert.Equal("PlcStatus", _device.Screen);
+            Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void PlcStatus_FollowsTheServer_TestPhaseEnded_AndPlcDisabled()
+        {
+            OpenFromStatusMenu("MenuStatus_plc_status_button", "PlcStatus");
+            var park = _device.Server.Park;
+
+            lock (park)
+                park.Data.RidesInTestPhase.Clear(); // River Rapids back in run: its pump alarm shows
+            WaitFor(() => Shown("plcFoundList", 1).Contains("image=status_error"));
+            lock (park)
+                park.Data.RidePlcs[1].Plc.Enabled = false; // its PLC no longer polled: suspended
+            WaitFor(() => Shown("plcFoundList", 1).Contains("image=ic_red_stop_icon"));
+        }
+
+        [Fact]
+        public void StatusTile_IsOffWhenTheParkHasNoDeviceStatus()
+        {
+            _device.Server.Park.Data.Server.DeviceStatus = false;
+            _device.SignInBehindLicenceCheck();
+
+            Assert.Throws<InvalidOperationException>(() => Device.Click("navStatus"));
+            Assert.Equal("MainMenu", _device.Screen);
+        }
+
+        [Fact]
+        public void PlcAlarm_TabsSwitchRidesWithAndWithoutPlc_AndAnAlarmOpensANewTicketForItsRide()
+        {
+            OpenFromStatusMenu("MenuStatus_notify_button", "PlcAlarm");
+            Assert.Equal("Thunder Loop", Text(Row("list_plc_found_section", 0), "rideName"));
+
+            Device.Click("UGen_TabButton_Button2");
+            Assert.Equal("Mini Dragon", Text(Row("list_plc_found_section", 0), "rideName"));
+            Device.Click("UGen_TabButton_Button1");
+            Assert.Equal("River Rapids", Text(Row("list_plc_found_section", 1), "rideName"));
+
+            Tap(Row("list_plc_found_section", 1), "plc_added_image");
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+            Assert.Equal("ActivityNew", _device.Screen);
+            Assert.Equal("River Rapids", Device.Find<TextView>("Gen_ListItemButton_Body").Text); // ride 3, not PLC 2's id
+        }
+
+        [Fact]
+        public void PlcTest_HiddenOnTheStatusMenu_SwitchesARideBetweenTestAndRunOnTheServer()
+        {
+            _device.SignInBehindLicenceCheck();
+            Device.Click("navStatus");
+            var test = Device.Find("MenuStatus_plc_test_button");
+            Assert.Equal(ViewStates.Gone, test.Visibility); // "Remove test from briteria"
+            Device.Run(() => test.PerformClick());
+            Device.WaitIdle();
+            Assert.Equal("PlcTest", _device.Screen);
+            var rides = _device.Server.Park.Data.RidesInTestPhase;
+
+            Tap(Row("PlcTest_PlcFoundListSection", 1), "PlcList_LayoutButton1"); // River Rapids is in test already: nothing to ask
+            Assert.Empty(Device.Dialogs);
+            Tap(Row("PlcTest_PlcFoundListSection", 1), "PlcList_LayoutButton2");
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+            WaitFor(() => { lock (_device.Server.Park) return !rides.Contains(3); });
+
+            Tap(Row("PlcTest_PlcFoundListSection", 0), "PlcList_LayoutButton1"); // Thunder Loop (in run, alarm) to test
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+            WaitFor(() => { lock (_device.Server.Park) return rides.Contains(1); });
+        }
+    }
+}
