@@ -246,6 +246,11 @@ namespace Briteria.DeviceService
                 sa.State = c.State;
                 sa.StateLastModify = c.StateLastModify;
             }
+            if (c.ConflictedState != null && c.ConflictedStateLastModify >= sa.StateLastModify) // the state the device asks for
+            {
+                sa.State = c.ConflictedState.Value;
+                sa.StateLastModify = c.ConflictedStateLastModify.Value;
+            }
             sa.CoordinateGPS = c.CoordinateGPS ?? sa.CoordinateGPS;
 
             var part = MergePartecipation(c.ActivityPartecipation, sa, s.User.UserId, map, now);

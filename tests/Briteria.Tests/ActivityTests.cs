@@ -62,6 +62,45 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void RunningActivity_StepsChecked_Finished_IsCommittedAsFinishedToTheServer()
+        {
+            Row("Boat check");
+            ClickIn("2) Check the seat belts", "buttonCheck");
+            using (var db = App.Storage.NewDbConnection(UserId))
+                Assert.Equal(StepCheckState.Pass, db.Table<DB_ActivityStepState>().Single(s => s.StepId == 202 && s.UserId == UserId).State);
+
+            Device.Click(AppDevice.Text("ButtonGeneric_finish"));
+            Assert.Equal("ActivityDetails", _device.Screen);
+            Device.Back();
+            Device.WaitIdle(30000);
+            Assert.Equal("ActivityExecute", _device.Screen);
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+            Device.WaitIdle(30000);
+
+            Assert.Equal("ActivitiesPending", _device.Screen);
+            using (var db = App.Storage.NewDbConnection(UserId))
+                Assert.Equal(ActivityState.Finished, db.Find<DB_ScheduledActivity>(2).ConflictedState);
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            Assert.Equal(ActivityState.Finished, OnServer(2).State);
+            Assert.Equal(StepCheckState.Pass, OnServer(2).ActivityPartecipationSteps.Single(s => s.ActivityStepId == 202 && s.UserId == UserId).State);
+        }
+
+        [Fact]
+        public void Finish_WithAStepLeftUnchecked_IsRefused_AndTheActivityStaysRunning()
+        {
+            Row("Boat check");
+            Device.Click(AppDevice.Text("ButtonGeneric_finish"));
+            Device.Back();
+            Device.WaitIdle(30000);
+
+            Assert.Contains(AppDevice.Text("Msg_ActivityExecute_all_step_must_valorized"), Device.Describe());
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_ok"));
+            Assert.Equal("ActivityExecute", _device.Screen);
+            using (var db = App.Storage.NewDbConnection(UserId))
+                Assert.Null(db.Find<DB_ScheduledActivity>(2).ConflictedState);
+        }
+
+        [Fact]
         public void StepNote_Cancelled_LeavesTheStepWithoutAState()
         {
             Row("Boat check");
@@ -84,10 +123,21 @@ namespace Briteria.Tests
             Device.WaitIdle(30000);
 
             Assert.Equal("ActivityExecute", _device.Screen);
-            Assert.NotNull(Device.Find("1) Check the chain lift"));
+            Assert.NotNull(Device.Find("Brake check")); // the custom step of the server's definition replaces the steps
             Assert.Equal(ActivityState.Running, OnServer(1).State);
             Assert.Contains(OnServer(1).ActivityPartecipation, p => p.UserId == UserId);
             Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void Sync_KeepsTheCustomStepDefinitionAndStepListOfAServerActivity()
+        {
+            using (var db = App.Storage.NewDbConnection(UserId))
+            {
+                Assert.Contains("<Name>Brakes</Name>", db.Find<DB_ActivityXML>(1).XMLfile);
+                Assert.Equal("Brake check", db.Table<DB_StepList>().Single(s => s.ScheduledActivityId == 1).StepTitle);
+                Assert.Null(db.Find<DB_ActivityXML>(2));
+            }
         }
 
         [Fact]

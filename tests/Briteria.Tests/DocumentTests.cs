@@ -1,45 +1,154 @@
 using Android;
 using Android.Views;
 using Android.Widget;
+using Briteria.Common;
+using Briteria.Storage.Repositories;
+using Briteria.UserInterface;
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Briteria.Tests
 {
+    /// <summary>Documents (NavigationInFolder, PdfViewer, ImageFullScreen) and spare parts (NavigationInSpareParts,
+    /// SparePartsGallery, SparePartsDrawing) from the main menu, on attachments the sync brought.</summary>
     [Collection("Device")]
     public class DocumentTests : IDisposable
     {
         readonly AppDevice _device = new AppDevice();
-        readonly ITestOutputHelper _out;
-        public DocumentTests(ITestOutputHelper o) { _out = o; }
-        public void Dispose() { var d = Briteria.Logger.Logger.Default.LogFolderPath; if (d != null) foreach (var f in System.IO.Directory.GetFiles(d)) foreach (var l in System.IO.File.ReadAllLines(f)) _out.WriteLine("LOG " + l); _device.Dispose(); }
 
-        static void Row(string list, int pos, string id)
+        public DocumentTests()
         {
-            var row = Device.Run(() => ((ViewGroup)Device.Find(list)).GetChildAt(pos));
-            Device.Run(() => row.FindViewById(Device.IdOf(id)).PerformClick());
+            Briteria.Storage.QrCodeHelper.ClearCurrentQrCode(); // a pin the app's process kept from an earlier test
+            _device.SignInBehindLicenceCheck();
+            Idle();
+        }
+
+        public void Dispose()
+        {
+            _device.Dispose();
+            Briteria.Storage.QrCodeHelper.ClearCurrentQrCode();
+        }
+
+        static void Idle() => Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning && !DradeTo.Sync.IsFileTransferRunning, 60000));
+
+        /// <summary>Ride and category documents are fetched on request (as an activity's attachment list asks).</summary>
+        static void Download(params int[] attachmentIds)
+        {
+            new AttachmentDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId)).MarkAttachmentsToDownload(attachmentIds.ToList()).GetAwaiter().GetResult();
+            DradeTo.Sync.StartAwaitableFileTransfer().GetAwaiter().GetResult();
+            Idle();
+        }
+
+        /// <summary>A tap on the view <paramref name="id"/> of row <paramref name="position"/> of a list (the rows' own click).</summary>
+        static void Tap(string list, int position, string id = null)
+        {
+            Device.Run(() =>
+            {
+                var row = ((ViewGroup)Device.Find(list)).GetChildAt(position);
+                (id == null ? row : row.FindViewById(Device.IdOf(id))).PerformClick();
+            });
             Device.WaitIdle();
         }
 
-        [Fact]
-        public void Explore()
+        static string[] Names(string list, string id) => Device.Run(() =>
         {
-            _device.SignInBehindLicenceCheck();
-            System.Threading.SpinWait.SpinUntil(() => !Briteria.UserInterface.DradeTo.Sync.IsDbSyncRunning && !Briteria.UserInterface.DradeTo.Sync.IsFileTransferRunning, 60000);
-            new Briteria.Storage.Repositories.AttachmentDbRepoAsync(Briteria.Common.App.Storage.NewAsyncDbConnection(2)).MarkAttachmentsToDownload(new System.Collections.Generic.List<int> { 4, 5 }).GetAwaiter().GetResult();
-            Briteria.UserInterface.DradeTo.Sync.StartAwaitableFileTransfer().GetAwaiter().GetResult();
-            using (var db = Briteria.Common.App.Storage.NewDbConnection(2)) foreach (var a in db.Table<Briteria.Storage.Entities.DB_Attachment>()) _out.WriteLine($"{a.AttachmentId} {a.FileName} {a.FullFilePath} local={a.FileLocalAvailable} todl={a.ToDownload} exists={System.IO.File.Exists(a.FullFilePath ?? "")}");
-            _out.WriteLine(Briteria.UserInterface.DradeTo.Sync.LastFileTransferInfo?.ErrorCode.ToString());
-            foreach (var cmd in System.IO.File.ReadAllLines("/tmp/doc/cmds.txt"))
-            {
-                _out.WriteLine("> " + cmd);
-                if (cmd.StartsWith("sleep")) { System.Threading.Thread.Sleep(int.Parse(cmd.Substring(6))); continue; }
-                if (cmd.StartsWith("row ")) { var p = cmd.Split(' '); try { Row(p[1], int.Parse(p[2]), p[3]); } catch (Exception e) { _out.WriteLine(e.ToString()); } foreach (var c in Device.Crashes) _out.WriteLine(c.ToString()); _out.WriteLine(Device.Command("screen")); continue; }
-                foreach (var c in Device.Crashes) _out.WriteLine(c.ToString());
-                _out.WriteLine(Device.Command(cmd));
-            }
+            var rows = (ViewGroup)Device.Find(list);
+            return Enumerable.Range(0, rows.ChildCount).Select(i => rows.GetChildAt(i).FindViewById<TextView>(Device.IdOf(id))?.Text).ToArray();
+        });
+
+        static void OpenFolder(int position) => Tap("listViewFile", position, "NavigationInFolder_Folder_RL");
+
+        [Fact]
+        public void RideManual_OpensInThePdfViewer_DecryptedFromTheDownloadedFile()
+        {
+            Download(4);
+            Device.Click("navDocuments");
+            Assert.Equal(new[] { "Roller coasters", "Water rides" }, Names("listViewFile", "Folder_Name"));
+            OpenFolder(0);
+            Assert.Equal(new[] { "Family coasters", "Thunder Loop", "Images" }, Names("listViewFile", "Folder_Name"));
+            OpenFolder(1);
+            OpenFolder(0); // Manuals
+            Assert.Equal(new[] { "operating-manual" }, Names("listViewFile", "FileRowItem_FullFileName"));
+
+            Tap("listViewFile", 0, "FileRowItem_RL");
+
+            Assert.Equal("PdfViewer", _device.Screen);
+            var shown = Device.CurrentActivity.Intent.GetStringExtra("attachment_path");
+            Assert.Equal(_device.Server.Park.Blob(2), File.ReadAllBytes(shown));
+            Device.Back();
+            Assert.Equal("NavigationInFolder", _device.Screen);
+            Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void CategoryImage_NotYetDownloaded_IsRefused_ThenOpensFullScreenOnceDownloaded()
+        {
+            Device.Click("navDocuments");
+            OpenFolder(0);
+            OpenFolder(2); // Images
+            Tap("listViewFile", 0, "FileRowItem_RL");
+            Assert.Equal(new[] { AppDevice.Text("Msg_Attachment_local_missing") }, Device.TakeToasts());
+            Assert.Equal("NavigationInFolder", _device.Screen);
+            Device.Back();
+            Device.Back();
+
+            Download(5); // the folders read the documents when they open
+            OpenFolder(0);
+            OpenFolder(2);
+            Tap("listViewFile", 0, "FileRowItem_RL");
+
+            Assert.Equal("ImageFullScreen", _device.Screen);
+            Assert.Equal("1/1", Device.Find<TextView>("imageFullScreen_number").Text);
+            Assert.Contains("#imageFullScreen_image image=bitmap", Device.Describe());
+        }
+
+        [Fact]
+        public void SpareParts_RideDrawing_ListsItsPartsWithTheStock_AndOpensFullScreen()
+        {
+            Device.Click("navSpareParts");
+            Tap("ListContents", 0, "row_container"); // Rides
+            Assert.Equal(new[] { "Thunder Loop" }, Names("ListContents", "row_content"));
+            Tap("ListContents", 0, "row_container");
+            Assert.Equal("SparePartsGallery", _device.Screen);
+
+            Tap("UGen_GridImages_GridViewImages", 0);
+
+            Assert.Equal("SparePartsDrawing", _device.Screen);
+            Assert.Equal(new[] { "Gearbox GX-200", "Brake fin set" }, Names("list", "description").Skip(1));
+            Assert.Equal(new[] { "2.00", "10.00" }, Names("list", "stock_str").Skip(1));
+            Assert.Contains("#imageView image=bitmap", Device.Describe());
+            Device.Click("open_image");
+            Assert.Equal("ImageFullScreen", _device.Screen);
+            Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void QrCodeOfARide_PinsDocumentsAndSpareParts_ToThatRide()
+        {
+            Device.ScanText = "[Park]-10-1"; // Thunder Loop
+            Device.Click("nfcqrcode_layout");
+            Device.Click("navDocuments");
+            Assert.Equal(new[] { "Thunder Loop" }, Names("listViewFile", "Folder_Name"));
+            Device.Back();
+            Device.Click("navSpareParts");
+            Tap("ListContents", 0, "row_container");
+            Assert.Equal("SparePartsGallery", _device.Screen); // straight to its drawings
+            Device.Back();
+            Assert.Equal("MainMenu", _device.Screen);
+
+            Device.Click("nfcqrcode_layout"); // unpins
+            Device.ScanText = "[Park]-10-3"; // River Rapids: no spare parts
+            Device.Click("nfcqrcode_layout");
+            Device.TakeToasts();
+            Device.Click("navSpareParts");
+            Tap("ListContents", 0, "row_container");
+
+            Assert.Empty(Names("ListContents", "row_content"));
+            Assert.Equal(new[] { AppDevice.Text("Msg_NavigationInSparePart_empty_by_qrcode") }, Device.TakeToasts());
         }
     }
 }

@@ -34,13 +34,22 @@ namespace Briteria.Tests
 
         Discussion Discussion(int id) => _device.Server.Park.Data.Discussions.Single(d => d.DiscussionId == id);
 
-        /// <summary>The texts of the list's item views whose id ends with idEnd, in order.</summary>
+        /// <summary>The texts of the list's shown item views whose id ends with idEnd, in order.</summary>
         static string[] Items(string list, string idEnd)
         {
             var lines = Device.Describe().Split('\n').SkipWhile(l => !l.Contains("#" + list + " ")).ToList();
-            int indent = lines[0].Length - lines[0].TrimStart().Length;
-            return lines.Skip(1).TakeWhile(l => l.Length - l.TrimStart().Length > indent)
-                .Select(l => Regex.Match(l, "#\\w*" + idEnd + " \"([^\"]*)\"")).Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
+            int Indent(string l) => l.Length - l.TrimStart().Length;
+            int gone = int.MaxValue;
+            var texts = new List<string>();
+            foreach (var l in lines.Skip(1).TakeWhile(l => Indent(l) > Indent(lines[0])))
+            {
+                if (Indent(l) <= gone)
+                    gone = l.EndsWith(" gone") ? Indent(l) : int.MaxValue;
+                var m = Regex.Match(l, "#\\w*" + idEnd + " \"([^\"]*)\"");
+                if (gone == int.MaxValue && m.Success)
+                    texts.Add(m.Groups[1].Value);
+            }
+            return texts.ToArray();
         }
 
         [Fact]
@@ -174,8 +183,7 @@ namespace Briteria.Tests
             Device.WaitIdle(30000);
 
             Assert.Equal("MessagesInOut", _device.Screen);
-            Assert.Contains("TextView #Message_Title \"Pump spare seals\"", Device.Describe());
-            Assert.DoesNotContain("\"River Rapids season opening\"", Device.Describe().Split('\n').Where(l => !l.Contains(" gone")).Select(l => l.Trim()));
+            Assert.Equal(new[] { "Pump spare seals" }, Items("MessageList", "Title"));
         }
     }
 }

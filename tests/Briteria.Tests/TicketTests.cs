@@ -1,39 +1,173 @@
-using Android;
-using Android.Views;
-using Android.Widget;
 using Briteria.Common;
 using Briteria.Storage.Entities;
+using Briteria.UserInterface;
+using Android.Views;
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
-using Xunit.Abstractions;
+using Device = Android.Device;
 
 namespace Briteria.Tests
 {
+    /// <summary>New activity / ticket from the menu (ActivityNew, SelectCategories, ActivityAttachments), committed by the
+    /// sync; the history list (HistoryActivities) and its details.</summary>
     [Collection("Device")]
-    public class TicketTests : System.IDisposable
+    public class TicketTests : IDisposable
     {
         readonly AppDevice _device = new AppDevice();
-        readonly ITestOutputHelper _out;
-        public TicketTests(ITestOutputHelper o) { _out = o; }
-        public void Dispose() => _device.Dispose();
 
-        [Fact]
-        public void Explore()
+        public void Dispose()
         {
-            _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == 3).StateLastModify = System.DateTime.Now;
-            _device.SignInBehindLicenceCheck();
-            Device.Click("navActivity");
-            _out.WriteLine(Device.Command("click activities_history"));
-            _out.WriteLine(Device.Command("click layoutHistoryActivities_activities_header_dateTimeSorting"));
-            Device.Click("gen_itemActivity_group_main");
-            foreach (var c in Device.Crashes) _out.WriteLine(c.ToString());
+            Device.PickedFile = null;
+            _device.Dispose();
         }
 
+        /// <summary>A tap on a text whose parent row handles the tap (table cells, list rows).</summary>
         static void Tap(string text)
         {
-            Device.Run(() => ((Android.Views.View)Device.Find(text).Parent).PerformClick());
+            Device.Run(() => ((View)Device.Find(text).Parent).PerformClick());
             Device.WaitIdle();
+        }
+
+        static string Picked(string name, string text)
+        {
+            var path = Path.Combine(Device.Folder("external", "Download"), name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        static void AddAttachment(string kind)
+        {
+            Device.Run(() => ((ViewGroup)((ViewGroup)Device.Find(kind).Parent).GetChildAt(0)).GetChildAt(0).PerformClick());
+            Device.Click("llIsAction");
+        }
+
+        /// <summary>Menu -> new activity: title, high priority, Thunder Loop, a picked file (or a recorded audio); Create, Yes.</summary>
+        static void CreateOnActivityNew(string title, string file)
+        {
+            Device.Click("navActivity");
+            Device.Click("new_activity");
+            Device.TypeText("UI_GenericBody", title);
+            Tap("Priority high");
+            Device.Click("Gen_ListItemButton_ClickableSpace");
+            Tap("Thunder Loop");
+            Device.Click("Save");
+            Device.PickedFile = file;
+            AddAttachment(file == null ? "Audios" : "Files");
+            if (file == null)
+            {
+                Device.Click("startRecordImage");
+                Device.Click("startRecordImage");
+                Device.Click("saveRecordButton");
+            }
+            Device.Back();
+            Device.Click("Create");
+            Device.PressDialogButton("Yes");
+            Assert.True(SpinWait.SpinUntil(() => { Device.WaitIdle(); return !DradeTo.Sync.IsDbSyncRunning; }, 30000));
+        }
+
+        [Fact]
+        public void NewActivity_IsSavedLocally_TakesTheServersIdsOnSync_AndItsFileIsUploaded()
+        {
+            _device.SignInBehindLicenceCheck();
+            var file = Picked("bolt-report.txt", "bolt M12 loose");
+            var bytes = File.ReadAllBytes(file);
+
+            CreateOnActivityNew("Loose bolt on car 2", file);
+            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+
+            Assert.Equal(new[] { "Activity created." }, Device.TakeToasts());
+            var onServer = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Loose bolt on car 2");
+            Assert.Equal((1, 3, false), (onServer.RideId, onServer.UrgencyCodeId, onServer.Ticket));
+            var uploaded = _device.Server.Park.Data.Attachments.Single(a => a.FileName == "bolt-report.txt");
+            Assert.Equal(onServer.ScheduledActivityId, uploaded.ScheduledActivityId);
+            Assert.Equal(bytes, _device.Server.Park.Blob(uploaded.FileDataId));
+            using (var db = App.Storage.NewDbConnection(2))
+            {
+                var local = db.Table<DB_ScheduledActivity>().Single(a => a.ScheduledActivityName == "Loose bolt on car 2");
+                Assert.Equal(onServer.ScheduledActivityId, local.ScheduledActivityId);
+                Assert.False(local.Dirty);
+            }
+        }
+
+        [Fact]
+        public void NewTicket_ByAGuest_IsCommittedAsATicket_AndItsFileFollowsTheTicketsServerId()
+        {
+            _device.Server.Park.Data.Users.Single(u => u.UserId == 4).Enabled = true; // Giulia Neri, guest
+            _device.SignInBehindLicenceCheck("gneri", "neri2024");
+
+            CreateOnActivityNew("Squeaking wheel", Picked("wheel-noise.txt", "car 3"));
+            Device.PressDialogButton("OK"); // "Ticket created."
+            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+
+            Assert.Equal("MenuActivity", _device.Screen);
+            var ticket = _device.Server.Park.Data.Tickets.Single();
+            Assert.Equal(("Squeaking wheel", 1, 4), (ticket.ShortDescr, ticket.RideId, ticket.ActivityCreatorUserId));
+            Assert.DoesNotContain(_device.Server.Park.Data.Activities, a => a.ScheduledActivityName == "Squeaking wheel");
+            Assert.Equal(ticket.TicketId, _device.Server.Park.Data.Attachments.Single(a => a.FileName == "wheel-noise.txt").ActivityId);
+            using (var db = App.Storage.NewDbConnection(4))
+                Assert.Equal(ticket.TicketId, db.Table<DB_Ticket>().Single(t => !t.ToUpload).TicketId);
+        }
+
+        [Fact]
+        public void AudioRecordedOnTheDevice_IsSavedWithTheNewActivityAsItsAudio()
+        {
+            _device.SignInBehindLicenceCheck();
+
+            CreateOnActivityNew("Brake noise", null);
+
+            var id = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Brake noise").ScheduledActivityId;
+            using (var db = App.Storage.NewDbConnection(2))
+            {
+                var audio = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == id);
+                Assert.Equal((7, true), (audio.ContentId, audio.ToUpload)); // ConstContent.Audios
+                Assert.StartsWith("AudioRecord-", audio.FileName);
+            }
+        }
+
+        [Fact]
+        public void NewActivity_WithoutPriorityOrSubject_ShowsTheMandatoryAlert_AndSavesNothing()
+        {
+            _device.SignInBehindLicenceCheck();
+            Device.Click("navActivity");
+            Device.Click("new_activity");
+            Device.TypeText("UI_GenericBody", "No subject");
+            Tap("Priority high");
+
+            Device.Click("Create");
+
+            Assert.Contains(AppDevice.Text("Msg_ActivityNew_create_alert_message"), Device.Describe());
+            Device.PressDialogButton("OK");
+            Assert.Equal("ActivityNew", _device.Screen);
+            using (var db = App.Storage.NewDbConnection(2))
+                Assert.Equal(3, db.Table<DB_ScheduledActivity>().Count());
+        }
+
+        [Fact]
+        public void History_ListsTheFinishedActivities_FiltersByPriority_AndOpensTheDetails()
+        {
+            // Mini Dragon's monthly service (routine priority) was finished today
+            _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == 3).StateLastModify = DateTime.Now;
+            _device.SignInBehindLicenceCheck();
+            Device.Click("navActivity");
+            Device.Click("activities_history");
+            Assert.Equal("Mini Dragon monthly service", Device.Find<Android.Widget.TextView>("gen_itemActivity_text_name").Text);
+
+            Device.Click("layoutHistoryActivities_filter");
+            Tap("Priority low");
+            Device.Click("Confirm");
+            Assert.Null(Device.Find("gen_itemActivity_text_name"));
+            Assert.Equal("0", Device.Find<Android.Widget.TextView>("Control_GenFilter_Text_Number_R").Text);
+            Device.Click("layoutHistoryActivities_filter");
+            Device.Click("Reset default");
+
+            Device.Click("gen_itemActivity_group_main");
+            Assert.Equal("HistoryActivityDetails", _device.Screen);
+            Assert.NotNull(Device.Find("Monthly service"));
+            Assert.NotNull(Device.Find("1) Grease the wheels"));
+            Assert.Empty(Device.Crashes);
         }
     }
 }

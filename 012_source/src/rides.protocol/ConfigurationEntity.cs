@@ -175,6 +175,7 @@ namespace rides.protocol
         public bool PicRequired { get; set; }               // Attribute
         public string StepTitle { get; set; }               // Attribute
         public Guid Guid { get; set; }                      // Attribute
+        public bool IsFixedIndex { get; set; }              // Attribute
     }
 
     [Serializable]

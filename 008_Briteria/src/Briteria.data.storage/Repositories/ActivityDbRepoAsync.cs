@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Briteria.Storage.Entities;
 using rides.protocol;
 using rides.protocol.Entities;
-using rides.protocol.Extended;
 using SQLite;
 
 namespace Briteria.Storage.Repositories
@@ -21,7 +20,7 @@ namespace Briteria.Storage.Repositories
         /// <returns></returns>
         public async Task UpdateActivityAsync(ScheduledActivity activity, int userId)
         {
-            SQLiteConnection conn = await Db.GetAsyncConnection();
+            SQLiteConnection conn = _db.GetConnection();
             await Task.Run(() =>
             {
                 // In questa routine potremmo ricevere una SchedActivity già esistente su Android da sovrascrivere (aggiornare) 
@@ -54,7 +53,7 @@ namespace Briteria.Storage.Repositories
                     old = new DB_ScheduledActivity();
                 }
                 old.ScheduledActivityId = activity.ScheduledActivityId;
-                EntityHelper.AlignDbEntityWithProtocolEntity<DB_ScheduledActivity, ScheduledActivity>(ref old, activity, true, oldId == 0);
+                EntityHelper.AlignDbEntityWithProtocolEntity(ref old, activity, true, oldId == 0);
 
                 if (oldId != 0 && oldId != activity.ScheduledActivityId)
                 {
@@ -98,7 +97,7 @@ namespace Briteria.Storage.Repositories
 
                             var hasIsFixedIndex = activity.StepList.Any(c => c.IsFixedIndex == true);
 
-                            JobStepHelper.ShiftCustomStep(dbCustomStep, localStepIndex, conn, hasIsFixedIndex, userId);
+                            ShiftCustomStep(dbCustomStep, localStepIndex, conn, hasIsFixedIndex, userId);
                             localStepIndex++;
                             dbCustomStep = new DB_StepList();
                         }
@@ -115,7 +114,7 @@ namespace Briteria.Storage.Repositories
                     }
 
                     // Delete delle CustomStep non più esistenti...
-                    foreach (var stepListId in allCustomStepList.Where(s => !dbCustomStepListsToUpdate.Any(s2 => s2.Id == s.Id)).Select(s => s.Id).ToList())
+                    foreach (var stepListId in allCustomStepList.Where(s => !dbCustomStepListsToUpdate.Any(s2 => s2.StepListId == s.StepListId)).Select(s => s.StepListId).ToList())
                     {
                         conn.Delete<DB_StepList>(stepListId);
                     }
@@ -132,12 +131,12 @@ namespace Briteria.Storage.Repositories
                     var dbStepsConfirmedByServer = new List<int?>();
                     foreach (ActivityStep step in activity.ActivitySteps)
                     {
-                        var dbStep = listDbActivityStepWithLocalId.FirstOrDefault(s => s.ActivityStepId == step.ActivityStepId);
+                        var dbStep = listDbActivityStepWithLocalId.FirstOrDefault(s => s.StepId == step.ActivityStepId);
 
                         if (dbStep == null &&
                             step.LocalActivityStepId != 0 && step.LocalToken != null)
                         {
-                            dbStep = listDbActivityStepWithLocalId.FirstOrDefault(s => s.LocalActivityStepId == step.LocalActivityStepId &&
+                            dbStep = listDbActivityStepWithLocalId.FirstOrDefault(s => s.StepId == step.LocalActivityStepId &&
                                                                                                 s.LocalToken == step.LocalToken);
                             if (dbStep != null)
                             {
@@ -156,7 +155,7 @@ namespace Briteria.Storage.Repositories
 
                         dbStep.ScheduledActivityId = activity.ScheduledActivityId;
                         dbStep.StepId = step.ActivityStepId;
-                        EntityHelper.AlignDbEntityWithProtocolEntity<DB_ActivityStep, ActivityStep>(ref dbStep, step, true);
+                        EntityHelper.AlignDbEntityWithProtocolEntity(ref dbStep, step, true);
                         conn.InsertOrReplace(dbStep);
                     }
 
@@ -188,7 +187,7 @@ namespace Briteria.Storage.Repositories
                             };
                         }
                         dbActivityPartecipation.ScheduledActivityId = activity.ScheduledActivityId;
-                        EntityHelper.AlignDbEntityWithProtocolEntity<DB_ActivityPartecipation, ActivityPartecipation>(ref dbActivityPartecipation, activityPartecipation, true);
+                        EntityHelper.AlignDbEntityWithProtocolEntity(ref dbActivityPartecipation, activityPartecipation, true);
 
                         //// Nuova gestione utilizzo tool tabella DB_ActivityPartecipationUsage
                         if (activityPartecipation.ActivityPartecipationUsages != null && activityPartecipation.ActivityPartecipationUsages.Any())
@@ -210,7 +209,7 @@ namespace Briteria.Storage.Repositories
                                 }
                                 dbActivityPartecipationUsage.ActivityPartecipationUsageId = partecipationUsage.ActivityPartecipationUsageId;
                                 dbActivityPartecipationUsage.ActivityPartecipationId = dbActivityPartecipation.ActivityPartecipationId;
-                                EntityHelper.AlignDbEntityWithProtocolEntity<DB_ActivityPartecipationUsage, ActivityPartecipationUsage>(ref dbActivityPartecipationUsage, partecipationUsage, true);
+                                EntityHelper.AlignDbEntityWithProtocolEntity(ref dbActivityPartecipationUsage, partecipationUsage, true);
                                 conn.InsertOrReplace(dbActivityPartecipationUsage);
                             }
                         }
@@ -231,7 +230,7 @@ namespace Briteria.Storage.Repositories
                         }
                         else
                         {
-                            JobStepHelper.InsertOrUpdateActivityDataFromServer(conn, activity);
+                            InsertOrUpdateActivityDataFromServer(conn, activity);
                         }
                     }
 
@@ -242,13 +241,13 @@ namespace Briteria.Storage.Repositories
                         // PRIMA DI SOSTITUIRE, SI PUÒ PROVARE A TROVARE UN'EVENTUALE STEPSTATE GIA PRESENTE IN DB
                         bool newDbState = false;
                         var dbStepState = listDbActivityStepStatesWithLocalActvityId.FirstOrDefault(ss => ss.StepId == state.ActivityStepId);
-                        if (dbStepState == null && stepIdsMaps.Any(m => m.Old == state.ActivityStepId))
+                        if (dbStepState == null && stepIdsMaps.Any(m => m.ClientId == state.ActivityStepId))
                         {
-                            dbStepState = listDbActivityStepStatesWithLocalActvityId.FirstOrDefault(ss => ss.StepId == stepIdsMaps.FirstOrDefault(m => m.Old == state.ActivityStepId).New);
+                            dbStepState = listDbActivityStepStatesWithLocalActvityId.FirstOrDefault(ss => ss.StepId == stepIdsMaps.FirstOrDefault(m => m.ClientId == state.ActivityStepId).ServerId);
                         }
-                        if (dbStepState == null && hasLocalId && stepIdsMaps.Any(m => m.New == state.ActivityStepId))
+                        if (dbStepState == null && hasLocalId && stepIdsMaps.Any(m => m.ServerId == state.ActivityStepId))
                         {
-                            dbStepState = listDbActivityStepStatesWithLocalActvityId.FirstOrDefault(ss => ss.StepId == stepIdsMaps.FirstOrDefault(m => m.New == state.ActivityStepId).Old);
+                            dbStepState = listDbActivityStepStatesWithLocalActvityId.FirstOrDefault(ss => ss.StepId == stepIdsMaps.FirstOrDefault(m => m.ServerId == state.ActivityStepId).ClientId);
                         }
 
                         if (dbStepState == null)
@@ -259,7 +258,7 @@ namespace Briteria.Storage.Repositories
                         dbStepState.ScheduledActivityId = activity.ScheduledActivityId;
                         dbStepState.UserId = stateUserId;
                         dbStepState.StepId = state.ActivityStepId;
-                        EntityHelper.AlignDbEntityWithProtocolEntity<DB_ActivityStepState, ActivityPartecipationStep>(ref dbStepState, state, true, newDbState, userId);
+                        EntityHelper.AlignDbEntityWithProtocolEntity(ref dbStepState, state, true, newDbState, userId);
 
                         conn.InsertOrReplace(dbStepState);
                     }
@@ -283,7 +282,7 @@ namespace Briteria.Storage.Repositories
                         ActivityIds = null,
                         ActivityStepIds = stepIdsMaps
                     };
-                    JobStepHelper.UpdateAttachmentForeignKeys(idmap, conn);
+                    UpdateAttachmentForeignKeys(idmap, conn);
 
                 }
                 else
@@ -295,7 +294,7 @@ namespace Briteria.Storage.Repositories
                         DB_ActivityStep dbStep = new DB_ActivityStep();
                         dbStep.ScheduledActivityId = activity.ScheduledActivityId;
                         dbStep.StepId = step.ActivityStepId;
-                        EntityHelper.AlignDbEntityWithProtocolEntity<DB_ActivityStep, ActivityStep>(ref dbStep, step, true);
+                        EntityHelper.AlignDbEntityWithProtocolEntity(ref dbStep, step, true);
                         conn.Insert(dbStep);
                     }
 
@@ -304,7 +303,7 @@ namespace Briteria.Storage.Repositories
                         DB_ActivityPartecipation dbActivityPartecipation = new DB_ActivityPartecipation();
                         dbActivityPartecipation.ScheduledActivityId = activity.ScheduledActivityId;
                         dbActivityPartecipation.UserId = activityPartecipation.UserId;
-                        EntityHelper.AlignDbEntityWithProtocolEntity<DB_ActivityPartecipation, ActivityPartecipation>(ref dbActivityPartecipation, activityPartecipation, true);
+                        EntityHelper.AlignDbEntityWithProtocolEntity(ref dbActivityPartecipation, activityPartecipation, true);
                         conn.Insert(dbActivityPartecipation);
 
                         //// Nuova gestione utilizzo tool tabella DB_ActivityPartecipationUsage
@@ -316,7 +315,7 @@ namespace Briteria.Storage.Repositories
                             dbActivityPartecipationUsage.LastModify = DateTime.UtcNow;
                             dbActivityPartecipationUsage.ActivityPartecipationUsageId = partecipationUsage.ActivityPartecipationUsageId;
                             dbActivityPartecipationUsage.ActivityPartecipationId = partecipationUsage.ActivityPartecipationId;
-                            EntityHelper.AlignDbEntityWithProtocolEntity<DB_ActivityPartecipationUsage, ActivityPartecipationUsage>(ref dbActivityPartecipationUsage, partecipationUsage, true);
+                            EntityHelper.AlignDbEntityWithProtocolEntity(ref dbActivityPartecipationUsage, partecipationUsage, true);
                             conn.Insert(dbActivityPartecipationUsage);
                         }
                     }
@@ -324,7 +323,7 @@ namespace Briteria.Storage.Repositories
                     if (hasStepCustom)
                     {
                         // Se hasStepCustom, vuol dire che è stata inviata dal cellulare e quindi eventualmente andranno aggiornate le foto...
-                        JobStepHelper.InsertOrUpdateActivityDataFromServer(conn, activity);
+                        InsertOrUpdateActivityDataFromServer(conn, activity);
                     }
 
                     foreach (ActivityPartecipationStep state in activity.ActivityPartecipationSteps)
@@ -334,7 +333,7 @@ namespace Briteria.Storage.Repositories
                         dbStepState.ScheduledActivityId = activity.ScheduledActivityId;
                         dbStepState.UserId = stateUserId;
                         dbStepState.StepId = state.ActivityStepId;
-                        EntityHelper.AlignDbEntityWithProtocolEntity<DB_ActivityStepState, ActivityPartecipationStep>(ref dbStepState, state, true, true, userId);
+                        EntityHelper.AlignDbEntityWithProtocolEntity(ref dbStepState, state, true, true, userId);
                         conn.Insert(dbStepState);
                     }
 

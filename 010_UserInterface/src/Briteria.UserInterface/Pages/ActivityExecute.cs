@@ -731,6 +731,9 @@ namespace Briteria.UserInterface.Pages
                                 StartActivityForResult(intent, RESULT_FROM_EDIT_STEP_NOTE);
                                 OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left); ;
                             };
+                            var stepIndex = i;
+                            stepView.View.FindViewById<CheckBox>(Resource.Id.buttonCheck).Click += (sender, arg) => StepButtonClicked(step, stepView, stepIndex);
+                            stepView.View.FindViewById<CheckBox>(Resource.Id.buttonPirateCheck).Click += (sender, arg) => StepButtonClicked(step, stepView, stepIndex);
                             executeDetailsLinearLayout.AddView(stepView.View, pageLayoutParams);
                             _stepViews.Add(stepView);
                             SetStepPicNoteIcon(i, step.StepId, step.LocalStepId);
@@ -1000,7 +1003,7 @@ namespace Briteria.UserInterface.Pages
                 }
                 else
                 {
-                    var finishButton = new Button(this);
+                    finishButton = new Button(this);
                     finishButton.Text = AppResources.ButtonGeneric_finish;
                     finishButton.Click += async (sender, e) =>
                     {
@@ -1015,7 +1018,7 @@ namespace Briteria.UserInterface.Pages
                     groupButtonsView.Set(finishButton);
 
 
-                    var pauseButton = new Button(this);
+                    pauseButton = new Button(this);
                     pauseButton.Text = AppResources.ButtonGeneric_pause;
                     pauseButton.Click += async (sender, e) =>
                     {

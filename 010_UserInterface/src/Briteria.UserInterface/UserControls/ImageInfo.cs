@@ -29,7 +29,7 @@ namespace Briteria.UserInterface.UserControls
     {
         public static FileData GetFileData(this SparePartEx sparePart)
         {
-            return new FileData { FileDataId = sparePart.FileDataId, FileName = sparePart.Filename, FilePath = sparePart.FilePath };
+            return new FileData { FileDataId = sparePart.FileDataId, FileName = sparePart.Filename, FilePath = sparePart.FilePath, Encrypted = true }; // drawings are downloaded files, kept encrypted
         }
     }
 }

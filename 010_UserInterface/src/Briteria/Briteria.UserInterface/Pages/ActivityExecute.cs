@@ -183,7 +183,7 @@ namespace Briteria.UserInterface.Pages
         {
             bool isOfficialChecked = stepView.View.FindViewById<CheckBox>(Resource.Id.buttonCheck).Checked;
             bool isPirateChecked = stepView.View.FindViewById<CheckBox>(Resource.Id.buttonPirateCheck).Checked;
-            string text = stepView.View.FindViewById<EditText>(Resource.Id.squaredEntry).Text;
+            string text = stepView.View.FindViewById<EditText>(Resource.Id.misura_value).Text;
 
             var intent = new Intent(this, typeof(ModalPopup));
             intent.PutExtra("step_num", position + 1);
@@ -268,8 +268,8 @@ namespace Briteria.UserInterface.Pages
 
             if (step.ValoreMassimo == null && step.ValoreMinimo == null)
             {
-                EditText edit = stepView.View.FindViewById<EditText>(Resource.Id.squaredEntry);
-                if (!string.IsNullOrEmpty(stepView.View.FindViewById<TextView>(Resource.Id.measureDescrTextView).Text))
+                EditText edit = stepView.View.FindViewById<EditText>(Resource.Id.misura_value);
+                if (!string.IsNullOrEmpty(stepView.View.FindViewById<TextView>(Resource.Id.misura_descrizione).Text))
                 {
                     if (!GetMeaseureValue(edit).HasValue)
                     {

@@ -158,6 +158,8 @@ namespace Briteria.UserInterface.Sync
                     // steps, participations, step states and permission; then the custom step data
                     actDbRepo.InsertOrUpdateScheduledActivityFromServer(activity, user.UserId);
                     await actRepo.InsertOrUpdateScheduledActivityFromServer(activity, user.UserId);
+                    if (!string.IsNullOrWhiteSpace(activity.XMLFile))
+                        await actRepo.UpdateActivityAsync(activity, user.UserId); // the custom step definition (XML) and its step list
                 }
             }
             await actRepo.DeleteActivityAuthorizationsForUser(res.Deleted.Union(res.Unauthorized).ToList(), user.UserId);

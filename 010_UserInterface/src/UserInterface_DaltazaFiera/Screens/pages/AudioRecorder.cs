@@ -39,7 +39,7 @@ namespace Briteria.UserInterface.Pages
             _okButton = FindViewById<Button>(Resource.Id.saveRecordButton);
             _cancel = FindViewById<Button>(Resource.Id.resetRecordButton);
 
-            string path = Intent.GetStringExtra("AudioRecordsPath");
+            string path = Intent.GetStringExtra("AudioRecorder_RecorderFolderPath");
 
             _start.Click += delegate
             {
@@ -121,7 +121,7 @@ namespace Briteria.UserInterface.Pages
             else if (!string.IsNullOrEmpty(filePath) && !string.IsNullOrEmpty(ReturnedFilePath))
             {
                 Intent intent = new Intent(this, typeof(ActivityAttachments));
-                intent.PutExtra("RecordFilePath", ReturnedFilePath);
+                intent.PutExtra("AudioRecorder_RecordedFilePath", ReturnedFilePath);
                 intent.PutExtra("requestCode", 5);
                 this.SetResult(Result.Ok, intent);
                 Finish();

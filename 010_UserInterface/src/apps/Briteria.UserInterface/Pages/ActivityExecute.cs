@@ -124,6 +124,10 @@ namespace Briteria.UserInterface.Pages
             try
             {
                 base.OnActivityResult(requestCode, resultCode, data);
+                if (requestCode == RESULT_FROM_ACTIVITY_DETAILS_EXECUTE)
+                    finishButton_Click(finishButton, EventArgs.Empty);
+                else if (requestCode == RESULT_FROM_ACTIVITY_DETAILS_PARTIAL_EXECUTE)
+                    pauseButton_Click(pauseButton, EventArgs.Empty);
 
                 if (resultCode == Result.Ok && _activity != null)
                 {
@@ -458,6 +462,7 @@ namespace Briteria.UserInterface.Pages
                             }
 
                             break;
+                        case RESULT_FROM_STEP_MODAL_POPUP:
                         case RESULT_UPDATE_STEP_IMAGE_FROM_DETAIL:
                             {
                                 var next_step_num = data.GetIntExtra("step_num", -1);

@@ -252,7 +252,7 @@ namespace Briteria.UserInterface.Pages
              * Scheduled Activity UILisBtn
             -------------------------------------------------------------*/
             UGen_ListItemButton UILisBtn_Activity = new UGen_ListItemButton(this);
-            UILisBtn_Activity.Init((FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body)));
+            UILisBtn_Activity.Init(FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body), false);
             UILisBtn_Activity.SetImageArrow(Resource.Drawable.arrow_right_circle_128);
 
             UILisBtn_Activity.Set(null, "ACTIVITY DETAILS:", true);
@@ -351,7 +351,7 @@ namespace Briteria.UserInterface.Pages
                         _StepsNotes.Add(SS.Note);
 
                         UGen_ListItemButton ActivityStep = new UGen_ListItemButton(this);
-                        ActivityStep.Init(FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body));
+                        ActivityStep.Init(FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body), false);
                         ActivityStep.SetBody((i + 1) + ") " + steps[i].ShortDescr);
                         ActivityStep.ShowCheckBox_RL(true);
                         ActivityStep.ShowCheckBox_RR(true);
@@ -411,7 +411,7 @@ namespace Briteria.UserInterface.Pages
              * Scheduled Activity Attachments (UGen_TableButtons)
              -------------------------------------------------------------*/
             UGen_TableButtons TBTN_Attachments = new UGen_TableButtons(this.ApplicationContext);
-            TBTN_Attachments.Init((FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body)));
+            TBTN_Attachments.Init(FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body), false);
             TBTN_Attachments.SetTableSize(1, 4);
             TBTN_Attachments.SetTitle("ATTACHMENTS:");
             TBTN_Attachments.SetTitleBold(true);

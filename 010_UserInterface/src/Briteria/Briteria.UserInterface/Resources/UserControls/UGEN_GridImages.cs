@@ -228,7 +228,7 @@ namespace Briteria.UserInterface.UserControls
 					_Images.Add (sparePart.FilePath);
 					ImageView imageThumbnail = new ImageView (((_activity) as Activity));
 					if (sparePart.FileDownloaded && System.IO.File.Exists (sparePart.FilePath))
-						imageThumbnail.SetImageBitmap (Bitmap.CreateScaledBitmap (BitmapFactory.DecodeFile (sparePart.FilePath), size, size, false));
+						imageThumbnail.SetImageBitmap (CryptoHelper.DecryptAndShrinkBitmap (sparePart.FilePath, size, size));
 					_Thumbnail.Add (imageThumbnail);
 				}
 				NotifyDataSetChanged ();

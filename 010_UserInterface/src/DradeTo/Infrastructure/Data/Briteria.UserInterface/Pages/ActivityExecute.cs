@@ -56,6 +56,7 @@ namespace Briteria.UserInterface.Pages
 					yesButton.Text = AppResources.ButtonGeneric_yes;
 					yesButton.Click += async (sender2, args) =>
 					{
+						await new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId)).UpdateScheduledActivityState(_activity, ActivityState.Finished, _activity.LocalState);
 						_activityStateChanged = true;
 						OnBack(null);
 					};
@@ -132,6 +133,7 @@ namespace Briteria.UserInterface.Pages
 				yesButton.Text = AppResources.ButtonGeneric_yes;
 				yesButton.Click += async (sender2, args) =>
 				{
+					await new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId)).UpdateScheduledActivityState(_activity, ActivityState.Paused, _activity.LocalState);
 					_activityStateChanged = true;
 					Intent intent = new Intent();
 					intent.PutExtra("TransitionForNextPage", 1);
@@ -212,9 +214,9 @@ namespace Briteria.UserInterface.Pages
 			}
 
 			var state = StepCheckState.None;
-			if (stepView.View.FindViewById<CheckBox>(Resource.Id.check_ok).Checked)
+			if (stepView.View.FindViewById<CheckBox>(Resource.Id.buttonCheck).Checked)
 				state = StepCheckState.Pass;
-			else if (stepView.View.FindViewById<CheckBox>(Resource.Id.check_ko).Checked)
+			else if (stepView.View.FindViewById<CheckBox>(Resource.Id.buttonPirateCheck).Checked)
 				state = StepCheckState.Fail;
 
 			stepState.State = state;
