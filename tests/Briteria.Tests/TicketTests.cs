@@ -21,6 +21,7 @@ namespace Briteria.Tests
         public void Dispose()
         {
             Device.PickedFile = null;
+            Device.CameraFile = null;
             _device.Dispose();
         }
 
@@ -44,8 +45,9 @@ namespace Briteria.Tests
             Device.Click("llIsAction");
         }
 
-        /// <summary>Menu -> new activity: title, high priority, Thunder Loop, a picked file (or a recorded audio); Create, Yes.</summary>
-        static void CreateOnActivityNew(string title, string file)
+        /// <summary>Menu -> new activity: title, high priority, Thunder Loop, a picked file (or a photo taken by the
+        /// camera, or a recorded audio); Create, Yes.</summary>
+        static void CreateOnActivityNew(string title, string file, bool photo = false)
         {
             Device.Click("navActivity");
             Device.Click("new_activity");
@@ -55,7 +57,13 @@ namespace Briteria.Tests
             Tap("Thunder Loop");
             Device.Click("Save");
             Device.PickedFile = file;
-            AddAttachment(file == null ? "Audios" : "Files");
+            AddAttachment(file == null ? "Audios" : photo ? "Images" : "Files");
+            if (photo)
+            {
+                Device.CameraFile = file;
+                Device.ReturnFromOutside(Android.App.Result.Ok);
+                Device.WaitIdle();
+            }
             if (file == null)
             {
                 Device.Click("startRecordImage");
@@ -124,6 +132,25 @@ namespace Briteria.Tests
                 var audio = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == id);
                 Assert.Equal((7, true), (audio.ContentId, audio.ToUpload)); // ConstContent.Audios
                 Assert.StartsWith("AudioRecord-", audio.FileName);
+            }
+        }
+
+        [Fact]
+        public void PhotoTakenWithTheCamera_IsSavedWithTheNewActivityAsItsImage()
+        {
+            _device.SignInBehindLicenceCheck();
+            var picture = Picked("shot.png", "");
+            File.WriteAllBytes(picture, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+
+            CreateOnActivityNew("Cracked seat", picture, photo: true);
+
+            var id = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Cracked seat").ScheduledActivityId;
+            using (var db = App.Storage.NewDbConnection(2))
+            {
+                var photo = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == id);
+                Assert.Equal((4, true), (photo.ContentId, photo.ToUpload)); // ConstContent.Images
+                Assert.StartsWith("OperaPhoto_", photo.FileName);
+                Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(photo.FullFilePath));
             }
         }
 

@@ -17,6 +17,10 @@ namespace Android
         /// <summary>The file the user picks in the system's file picker (Xamarin.Essentials.FilePicker); null: cancels.</summary>
         public static string PickedFile { get; set; }
 
+        /// <summary>The picture or video the camera app takes: copied where the capture intent's MediaStore.ExtraOutput
+        /// points when the camera returns Ok (ReturnFromOutside), then cleared.</summary>
+        public static string CameraFile { get; set; }
+
         /// <summary>The Google Play services token (GCM/Instance ID); null: Play services missing.</summary>
         public static string PlayServicesToken { get; set; }
     }

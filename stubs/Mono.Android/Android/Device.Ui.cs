@@ -26,7 +26,7 @@ namespace Android
         static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver, IntentFilter)>();
         static readonly List<Android.Widget.PopupMenu> _popups = new List<Android.Widget.PopupMenu>();
         static readonly List<Dialog> _orphanDialogs = new List<Dialog>();
-        static (Activity Caller, int RequestCode)? _outsideForResult;
+        static (Activity Caller, int RequestCode, Intent Intent)? _outsideForResult;
         static int _serviceStartId;
 
         internal static readonly List<Application.IActivityLifecycleCallbacks> LifecycleCallbacks = new List<Application.IActivityLifecycleCallbacks>();
@@ -248,7 +248,7 @@ namespace Android
             {
                 OutsideIntents.Add(intent.ToString());
                 if (caller != null && requestCode >= 0)
-                    _outsideForResult = (caller, requestCode);
+                    _outsideForResult = (caller, requestCode, intent);
                 return;
             }
             var top = CurrentActivity;
@@ -380,8 +380,13 @@ namespace Android
         {
             if (_outsideForResult == null)
                 return false;
-            var (caller, code) = _outsideForResult.Value;
+            var (caller, code, intent) = _outsideForResult.Value;
             _outsideForResult = null;
+            if (result == Result.Ok && CameraFile != null && intent.GetParcelableExtra(Provider.MediaStore.ExtraOutput) is Net.Uri output)
+            {
+                File.Copy(CameraFile, output.LocalPath, true);
+                CameraFile = null;
+            }
             Run(() => caller.PerformActivityResult(code, result, data));
             return true;
         }

@@ -1,5 +1,6 @@
 // Stand-in for Android.Content.PM.PackageManager (Mono.Android): the installed app's version and label, read
-// from its manifest (Properties/AndroidManifest.xml beside the app's Assets/, Android.Device.AssetsDir).
+// from its manifest (Properties/AndroidManifest.xml beside the app's Assets/, Android.Device.AssetsDir), and the
+// one other app installed, the camera (its captures are answered by the host, Android.Device.CameraFile).
 using System.IO;
 using System.Xml.Linq;
 
@@ -25,10 +26,13 @@ namespace Android.Content.PM
             return new ApplicationInfo { PackageName = packageName, Label = (string)Manifest()?.Element("application")?.Attribute(A + "label") };
         }
 
-        /// <summary>No other app is installed on the device: nothing handles an outside intent by name.</summary>
+        /// <summary>The only other app on the device is its camera: it handles the image and video capture actions.</summary>
         public virtual System.Collections.Generic.IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
         {
-            return new System.Collections.Generic.List<ResolveInfo>();
+            var apps = new System.Collections.Generic.List<ResolveInfo>();
+            if (intent.Action == Android.Provider.MediaStore.ActionImageCapture || intent.Action == Android.Provider.MediaStore.ActionVideoCapture)
+                apps.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { PackageName = "com.android.camera", Name = "com.android.camera.Camera" } });
+            return apps;
         }
 
         public string GetApplicationLabel(ApplicationInfo info)

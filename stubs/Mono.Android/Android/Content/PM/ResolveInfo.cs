@@ -1,5 +1,5 @@
 // Stand-in for Android.Content.PM ResolveInfo, ActivityInfo and PackageItemInfo (Mono.Android): an app that can
-// handle an intent. The device has no other apps installed, so none is ever listed.
+// handle an intent. The only other app installed is the camera (PackageManager.QueryIntentActivities).
 namespace Android.Content.PM
 {
     public class PackageItemInfo : Java.Lang.Object
