@@ -67,13 +67,6 @@ namespace Briteria.UserInterface.Pages
         LinearLayout _ActivitiesPending_ActivitiesFoundSection2;
 
 
-        protected int ConvertDpToPixels(double dpValue)
-        {
-            // Get the screen's density scale
-            var scale = Resources.DisplayMetrics.Density;
-            return (int)(dpValue * scale);
-        }
-
         protected override Int32 TopLayoutResourceId()
         {
             return Resource.Id.UGen_TopButton;

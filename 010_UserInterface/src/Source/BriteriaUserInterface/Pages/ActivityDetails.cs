@@ -117,13 +117,6 @@ namespace Briteria.UserInterface.Pages
         /// Set the first layout to put in the page
         /// </summary>
         /// <returns>Return the first layout</returns>
-        protected int ConvertDpToPixels(double dpValue)
-        {
-            // Get the screen's density scale
-            var scale = Resources.DisplayMetrics.Density;
-            return (int)(dpValue * scale);
-        }
-
         protected override int TopLayoutResourceId()
         {
             return Resource.Layout.ActivityDetailsTop;

@@ -117,13 +117,6 @@ namespace Briteria.UserInterface.Pages
             Finish();
         }
 
-        protected int ConvertDpToPixels(double dpValue)
-        {
-            // Get the screen's density scale
-            var scale = Resources.DisplayMetrics.Density;
-            return (int)(dpValue * scale);
-        }
-
         protected override int TopLayoutResourceId()
         {
             return Resource.Id.HistoryActivityDetails_RelativeLayout_Top;

@@ -303,5 +303,11 @@ namespace Briteria.UserInterface.Pages
             Logger.Logger.Default.Log($"", LogType.Info);
             base.OnNewIntent(intent);
         }
+
+        // The old version's base had it; the pages joined from it call it.
+        protected int ConvertDpToPixels(double dpValue)
+        {
+            return (int)(dpValue * Resources.DisplayMetrics.Density);
+        }
     }
 }
