@@ -146,14 +146,22 @@ namespace Briteria.DeviceService
             On<CmdCompleteSupportUpload>(CompleteSupportUpload);
         }
 
-        ResBase DownloadChunk(CmdDownloadAttChunk c, Session s)
+        /// <summary>An attachment and its file's bytes, or the error that says which is missing.</summary>
+        ResException AttachmentFile(int attachmentId, out Attachment a, out byte[] blob)
         {
-            var a = Data.Attachments.FirstOrDefault(x => x.AttachmentId == c.AttachmentId);
+            blob = null;
+            a = Data.Attachments.FirstOrDefault(x => x.AttachmentId == attachmentId);
             if (a == null)
                 return Error(Codes.missingAttachment);
-            var blob = Blob(a.FileDataId);
-            if (blob == null)
-                return Error(Codes.missingAttachmentFile);
+            blob = Blob(a.FileDataId);
+            return blob == null ? Error(Codes.missingAttachmentFile) : null;
+        }
+
+        ResBase DownloadChunk(CmdDownloadAttChunk c, Session s)
+        {
+            var error = AttachmentFile(c.AttachmentId, out var a, out var blob);
+            if (error != null)
+                return error;
             if (c.Offset < 0 || c.Length <= 0 || c.Offset >= blob.Length)
                 return Error(Codes.invalidInput);
             return new ResDownloadAttChunk { Data = blob.Skip(c.Offset).Take(c.Length).ToArray() };
@@ -275,12 +283,9 @@ namespace Briteria.DeviceService
 
         ResBase Thumbnail(CmdDownloadThumbnail c, Session s)
         {
-            var a = Data.Attachments.FirstOrDefault(x => x.AttachmentId == c.AttachmentId);
-            if (a == null)
-                return Error(Codes.missingAttachment);
-            var blob = Blob(a.FileDataId);
-            if (blob == null)
-                return Error(Codes.missingAttachmentFile);
+            var error = AttachmentFile(c.AttachmentId, out var a, out var blob);
+            if (error != null)
+                return error;
             var png = Png.Thumbnail(blob, c.Width, c.Height);
             return png == null ? Error(Codes.invalidInput) : new ResDownloadThumbnail { Filename = Path.GetFileNameWithoutExtension(a.FileName) + "_thumb.png", Data = png };
         }
