@@ -51,21 +51,27 @@ namespace Briteria.DataLogic
                 PageNumber = pageNumber,
                 ReturnOnlyNumberOfElement = onlyNumber
             };
-            ResBase res = deviceService != null ? deviceService.Execute(cmd) : await RRWebService.RRBaseTask(cmd);
+            ResBase res = await Send(cmd, deviceService);
             return res as ResGetActivityList;
+        }
+
+        /// <summary>Through the given client when the caller has one, else through RRWebService.</summary>
+        private static async Task<ResBase> Send(CmdBase cmd, DeviceServiceClient deviceService)
+        {
+            return deviceService != null ? deviceService.Execute(cmd) : await RRWebService.RRBaseTask(cmd);
         }
 
         public async Task<ScheduledActivity> GetActivityTask(int scheduledActivityId, DeviceServiceClient deviceService = null)
         {
             CmdGetActivity cmd = new CmdGetActivity { TokenGuid = AppSettings.SessionToken, ScheduledActivityId = scheduledActivityId };
-            ResBase res = deviceService != null ? deviceService.Execute(cmd) : await RRWebService.RRBaseTask(cmd);
+            ResBase res = await Send(cmd, deviceService);
             return (res as ResGetActivity)?.ScheduledActivity;
         }
 
         public async Task<List<StepState>> GetScheduledActivityStepState(int scheduledActivityId, DeviceServiceClient deviceService = null)
         {
             CmdGetStepsState cmd = new CmdGetStepsState { TokenGuid = AppSettings.SessionToken, ScheduledActivityId = scheduledActivityId };
-            ResBase res = deviceService != null ? deviceService.Execute(cmd) : await RRWebService.RRBaseTask(cmd);
+            ResBase res = await Send(cmd, deviceService);
             return (res as ResGetStepsState)?.StepStates;
         }
 
