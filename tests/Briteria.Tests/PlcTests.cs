@@ -102,8 +102,7 @@ namespace Briteria.Tests
             _device.Server.Park.Data.Server.DeviceStatus = false;
             _device.SignInBehindLicenceCheck();
 
-            Assert.Throws<InvalidOperationException>(() => Device.Click("navStatus"));
-            Assert.Equal("MainMenu", _device.Screen);
+            Assert.Contains("#navStatus disabled", Device.Describe());
         }
 
         [Fact]

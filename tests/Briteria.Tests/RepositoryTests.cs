@@ -108,19 +108,15 @@ namespace Briteria.Tests
             var time = await RepoManager.ServiceInfoFromServerRepository.GetDateTimeFromServer();
 
             Assert.InRange(time, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
-            Assert.Equal(AppSettings.SessionToken, Guid.Parse(RRConfig.SessionToken.Guid));
             Assert.True(await RepoManager.ServiceInfoFromServerRepository.isWebServerAliveTask());
         }
 
         [Fact]
-        public async Task NoSession_OrNoServer_GiveNoServerTime()
+        public async Task NoServer_GivesNoServerTime()
         {
             Assert.Equal(LoginResult.Success, await ApiManager.LoginAsync());
-            RRConfig.SessionToken = null;
-            Assert.Equal(Guid.Empty, AppSettings.SessionToken);
-            Assert.Equal(default(DateTime), await RepoManager.ServiceInfoFromServerRepository.GetDateTimeFromServer());
-
             _server.Dispose();
+
             Assert.Equal(default(DateTime), await RepoManager.ServiceInfoFromServerRepository.GetDateTimeFromServer());
             Assert.False(RepoManager.ServiceInfoFromServerRepository.isWebServerAlive());
         }

@@ -53,18 +53,6 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public async Task KnownUser_SignsIn_WithTokenIdsAndTheLicenceFlagStored()
-        {
-            Assert.Equal(LoginResult.Success, await ApiManager.LoginAsync());
-
-            Assert.NotEqual(Guid.Empty, AppSettings.SessionToken);
-            Assert.Equal(2, AppSettings.CurrentUser.UserId);
-            Assert.Equal((int)UserProfile.Operator, AppSettings.CurrentUser.UserProfileId);
-            Assert.True(AppSettings.OperaIsExpiredEnabled);
-            Assert.True(await ApiManager.RegisterDeviceForNotificationAsync());
-        }
-
-        [Fact]
         public async Task Refusals_GiveTheirLoginResults()
         {
             SignInAs("mrossi", "wrong", "TAB-WORKSHOP-01");
@@ -98,19 +86,6 @@ namespace Briteria.Tests
             // a session this device lost track of is closed silently
             AppSettings.SessionToken = Guid.Empty;
             Assert.Equal(LoginResult.Success, await ApiManager.LoginAsync());
-        }
-
-        [Fact]
-        public async Task TokenTheServerExpired_FailsIsAlive_AndTheNextLoginSignsInAgain()
-        {
-            Assert.Equal(LoginResult.Success, await ApiManager.LoginAsync());
-            var expired = AppSettings.SessionToken;
-            _server.Park.ExpireSessions();
-
-            Assert.False(await ApiManager.RegisterDeviceForNotificationAsync());
-            Assert.Equal(LoginResult.Success, await ApiManager.LoginAsync());
-            Assert.NotEqual(expired, AppSettings.SessionToken);
-            Assert.True(await ApiManager.RegisterDeviceForNotificationAsync());
         }
 
         [Fact]

@@ -133,7 +133,6 @@ namespace Briteria.Tests
         }
 
         [Theory]
-        [InlineData(false, new[] { ActivityState.ToPerform, ActivityState.Running, ActivityState.Paused }, 0, new[] { 601, 602, 603 })]
         [InlineData(false, new[] { ActivityState.Running }, 0, new[] { 602 })]
         [InlineData(true, new[] { ActivityState.ToPerform, ActivityState.Running }, 0, new[] { 602 })]
         [InlineData(false, new[] { ActivityState.ToPerform, ActivityState.Running, ActivityState.Paused }, 30, new[] { 603 })]

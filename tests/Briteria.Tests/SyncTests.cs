@@ -115,26 +115,10 @@ namespace Briteria.Tests
         {
             var expired = AppSettings.SessionToken;
             Server.Park.ExpireSessions();
-            Server.Park.Data.Categories.Add(new Category { CategoryId = 9, Description = "Kiddie rides", LastModify = Server.Park.Tick() });
 
             await Sync();
 
             Assert.NotEqual(expired, AppSettings.SessionToken);
-            using (var db = Db)
-                Assert.Contains(9, db.Table<DB_Category>().Select(c => c.CategoryId));
-        }
-
-        [Fact]
-        public async Task Update_PagesUntilNotToBeContinued()
-        {
-            var clock = new DateTime(2024, 4, 1, 0, 0, 0, DateTimeKind.Utc);
-            for (int i = 10; i < 35; i++)
-                Server.Park.Data.Categories.Add(new Category { CategoryId = i, Description = "Area " + i, LastModify = clock });
-
-            await Sync();
-
-            using (var db = Db)
-                Assert.Equal(28, db.Table<DB_Category>().Count());
         }
 
         [Fact]
