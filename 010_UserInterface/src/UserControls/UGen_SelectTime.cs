@@ -36,9 +36,9 @@ namespace Briteria.UserInterface.UserControls
 
 			_BackgroundColor = Resource.Color.uGen_transparent;
 
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_SelectTime_ButtonTime).Clickable = true;
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_SelectTime_ButtonTime).Clickable = true;
 		
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_SelectTime_ButtonTime).Click += delegate(object o, EventArgs e) 
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_SelectTime_ButtonTime).Click += delegate(object o, EventArgs e) 
 			{
 				if (_type == null)
 				{
@@ -62,22 +62,22 @@ namespace Briteria.UserInterface.UserControls
 			if(isTitle)
 			{
 				if(isBold)
-					View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Title).SetTypeface(Typeface.SansSerif, TypefaceStyle.Bold);
+					_View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Title).SetTypeface(Typeface.SansSerif, TypefaceStyle.Bold);
 				else
-					View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Title).SetTypeface(Typeface.SansSerif, TypefaceStyle.Normal);
+					_View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Title).SetTypeface(Typeface.SansSerif, TypefaceStyle.Normal);
 			}
 			else
 			{
 				if(isBold)
-					View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).SetTypeface(Typeface.SansSerif, TypefaceStyle.Bold);
+					_View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).SetTypeface(Typeface.SansSerif, TypefaceStyle.Bold);
 				else
-					View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).SetTypeface(Typeface.SansSerif, TypefaceStyle.Normal);
+					_View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).SetTypeface(Typeface.SansSerif, TypefaceStyle.Normal);
 			}
 		}
 
 		public void SetText(string text)
 		{
-			View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Title).Text = text;
+			_View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Title).Text = text;
 		}
 
 		public DateTime GetTime()
@@ -85,8 +85,8 @@ namespace Briteria.UserInterface.UserControls
 			DateTime time;
 
 			time = DateTime.Today;
-			time = time.AddHours(Convert.ToInt32(View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).Text.Substring(0,2)));
-			time = time.AddMinutes(Convert.ToInt32(View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).Text.Substring(3,2)));
+			time = time.AddHours(Convert.ToInt32(_View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).Text.Substring(0,2)));
+			time = time.AddMinutes(Convert.ToInt32(_View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).Text.Substring(3,2)));
 
 			return time;
 		}
@@ -96,7 +96,7 @@ namespace Briteria.UserInterface.UserControls
 			if(time == null)
 				time = DateTime.Today;
 			
-			View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).Text = ((DateTime)time).ToString("HH:mm", CultureInfo.InvariantCulture);
+			_View.FindViewById<TextView>(Resource.Id.UGen_SelectTime_Value).Text = ((DateTime)time).ToString("HH:mm", CultureInfo.InvariantCulture);
 		}
 
 		public void SetTime(PartecipationTimeType type, int? minutes)
@@ -110,7 +110,7 @@ namespace Briteria.UserInterface.UserControls
 		{
 			_BackgroundColor = color;
 
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_SelectTime_Container).SetBackgroundResource(_BackgroundColor);
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_SelectTime_Container).SetBackgroundResource(_BackgroundColor);
 		}
 	}
 }

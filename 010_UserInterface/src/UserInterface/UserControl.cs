@@ -18,6 +18,7 @@ namespace Briteria.UserInterface.UserControls
     public abstract class UserControl
     {
         public View View { get; set; }
+        public View _View { get { return View; } set { View = value; } } // the old version's name of View
         protected UActivity _activity;
         protected Context _context;
         protected int _containerResourceId;

@@ -95,10 +95,10 @@ namespace Briteria.UserInterface.Pages
             _ItemButton.SetListImages(((ActivitySubject)GetChild(groupPosition, childPosition)).images);
             _ItemButton.SetBody(((ActivitySubject)GetChild(groupPosition, childPosition)).name, null);
             _ItemButton.SetCheckBox_RL(((ActivitySubject)GetChild(groupPosition, childPosition)).isChecked);
-            _ItemButton.View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Clickable = false;
+            _ItemButton._View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Clickable = false;
 
             //chaining padding and onclick
-            View wholeGroup = _ItemButton.View.FindViewById<LinearLayout>(Resource.Id.ButtonAdapter_MainLL);
+            View wholeGroup = _ItemButton._View.FindViewById<LinearLayout>(Resource.Id.ButtonAdapter_MainLL);
             int leftPadding = this.ConvertDpToPixels(30);
             wholeGroup.SetPadding(leftPadding, 0, 0, 0);
             wholeGroup.Clickable=true;
@@ -111,11 +111,11 @@ namespace Briteria.UserInterface.Pages
                         SetChildIsChecked(i, j, false);
                     }
                 }
-                SetChildIsChecked(groupPosition, childPosition, !_ItemButton.View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Checked);
+                SetChildIsChecked(groupPosition, childPosition, !_ItemButton._View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Checked);
                 NotifyDataSetChanged();
             };
 
-            return _ItemButton.View;
+            return _ItemButton._View;
         }
 
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)
@@ -136,7 +136,7 @@ namespace Briteria.UserInterface.Pages
             _ItemButton.ShowBorder(false);
             _ItemButton.SetBody(((ActivitySubjectGroup)GetGroup(groupPosition)).groupName, null);
 
-            return _ItemButton.View;
+            return _ItemButton._View;
         }
 
         int ConvertDpToPixels(int dpValue)

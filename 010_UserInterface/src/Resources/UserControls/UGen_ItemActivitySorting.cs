@@ -42,7 +42,7 @@ namespace Briteria.UserInterface.UserControls
 
         public void Init(View convertView)
         {
-            View = convertView;
+            _View = convertView;
 
             _containerResourceId = Resource.Id.UItemActivity_MainLayout;
             _BackgroundColor = Resource.Color.EKKBgDeepGreen;
@@ -56,26 +56,26 @@ namespace Briteria.UserInterface.UserControls
         {
             if (!showBorder)
             {
-                View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_BorderNormal).SetBackgroundResource(_BackgroundColor);
+                _View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_BorderNormal).SetBackgroundResource(_BackgroundColor);
             }
         }
 
         public void SetBorderColor(int borderColor)
         {
-            View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_BorderNormal).SetBackgroundResource(borderColor);
+            _View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_BorderNormal).SetBackgroundResource(borderColor);
         }
 
         public void ShowStatus(bool showActivityStatus)
         {
             if (showActivityStatus)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Visible;
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Visible;
             }
             else
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Gone;
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Gone;
             }
         }
 
@@ -84,15 +84,15 @@ namespace Briteria.UserInterface.UserControls
             _IsStatusSortingDesc = isStatusSortingDesc;
             if (_IsStatusSortingDesc == true)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
             }
             else if (_IsStatusSortingDesc == false)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle1);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle1);
             }
             else
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(0);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(0);
             }
         }
 
@@ -101,15 +101,15 @@ namespace Briteria.UserInterface.UserControls
             _IsDateSortingDesc = isDateSortingDesc;
             if (_IsDateSortingDesc == true)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
             }
             else if (_IsDateSortingDesc == false)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle1);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle1);
             }
             else
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(0);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(0);
             }
         }
 
@@ -118,15 +118,15 @@ namespace Briteria.UserInterface.UserControls
             _IsPrioritySortingDesc = isPrioritySortingDesc;
             if (_IsPrioritySortingDesc == true)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(Resource.Drawable.ReadyCircle);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(Resource.Drawable.ReadyCircle);
             }
             else if (_IsPrioritySortingDesc == false)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(Resource.Drawable.ReadyCircle1);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(Resource.Drawable.ReadyCircle1);
             }
             else
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(0);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetImageResource(0);
             }
         }
 
@@ -135,15 +135,15 @@ namespace Briteria.UserInterface.UserControls
             _IsGroupSortingDesc = isGroupSortingDesc;
             if (_IsGroupSortingDesc == true)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(Resource.Drawable.ReadyCircle);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(Resource.Drawable.ReadyCircle);
             }
             else if (_IsGroupSortingDesc == false)
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(Resource.Drawable.ReadyCircle1);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(Resource.Drawable.ReadyCircle1);
             }
             else
             {
-                View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(0);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetImageResource(0);
             }
         }
 
@@ -172,7 +172,7 @@ namespace Briteria.UserInterface.UserControls
 
         public void DateSortingButtonClick(bool? IsDateSortingDesc)
         {
-            if (View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
+            if (_View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
             {
                 SetStatusSorting(null);
             }
@@ -183,7 +183,7 @@ namespace Briteria.UserInterface.UserControls
 
         public void PrioritySortingButtonClick(bool? IsPrioritySortingDesc)
         {
-            if (View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
+            if (_View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
             {
                 SetStatusSorting(null);
             }
@@ -194,7 +194,7 @@ namespace Briteria.UserInterface.UserControls
 
         public void GroupSortingButtonClick(bool? IsGroupSortingDesc)
         {
-            if (View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
+            if (_View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility == ViewStates.Visible)
             {
                 SetStatusSorting(null);
             }
@@ -206,12 +206,12 @@ namespace Briteria.UserInterface.UserControls
         public void SetBackgroundColor(int color)
         {
             _BackgroundColor = color;
-            View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_MainLayout).SetBackgroundResource(_BackgroundColor);
-            View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetBackgroundResource(_BackgroundColor);
-            View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetBackgroundResource(_BackgroundColor);
-            View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetBackgroundResource(_BackgroundColor);
-            View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_Private).SetBackgroundResource(_BackgroundColor);
-            View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetBackgroundResource(_BackgroundColor);
+            _View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_MainLayout).SetBackgroundResource(_BackgroundColor);
+            _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetBackgroundResource(_BackgroundColor);
+            _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetBackgroundResource(_BackgroundColor);
+            _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Urgent).SetBackgroundResource(_BackgroundColor);
+            _View.FindViewById<LinearLayout>(Resource.Id.UItemActivity_Private).SetBackgroundResource(_BackgroundColor);
+            _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Group).SetBackgroundResource(_BackgroundColor);
         }
     }
 }

@@ -33,13 +33,13 @@ namespace Briteria.UserInterface.UserControls
 				
 				if(_ShowButton3)
 				{
-					View.FindViewById<View>(Resource.Id.UGen_TabButton_VerticalSeparator2).Visibility = ViewStates.Visible;
-					View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3).Visibility = ViewStates.Visible;
+					_View.FindViewById<View>(Resource.Id.UGen_TabButton_VerticalSeparator2).Visibility = ViewStates.Visible;
+					_View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3).Visibility = ViewStates.Visible;
 				}
 				else
 				{
-					View.FindViewById<View>(Resource.Id.UGen_TabButton_VerticalSeparator2).Visibility = ViewStates.Gone;
-					View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3).Visibility = ViewStates.Gone;
+					_View.FindViewById<View>(Resource.Id.UGen_TabButton_VerticalSeparator2).Visibility = ViewStates.Gone;
+					_View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3).Visibility = ViewStates.Gone;
 				}
 			}
 		}
@@ -65,16 +65,16 @@ namespace Briteria.UserInterface.UserControls
 			_ClickButtonColor = 2131034119;
 			_NoClickButtonColor = 2131034117;
 
-			LinearLayout _Button1 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
-			LinearLayout _Button2 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
-			LinearLayout _Button3 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
+			LinearLayout _Button1 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
+			LinearLayout _Button2 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
+			LinearLayout _Button3 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
 
 
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator1).SetBackgroundResource(_BackgroundColor);
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator1).SetBackgroundResource(_BackgroundColor);
 
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator2).SetBackgroundResource(_BackgroundColor);
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator2).SetBackgroundResource(_BackgroundColor);
 
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator3).SetBackgroundResource(_BackgroundColor);
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator3).SetBackgroundResource(_BackgroundColor);
 
 			MutualExclusionChecked = false;
 			ShowButton3 = true;
@@ -82,7 +82,7 @@ namespace Briteria.UserInterface.UserControls
 
 
 			//EVENTS
-			_Button1 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
+			_Button1 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
 			_Button1.SetBackgroundResource(Resource.Drawable.UGen_TabButton_Click);
 			_Button1.Click += (sender, arg) =>
 			{
@@ -115,7 +115,7 @@ namespace Briteria.UserInterface.UserControls
 			};
 
 			Button2IsClick = true;
-			_Button2 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
+			_Button2 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
 			_Button2.SetBackgroundResource(Resource.Drawable.UGen_TabButton_Click);
 			_Button2.Click += (sender, arg) =>
 			{
@@ -148,7 +148,7 @@ namespace Briteria.UserInterface.UserControls
 			};
 
 			Button3IsClick = true;
-			_Button3 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
+			_Button3 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
 			_Button3.SetBackgroundResource(Resource.Drawable.UGen_TabButton_Click);
 			_Button3.Click += (sender, arg) =>
 			{
@@ -180,9 +180,9 @@ namespace Briteria.UserInterface.UserControls
 			
 		public void SetButtonClicked(int buttonNumber)
 		{
-			LinearLayout _Button1 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
-			LinearLayout _Button2 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
-			LinearLayout _Button3 = View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
+			LinearLayout _Button1 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
+			LinearLayout _Button2 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
+			LinearLayout _Button3 = _View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
 
 			switch(buttonNumber)
 			{
@@ -217,37 +217,37 @@ namespace Briteria.UserInterface.UserControls
 
 		public void SetButton1(int image, string text)
 		{
-			View.FindViewById<ImageView>(Resource.Id.UGen_TabButton_Image1).SetImageResource(image);
-			View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView1).Text = text;
+			_View.FindViewById<ImageView>(Resource.Id.UGen_TabButton_Image1).SetImageResource(image);
+			_View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView1).Text = text;
 		}
 
 		public void SetButton2(int image, string text)
 		{
-			View.FindViewById<ImageView>(Resource.Id.UGen_TabButton_Image2).SetImageResource(image);
-			View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView2).Text = text;
+			_View.FindViewById<ImageView>(Resource.Id.UGen_TabButton_Image2).SetImageResource(image);
+			_View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView2).Text = text;
 		}
 
 		public void SetButton3(int image, string text)
 		{
-			View.FindViewById<ImageView>(Resource.Id.UGen_TabButton_Image3).SetImageResource(image);
-			View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView3).Text = text;
+			_View.FindViewById<ImageView>(Resource.Id.UGen_TabButton_Image3).SetImageResource(image);
+			_View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView3).Text = text;
 		}
 
 
 		public void SetTextStyle(int textStyle)
 		{
-			View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView1).SetTextAppearance(_activity.ApplicationContext, textStyle);
-			View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView2).SetTextAppearance(_activity.ApplicationContext, textStyle);
-			View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView3).SetTextAppearance(_activity.ApplicationContext, textStyle);
+			_View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView1).SetTextAppearance(_activity.ApplicationContext, textStyle);
+			_View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView2).SetTextAppearance(_activity.ApplicationContext, textStyle);
+			_View.FindViewById<TextView>(Resource.Id.UGen_TabButton_TextView3).SetTextAppearance(_activity.ApplicationContext, textStyle);
 		}
 
 		public void SetBackground(int color)
 		{
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator1).SetBackgroundResource(color);
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator1).SetBackgroundResource(color);
 
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator2).SetBackgroundResource(color);
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator2).SetBackgroundResource(color);
 
-			View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator3).SetBackgroundResource(color);
+			_View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_HorizontalSeparator3).SetBackgroundResource(color);
 		}
 
 

@@ -146,7 +146,7 @@ namespace Briteria.UserInterface.Pages
             _TabButton.MutualExclusionChecked = false;
 
             //TAB
-            LinearLayout TabButton1 = (LinearLayout)_TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
+            LinearLayout TabButton1 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
             TabButton1.Click += (s, arg) =>
             {
                 if (_TabButton.Button1IsClick && (_TabButton.Button2IsClick || _TabButton.Button3IsClick))
@@ -162,7 +162,7 @@ namespace Briteria.UserInterface.Pages
             };
 
 
-            LinearLayout TabButton2 = (LinearLayout)_TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
+            LinearLayout TabButton2 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
             TabButton2.Click += (s, arg) =>
             {
 
@@ -178,7 +178,7 @@ namespace Briteria.UserInterface.Pages
                 }
             };
 
-            LinearLayout TabButton3 = (LinearLayout)_TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
+            LinearLayout TabButton3 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
             TabButton3.Click += (s, arg) =>
             {
 
@@ -236,7 +236,7 @@ namespace Briteria.UserInterface.Pages
             _ActivitiesPending_FilterSectionBackground = FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSectionBackground);
             _ActivitiesPending_FilterSectionBackground.Visibility = ViewStates.Gone;
 
-            LinearLayout FilterButton = (LinearLayout)_ActivitiesPending_FilterButton.View;
+            LinearLayout FilterButton = (LinearLayout)_ActivitiesPending_FilterButton._View;
             FilterButton.Click += (s, arg) =>
             {
 
@@ -264,9 +264,9 @@ namespace Briteria.UserInterface.Pages
             _SelectSubject.Set("ALL", "CATEGORY/RIDE:", true);
             _SelectSubject.SetSeparatorSize(0, 0);
 
-            LinearLayout _SelectSubjectButton = (LinearLayout)_SelectSubject.View;
+            LinearLayout _SelectSubjectButton = (LinearLayout)_SelectSubject._View;
             _SelectSubjectButton.Click += this._SelectSubjectButton_Click;
-            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_SelectSubject.View, parameters);
+            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_SelectSubject._View, parameters);
 
 
             _FilterByWord = String.Empty;
@@ -275,7 +275,7 @@ namespace Briteria.UserInterface.Pages
             _Name.Init(FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2), false);
             _Name.Set("FILTER by WORD:", "filter by words inside database", String.Empty);
             _Name.SetSeparatorSize(1, (3 * WidthScreen) / 8);
-            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_Name.View, parameters);
+            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_Name._View, parameters);
 
 
             _activityPriority = new List<UrgencyCode>();
@@ -288,7 +288,7 @@ namespace Briteria.UserInterface.Pages
             _Priority.SetElement(0, 2, String.Empty, "Low", Resource.Drawable.PriorityBassa, true);
             _Priority.MinSelectedChecked = 1;
             _Priority.SetSeparatorSize(1, (3 * WidthScreen) / 8);
-            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_Priority.View, parameters);
+            FindViewById<LinearLayout>(Resource.Id.ActivitiesPending_FilterSection2).AddView(_Priority._View, parameters);
 
 
             UGen_GroupButtons ButtonSection = new UGen_GroupButtons(this.ApplicationContext);
@@ -596,9 +596,9 @@ namespace Briteria.UserInterface.Pages
 
                         changeBackgroundColor = !changeBackgroundColor;
 
-                        _ActivitiesPending_ActivitiesFoundSection2.AddView(_ActivitiesPending_ActivitiesFoundSectionElement.View, actionParams);
+                        _ActivitiesPending_ActivitiesFoundSection2.AddView(_ActivitiesPending_ActivitiesFoundSectionElement._View, actionParams);
 
-                        LinearLayout ButtonItem = (LinearLayout)_ActivitiesPending_ActivitiesFoundSectionElement.View;
+                        LinearLayout ButtonItem = (LinearLayout)_ActivitiesPending_ActivitiesFoundSectionElement._View;
                         ButtonItem.Click += (s, arg) =>
                         {
                             OpenSelectedActivity(activity.ScheduledActivityId);

@@ -40,7 +40,7 @@ namespace Briteria.UserInterface.UserControls
         }
         public void Init(View convertView)
         {
-            View = convertView;
+            _View = convertView;
             _containerResourceId = Resource.Id.gen_itemActivity_group_main;
             _BackgroundColor = Resource.Color.appBgColor;
             _ButtonColor = Resource.Color.gen_itemActivity_bg;
@@ -49,45 +49,45 @@ namespace Briteria.UserInterface.UserControls
         {
             if (!showBorder)
             {
-                View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(_BackgroundColor);
+                _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(_BackgroundColor);
             }
         }
         public void SetBorder(int borderColor, float borderSize = 0.5f)
         {
-            View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(borderColor);
-            View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetPadding(ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize));
+            _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(borderColor);
+            _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetPadding(ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize), ConvertDpToPixels(borderSize));
         }
         public void SetBorder(int borderColor, double left, double top, double right, double bottom)
         {
             _ButtonColor = borderColor;
-            View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(_ButtonColor);
-            View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
+            _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetBackgroundResource(_ButtonColor);
+            _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_border).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
         }
         public void SetBorderInner(int borderColor, double left, double top, double right, double bottom)
         {
-            View.FindViewById<RelativeLayout>(Resource.Id.gen_itemActivity_group_date).SetBackgroundResource(borderColor);
-            View.FindViewById<RelativeLayout>(Resource.Id.gen_itemActivity_group_date).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
+            _View.FindViewById<RelativeLayout>(Resource.Id.gen_itemActivity_group_date).SetBackgroundResource(borderColor);
+            _View.FindViewById<RelativeLayout>(Resource.Id.gen_itemActivity_group_date).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
         }
 
         public void ShowStatus(bool showActivityStatus)
         {
             if (showActivityStatus)
             {
-                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Visible;
+                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Visible;
             }
             else
             {
-                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Gone;
+                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Gone;
             }
         }
         public void SetStatusImage(int Status)
         {
-            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).SetImageResource(Status);
-            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Visible;
+            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).SetImageResource(Status);
+            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).Visibility = ViewStates.Visible;
         }
         public void SetDate(DateTime date)
         {
-            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Text = date.ToString("MMM dd", CultureInfo.InvariantCulture);
+            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Text = date.ToString("MMM dd", CultureInfo.InvariantCulture);
         }
         public void SetPriorityImage(UrgencyCode priority)
         {
@@ -98,27 +98,27 @@ namespace Briteria.UserInterface.UserControls
             Canvas canvas = new Canvas(bmp);
             canvas.DrawCircle(ConvertDpToPixels(64), ConvertDpToPixels(64), ConvertDpToPixels(64), paint);
 
-            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetAdjustViewBounds(true);
-            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetImageBitmap(bmp);
+            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetAdjustViewBounds(true);
+            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetImageBitmap(bmp);
         }
         public void LoadOthersConfiguration()
         {
             Set("Load Older activities");
-            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Visibility = ViewStates.Gone;
-            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Visibility = ViewStates.Gone;
-            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Visibility = ViewStates.Gone;
+            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Visibility = ViewStates.Gone;
+            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Visibility = ViewStates.Gone;
+            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Visibility = ViewStates.Gone;
         }
         public void SetGroup(string group)
         {
-            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Text = group;
+            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Text = group;
         }
         public void SetName(string name)
         {
-            View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Text = name;
+            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Text = name;
         }
         public void SetArrowImage(int arrow)
         {
-            View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_arrow).SetImageResource(arrow);
+            _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_arrow).SetImageResource(arrow);
         }
         public void Set(DateTime date, UrgencyCode priority, string group, string name)
         {
@@ -147,17 +147,17 @@ namespace Briteria.UserInterface.UserControls
             if (isButton)
             {
                 _ButtonColor = color;
-                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).SetBackgroundResource(_ButtonColor);
-                View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).SetBackgroundResource(_ButtonColor);
-                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetBackgroundResource(_ButtonColor);
-                View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).SetBackgroundResource(_ButtonColor);
-                View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).SetBackgroundResource(_ButtonColor);
-                View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_arrow).SetBackgroundResource(_ButtonColor);
+                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_activityStatus).SetBackgroundResource(_ButtonColor);
+                _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).SetBackgroundResource(_ButtonColor);
+                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_priority).SetBackgroundResource(_ButtonColor);
+                _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).SetBackgroundResource(_ButtonColor);
+                _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).SetBackgroundResource(_ButtonColor);
+                _View.FindViewById<ImageView>(Resource.Id.gen_itemActivity_image_arrow).SetBackgroundResource(_ButtonColor);
             }
             else
             {
                 _BackgroundColor = color;
-                View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_main).SetBackgroundResource(_BackgroundColor);
+                _View.FindViewById<LinearLayout>(Resource.Id.gen_itemActivity_group_main).SetBackgroundResource(_BackgroundColor);
             }
         }
 

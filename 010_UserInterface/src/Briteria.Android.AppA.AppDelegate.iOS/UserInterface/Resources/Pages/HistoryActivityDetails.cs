@@ -251,7 +251,7 @@ namespace Briteria.UserInterface.Pages
             UILisBtn_Activity.Set(null, "ACTIVITY DETAILS:", true);
             UILisBtn_Activity.SetTextBold(true, true);
             UILisBtn_Activity.SetSeparatorSize(0, 0);
-            UILisBtn_Activity.View.Click += async (object o, EventArgs e) =>
+            UILisBtn_Activity._View.Click += async (object o, EventArgs e) =>
             {
                 Intent exchangeData = new Intent(this, typeof(ActivityDetails));
                 exchangeData.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
@@ -279,7 +279,7 @@ namespace Briteria.UserInterface.Pages
                 this.StartActivityForResult(exchangeData, 0);
                 this.OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left);
             };
-            FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(UILisBtn_Activity.View, Params);
+            FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(UILisBtn_Activity._View, Params);
 
             /*------------------------------------------------------------
              * Scheduled Activity Notes
@@ -304,7 +304,7 @@ namespace Briteria.UserInterface.Pages
 
                 }
 
-                FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TTW_ActivityNotes.View, Params);
+                FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TTW_ActivityNotes._View, Params);
             }
 
 
@@ -319,7 +319,7 @@ namespace Briteria.UserInterface.Pages
                 TTV_Steps.SetTextBold(0, 0, true, true);
                 TTV_Steps.SetElement(0, 0, "STEPS", null);
                 TTV_Steps.SetSeparatorSize(0, 0);
-                FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TTV_Steps.View, Params);
+                FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TTV_Steps._View, Params);
 
                 /*------------------------------------------------------------
                  * Inflate Step details 
@@ -371,7 +371,7 @@ namespace Briteria.UserInterface.Pages
                         {
                             ActivityStep.SetArrowColor(Resource.Color.orange);
                             int position = i;
-                            ActivityStep.View.FindViewById<ImageView>(Resource.Id.TableSingleActionBtn_ImageView_Arrow).Click += (object s, EventArgs arg) =>
+                            ActivityStep._View.FindViewById<ImageView>(Resource.Id.TableSingleActionBtn_ImageView_Arrow).Click += (object s, EventArgs arg) =>
                             {
                                 Intent exchData = new Intent(this, typeof(EditTextPage));
                                 exchData.PutStringArrayListExtra("EditTextPagePath", this.Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
@@ -393,7 +393,7 @@ namespace Briteria.UserInterface.Pages
                         ActivityStep.ShowBorder(false);
                         ActivityStep.SetSeparatorSize(1, 3 * WidthScreen / 8);
 
-                        FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(ActivityStep.View, Params);
+                        FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(ActivityStep._View, Params);
                         listSteps.Add(ActivityStep);
                     }
                 }//if steps != null 
@@ -513,7 +513,7 @@ namespace Briteria.UserInterface.Pages
             }
 
             TBTN_Attachments.SetSeparatorSize(2, 0);
-            FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TBTN_Attachments.View, Params);
+            FindViewById<LinearLayout>(Resource.Id.HistoryActivityDetails_LinearLayout_Body).AddView(TBTN_Attachments._View, Params);
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)

@@ -58,8 +58,8 @@ namespace Briteria.UserInterface.UserControls
 			base.Init (layout, attachToRoot);
 			
 			_containerResourceId = Resource.Id.UGen_GridImages;
-			_Title = View.FindViewById<TextView> (Resource.Id.UGen_GridImages_TextViewTitle);
-			_GridImages = View.FindViewById<GridView> (Resource.Id.UGen_GridImages_GridViewImages);
+			_Title = _View.FindViewById<TextView> (Resource.Id.UGen_GridImages_TextViewTitle);
+			_GridImages = _View.FindViewById<GridView> (Resource.Id.UGen_GridImages_GridViewImages);
 		}
 		
 		public void SetNumberCols(int numCols)

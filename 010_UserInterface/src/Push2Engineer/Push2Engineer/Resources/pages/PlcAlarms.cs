@@ -114,7 +114,7 @@ namespace Briteria.UserInterface.Pages
                     buttonRow.SetTextStyleBody(Resource.Style.Body2_LightBlue);
                     buttonRow.SetBody(plc.Plc.Description);
                     buttonRow.SetNumber_R(plcList.Count - plc.Plc.PlcId);
-                    buttonRow.View.FindViewById<LinearLayout>(Resource.Id.UGenLVPlcImageButton).Click += (s, arg) =>
+                    buttonRow._View.FindViewById<LinearLayout>(Resource.Id.UGenLVPlcImageButton).Click += (s, arg) =>
                     {
                         Intent intent = new Intent(this, typeof(PlcHistoryAlarms));
                         List<string> listArgument = new List<string>();
@@ -133,7 +133,7 @@ namespace Briteria.UserInterface.Pages
 
                     };
                     _PlcAlarms_AlarmsFoundSection.AddView(
-                            buttonRow.View,
+                            buttonRow._View,
                             toAdd);
                 }
         }
