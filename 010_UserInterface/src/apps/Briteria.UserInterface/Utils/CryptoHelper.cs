@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 using Android.Graphics;
 using Briteria.Common;
@@ -16,34 +14,14 @@ namespace Briteria.UserInterface.Utils
         public string DestinationFile { get; set; }
     }
 
-    // Attachments are kept on the device encrypted (AES, the IV ahead of the data, ".opr" files); they are
-    // decrypted into the Temp/Decr folder to be shown, and that folder is cleared at sign-in and sign-out.
+    // Attachments are kept on the device encrypted by AndroidEncryption (".opr" files); they are decrypted into the
+    // Temp/Decr folder to be shown, and that folder is cleared at sign-in and sign-out.
     public static class CryptoHelper
     {
-        static readonly byte[] Key = SHA256.HashData(Encoding.UTF8.GetBytes("Briteria.Opera.Attachments"));
-
         public static async Task<bool> EncryptBigFileAsync(string sourceFile, string destFile)
         {
-            try
-            {
-                using (var aes = Aes.Create())
-                using (var source = File.OpenRead(sourceFile))
-                using (var dest = File.Create(destFile))
-                {
-                    aes.Key = Key;
-                    await dest.WriteAsync(aes.IV, 0, aes.IV.Length);
-                    using (var crypto = new CryptoStream(dest, aes.CreateEncryptor(), CryptoStreamMode.Write))
-                    {
-                        await source.CopyToAsync(crypto);
-                    }
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Logger.Logger.Default.Log("CryptoHelper - encryption failed: " + sourceFile, LogType.Error, ex);
-                return false;
-            }
+            await Task.Run(() => new AndroidEncryption().EncryptBigFile(sourceFile, destFile));
+            return File.Exists(destFile);
         }
 
         public static DecryptionResult DecryptAttachment(DB_Attachment attachment)
@@ -52,16 +30,16 @@ namespace Briteria.UserInterface.Utils
                 return new DecryptionResult { Success = File.Exists(attachment.FullFilePath), DestinationFile = attachment.FullFilePath };
 
             var destFile = System.IO.Path.Combine(App.Global.DecryptTempDataPath, attachment.FileName ?? System.IO.Path.GetFileNameWithoutExtension(attachment.FullFilePath));
-            try
+            if (Decrypt(attachment.FullFilePath, destFile))
             {
-                File.WriteAllBytes(destFile, Decrypt(attachment.FullFilePath));
+                // AndroidEncryption fills the last block with zeros: the row knows the file's size.
+                using (var file = File.OpenWrite(destFile))
+                    if (file.Length - attachment.FileSize is > 0 and < 16)
+                        file.SetLength(attachment.FileSize);
                 return new DecryptionResult { Success = true, DestinationFile = destFile };
             }
-            catch (Exception ex)
-            {
-                Logger.Logger.Default.Log("CryptoHelper - decryption failed: " + attachment.FullFilePath, LogType.Error, ex);
-                return new DecryptionResult { Success = false };
-            }
+            Logger.Logger.Default.Log("CryptoHelper - decryption failed: " + attachment.FullFilePath, LogType.Error);
+            return new DecryptionResult { Success = false };
         }
 
         public static Task<DecryptionResult> DecryptAttachmentAsync(DB_Attachment attachment)
@@ -71,8 +49,9 @@ namespace Briteria.UserInterface.Utils
 
         public static Bitmap DecryptAndShrinkBitmap(string encryptedFile, int width, int height)
         {
-            var data = Decrypt(encryptedFile);
-            var bitmap = BitmapFactory.DecodeByteArray(data, 0, data.Length);
+            var destFile = System.IO.Path.Combine(App.Global.DecryptTempDataPath, Guid.NewGuid().ToString("N"));
+            var bitmap = Decrypt(encryptedFile, destFile) ? BitmapFactory.DecodeFile(destFile) : null;
+            File.Delete(destFile);
             return bitmap == null ? null : Bitmap.CreateScaledBitmap(bitmap, width, height, true);
         }
 
@@ -87,20 +66,9 @@ namespace Briteria.UserInterface.Utils
             });
         }
 
-        static byte[] Decrypt(string encryptedFile)
+        static bool Decrypt(string encryptedFile, string destFile)
         {
-            using (var aes = Aes.Create())
-            using (var source = File.OpenRead(encryptedFile))
-            using (var result = new MemoryStream())
-            {
-                var iv = new byte[aes.BlockSize / 8];
-                source.ReadExactly(iv);
-                using (var crypto = new CryptoStream(source, aes.CreateDecryptor(Key, iv), CryptoStreamMode.Read))
-                {
-                    crypto.CopyTo(result);
-                }
-                return result.ToArray();
-            }
+            return Task.Run(() => new AndroidEncryption().DecryptBigFile(encryptedFile, destFile)).GetAwaiter().GetResult();
         }
     }
 }
