@@ -22,6 +22,9 @@ namespace Briteria.Tests
 
             Assert.Equal(AppDevice.Text("Msg_Login_opera_expired"), _device.SignInOnLogin("mrossi", "rossi2024"));
             Assert.Equal("Login", _device.Screen);
+            // an outside program (the host's "start") cannot open the main menu past the notice
+            Assert.StartsWith("error: InvalidOperationException: MainMenu is not exported", Device.Command("start MainMenu"));
+            Assert.Equal("Login", _device.Screen);
         }
 
         [Fact]
@@ -100,6 +103,11 @@ namespace Briteria.Tests
                 Device.Back();
                 Assert.Equal("MainMenu", _device.Screen);
             }
+            Device.Command("nfc on"); // with an NFC reader, a long press on the QR tile opens the tag settings
+            Device.LongClick("nfcqrcode_layout");
+            Assert.Equal("EntityFilterCodePage", _device.Screen);
+            Device.Back();
+            Device.NfcReader = false;
             Device.ScanText = "[Park]-10-1"; // Thunder Loop's QR code pins the ride on the menu
             Device.Click("nfcqrcode_layout");
 

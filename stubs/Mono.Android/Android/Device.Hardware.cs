@@ -1,5 +1,5 @@
 // Stand-in: what the device's hardware, its file picker and Google Play services answer (not an Android API), set by the host or
-// a test. By default: no fingerprint sensor, nothing in front of the camera, no Play services.
+// a test. By default: no fingerprint sensor, no NFC reader, nothing in front of the camera, no Play services.
 namespace Android
 {
     public static partial class Device
@@ -8,6 +8,12 @@ namespace Android
         public static bool FingerprintSensor { get; set; }
         public static bool FingerprintEnrolled { get; set; } = true;
         public static bool FingerprintAccepted { get; set; } = true;
+
+        /// <summary>The device has an NFC reader (Plugin.NFC), switched on or off; while switched on it hands the tags it
+        /// reads to the app that listens (NfcListener, set by Plugin.NFC's StartListening; null: none).</summary>
+        public static bool NfcReader { get; set; }
+        public static bool NfcEnabled { get; set; }
+        public static System.Action<string> NfcListener { get; set; }
 
         /// <summary>What a barcode scan sees (ZXing.Mobile): the text of a code, or an image file decoded by ZXing.
         /// Neither set: the user cancels the scan.</summary>

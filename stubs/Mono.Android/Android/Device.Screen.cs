@@ -1,10 +1,12 @@
 // Stand-in: the user's side of the in-process device (not an Android API): what the current screen shows as
-// plain text, and the actions a host (stubs/AndroidHost) or a test does on it: click, type, pick a list item,
-// press a dialog button, go back, start an activity. Each action runs on the UI thread, then waits until idle.
+// plain text, and the actions a host (stubs/AndroidHost) or a test does on it: click or long-press, type, pick a
+// list item, press a dialog button, go back, start an activity. Each action runs on the UI thread, then waits until idle.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -36,14 +38,24 @@ namespace Android
                         yield return d;
         }
 
-        /// <summary>The view with this id name (or, when none has it, this text) on the current screen; null if none.</summary>
+        /// <summary>The view with this id name (or, when none has it, this text) on the current screen; NAME#N: the N-th
+        /// (from 0) with it, as list rows and table cells repeat their ids; null if none.</summary>
         public static View Find(string idOrText)
         {
             return Run(() =>
             {
                 var all = Roots().SelectMany(Tree).ToList();
-                return all.FirstOrDefault(v => IdName(v.Id) == idOrText) ?? all.FirstOrDefault(v => v is TextView t && t.Text == idOrText);
+                var nth = Regex.Match(idOrText, @"^(.+)#(\d+)$");
+                return Named(all, idOrText).FirstOrDefault()
+                    ?? (nth.Success ? Named(all, nth.Groups[1].Value).ElementAtOrDefault(int.Parse(nth.Groups[2].Value)) : null);
             });
+        }
+
+        /// <summary>The views with this id name, in screen order, or, when none has it, those showing this text.</summary>
+        static IEnumerable<View> Named(List<View> all, string name)
+        {
+            var byId = all.Where(v => IdName(v.Id) == name).ToList();
+            return byId.Count > 0 ? byId : all.Where(v => v is TextView t && t.Text == name);
         }
 
         public static T Find<T>(string idOrText) where T : View => (T)Find(idOrText);
@@ -60,12 +72,38 @@ namespace Android
         // ---- actions ---------------------------------------------------------------------------------------
 
         /// <summary>A tap on the view: its click (a check box toggles).</summary>
-        public static void Click(string id)
+        public static void Click(string id) => Touch(Shown(id), id, false);
+
+        /// <summary>A long press on the view: its long click.</summary>
+        public static void LongClick(string id) => Touch(Shown(id), id, true);
+
+        /// <summary>A touch lands, as on a device, on the view or its nearest ancestor that takes it (clickable, or
+        /// for a long press with a long-click handler), or on a view beneath one of them; a list row that does not
+        /// take it goes to its list.</summary>
+        static void Touch(View v, string id, bool longPress)
         {
-            var v = Shown(id);
-            if (!v.Enabled)
-                throw new InvalidOperationException(id + " is disabled");
-            Run(() => v.PerformClick());
+            Run(() =>
+            {
+                for (var p = v; p != null; p = p.Parent as View)
+                {
+                    var taker = Takes(p, longPress) ? p : Beneath(p, longPress);
+                    if (taker != null)
+                    {
+                        if (!taker.Enabled)
+                            throw new InvalidOperationException((IdName(taker.Id) ?? id) + " is disabled");
+                        if (longPress) taker.PerformLongClick(); else taker.PerformClick();
+                        return;
+                    }
+                    if (p.Parent is AdapterView list)
+                    {
+                        int position = list.IndexOfChild(p);
+                        if (!(longPress ? list.PerformItemLongClick(p, position, position) : list.TapItem(position)))
+                            throw new InvalidOperationException((IdName(list.Id) ?? "the list") + " has no item click");
+                        return;
+                    }
+                }
+                throw new InvalidOperationException("nothing on " + id + " takes a " + (longPress ? "long press" : "tap"));
+            });
             WaitIdle();
         }
 
@@ -77,13 +115,24 @@ namespace Android
             WaitIdle();
         }
 
-        /// <summary>A tap on item <paramref name="position"/> of a list, grid or spinner.</summary>
+        static bool Takes(View v, bool longPress) => longPress ? v.HasLongClick : v.Clickable;
+
+        /// <summary>In a layout whose children stack (relative, frame), a sibling added before the view that fills the
+        /// layout lies beneath it (e.g. a tile's image under its badge): it takes the touch the view does not take.</summary>
+        static View Beneath(View v, bool longPress)
+        {
+            if (!(v.Parent is RelativeLayout || v.Parent is FrameLayout))
+                return null;
+            return ((ViewGroup)v.Parent).Children.TakeWhile(s => s != v).LastOrDefault(s => s.Visibility == ViewStates.Visible && Takes(s, longPress)
+                && s.LayoutParameters?.Width == ViewGroup.LayoutParams.MatchParent && s.LayoutParameters.Height == ViewGroup.LayoutParams.MatchParent);
+        }
+
+        /// <summary>A tap on item <paramref name="position"/> of a list, grid or spinner: the row's own click when
+        /// it takes one, else the list's item click.</summary>
         public static void Item(string list, int position)
         {
             var v = Shown(list) as AdapterView ?? throw new InvalidOperationException(list + " is no list");
-            if (!Run(() => v.TapItem(position)))
-                throw new InvalidOperationException(list + " has no item " + position + " or no item click");
-            WaitIdle();
+            Touch(Run(() => v.GetChildAt(position)) ?? throw new InvalidOperationException(list + " has no item " + position), list, false);
         }
 
         /// <summary>Presses a button of the topmost dialog (by its text or positive/negative/neutral) or picks a
@@ -134,6 +183,27 @@ namespace Android
                 throw new InvalidOperationException("no activity " + name);
             Run(() => ((Context)CurrentActivity ?? App).StartActivity(new Intent(App, type)));
             WaitIdle();
+        }
+
+        /// <summary>The host's "start": what a phone lets an outside program start, the app's launcher activity or
+        /// one its manifest marks exported; the app's other activities only the app starts (StartActivity).</summary>
+        static void StartFromOutside(string name)
+        {
+            var type = FindAppType(name);
+            if (type != null && type.GetCustomAttribute<ActivityAttribute>()?.MainLauncher != true && !Android.Content.PM.PackageManager.IsExported(type.FullName))
+                throw new InvalidOperationException(name + " is not exported: only the app starts it");
+            StartActivity(name);
+        }
+
+        /// <summary>The NFC reader, switched on, reads a tag with this identifier and hands it to the app if it
+        /// listens (Plugin.NFC's StartListening).</summary>
+        static bool ReadNfcTag(string text)
+        {
+            if (!NfcEnabled || NfcListener == null)
+                return false;
+            Run(() => NfcListener(text));
+            WaitIdle();
+            return true;
         }
 
         // ---- the screen as text ----------------------------------------------------------------------------
@@ -207,19 +277,22 @@ namespace Android
                 switch (cmd)
                 {
                     case "": case "screen": WaitIdle(); break;
-                    case "click": Click(Arg(parts, 1)); break;
+                    case "click": Click(Rest(parts)); break;
+                    case "longclick": LongClick(Rest(parts)); break;
                     case "type": TypeText(Arg(parts, 1), parts.Length > 2 ? parts[2] : ""); break;
                     case "item": Item(Arg(parts, 1), int.Parse(Arg(parts, 2))); break;
-                    case "dialog": PressDialogButton(string.Join(" ", parts.Skip(1))); break;
+                    case "dialog": PressDialogButton(Rest(parts)); break;
                     case "back": Back(); break;
                     case "wait": Thread.Sleep(parts.Length > 1 ? int.Parse(parts[1]) : 0); WaitIdle(); break;
-                    case "start": StartActivity(Arg(parts, 1)); break;
-                    case "scan": ScanText = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; ScanImage = null; break;
-                    case "scanimage": ScanImage = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; ScanText = null; break;
-                    case "pick": PickedFile = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; break;
-                    case "camera": CameraFile = Arg(parts, 1) + (parts.Length > 2 ? " " + parts[2] : ""); error = ReturnFromOutside(Result.Ok) ? null : "no app waits for the camera"; WaitIdle(); break;
+                    case "start": StartFromOutside(Arg(parts, 1)); break;
+                    case "scan": ScanText = parts.Length > 1 ? Rest(parts) : null; ScanImage = null; break;
+                    case "scanimage": ScanImage = parts.Length > 1 ? Rest(parts) : null; ScanText = null; break;
+                    case "pick": PickedFile = parts.Length > 1 ? Rest(parts) : null; break;
+                    case "camera": CameraFile = Rest(parts); error = ReturnFromOutside(Result.Ok) ? null : "no app waits for the camera"; WaitIdle(); break;
                     case "fingerprint": FingerprintSensor = Arg(parts, 1) != "none"; FingerprintAccepted = parts[1] == "accept"; break;
-                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, fingerprint accept|reject|none, quit"; break;
+                    case "nfc": NfcReader = true; NfcEnabled = Arg(parts, 1) == "on"; break;
+                    case "nfctag": error = ReadNfcTag(Rest(parts)) ? null : "no app listens for an NFC tag"; break;
+                    default: error = "commands: screen, click TARGET, longclick TARGET, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, fingerprint accept|reject|none, nfc on|off, nfctag TEXT, quit"; break;
                 }
             }
             catch (Exception ex) when (!(ex is ThreadInterruptedException))
@@ -249,5 +322,8 @@ namespace Android
         }
 
         static string Arg(string[] parts, int i) => parts.Length > i ? parts[i] : throw new ArgumentException("missing argument " + i);
+
+        /// <summary>The rest of the line after the command: a target or text with spaces.</summary>
+        static string Rest(string[] parts) => parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : throw new ArgumentException("missing argument 1");
     }
 }

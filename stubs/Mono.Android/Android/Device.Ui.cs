@@ -98,6 +98,7 @@ namespace Android
             _popups.Clear();
             _orphanDialogs.Clear();
             _outsideForResult = null;
+            NfcListener = null;
             LifecycleCallbacks.Clear();
             Toasts.Clear();
             OutsideIntents.Clear();

@@ -1,5 +1,6 @@
-// Stand-in for Plugin.NFC (CrossNFC, INFC, ITagInfo): the device has no NFC hardware, so nothing is supported,
-// available or read.
+// Stand-in for Plugin.NFC (CrossNFC, INFC, ITagInfo): the device's NFC reader, when the host gives it one
+// (Android.Device.NfcReader/NfcEnabled). While the app listens, each tag the reader reads (the host's "nfctag")
+// reaches the app's OnMessageReceived handlers, its identifier as the serial number.
 namespace Plugin.NFC
 {
     public delegate void NdefMessageReceivedEventHandler(ITagInfo tagInfo);
@@ -19,20 +20,31 @@ namespace Plugin.NFC
 
     public static class CrossNFC
     {
-        public static bool IsSupported { get; set; }
+        static Nfc _current;
+
+        public static bool IsSupported => Android.Device.NfcReader;
         public static bool Legacy { get; set; }
-        public static INFC Current { get; } = new NoNfc();
+
+        /// <summary>One per running app: a new start of the app has no handlers yet, as a new process.</summary>
+        public static INFC Current => _current != null && _current.App == Android.Device.App ? _current : (_current = new Nfc());
 
         public static void Init(Android.App.Activity activity) { }
         public static void OnNewIntent(Android.Content.Intent intent) { }
         public static void OnResume() { }
 
-        sealed class NoNfc : INFC
+        sealed class Nfc : INFC
         {
-            public bool IsAvailable => false;
-            public bool IsEnabled => false;
-            public event NdefMessageReceivedEventHandler OnMessageReceived { add { } remove { } }
-            public void StartListening() { }
+            public readonly Android.App.Application App = Android.Device.App;
+            public bool IsAvailable => Android.Device.NfcReader;
+            public bool IsEnabled => Android.Device.NfcEnabled;
+            public event NdefMessageReceivedEventHandler OnMessageReceived;
+            public void StartListening() => Android.Device.NfcListener = id => OnMessageReceived?.Invoke(new TagInfo(id));
+        }
+
+        sealed class TagInfo : ITagInfo
+        {
+            public TagInfo(string serialNumber) => SerialNumber = serialNumber;
+            public string SerialNumber { get; }
         }
     }
 }

@@ -43,6 +43,7 @@ namespace Android.Views
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public virtual Java.Lang.Object Tag { get; set; }
+        /// <summary>Whether a touch stops here (Device.Click): set by a click handler, as on Android.</summary>
         public virtual bool Clickable { get; set; }
         public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
@@ -60,8 +61,10 @@ namespace Android.Views
         /// <summary>The resource id given to SetBackgroundResource (for the screen listing).</summary>
         internal int BackgroundResource;
 
-        public event EventHandler Click;
+        EventHandler _click;
+        public event EventHandler Click { add { _click += value; Clickable = true; } remove => _click -= value; }
         public event EventHandler<LongClickEventArgs> LongClick;
+        internal bool HasLongClick => LongClick != null;
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<KeyEventArgs> KeyPress;
@@ -71,13 +74,17 @@ namespace Android.Views
         public virtual View FindViewById(int id) => Id == id ? this : null;
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
-        public void SetOnClickListener(IOnClickListener l) => _clickListener = l;
+        public void SetOnClickListener(IOnClickListener l)
+        {
+            _clickListener = l;
+            Clickable = true;
+        }
         public virtual void SetOnTouchListener(IOnTouchListener l) => _touchListener = l;
 
         public virtual bool PerformClick()
         {
-            bool handled = Click != null || _clickListener != null;
-            Click?.Invoke(this, EventArgs.Empty);
+            bool handled = _click != null || _clickListener != null;
+            _click?.Invoke(this, EventArgs.Empty);
             _clickListener?.OnClick(this);
             return handled;
         }

@@ -96,10 +96,12 @@ namespace Android.Widget
     {
         public Button(Context context) : base(context)
         {
+            Clickable = true;
         }
 
         public Button(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            Clickable = true;
         }
     }
 

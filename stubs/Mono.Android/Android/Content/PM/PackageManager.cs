@@ -1,7 +1,9 @@
 // Stand-in for Android.Content.PM.PackageManager (Mono.Android): the installed app's version and label, read
-// from its manifest (Properties/AndroidManifest.xml beside the app's Assets/, Android.Device.AssetsDir), and the
-// one other app installed, the camera (its captures are answered by the host, Android.Device.CameraFile).
+// from its manifest (Properties/AndroidManifest.xml beside the app's Assets/, Android.Device.AssetsDir) with the
+// activities it exports, and the one other app installed, the camera (its captures are answered by the host,
+// Android.Device.CameraFile).
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace Android.Content.PM
@@ -14,6 +16,13 @@ namespace Android.Content.PM
         {
             var path = Device.AssetsDir == null ? null : Path.Combine(Device.AssetsDir, "..", "Properties", "AndroidManifest.xml");
             return path != null && File.Exists(path) ? XDocument.Load(path).Root : null;
+        }
+
+        /// <summary>Whether the manifest marks the activity exported (other apps may start it).</summary>
+        internal static bool IsExported(string activity)
+        {
+            var a = Manifest()?.Element("application")?.Elements("activity").FirstOrDefault(e => (string)e.Attribute(A + "name") == activity);
+            return (string)a?.Attribute(A + "exported") == "true";
         }
 
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
