@@ -3,6 +3,7 @@
 // press a dialog button, go back, start an activity. Each action runs on the UI thread, then waits until idle.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -103,6 +104,47 @@ namespace Android
             });
             WaitIdle();
         }
+
+        /// <summary>Sets the date picker dialog on screen to <paramref name="date"/> and confirms it, or else the
+        /// first date picker on screen.</summary>
+        public static void PickDate(DateTime date)
+        {
+            Run(() =>
+            {
+                if (Dialogs.LastOrDefault() is DatePickerDialog d)
+                {
+                    d.UpdateDate(date.Year, date.Month - 1, date.Day);
+                    d.Press((int)DialogButtonType.Positive);
+                }
+                else
+                    Picker<DatePicker>().DateTime = date;
+            });
+            WaitIdle();
+        }
+
+        /// <summary>Sets the time picker dialog on screen to <paramref name="time"/> and confirms it, or else the
+        /// first time picker on screen.</summary>
+        public static void PickTime(TimeSpan time)
+        {
+            Run(() =>
+            {
+                if (Dialogs.LastOrDefault() is TimePickerDialog d)
+                {
+                    d.UpdateTime(time.Hours, time.Minutes);
+                    d.Press((int)DialogButtonType.Positive);
+                }
+                else
+                {
+                    var picker = Picker<TimePicker>();
+                    picker.Hour = time.Hours;
+                    picker.Minute = time.Minutes;
+                }
+            });
+            WaitIdle();
+        }
+
+        static T Picker<T>() where T : View
+            => Roots().SelectMany(Tree).OfType<T>().FirstOrDefault() ?? throw new InvalidOperationException("no " + typeof(T).Name + " on " + ScreenName());
 
         /// <summary>The back key: closes a popup or cancelable dialog, returns from an outside app, or goes to
         /// the activity's back handling.</summary>
@@ -218,8 +260,10 @@ namespace Android
                     case "scanimage": ScanImage = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; ScanText = null; break;
                     case "pick": PickedFile = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; break;
                     case "camera": CameraFile = Arg(parts, 1) + (parts.Length > 2 ? " " + parts[2] : ""); error = ReturnFromOutside(Result.Ok) ? null : "no app waits for the camera"; WaitIdle(); break;
+                    case "date": PickDate(DateTime.ParseExact(Arg(parts, 1), "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
+                    case "time": PickTime(TimeSpan.ParseExact(Arg(parts, 1), @"h\:mm", CultureInfo.InvariantCulture)); break;
                     case "fingerprint": FingerprintSensor = Arg(parts, 1) != "none"; FingerprintAccepted = parts[1] == "accept"; break;
-                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, fingerprint accept|reject|none, quit"; break;
+                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, date YYYY-MM-DD, time HH:MM, fingerprint accept|reject|none, quit"; break;
                 }
             }
             catch (Exception ex) when (!(ex is ThreadInterruptedException))

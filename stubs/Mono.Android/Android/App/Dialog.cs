@@ -160,12 +160,16 @@ namespace Android.App
 
     public class DatePickerDialog : AlertDialog
     {
+        DateTime _date;
+
         public DatePickerDialog(Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : base(context)
         {
-            var date = new DateTime(year, monthOfYear + 1, dayOfMonth);
-            SetButton((int)DialogButtonType.Positive, "OK", (s, e) => callBack?.Invoke(this, new DateSetEventArgs(date)));
+            UpdateDate(year, monthOfYear, dayOfMonth);
+            SetButton((int)DialogButtonType.Positive, "OK", (s, e) => callBack?.Invoke(this, new DateSetEventArgs(_date)));
             SetButton((int)DialogButtonType.Negative, "Cancel", null);
         }
+
+        public virtual void UpdateDate(int year, int month, int dayOfMonth) => _date = new DateTime(year, month + 1, dayOfMonth);
 
         public class DateSetEventArgs : EventArgs
         {
@@ -180,10 +184,19 @@ namespace Android.App
 
     public class TimePickerDialog : AlertDialog
     {
+        int _hourOfDay, _minute;
+
         public TimePickerDialog(Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView) : base(context)
         {
-            SetButton((int)DialogButtonType.Positive, "OK", (s, e) => callBack?.Invoke(this, new TimeSetEventArgs(hourOfDay, minute)));
+            UpdateTime(hourOfDay, minute);
+            SetButton((int)DialogButtonType.Positive, "OK", (s, e) => callBack?.Invoke(this, new TimeSetEventArgs(_hourOfDay, _minute)));
             SetButton((int)DialogButtonType.Negative, "Cancel", null);
+        }
+
+        public virtual void UpdateTime(int hourOfDay, int minuteOfHour)
+        {
+            _hourOfDay = hourOfDay;
+            _minute = minuteOfHour;
         }
 
         public class TimeSetEventArgs : EventArgs
