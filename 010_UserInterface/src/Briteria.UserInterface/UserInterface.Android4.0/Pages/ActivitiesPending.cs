@@ -31,6 +31,8 @@ namespace Briteria.UserInterface.Pages
 
         //FILTER
         List<Java.Lang.Integer> _SelectSubjects = null;
+        List<Int32> _SelectedRideIds = new List<Int32>();
+        List<Int32> _SelectedCategoryIds = new List<Int32>();
         String _FilterByWord = null;
         List<UrgencyCode> _activityPriority = null;
         Boolean? _activitySpecialTools = null;
@@ -41,6 +43,7 @@ namespace Briteria.UserInterface.Pages
         Boolean? IsDateSortingDesc = null;
         Boolean? IsPrioritySortingDesc = null;
         Boolean? IsCategorySortingDesc = null;
+        Boolean _SortingButtonsSubscribed = false;
 
         //FILTER
         Boolean _ActivitiesFoundButtonIsClick = false;
@@ -336,6 +339,8 @@ namespace Briteria.UserInterface.Pages
 
                 _SelectSubject.Set("ALL", "CATEGORY/RIDE:", true);
                 _SelectSubjects.Clear();
+                _SelectedRideIds.Clear();
+                _SelectedCategoryIds.Clear();
 
                 _Priority.SetCheckBox(0, 0, true, true);
                 _Priority.SetCheckBox(0, 1, true, true);
@@ -375,10 +380,8 @@ namespace Briteria.UserInterface.Pages
         private async void _SelectSubjectButton_Click(object sender, EventArgs e)
         {
             Intent exchangeData = new Intent(this, typeof(SelectSubject));
-            exchangeData.PutStringArrayListExtra("SelectSubjectPath", Intent.GetStringArrayListExtra("ActivitiesPendingPath").ToList());
+            exchangeData.PutStringArrayListExtra("SelectSubject_Path", Intent.GetStringArrayListExtra("ActivitiesPendingPath").ToList());
             exchangeData.PutExtra("PreviousPage", "ActivitiesPending");
-
-            List<String> ListSelectSubjectName = new List<String>(RRConfig.RidesList.Count + RRConfig.CategoriesList.Count);
 
             if (Storage.IsCategoryRideListPresent() == false)
             {
@@ -389,11 +392,10 @@ namespace Briteria.UserInterface.Pages
                 }
             }
 
-            exchangeData.PutExtra("SelectSubjectMinSelectedChecked", 1);
-            exchangeData.PutExtra("SelectSubjectMaxSelectedChecked", Storage.GetCategoryRideList().Count);
-            exchangeData.PutExtra("SelectSubjectUseAll", true);
-
-            exchangeData.PutIntegerArrayListExtra("ListPositionSelectSubject", _SelectSubjects);
+            exchangeData.PutExtra("SelectSubject_MinSelectedItems", 1);
+            exchangeData.PutExtra("SelectSubject_MaxSelectedItems", Storage.GetCategoryRideList().Count);
+            exchangeData.PutExtra("SelectSubject_SelectedRideIds", _SelectedRideIds.ToArray());
+            exchangeData.PutExtra("SelectSubject_SelectedCategoryIds", _SelectedCategoryIds.ToArray());
             StartActivityForResult(exchangeData, 0);
             OverridePendingTransition(Resource.Animation.SlideInRight, Resource.Animation.SlideOutRight);
         }
@@ -450,6 +452,9 @@ namespace Briteria.UserInterface.Pages
 
 
                     //STATUS
+                    if (!_SortingButtonsSubscribed)
+                    {
+                    _SortingButtonsSubscribed = true;
                     ImageView _Pending_ActivitiesFoundSortingStatus = FindViewById<ImageView>(Resource.Id.ActivitiesPending_ActivitiesFound_SortingStatus);
                     _Pending_ActivitiesFoundSortingStatus.Click += (s, arg) =>
                    {
@@ -537,6 +542,7 @@ namespace Briteria.UserInterface.Pages
 
                         RefreshUI();
                     };
+                    }
 
                     //FOUND ACTIVITIES
                     List<KeyValuePair<Int32, Int32>> ListOfscheduledActivitiesFilteredOnServerIDAndStatus = new List<KeyValuePair<int, int>>();
@@ -781,7 +787,9 @@ namespace Briteria.UserInterface.Pages
                 _SelectSubjects.Clear();
                 _SelectSubjects = data.GetIntegerArrayListExtra("ListPositionSelectSubject").ToList();
 
-                List<String> resStrList = data.GetStringArrayListExtra("ListSelectSubjects").ToList();
+                _SelectedRideIds = data.GetIntArrayExtra("SelectSubject_SelectedRideIds").ToList();
+                _SelectedCategoryIds = data.GetIntArrayExtra("SelectSubject_SelectedCategoryIds").ToList();
+                List<String> resStrList = data.GetStringArrayListExtra("SelectSubject_SelectedDescriptions").ToList();
 
                 String resStrList2 = null;
                 if (resStrList.Count == 1)
@@ -923,8 +931,8 @@ namespace Briteria.UserInterface.Pages
                                                                                                      null,
                                                                                                      _activitySpecialTools,
                                                                                                      _activitySpareParts,
-                                                                                                     DataBuffer.Storage.GetSelectedRideIDList(),
-                                                                                                     DataBuffer.Storage.GetSelectedCategoryIDList(),
+                                                                                                     _SelectedRideIds,
+                                                                                                     _SelectedCategoryIds,
                                                                                                      null));
 
             if (activityList == null)
