@@ -850,7 +850,8 @@ namespace DatabaseManager.DB
             }
             schedOut.ActivitySteps = actSteps;
 
-            List<DB_Tool> db_tools = (from s in await Database.DB.TableAsync<DB_Tool>() where s.ScheduledActivityId == act.ScheduledActivityId select s).ToList();
+            List<int> toolIds = (from s in await Database.DB.TableAsync<DB_Activity_Tool>() where s.ActivityId == act.ScheduledActivityId select s.ToolId).ToList();
+            List<DB_Tool> db_tools = (from s in await Database.DB.TableAsync<DB_Tool>() where toolIds.Contains(s.ToolId) select s).ToList();
             List<Tool> tools = new List<Tool>();
             foreach (DB_Tool tool in db_tools)
             {
