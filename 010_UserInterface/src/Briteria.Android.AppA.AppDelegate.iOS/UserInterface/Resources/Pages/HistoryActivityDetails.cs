@@ -371,15 +371,15 @@ namespace Briteria.UserInterface.Pages
                         {
                             ActivityStep.SetArrowColor(Resource.Color.orange);
                             int position = i;
-                            ActivityStep.View.FindViewById<ImageView>(Resource.Id.TableSingleActionBtn_ImageView_Arrow).Click += (object s, EventArgs arg) =>
+                            ActivityStep.View.FindViewById<ImageView>(Resource.Id.Gen_ListItemButton_Arrow).Click += (object s, EventArgs arg) =>
                             {
                                 Intent exchData = new Intent(this, typeof(EditTextPage));
-                                exchData.PutStringArrayListExtra("EditTextPagePath", this.Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
-                                exchData.PutExtra("EditTextPageSaveButton", false);
+                                exchData.PutStringArrayListExtra("EditTextPage_Path", this.Intent.GetStringArrayListExtra("HistoryActivityDetailsPath").ToList());
+                                exchData.PutExtra("EditTextPage_SaveButton", false);
                                 exchData.PutExtra("EditTextPage_SubjectPosition", position);
-                                exchData.PutExtra("EditTextPage_TitleTitle", "STEP");
-                                exchData.PutExtra("EditTextPage_TitleBody", ActivityStep.GetBody());
-                                exchData.PutExtra("EditTextPage_BodyBody", _StepsNotes[position]);
+                                exchData.PutExtra("EditTextPage_Title", "STEP");
+                                exchData.PutExtra("EditTextPage_Subtitle", ActivityStep.GetBody());
+                                exchData.PutExtra("EditTextPage_BodyText", _StepsNotes[position]);
                                 exchData.PutExtra("PreviousPage", "HistoryActivityDetails");
                                 this.StartActivityForResult(exchData, 0);
                                 this.OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left);
