@@ -781,14 +781,17 @@ namespace Briteria.UserInterface.Pages
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
+            if (resultCode == Result.Ok && data.HasExtra("SelectSubject_SelectedRideIds"))
+            {
+                _SelectedRideIds = data.GetIntArrayExtra("SelectSubject_SelectedRideIds").ToList();
+                _SelectedCategoryIds = data.GetIntArrayExtra("SelectSubject_SelectedCategoryIds").ToList();
+            }
 
             if (resultCode == Result.Ok)
             {
                 _SelectSubjects.Clear();
                 _SelectSubjects = data.GetIntegerArrayListExtra("ListPositionSelectSubject").ToList();
 
-                _SelectedRideIds = data.GetIntArrayExtra("SelectSubject_SelectedRideIds").ToList();
-                _SelectedCategoryIds = data.GetIntArrayExtra("SelectSubject_SelectedCategoryIds").ToList();
                 List<String> resStrList = data.GetStringArrayListExtra("SelectSubject_SelectedDescriptions").ToList();
 
                 String resStrList2 = null;
