@@ -41,7 +41,7 @@ namespace Briteria.DeviceService
         }
 
         readonly List<Upload> _uploads = new List<Upload>();
-        readonly Dictionary<Guid, Attachment> _uploaded = new Dictionary<Guid, Attachment>();
+        readonly Dictionary<(Guid, int), Attachment> _uploaded = new Dictionary<(Guid, int), Attachment>();
         readonly Dictionary<Guid, Upload> _supportUploads = new Dictionary<Guid, Upload>();
 
         /// <summary>Support files received, by container file name (zip of the device's DB or logs).</summary>
@@ -169,9 +169,9 @@ namespace Briteria.DeviceService
 
         ResBase StartUpload(CmdStartAttUpload c, Session s)
         {
-            if (c.LocalToken != Guid.Empty && _uploaded.TryGetValue(c.LocalToken, out var done))
+            if (c.LocalToken != Guid.Empty && _uploaded.TryGetValue((c.LocalToken, c.LocalAttachmentId), out var done))
                 return new ResStartAttUpload { AttachmentId = done.AttachmentId, FileDataId = done.FileDataId };
-            var up = c.LocalToken == Guid.Empty ? null : _uploads.FirstOrDefault(u => u.Token == c.LocalToken);
+            var up = c.LocalToken == Guid.Empty ? null : _uploads.FirstOrDefault(u => u.Token == c.LocalToken && u.LocalAttachmentId == c.LocalAttachmentId);
             if (up == null)
                 _uploads.Add(up = new Upload { Id = Next(_uploads.Select(u => u.Id).Concat(Data.Attachments.Select(x => x.AttachmentId))), Token = c.LocalToken, LocalAttachmentId = c.LocalAttachmentId });
             return new ResStartAttUpload { PendingAttachmentId = up.Id, UploadedSize = up.Bytes.Length };
@@ -211,7 +211,7 @@ namespace Briteria.DeviceService
             Data.Attachments.Add(att);
             _uploads.Remove(up);
             if (up.Token != Guid.Empty)
-                _uploaded[up.Token] = att;
+                _uploaded[(up.Token, up.LocalAttachmentId)] = att;
             var field = act?.ActivityDataList.FirstOrDefault(d => d.StepName == c.StepName && d.StepIndex == c.StepIndex && d.FieldName == c.FieldName);
             if (field != null && !string.IsNullOrEmpty(c.StepName) && !string.IsNullOrEmpty(c.FieldName))
             {
