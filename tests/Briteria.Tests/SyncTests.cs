@@ -61,7 +61,7 @@ namespace Briteria.Tests
                 // activity 4 belongs to another team, attachment 3 to that activity (4 and 5: ride and category documents)
                 Assert.Equal(new[] { 1, 2, 3 }, db.Table<DB_ScheduledActivity>().OrderBy(a => a.ScheduledActivityId).Select(a => a.ScheduledActivityId));
                 Assert.Equal(3, db.Table<DB_Category>().Count());
-                Assert.Equal(new[] { 1, 2, 4, 5 }, db.Table<DB_Attachment>().OrderBy(a => a.AttachmentId).Select(a => a.AttachmentId));
+                Assert.Equal(new[] { 1, 2, 4, 5, 6 }, db.Table<DB_Attachment>().OrderBy(a => a.AttachmentId).Select(a => a.AttachmentId));
                 Assert.Equal(3, db.Table<DB_ActivityStep>().Count(s => s.ScheduledActivityId == 1));
             }
 
@@ -105,7 +105,8 @@ namespace Briteria.Tests
                 Assert.Equal(uploaded.AttachmentId, db.Table<DB_Attachment>().Single(a => a.FileName == "noise.bin").AttachmentId);
                 var image = db.Table<DB_Attachment>().Single(a => a.AttachmentId == 1);
                 var manual = db.Table<DB_Attachment>().Single(a => a.AttachmentId == 2);
-                Assert.True(image.FileLocalAvailable && manual.FileLocalAvailable);
+                var activityImage = db.Table<DB_Attachment>().Single(a => a.AttachmentId == 6); // came in the sync that brought its activity
+                Assert.True(image.FileLocalAvailable && manual.FileLocalAvailable && activityImage.FileLocalAvailable);
                 Assert.True(File.Exists(image.ThumbFilePath) && File.Exists(manual.FullFilePath));
             }
         }

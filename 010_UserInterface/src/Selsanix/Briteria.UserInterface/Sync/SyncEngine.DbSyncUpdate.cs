@@ -43,15 +43,6 @@ namespace Briteria.UserInterface.Sync
                 return res.UrgencyCodes?.Count ?? 0;
             });
 
-            var attRepo = new AttachmentDbRepoAsync(asyncConn);
-            var attDbRepo = new AttachmentDbRepo(App.Storage.NewDbConnection(user.UserId));
-            await ExecuteDbSyncUpdatePhase(DbSyncPhase.UpdateAttachments, new CmdUpdateAttachments(), attRepo.GetMaxLastModify, async (ResUpdateAttachments res) =>
-            {
-                await attRepo.InsertOrUpdateAttachmentsFromServer(res.Attachments, serviceDbRepo, park.Id, attDbRepo);
-                await attRepo.DeleteAttachmentsFromServer(res.Deleted.Union(res.Unauthorized).ToList());
-                return res.Attachments?.Count ?? 0;
-            });
-
             var categoryRepo = new CategoryDbRepoAsync(asyncConn);
             await ExecuteDbSyncUpdatePhase(DbSyncPhase.UpdateCategories, new CmdUpdateCategories(), categoryRepo.GetMaxLastModify, async (ResUpdateCategories res) =>
             {
@@ -146,6 +137,16 @@ namespace Briteria.UserInterface.Sync
                     () => actRepo.GetMaxLastModify(ActivityState.Finished),
                     (ResUpdateHistoryActivities res) => ApplyActivitiesFromServer(actRepo, user, res));
             }
+
+            // attachments last: 008 marks one to download only when its activity is already stored
+            var attRepo = new AttachmentDbRepoAsync(asyncConn);
+            var attDbRepo = new AttachmentDbRepo(App.Storage.NewDbConnection(user.UserId));
+            await ExecuteDbSyncUpdatePhase(DbSyncPhase.UpdateAttachments, new CmdUpdateAttachments(), attRepo.GetMaxLastModify, async (ResUpdateAttachments res) =>
+            {
+                await attRepo.InsertOrUpdateAttachmentsFromServer(res.Attachments, serviceDbRepo, park.Id, attDbRepo);
+                await attRepo.DeleteAttachmentsFromServer(res.Deleted.Union(res.Unauthorized).ToList());
+                return res.Attachments?.Count ?? 0;
+            });
         }
 
         private async Task<int> ApplyActivitiesFromServer(ActivityDbRepoAsync actRepo, UserSettings user, ResUpdateActivities res)
