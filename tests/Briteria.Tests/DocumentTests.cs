@@ -35,14 +35,6 @@ namespace Briteria.Tests
 
         static void Idle() => Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning && !DradeTo.Sync.IsFileTransferRunning, 60000));
 
-        /// <summary>Ride and category documents are fetched on request (as an activity's attachment list asks).</summary>
-        static void Download(params int[] attachmentIds)
-        {
-            new AttachmentDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId)).MarkAttachmentsToDownload(attachmentIds.ToList()).GetAwaiter().GetResult();
-            DradeTo.Sync.StartAwaitableFileTransfer().GetAwaiter().GetResult();
-            Idle();
-        }
-
         /// <summary>A tap on the view <paramref name="id"/> of row <paramref name="position"/> of a list (the rows' own click).</summary>
         static void Tap(string list, int position, string id = null)
         {
@@ -63,9 +55,8 @@ namespace Briteria.Tests
         static void OpenFolder(int position) => Tap("listViewFile", position, "NavigationInFolder_Folder_RL");
 
         [Fact]
-        public void RideManual_OpensInThePdfViewer_DecryptedFromTheDownloadedFile()
+        public void RideManual_IsDownloadedOnTap_AndOpensInThePdfViewer_DecryptedFromTheDownloadedFile()
         {
-            Download(4);
             Device.Click("navDocuments");
             Assert.Equal(new[] { "Roller coasters", "Water rides" }, Names("listViewFile", "Folder_Name"));
             OpenFolder(0);
@@ -85,20 +76,18 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void CategoryImage_NotYetDownloaded_IsRefused_ThenOpensFullScreenOnceDownloaded()
+        public void CategoryImage_MissingOnTheServer_IsRefused_ThenOpensFullScreenOnceThereAndDownloaded()
         {
+            var file = _device.Server.Park.Data.Files.Single(f => f.FileDataId == 3);
+            _device.Server.Park.Data.Files.Remove(file);
             Device.Click("navDocuments");
             OpenFolder(0);
             OpenFolder(2); // Images
             Tap("listViewFile", 0, "FileRowItem_RL");
-            Assert.Equal(new[] { AppDevice.Text("Msg_Attachment_local_missing") }, Device.TakeToasts());
+            Assert.Equal(new[] { AppDevice.Text("Msg_Generic_downloading_file"), AppDevice.Text("Msg_Attachment_local_missing") }, Device.TakeToasts());
             Assert.Equal("NavigationInFolder", _device.Screen);
-            Device.Back();
-            Device.Back();
 
-            Download(5); // the folders read the documents when they open
-            OpenFolder(0);
-            OpenFolder(2);
+            _device.Server.Park.Data.Files.Add(file);
             Tap("listViewFile", 0, "FileRowItem_RL");
 
             Assert.Equal("ImageFullScreen", _device.Screen);

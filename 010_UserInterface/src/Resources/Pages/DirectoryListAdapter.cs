@@ -39,7 +39,7 @@ namespace Briteria.UserInterface.Pages
             Content
         }
 
-        Context _context;
+        Context _Context;
         List<ItemFile> FolderList;
         public NavigationInFolder callingObject;
         int ImageViewerNumber;
@@ -50,7 +50,7 @@ namespace Briteria.UserInterface.Pages
 
         private DirectoryListAdapter(NavigationInFolder parent, List<ItemFile> items)
         {
-            _context = parent;
+            _Context = parent;
             callingObject = parent;
             FolderList = items;
             ImagesList = new List<string>();
@@ -130,7 +130,7 @@ namespace Briteria.UserInterface.Pages
 
         public DirectoryListAdapter(Context context, string root, string label)
         {
-            this._context = context;
+            this._Context = context;
             this.FolderList = new List<ItemFile>();
             ImageViewerNumber = 0;
             ImagesList = new List<string>();
@@ -327,12 +327,12 @@ namespace Briteria.UserInterface.Pages
 
         View OpenFolder(View view, ViewGroup parent)
         {
-            view = ((LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.NavigationInFolder_Folder, parent, false);
+            view = ((LayoutInflater)_Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.NavigationInFolder_Folder, parent, false);
             view.FindViewById<RelativeLayout>(Resource.Id.NavigationInFolder_Folder_RL).Click += (s, arg) =>
             {
                 var folder = FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.NavigationInFolder_Folder_RL).Tag];
-                Intent intent = new Intent(_context as Activity, typeof(NavigationInFolder));
-                intent.PutStringArrayListExtra(NavigationInFolder.PathIntentName, (_context as Activity).Intent.GetStringArrayListExtra(NavigationInFolder.PathIntentName).ToList());
+                Intent intent = new Intent(_Context as Activity, typeof(NavigationInFolder));
+                intent.PutStringArrayListExtra(NavigationInFolder.PathIntentName, (_Context as Activity).Intent.GetStringArrayListExtra(NavigationInFolder.PathIntentName).ToList());
                 intent.PutExtra("PreviousPage", "NavigationInFolder");
                 intent.PutExtra(NavigationInFolder.PositionIntentName, folder.FilePath);
                 intent.PutExtra(NavigationInFolder.LabelIntentName, folder.FileName);
@@ -341,9 +341,9 @@ namespace Briteria.UserInterface.Pages
                 intent.PutExtra(NavigationInFolder.ContentIdIntentName, folder.NodeId);
                 if (folder.Attachments != null)
                     intent.PutStringArrayListExtra(NavigationInFolder.ContentAttachmentsIntentName, folder.Attachments.Select(a => SerDes.ObjectToXmlString(a)).ToList());
-                intent.PutExtra(NavigationInFolder.ReadonlyMode, (_context as Activity).Intent.GetBooleanExtra(NavigationInFolder.ReadonlyMode, false));
-                (_context as Activity).StartActivityForResult(intent, 0);
-                (_context as Activity).OverridePendingTransition(Resource.Animation.Right_In, Resource.Animation.Left_Out);
+                intent.PutExtra(NavigationInFolder.ReadonlyMode, (_Context as Activity).Intent.GetBooleanExtra(NavigationInFolder.ReadonlyMode, false));
+                (_Context as Activity).StartActivityForResult(intent, 0);
+                (_Context as Activity).OverridePendingTransition(Resource.Animation.Right_In, Resource.Animation.Left_Out);
             };
 
             return view;
@@ -351,7 +351,7 @@ namespace Briteria.UserInterface.Pages
 
         async Task<View> OpenFile(View view, ViewGroup parent)
         {
-            view = ((LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.FileRowItem, parent, false);
+            view = ((LayoutInflater)_Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.FileRowItem, parent, false);
             view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Click += async (s, arg) =>
             {
                 var attachment = FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].Attachment;
@@ -418,7 +418,7 @@ namespace Briteria.UserInterface.Pages
                             var intent = new Intent();
                             intent.SetAction(Intent.ActionView);
                             intent.SetDataAndType(Android.Net.Uri.Parse("file://" + _fullFileUri), Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].FileExtension));
-                            (_context as Activity).StartActivity(intent);
+                            (_Context as Activity).StartActivity(intent);
                             break;
                         }
                 }
@@ -428,15 +428,25 @@ namespace Briteria.UserInterface.Pages
 
         async Task OpenAttachment(DB_Attachment attachment)
         {
-            string errMissingFile = GuiHelper.AttachmentAvailability(attachment);
-            if (!string.IsNullOrEmpty(errMissingFile))
+            var attachmentRepo = new AttachmentDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId));
+            if (!string.IsNullOrEmpty(GuiHelper.AttachmentAvailability(attachment)))
             {
-                Toast.MakeText(_context, errMissingFile, ToastLength.Short).Show();
-                return;
+                // as the history's attachment list does: fetch the file, then open it when it has arrived
+                Toast.MakeText(_Context, AppResources.Msg_Generic_downloading_file, ToastLength.Short).Show();
+                await attachmentRepo.MarkAttachmentsToDownload(new List<int> { attachment.AttachmentId });
+                await DradeTo.Sync.StartAwaitableFileTransfer();
+                var item = FolderList.First(i => i.Attachment == attachment);
+                item.Attachment = attachment = await attachmentRepo.FindByAttachmentId(attachment.AttachmentId);
+                item.FilePath = attachment.FullFilePath;
+                string errMissingFile = GuiHelper.AttachmentAvailability(attachment);
+                if (!string.IsNullOrEmpty(errMissingFile))
+                {
+                    Toast.MakeText(_Context, errMissingFile, ToastLength.Short).Show();
+                    return;
+                }
             }
             var attachments = FolderList.Where(i => i.Attachment != null).Select(i => i.Attachment).ToList();
-            var attachmentRepo = new AttachmentDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId));
-            await FileManager.OpenFileWithRevision(_context, attachments, attachments.IndexOf(attachment), attachmentRepo, callingObject.Intent.GetBooleanExtra(NavigationInFolder.ReadonlyMode, false));
+            await FileManager.OpenFileWithRevision(_Context, attachments, attachments.IndexOf(attachment), attachmentRepo, callingObject.Intent.GetBooleanExtra(NavigationInFolder.ReadonlyMode, false));
         }
 
         async void OpenAVI(string fileUri)
@@ -444,13 +454,13 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenAVI(fileUri, _context);
+            FileManager.OpenAVI(fileUri, _Context);
 
         }
 
         void OpenImage(string fileUri, int numberOfImage)
         {
-            FileManager.OpenImageGallery(ImagesList, numberOfImage, _context);
+            FileManager.OpenImageGallery(ImagesList, numberOfImage, _Context);
         }
 
         async void OpenDOC(string fileUri)
@@ -458,7 +468,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenDOC(_fullFileUri, _context);
+            FileManager.OpenDOC(_fullFileUri, _Context);
         }
 
         async void OpenXLS(string fileUri)
@@ -466,7 +476,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenXLS(_fullFileUri, _context);
+            FileManager.OpenXLS(_fullFileUri, _Context);
         }
 
         async void OpenPDF(string fileUri)
@@ -477,7 +487,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenPDF(_fullFileUri, _context, 0);
+            FileManager.OpenPDF(_fullFileUri, _Context, 0);
         }
 
         async Task<bool> DecryptFile(string sourceFile)
@@ -523,7 +533,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenDWG(_fullFileUri, _context);
+            FileManager.OpenDWG(_fullFileUri, _Context);
         }
 
         async void OpenHTML(string fileUri)
@@ -531,7 +541,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenHTML(_fullFileUri, _context);
+            FileManager.OpenHTML(_fullFileUri, _Context);
         }
     }
 }
