@@ -45,9 +45,9 @@ namespace Briteria.Tests
             Device.Click("llIsAction");
         }
 
-        /// <summary>Menu -> new activity: title, high priority, Thunder Loop, a picked file (or a photo taken by the
-        /// camera, or a recorded audio); Create, Yes.</summary>
-        static void CreateOnActivityNew(string title, string file, bool photo = false)
+        /// <summary>Menu -> new activity: title, high priority, Thunder Loop, picked files (or a photo taken by the
+        /// camera, or a recorded audio, then <paramref name="onAttachments"/> on its list); Create, Yes.</summary>
+        static void CreateOnActivityNew(string title, string file, bool photo = false, string secondFile = null, Action onAttachments = null)
         {
             Device.Click("navActivity");
             Device.Click("new_activity");
@@ -70,6 +70,12 @@ namespace Briteria.Tests
                 Device.Click("startRecordImage");
                 Device.Click("saveRecordButton");
             }
+            if (secondFile != null)
+            {
+                Device.PickedFile = secondFile;
+                Device.Click("llIsAction");
+            }
+            onAttachments?.Invoke();
             Device.Back();
             Device.Click("Create");
             Device.PressDialogButton("Yes");
@@ -77,21 +83,24 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void NewActivity_IsSavedLocally_TakesTheServersIdsOnSync_AndItsFileIsUploaded()
+        public void NewActivity_IsSavedLocally_TakesTheServersIdsOnSync_AndEachOfItsFilesIsUploaded()
         {
             _device.SignInBehindLicenceCheck();
-            var file = Picked("bolt-report.txt", "bolt M12 loose");
-            var bytes = File.ReadAllBytes(file);
+            var files = new[] { Picked("bolt-report.txt", "bolt M12 loose"), Picked("torque.csv", "M12;80Nm") };
+            var bytes = files.Select(File.ReadAllBytes).ToArray();
 
-            CreateOnActivityNew("Loose bolt on car 2", file);
+            CreateOnActivityNew("Loose bolt on car 2", files[0], secondFile: files[1]);
             DradeTo.Sync.StartAwaitableFileTransfer().Wait();
 
             Assert.Equal(new[] { "Activity created." }, Device.TakeToasts());
             var onServer = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Loose bolt on car 2");
             Assert.Equal((1, 3, false), (onServer.RideId, onServer.UrgencyCodeId, onServer.Ticket));
-            var uploaded = _device.Server.Park.Data.Attachments.Single(a => a.FileName == "bolt-report.txt");
-            Assert.Equal(onServer.ScheduledActivityId, uploaded.ScheduledActivityId);
-            Assert.Equal(bytes, _device.Server.Park.Blob(uploaded.FileDataId));
+            for (int i = 0; i < files.Length; i++)
+            {
+                var uploaded = _device.Server.Park.Data.Attachments.Single(a => a.FileName == Path.GetFileName(files[i]));
+                Assert.Equal(onServer.ScheduledActivityId, uploaded.ScheduledActivityId);
+                Assert.Equal(bytes[i], _device.Server.Park.Blob(uploaded.FileDataId));
+            }
             using (var db = App.Storage.NewDbConnection(2))
             {
                 var local = db.Table<DB_ScheduledActivity>().Single(a => a.ScheduledActivityName == "Loose bolt on car 2");
@@ -120,11 +129,20 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void AudioRecordedOnTheDevice_IsSavedWithTheNewActivityAsItsAudio()
+        public void AudioRecordedOnTheDevice_PlaysBack_AndIsSavedWithTheNewActivityAsItsAudio()
         {
             _device.SignInBehindLicenceCheck();
 
-            CreateOnActivityNew("Brake noise", null);
+            CreateOnActivityNew("Brake noise", null, onAttachments: () =>
+            {
+                Device.Run(() => ((ViewGroup)Device.Find("listAttachments")).GetChildAt(2).FindViewById(Device.IdOf("llAttachment")).PerformClick());
+                Device.WaitIdle();
+                Assert.Equal("AudioRecorder", _device.Screen);
+                Device.Click("playRecordButton");
+                Assert.True(Device.Find("playRecordButton").Enabled); // played to the end
+                Assert.Empty(Device.Crashes);
+                Device.Back();
+            });
 
             var id = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Brake noise").ScheduledActivityId;
             using (var db = App.Storage.NewDbConnection(2))

@@ -40,6 +40,8 @@ namespace Briteria.UserInterface.Pages
             _cancel = FindViewById<Button>(Resource.Id.resetRecordButton);
 
             string path = Intent.GetStringExtra("AudioRecorder_RecorderFolderPath");
+            if (Intent.GetBooleanExtra("AudioRecorder_PlayerOnly", false))
+                filePath = ReturnedFilePath = path; // FileManager.OpenAudio: a player of this recording
 
             _start.Click += delegate
             {

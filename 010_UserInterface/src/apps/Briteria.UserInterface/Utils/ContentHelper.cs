@@ -14,12 +14,14 @@ namespace Briteria.UserInterface.Utils
         Attachment
     }
 
-    // Content ids of the attachments by file extension: 2 drawing, 3 PDF, 4 image, 5 video, 6 other document.
+    // Content ids of the attachments by file extension (ConstContent): 2 drawing, 3 PDF, 4 image, 5 video,
+    // 6 document with revisions (doc, xls, html), 7 audio, 9 any other file.
     public static class ContentHelper
     {
         static readonly string[] Images = { ".bmp", ".gif", ".png", ".jpg", ".jpeg", ".tiff" };
         static readonly string[] Videos = { ".avi", ".mp4", ".mkv", ".3gp" };
         static readonly string[] Drawings = { ".dwg", ".dxf" };
+        static readonly string[] Audios = { ".amr", ".mp3", ".3gpp" };
 
         public static int GetContentIdFromFilename(string fileName)
         {
@@ -28,8 +30,10 @@ namespace Briteria.UserInterface.Utils
             if (Images.Contains(ext)) return 4;
             if (Videos.Contains(ext)) return 5;
             if (Drawings.Contains(ext)) return 2;
+            if (Audios.Contains(ext)) return 7;
             if (ext == ".pdf") return 3;
-            return 6;
+            var sub = GetDocumentSubContent(ext);
+            return sub == FileSubContentType.DOC || sub == FileSubContentType.XLS || sub == FileSubContentType.HTML ? 6 : 9;
         }
 
         public static bool CheckFilenameContentType(string fileName, int contentId)
@@ -42,7 +46,7 @@ namespace Briteria.UserInterface.Utils
             switch (Path.GetExtension(path ?? string.Empty).ToLowerInvariant())
             {
                 case "": return FileSubContentType.None;
-                case ".doc": case ".docx": case ".txt": return FileSubContentType.DOC;
+                case ".doc": case ".docx": return FileSubContentType.DOC;
                 case ".xls": case ".xlsx": case ".xlsm": return FileSubContentType.XLS;
                 case ".htm": case ".html": return FileSubContentType.HTML;
                 case ".pdf": return FileSubContentType.PDF;
