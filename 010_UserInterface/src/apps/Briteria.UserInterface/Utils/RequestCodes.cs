@@ -4,6 +4,6 @@ namespace Briteria.UserInterface
     {
         Default = 0,
         RequestPermission = 100,
-        RequestFile = 101
+        RequestFile = 7
     }
 }
