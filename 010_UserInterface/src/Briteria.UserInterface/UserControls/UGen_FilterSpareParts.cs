@@ -23,14 +23,23 @@ namespace Briteria.UserInterface.UserControls
         public void SetActiveFilter(SparePartFilterType filterType)
         {
             var flags = new[] { SparePartFilterType.AssetOnly, SparePartFilterType.GenericOnly, SparePartFilterType.SuggestedOnly, SparePartFilterType.UsedOnly, SparePartFilterType.NameFilter };
+            var names = new[] { AppResources.SparePart_filter_asset, AppResources.SparePart_filter_generic, AppResources.SparePart_filter_suggested, AppResources.SparePart_filter_used, AppResources.CommonActivities_filter_by_word_title };
             var images = new List<int>();
-            for (int i = 0; i < flags.Length && i < _filtersImages.Length; i++)
+            var active = new List<string>();
+            for (int i = 0; i < flags.Length; i++)
             {
-                if (filterType.HasFlag(flags[i]))
+                if (!filterType.HasFlag(flags[i]))
+                    continue;
+                active.Add(names[i]);
+                if (i < _filtersImages.Length)
                     images.Add(_filtersImages[i]);
             }
             View.FindViewById<LinearLayout>(Resource.Id.Control_GenFilter_ImageContainer).RemoveAllViews();
             SetListImages(images);
+            // the summary the activities' filter shows: title, the active filters, their number
+            SetTitle(AppResources.CommonActivities_filter_title);
+            SetBody(string.Join(", ", active));
+            SetNumber_R(active.Count);
         }
     }
 }
