@@ -2,7 +2,6 @@ using Android;
 using Android.Views;
 using Android.Widget;
 using Briteria.Common;
-using Briteria.Storage.Repositories;
 using Briteria.UserInterface;
 using System;
 using System.Collections.Generic;
@@ -103,6 +102,7 @@ namespace Briteria.Tests
             Assert.Equal(new[] { "Thunder Loop" }, Names("ListContents", "row_content"));
             Tap("ListContents", 0, "row_container");
             Assert.Equal("SparePartsGallery", _device.Screen);
+            Assert.Equal((AppDevice.Text("SparePart_filter_asset"), "1"), (Device.Find<TextView>("Control_GenFilter_Text_Body").Text, Device.Find<TextView>("Control_GenFilter_Text_Number_R").Text));
 
             Tap("UGen_GridImages_GridViewImages", 0);
 

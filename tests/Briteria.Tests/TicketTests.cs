@@ -39,6 +39,9 @@ namespace Briteria.Tests
             return path;
         }
 
+        /// <summary>The tappable part of row <paramref name="position"/> of ActivityAttachments' list.</summary>
+        static View AttachmentRow(int position) => ((ViewGroup)Device.Find("listAttachments")).GetChildAt(position)?.FindViewById(Device.IdOf("llAttachment"));
+
         static void AddAttachment(string kind)
         {
             Device.Run(() => ((ViewGroup)((ViewGroup)Device.Find(kind).Parent).GetChildAt(0)).GetChildAt(0).PerformClick());
@@ -135,7 +138,7 @@ namespace Briteria.Tests
 
             CreateOnActivityNew("Brake noise", null, onAttachments: () =>
             {
-                Device.Run(() => ((ViewGroup)Device.Find("listAttachments")).GetChildAt(2).FindViewById(Device.IdOf("llAttachment")).PerformClick());
+                Device.Run(() => AttachmentRow(2).PerformClick());
                 Device.WaitIdle();
                 Assert.Equal("AudioRecorder", _device.Screen);
                 Device.Click("playRecordButton");
@@ -151,6 +154,24 @@ namespace Briteria.Tests
                 Assert.Equal((7, true), (audio.ContentId, audio.ToUpload)); // ConstContent.Audios
                 Assert.StartsWith("AudioRecord-", audio.FileName);
             }
+        }
+
+        [Fact]
+        public void RecordingDeletedWithALongPress_IsNotSavedWithTheNewActivity()
+        {
+            _device.SignInBehindLicenceCheck();
+
+            CreateOnActivityNew("Brake hiss", null, onAttachments: () =>
+            {
+                Device.Run(() => AttachmentRow(2).PerformLongClick());
+                Device.WaitIdle();
+                Device.PressDialogButton("Yes");
+                Assert.Null(AttachmentRow(2));
+            });
+
+            var id = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Brake hiss").ScheduledActivityId;
+            using (var db = App.Storage.NewDbConnection(2))
+                Assert.Empty(db.Table<DB_Attachment>().Where(a => a.ScheduledActivityId == id));
         }
 
         [Fact]
