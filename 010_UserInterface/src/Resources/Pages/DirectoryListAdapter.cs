@@ -45,8 +45,6 @@ namespace Briteria.UserInterface.Pages
         int ImageViewerNumber;
         List<string> ImagesList;
         string _label;
-        string _tempPath;
-        string _fullFileUri;
 
         private DirectoryListAdapter(NavigationInFolder parent, List<ItemFile> items)
         {
@@ -417,7 +415,7 @@ namespace Briteria.UserInterface.Pages
                                 return;
                             var intent = new Intent();
                             intent.SetAction(Intent.ActionView);
-                            intent.SetDataAndType(Android.Net.Uri.Parse("file://" + _fullFileUri), Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].FileExtension));
+                            intent.SetDataAndType(Android.Net.Uri.Parse("file://" + (_Context as NavigationInFolder).fullFileUri), Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(FolderList[(int)view.FindViewById<RelativeLayout>(Resource.Id.FileRowItem_RL).Tag].FileExtension));
                             (_Context as Activity).StartActivity(intent);
                             break;
                         }
@@ -468,7 +466,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenDOC(_fullFileUri, _Context);
+            FileManager.OpenDOC((_Context as NavigationInFolder).fullFileUri, _Context);
         }
 
         async void OpenXLS(string fileUri)
@@ -476,7 +474,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenXLS(_fullFileUri, _Context);
+            FileManager.OpenXLS((_Context as NavigationInFolder).fullFileUri, _Context);
         }
 
         async void OpenPDF(string fileUri)
@@ -487,7 +485,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenPDF(_fullFileUri, _Context, 0);
+            FileManager.OpenPDF((_Context as NavigationInFolder).fullFileUri, _Context, 0);
         }
 
         async Task<bool> DecryptFile(string sourceFile)
@@ -497,24 +495,24 @@ namespace Briteria.UserInterface.Pages
                 var fileInfo = new FileInfo(sourceFile);
                 AndroidEncryption decrypt = new AndroidEncryption();
 
-                _tempPath = System.IO.Path.Combine(App.Global.TempDataPath, "." + Guid.NewGuid());
+                (_Context as NavigationInFolder).tempPath = System.IO.Path.Combine(App.Global.TempDataPath, "." + Guid.NewGuid());
                 string fileName = Guid.NewGuid().ToString();
 
-                if (!Directory.Exists(_tempPath))
+                if (!Directory.Exists((_Context as NavigationInFolder).tempPath))
                 {
-                    Directory.CreateDirectory(_tempPath);
+                    Directory.CreateDirectory((_Context as NavigationInFolder).tempPath);
                 }
 
                 if (fileInfo.Length < 10485760)
                 {
                     var d = await callingObject.UILockManager.Execute(decrypt.DecryptFile(sourceFile));
-                    _fullFileUri = System.IO.Path.Combine(_tempPath, fileName+ ".opr");
-                    System.IO.File.WriteAllBytes(_fullFileUri, d);
+                    (_Context as NavigationInFolder).fullFileUri = System.IO.Path.Combine((_Context as NavigationInFolder).tempPath, fileName+ ".opr");
+                    System.IO.File.WriteAllBytes((_Context as NavigationInFolder).fullFileUri, d);
                 }
                 else
                 {
-                    _fullFileUri = System.IO.Path.Combine(_tempPath, fileName + ".opr");
-                    await callingObject.UILockManager.Execute(decrypt.DecryptBigFile(sourceFile, _fullFileUri));
+                    (_Context as NavigationInFolder).fullFileUri = System.IO.Path.Combine((_Context as NavigationInFolder).tempPath, fileName + ".opr");
+                    await callingObject.UILockManager.Execute(decrypt.DecryptBigFile(sourceFile, (_Context as NavigationInFolder).fullFileUri));
                 }
             }
             catch (System.Exception e)
@@ -533,7 +531,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenDWG(_fullFileUri, _Context);
+            FileManager.OpenDWG((_Context as NavigationInFolder).fullFileUri, _Context);
         }
 
         async void OpenHTML(string fileUri)
@@ -541,7 +539,7 @@ namespace Briteria.UserInterface.Pages
             if (await DecryptFile(fileUri) == false)
                 return;
 
-            FileManager.OpenHTML(_fullFileUri, _Context);
+            FileManager.OpenHTML((_Context as NavigationInFolder).fullFileUri, _Context);
         }
     }
 }

@@ -43,6 +43,7 @@ namespace Briteria.UserInterface.Pages
 
         private ListView _directoryListView;
         private DirectoryListAdapter _listAdapter;
+        public string tempPath, fullFileUri; // the file DirectoryListAdapter decrypted last
         private bool _readonlyMode;
 
         protected override int TopLayoutResourceId()
