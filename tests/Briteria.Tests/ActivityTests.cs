@@ -1,5 +1,6 @@
 using Android;
 using Android.Views;
+using Android.Widget;
 using Briteria.Common;
 using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
@@ -30,7 +31,11 @@ namespace Briteria.Tests
             Device.Click("activities_pending");
         }
 
-        public void Dispose() => _device.Dispose();
+        public void Dispose()
+        {
+            Device.CameraFile = null;
+            _device.Dispose();
+        }
 
         ScheduledActivity OnServer(int id) => _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == id);
 
@@ -55,49 +60,77 @@ namespace Briteria.Tests
                 Assert.Equal("belt 4 frayed", state.Note);
                 Assert.True(state.Dirty);
             }
-            // the page keeps the state dirty; the activity is marked for the commit here (no built piece of the page marks it)
-            new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(UserId)).MarkScheduledActivityToBeCommitted(2).Wait();
             DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
             Assert.Equal("belt 4 frayed", OnServer(2).ActivityPartecipationSteps.Single(s => s.ActivityStepId == 202 && s.UserId == UserId).Note);
         }
 
         [Fact]
-        public void RunningActivity_StepsChecked_Finished_IsCommittedAsFinishedToTheServer()
+        public void RunningActivity_StepCheckedPhotoMeasureAndTravel_Finished_ReachTheServer()
         {
-            Row("Boat check");
-            ClickIn("2) Check the seat belts", "buttonCheck");
-            using (var db = App.Storage.NewDbConnection(UserId))
-                Assert.Equal(StepCheckState.Pass, db.Table<DB_ActivityStepState>().Single(s => s.StepId == 202 && s.UserId == UserId).State);
-
-            Device.Click(AppDevice.Text("ButtonGeneric_finish"));
-            Assert.Equal("ActivityDetails", _device.Screen);
+            Row("Brake service");
+            Assert.NotNull(Device.Find("Urgent ")); // the urgency code as the park names it (not "Priority medium")
+            ClickIn("1) Replace the worn brake fins", "buttonCheck");
+            Device.Run(() => ((TextView)In("2) Measure the brake air gap", "misura_value")).Text = "31"); // typed digit by digit: 3,1
+            ClickIn("2) Measure the brake air gap", "buttonCheck");
+            var photo = System.IO.Path.Combine(Device.Folder("external", "Download"), "fins.png");
+            System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+            TicketTests.AddAttachment(AppDevice.Text("ButtonGeneric_images"));
+            Device.CameraFile = photo;
+            Device.ReturnFromOutside(Android.App.Result.Ok);
+            Device.WaitIdle();
             Device.Back();
-            Device.WaitIdle(30000);
-            Assert.Equal("ActivityExecute", _device.Screen);
-            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
-            Device.WaitIdle(30000);
+            Row(AppDevice.Text("ActivitiesExecute_hour_travel_expenses"));
+            Assert.Equal("TravelDetails", _device.Screen);
+            Device.TypeText("travel_details_distance_value", "42");
+            Device.TypeText("travel_details_vehicle_value", "Van 3");
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
 
-            Assert.Equal("ActivitiesPending", _device.Screen);
-            using (var db = App.Storage.NewDbConnection(UserId))
-                Assert.Equal(ActivityState.Finished, db.Find<DB_ScheduledActivity>(2).ConflictedState);
-            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
-            Assert.Equal(ActivityState.Finished, OnServer(2).State);
-            Assert.Equal(StepCheckState.Pass, OnServer(2).ActivityPartecipationSteps.Single(s => s.ActivityStepId == 202 && s.UserId == UserId).State);
+            EndOnDetailsAndSync("ButtonGeneric_finish");
+            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+            var onServer = OnServer(5);
+            Assert.Equal(ActivityState.Finished, onServer.State);
+            Assert.Equal(StepCheckState.Pass, onServer.ActivityPartecipationSteps.Single(s => s.ActivityStepId == 501).State);
+            Assert.Equal(3.1, onServer.ActivityPartecipationSteps.Single(s => s.ActivityStepId == 502).ValoreMisurato);
+            var part = onServer.ActivityPartecipation.Single(p => p.UserId == UserId);
+            Assert.Equal((42, "Van 3"), (part.Km, part.Vehicle));
+            var uploaded = _device.Server.Park.Data.Attachments.Single(a => a.ScheduledActivityId == 5 && a.ContentId == 4); // beside the server's report
+            Assert.Equal(System.IO.File.ReadAllBytes(photo), _device.Server.Park.Blob(uploaded.FileDataId));
         }
 
         [Fact]
-        public void Finish_WithAStepLeftUnchecked_IsRefused_AndTheActivityStaysRunning()
+        public void Finish_WhileARequiredMeasureIsEmpty_IsRefused_AndTheActivityStaysRunning()
         {
-            Row("Boat check");
+            Row("Brake service");
+            ClickIn("1) Replace the worn brake fins", "buttonCheck");
+            ClickIn("2) Measure the brake air gap", "buttonCheck");
+            Assert.Contains(AppDevice.Text("Msg_ActivityExecute_measure_is_required"), Device.TakeToasts());
+
             Device.Click(AppDevice.Text("ButtonGeneric_finish"));
             Device.Back();
             Device.WaitIdle(30000);
 
-            Assert.Contains(AppDevice.Text("Msg_ActivityExecute_all_step_must_valorized"), Device.Describe());
+            Assert.Contains(AppDevice.Text("Msg_ActivityExecute_activity_cannot_be_finished"), Device.Describe());
             Device.PressDialogButton(AppDevice.Text("ButtonGeneric_ok"));
             Assert.Equal("ActivityExecute", _device.Screen);
             using (var db = App.Storage.NewDbConnection(UserId))
-                Assert.Null(db.Find<DB_ScheduledActivity>(2).ConflictedState);
+            {
+                Assert.Null(db.Find<DB_ScheduledActivity>(5).ConflictedState);
+                Assert.Null(db.Table<DB_ActivityStepState>().FirstOrDefault(s => s.StepId == 502));
+            }
+        }
+
+        [Fact]
+        public void Pause_WithANote_IsCommittedAsPausedWithTheNote()
+        {
+            Row("Boat check");
+            Device.Click("table_txtview_body");
+            Assert.Equal("EditTextPage", _device.Screen);
+            Device.TypeText("UI_GenericBody", "waiting for a new belt");
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+
+            EndOnDetailsAndSync("ButtonGeneric_pause");
+            Assert.Equal(ActivityState.Paused, OnServer(2).State);
+            Assert.Equal("waiting for a new belt", OnServer(2).ActivityPartecipation.Single(p => p.UserId == UserId).Note);
         }
 
         [Fact]
@@ -162,7 +195,17 @@ namespace Briteria.Tests
             Assert.Equal("ActivityExecute", _device.Screen);
             Assert.Contains(AppDevice.Text("Msg_FirmDigitale_signature_saved"), Device.TakeToasts());
             Assert.True(Globals.IfSignatureExist);
-            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath, "Opera", Globals.SignatureName)));
+            var signature = System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath, "Opera", Globals.SignatureName);
+            var signed = System.IO.File.ReadAllBytes(signature);
+
+            // linked to the activity: back on the pending list it is kept, and the sync uploads it with the activity
+            Device.Back();
+            Assert.Equal("ActivitiesPending", _device.Screen);
+            Assert.Empty(Device.Crashes);
+            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+            var uploaded = _device.Server.Park.Data.Attachments.Single(a => a.FileName == Globals.SignatureName);
+            Assert.Equal(2, uploaded.ScheduledActivityId);
+            Assert.Equal(signed, _device.Server.Park.Blob(uploaded.FileDataId));
         }
 
         [Fact]
@@ -178,6 +221,19 @@ namespace Briteria.Tests
             Assert.Equal("1", Device.Find<Android.Widget.TextView>("Control_GenFilter_Text_Number_R").Text);
         }
 
+        /// <summary>Finish or Pause: the activity's details, back, Yes; back on the pending list, then the sync.</summary>
+        void EndOnDetailsAndSync(string button)
+        {
+            Device.Click(AppDevice.Text(button));
+            Assert.Equal("ActivityDetails", _device.Screen);
+            Device.Back();
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+            Device.WaitIdle(30000);
+            Assert.Equal("ActivitiesPending", _device.Screen);
+            Assert.Empty(Device.Crashes);
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+        }
+
         /// <summary>A tap on the list row that shows this text (the row takes the tap).</summary>
         static void Row(string text)
         {
@@ -189,17 +245,22 @@ namespace Briteria.Tests
         /// <summary>A tap on the view <paramref name="id"/> of the item that shows this text.</summary>
         static void ClickIn(string text, string id)
         {
+            var target = In(text, id);
+            Device.Run(() => target.PerformClick());
+            Device.WaitIdle(30000);
+        }
+
+        /// <summary>The view <paramref name="id"/> of the item that shows this text.</summary>
+        static View In(string text, string id)
+        {
             var v = Device.Find(text) ?? throw new InvalidOperationException("no item " + text);
-            Device.Run(() =>
+            return Device.Run(() =>
             {
                 for (var p = v; p != null; p = p.Parent as View)
                     if (p.FindViewById(Device.IdOf(id)) is View target)
-                    {
-                        target.PerformClick();
-                        return;
-                    }
+                        return target;
+                throw new InvalidOperationException("no " + id + " in " + text);
             });
-            Device.WaitIdle(30000);
         }
 
         /// <summary>A tap on the check box beside the text <paramref name="label"/>.</summary>

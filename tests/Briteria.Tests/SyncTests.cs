@@ -59,7 +59,7 @@ namespace Briteria.Tests
             using (var db = Db)
             {
                 // activity 4 belongs to another team, attachment 3 to that activity (4 and 5: ride and category documents)
-                Assert.Equal(new[] { 1, 2, 3 }, db.Table<DB_ScheduledActivity>().OrderBy(a => a.ScheduledActivityId).Select(a => a.ScheduledActivityId));
+                Assert.Equal(new[] { 1, 2, 3, 5 }, db.Table<DB_ScheduledActivity>().OrderBy(a => a.ScheduledActivityId).Select(a => a.ScheduledActivityId));
                 Assert.Equal(3, db.Table<DB_Category>().Count());
                 Assert.Equal(new[] { 1, 2, 4, 5 }, db.Table<DB_Attachment>().OrderBy(a => a.AttachmentId).Select(a => a.AttachmentId));
                 Assert.Equal(3, db.Table<DB_ActivityStep>().Count(s => s.ScheduledActivityId == 1));

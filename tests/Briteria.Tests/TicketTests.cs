@@ -39,7 +39,7 @@ namespace Briteria.Tests
             return path;
         }
 
-        static void AddAttachment(string kind)
+        internal static void AddAttachment(string kind)
         {
             Device.Run(() => ((ViewGroup)((ViewGroup)Device.Find(kind).Parent).GetChildAt(0)).GetChildAt(0).PerformClick());
             Device.Click("llIsAction");
@@ -169,7 +169,7 @@ namespace Briteria.Tests
             Device.PressDialogButton("OK");
             Assert.Equal("ActivityNew", _device.Screen);
             using (var db = App.Storage.NewDbConnection(2))
-                Assert.Equal(3, db.Table<DB_ScheduledActivity>().Count());
+                Assert.Equal(4, db.Table<DB_ScheduledActivity>().Count()); // the seeded ones mrossi sees
         }
 
         [Fact]

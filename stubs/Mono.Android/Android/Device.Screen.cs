@@ -218,8 +218,9 @@ namespace Android
                     case "scanimage": ScanImage = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; ScanText = null; break;
                     case "pick": PickedFile = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; break;
                     case "camera": CameraFile = Arg(parts, 1) + (parts.Length > 2 ? " " + parts[2] : ""); error = ReturnFromOutside(Result.Ok) ? null : "no app waits for the camera"; WaitIdle(); break;
+                    case "sign": Run(() => { foreach (var (a, x, y) in new[] { (MotionEventActions.Down, 10f, 40f), (MotionEventActions.Move, 60f, 10f), (MotionEventActions.Up, 110f, 30f) }) Shown(Arg(parts, 1)).DispatchTouch(new MotionEvent(a, x, y)); }); WaitIdle(); break;
                     case "fingerprint": FingerprintSensor = Arg(parts, 1) != "none"; FingerprintAccepted = parts[1] == "accept"; break;
-                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, fingerprint accept|reject|none, quit"; break;
+                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, sign ID, fingerprint accept|reject|none, quit"; break;
                 }
             }
             catch (Exception ex) when (!(ex is ThreadInterruptedException))

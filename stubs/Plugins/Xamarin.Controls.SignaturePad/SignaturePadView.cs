@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Controls.SignaturePadView (Xamarin.Controls.SignaturePad, Android): a view with its caption,
-// prompt and background image that records the strokes drawn on it (a test "signs" with LoadStrokes). No rendering:
+// prompt and background image that records the strokes drawn on it (a finger's touches, or LoadStrokes). No rendering:
 // GetImage gives a blank image of the signature's size.
 using System.Collections.Generic;
 using System.Drawing;
@@ -40,6 +40,17 @@ namespace Xamarin.Controls
         }
 
         public void Clear() => _strokes.Clear();
+
+        // A finger on the pad: a touch down starts a stroke, the moves after it draw it on.
+        public override bool OnTouchEvent(Android.Views.MotionEvent e)
+        {
+            var point = new PointF(e.GetX(), e.GetY());
+            if (e.Action == Android.Views.MotionEventActions.Down || _strokes.Count == 0)
+                _strokes.Add(new[] { point });
+            else
+                _strokes[_strokes.Count - 1] = _strokes[_strokes.Count - 1].Append(point).ToArray();
+            return true;
+        }
 
         public Android.Graphics.Bitmap GetImage(Android.Graphics.Color strokeColor, Android.Graphics.Color fillColor, bool shouldCrop = true)
         {

@@ -813,6 +813,13 @@ LEFT JOIN Ride AS r ON r.RideId = a.RideId ";
             entity.Note = stepState.Note;            
             
             _db.Update(entity);
+            MarkScheduledActivityToBeCommitted(entity.ScheduledActivityId);
+        }
+
+        // The activity goes on the next commit with what changed under it (step states, usages).
+        public void MarkScheduledActivityToBeCommitted(int scheduledActivityId)
+        {
+            _db.Execute("UPDATE ScheduledActivity SET Dirty = 1 WHERE ScheduledActivityId = ?", scheduledActivityId);
         }
 
         public void ResolveStepStateConflict(ActivityStepStateEx stepStateEx, StepCheckState newState,

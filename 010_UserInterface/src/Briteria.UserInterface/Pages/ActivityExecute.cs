@@ -147,7 +147,7 @@ namespace Briteria.UserInterface.Pages
                 titleView.SetTextBold(0, 0, true, true);
                 titleView.SetSeparatorSize(1.0, 3 * WidthScreen / 8f);
                 titleView.SetBodyLongClick(0, 0);
-                titleView.OnBodyLongClick += (o, s) => ShowScheduledActivitySelector(this, _activity.ScheduledName, _activity.LocalScheduledActivityId == null);
+                titleView.OnBodyLongClick += (o, s) => ShowUserPopupForEditStep(titleView);
 
 
                 var rideView = new UGen_TableTextView(ApplicationContext);
@@ -621,7 +621,8 @@ namespace Briteria.UserInterface.Pages
                                         newVal += val;
                                     }
                                     newVal = newVal + "," + value.Last();
-                                    stepMisuraValue.Text = newVal;
+                                    if (stepMisuraValue.Text != newVal) // setting the same text raises TextChanged again
+                                        stepMisuraValue.Text = newVal;
                                 }
                             };
                             stepImgView.Visibility = ViewStates.Gone;
@@ -757,10 +758,13 @@ namespace Briteria.UserInterface.Pages
                     var legalRidesSummaryViewLayout = (LinearLayout)legalRidesSummaryView.View;
                     legalRidesSummaryViewLayout.Click += (sender, arg) =>
                     {
-                        Intent intent = new Intent(this, typeof(SelfAssignmentSignature));
-                        intent.PutStringArrayListExtra("SelfAssignmentPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
+                        Intent intent = new Intent(this, typeof(TravelDetails));
+                        intent.PutStringArrayListExtra(TravelDetails.PathIntentName, Intent.GetStringArrayListExtra("ActivityExecutePath"));
+                        intent.PutStringArrayListExtra(TravelDetails.TitleIntentName, Intent.GetStringArrayListExtra("ActivityExecutePath"));
+                        if (_myPartecipation != null)
+                            intent.PutExtra(TravelDetails.PartecipationIntentName, Storage.SerDes.ObjectToXmlString(_myPartecipation));
                         intent.PutExtra("PreviousPage", "ActivityExecute");
-                        StartActivityForResult(intent, RESULT_FROM_EXPENSES);
+                        StartActivityForResult(intent, RESULT_FROM_ACTIVITY_PARTECIPATION);
                         OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left); ;
                     };
                     FindViewById<LinearLayout>(Resource.Id.layout_content).AddView(legalRidesSummaryView.View, pageLayoutParams);
@@ -818,7 +822,7 @@ namespace Briteria.UserInterface.Pages
                     var intent = new Intent(this, typeof(ActivityAttachments));
                     intent.PutStringArrayListExtra("ActivityAttachmentsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                     intent.PutExtra("PreviousPage", "ActivityExecute");
-                    intent.PutExtra("AttachmentsType", (int)ConstContent.Files);
+                    intent.PutExtra("AttachmentsType", (int)ConstContent.Images);
                     intent.PutStringArrayListExtra("Attachments", attachmentsXml);
                     intent.PutStringArrayListExtra("UnsavedAttachments", unsavedAttachmentsXml);
                     intent.PutExtra("CanAddAttachment", true);
@@ -1022,7 +1026,7 @@ namespace Briteria.UserInterface.Pages
                     pauseButton.Text = AppResources.ButtonGeneric_pause;
                     pauseButton.Click += async (sender, e) =>
                     {
-                        var intent = new Intent(this, typeof(ActivityDetailsPartial));
+                        var intent = new Intent(this, typeof(ActivityDetails));
                         intent.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                         intent.PutExtra("PreviousPage", "ActivityExecute");
                         StartActivityForResult(intent, RESULT_FROM_ACTIVITY_DETAILS_PARTIAL_EXECUTE);

@@ -79,10 +79,12 @@ namespace Briteria.UserInterface.UserControls
                 || viewType == SparePartView.ActivityRunning || viewType == SparePartView.ActivityFinished;
             EnableButton3 = activity || viewType == SparePartView.SuggestedMode;
             EnableButton4 = activity;
-            _clicked[0] = viewType == SparePartView.Ride || viewType == SparePartView.Default;
+            // "suggested" and "used" narrow the asset list (the ride's parts): an activity starts on that list; a running one
+            // shows all of it, so that usages can be entered, a finished one what was used
+            _clicked[0] = activity || viewType == SparePartView.Ride || viewType == SparePartView.Default;
             _clicked[1] = viewType == SparePartView.GenericSparePart;
             _clicked[2] = viewType == SparePartView.SuggestedMode || viewType == SparePartView.ActivityToPerform || viewType == SparePartView.ActivityPause;
-            _clicked[3] = viewType == SparePartView.ActivityRunning || viewType == SparePartView.ActivityFinished;
+            _clicked[3] = viewType == SparePartView.ActivityFinished;
             Refresh();
         }
 

@@ -776,7 +776,7 @@ namespace Briteria.UserInterface.Pages
             base.OnActivityResult(requestCode, resultCode, data);
 
 
-            if (resultCode == Result.Ok)
+            if (resultCode == Result.Ok && data.HasExtra("ListPositionSelectSubject")) // the selection's answer; ActivityExecute answers OK too
             {
                 _SelectSubjects.Clear();
                 _SelectSubjects = data.GetIntegerArrayListExtra("ListPositionSelectSubject").ToList();

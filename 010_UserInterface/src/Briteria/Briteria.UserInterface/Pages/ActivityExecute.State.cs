@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
@@ -11,6 +12,7 @@ using Briteria.Common;
 using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
 using Briteria.UIEntities.Entities;
+using Briteria.UIEntities.Entities.Enum;
 using rides.protocol;
 
 namespace Briteria.UserInterface.Pages
@@ -20,10 +22,9 @@ namespace Briteria.UserInterface.Pages
     {
         private const string TAG = "ActivityExecute";
         private const int RESULT_FROM_ACTIVITY_PARTECIPATION = 0x75;
-        private const int RESULT_FROM_ACTIVITY_ATTACHMENT_CAMERA = 0x76;
+        private const int RESULT_FROM_ACTIVITY_ATTACHMENT_CAMERA = RESULT_FROM_DIGITAL_SIGNATURE; // FirmaDigitale's image (StepTargetFile) joins the activity's images
         private const int RESULT_UPDATE_STEP_IMAGE_FROM_DETAIL = 0x77;
         private const int RESULT_FROM_EDIT_STEP_NOTE = RESULT_FROM_EDIT_NOTE; // a step's note comes back as the notes do, with its step id
-        private const int RESULT_FROM_EXPENSES = 0x79;
         private const int RESULT_FROM_ACTIVITY_DETAILS_EXECUTE = 0x7A;
         private const int RESULT_FROM_ACTIVITY_DETAILS_PARTIAL_EXECUTE = 0x7B;
 
@@ -49,7 +50,7 @@ namespace Briteria.UserInterface.Pages
                 || (includeDeleted && _deletedAttachmentIds.Any());
         }
 
-        // Keeps the attachments added on this page and removes the ones deleted on it.
+        // Keeps the attachments added on this page (they upload on the next sync) and removes the ones deleted on it.
         private void SaveChanges()
         {
             if (!AnyDirtyAttachments(true))
@@ -57,6 +58,10 @@ namespace Briteria.UserInterface.Pages
 
             var repo = new AttachmentDbRepo(App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId));
             repo.DeleteAttachmentsFromApp(_deletedAttachmentIds);
+            var pending = new[] { (_pendingAttImages, ConstContent.Images), (_pendingAttVideos, ConstContent.Videos), (_pendingAttAudios, ConstContent.Audios), (_pendingAttFiles, ConstContent.Files) };
+            foreach (var (list, content) in pending)
+                list.ForEach(a => { a.ContentId = (int)content; a.ScheduledActivityId = _activity.ScheduledActivityId; a.FileSize = new FileInfo(a.FullFilePath).Length; });
+            repo.InsertAttachmentsFromApp(pending.SelectMany(p => p.Item1).ToList(), _activity);
             _pendingAttImages.Clear();
             _pendingAttVideos.Clear();
             _pendingAttAudios.Clear();
@@ -135,29 +140,15 @@ namespace Briteria.UserInterface.Pages
             return errors;
         }
 
-        private void ShowScheduledActivitySelector(Context context, string scheduledName, bool onServer)
-        {
-            new AlertDialog.Builder(context)
-                .SetTitle(AppResources.ActivitiesDetail_title)
-                .SetMessage(scheduledName)
-                .SetPositiveButton(AppResources.ButtonGeneric_ok, (s, e) => { })
-                .Show();
-        }
-
         private Color GetColorPriority(UrgencyCode urgencyCode)
         {
             return string.IsNullOrEmpty(urgencyCode?.Color) ? Color.White : Color.ParseColor("#" + urgencyCode.Color); // RRGGBB, as the other pages read it
         }
 
+        // The urgency code as the park names it (its codes are the park's own).
         private string GetLocalizedPriority(UrgencyCode urgencyCode)
         {
-            switch (urgencyCode?.UrgencyCodeId)
-            {
-                case 1: return AppResources.CommonActivities_priority_low;
-                case 2: return AppResources.CommonActivities_priority_medium;
-                case 3: return AppResources.CommonActivities_priority_high;
-                default: return urgencyCode?.Description ?? string.Empty;
-            }
+            return urgencyCode?.Description ?? string.Empty;
         }
 
         // Swiping left/right opens the next/previous activity of the list.
@@ -196,16 +187,6 @@ namespace Briteria.UserInterface.Pages
     // Screens that ActivityExecute starts and the first commit does not hold.
     [Activity(Label = "Custom Steps")]
     class ActivityCustomSteps : Android.App.Activity
-    {
-    }
-
-    [Activity(Label = "Self Assignment Signature")]
-    class SelfAssignmentSignature : Android.App.Activity
-    {
-    }
-
-    [Activity(Label = "Activity Details")]
-    class ActivityDetailsPartial : Android.App.Activity
     {
     }
 }

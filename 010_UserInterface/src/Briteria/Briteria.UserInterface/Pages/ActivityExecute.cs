@@ -266,20 +266,17 @@ namespace Briteria.UserInterface.Pages
 
             #region Se il measure esiste allora va valorizzato...
 
-            if (step.ValoreMassimo == null && step.ValoreMinimo == null)
+            EditText edit = stepView.View.FindViewById<EditText>(Resource.Id.misura_value);
+            if (!string.IsNullOrEmpty(stepView.View.FindViewById<TextView>(Resource.Id.misura_descrizione).Text))
             {
-                EditText edit = stepView.View.FindViewById<EditText>(Resource.Id.misura_value);
-                if (!string.IsNullOrEmpty(stepView.View.FindViewById<TextView>(Resource.Id.misura_descrizione).Text))
+                if (!GetMeaseureValue(edit).HasValue)
                 {
-                    if (!GetMeaseureValue(edit).HasValue)
-                    {
-                        Toast.MakeText(this, @AppResources.Msg_ActivityExecute_measure_is_required, ToastLength.Long).Show();
-                        return;
-                    }
+                    Toast.MakeText(this, @AppResources.Msg_ActivityExecute_measure_is_required, ToastLength.Long).Show();
+                    return;
                 }
-
-                CheckAndSetStepState(position);
             }
+
+            CheckAndSetStepState(position);
             #endregion
 
         }

@@ -604,6 +604,7 @@ namespace Briteria.UserInterface.Pages
 
                             rep.UpdatePartecipationFromApp(partecipation);
                             rep.UpdatePartecipationUsagesFromApp(partecipationUsages);
+                            rep.MarkScheduledActivityToBeCommitted(activity.ScheduledActivityId);
                         }
 
                         _dataChanged = true;

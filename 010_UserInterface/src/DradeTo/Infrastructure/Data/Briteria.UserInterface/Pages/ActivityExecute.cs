@@ -56,6 +56,7 @@ namespace Briteria.UserInterface.Pages
 					yesButton.Text = AppResources.ButtonGeneric_yes;
 					yesButton.Click += async (sender2, args) =>
 					{
+						SaveChanges();
 						await new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId)).UpdateScheduledActivityState(_activity, ActivityState.Finished, _activity.LocalState);
 						_activityStateChanged = true;
 						OnBack(null);
@@ -133,6 +134,7 @@ namespace Briteria.UserInterface.Pages
 				yesButton.Text = AppResources.ButtonGeneric_yes;
 				yesButton.Click += async (sender2, args) =>
 				{
+					SaveChanges();
 					await new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId)).UpdateScheduledActivityState(_activity, ActivityState.Paused, _activity.LocalState);
 					_activityStateChanged = true;
 					Intent intent = new Intent();
@@ -221,6 +223,9 @@ namespace Briteria.UserInterface.Pages
 
 			stepState.State = state;
 			activityDbRepo.UpdateStepStateFromApp(stepState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);
+			stepState.ValoreMisurato = GetMeaseureValue(stepView.View.FindViewById<EditText>(Resource.Id.misura_value));
+			if (stepState.ValoreMisurato.HasValue)
+				activityDbRepo.UpdateValoreMisurato(step.StepId, stepState.ValoreMisurato.Value, step.ScheduledActivityId, userId);
 
 			UpdateStepView(stepIndex);
 		}
