@@ -134,6 +134,29 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void SparePartUsage_OfARunningActivity_IsSavedAndCommitted()
+        {
+            Row("Brake service");
+            TicketTests.TapCell(AppDevice.Text("ButtonGeneric_spare_parts"));
+            Assert.Equal("SparePartsGallery", _device.Screen);
+            var grid = Device.Find<ViewGroup>("UGen_GridImages_GridViewImages");
+            Device.Run(() => grid.GetChildAt(0).PerformClick()); // the ride's drawing T-01
+            Device.WaitIdle(30000);
+            Assert.Equal("SparePartsDrawing", _device.Screen);
+            Row("BF12-S"); // the tools of the drawing, with their product codes
+            Assert.Equal("InputSpartePartUsages", _device.Screen);
+            Device.Item("spinnerWarehouse", 0); // Main store
+            Device.TypeText("editTextQuantity", "4");
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+
+            Assert.Equal("SparePartsDrawing", _device.Screen);
+            Assert.Empty(Device.Crashes);
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            var usage = OnServer(5).ActivityPartecipation.Single(p => p.UserId == UserId).ActivityPartecipationUsages.Single();
+            Assert.Equal((2, 4.0, 1), (usage.ToolId, usage.UsedQty, usage.WarehouseId));
+        }
+
+        [Fact]
         public void StepNote_Cancelled_LeavesTheStepWithoutAState()
         {
             Row("Boat check");

@@ -41,8 +41,15 @@ namespace Briteria.Tests
 
         internal static void AddAttachment(string kind)
         {
-            Device.Run(() => ((ViewGroup)((ViewGroup)Device.Find(kind).Parent).GetChildAt(0)).GetChildAt(0).PerformClick());
+            TapCell(kind);
             Device.Click("llIsAction");
+        }
+
+        /// <summary>A tap on the image of the attachment cell with this text.</summary>
+        internal static void TapCell(string kind)
+        {
+            Device.Run(() => ((ViewGroup)((ViewGroup)Device.Find(kind).Parent).GetChildAt(0)).GetChildAt(0).PerformClick());
+            Device.WaitIdle(30000);
         }
 
         /// <summary>Menu -> new activity: title, high priority, Thunder Loop, a picked file (or a photo taken by the
