@@ -266,17 +266,20 @@ namespace Briteria.UserInterface.Pages
 
             #region Se il measure esiste allora va valorizzato...
 
-            EditText edit = stepView.View.FindViewById<EditText>(Resource.Id.misura_value);
-            if (!string.IsNullOrEmpty(stepView.View.FindViewById<TextView>(Resource.Id.misura_descrizione).Text))
+            // with or without a range (ValoreMinimo/ValoreMassimo) the step is set, its measure given
             {
-                if (!GetMeaseureValue(edit).HasValue)
+                EditText edit = stepView.View.FindViewById<EditText>(Resource.Id.misura_value);
+                if (!string.IsNullOrEmpty(stepView.View.FindViewById<TextView>(Resource.Id.misura_descrizione).Text))
                 {
-                    Toast.MakeText(this, @AppResources.Msg_ActivityExecute_measure_is_required, ToastLength.Long).Show();
-                    return;
+                    if (!GetMeaseureValue(edit).HasValue)
+                    {
+                        Toast.MakeText(this, @AppResources.Msg_ActivityExecute_measure_is_required, ToastLength.Long).Show();
+                        return;
+                    }
                 }
-            }
 
-            CheckAndSetStepState(position);
+                CheckAndSetStepState(position);
+            }
             #endregion
 
         }
