@@ -42,10 +42,17 @@ namespace Briteria.Tests
         /// <summary>The tappable part of row <paramref name="position"/> of ActivityAttachments' list.</summary>
         static View AttachmentRow(int position) => ((ViewGroup)Device.Find("listAttachments")).GetChildAt(position)?.FindViewById(Device.IdOf("llAttachment"));
 
-        static void AddAttachment(string kind)
+        internal static void AddAttachment(string kind)
+        {
+            TapCell(kind);
+            Device.Click("llIsAction");
+        }
+
+        /// <summary>A tap on the image of the attachment cell with this text.</summary>
+        internal static void TapCell(string kind)
         {
             Device.Run(() => ((ViewGroup)((ViewGroup)Device.Find(kind).Parent).GetChildAt(0)).GetChildAt(0).PerformClick());
-            Device.Click("llIsAction");
+            Device.WaitIdle(30000);
         }
 
         /// <summary>Menu -> new activity: title, high priority, Thunder Loop, picked files (or a photo taken by the
@@ -208,7 +215,7 @@ namespace Briteria.Tests
             Device.PressDialogButton("OK");
             Assert.Equal("ActivityNew", _device.Screen);
             using (var db = App.Storage.NewDbConnection(2))
-                Assert.Equal(3, db.Table<DB_ScheduledActivity>().Count());
+                Assert.Equal(4, db.Table<DB_ScheduledActivity>().Count()); // the seeded ones mrossi sees
         }
 
         [Fact]

@@ -333,10 +333,11 @@ namespace Android
                     case "camera": CameraFile = Rest(parts); error = ReturnFromOutside(Result.Ok) ? null : "no app waits for the camera"; WaitIdle(); break;
                     case "date": PickDate(DateTime.ParseExact(Arg(parts, 1), "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
                     case "time": PickTime(TimeSpan.ParseExact(Arg(parts, 1), @"h\:mm", CultureInfo.InvariantCulture)); break;
+                    case "sign": Run(() => { foreach (var (a, x, y) in new[] { (MotionEventActions.Down, 10f, 40f), (MotionEventActions.Move, 60f, 10f), (MotionEventActions.Up, 110f, 30f) }) Shown(Arg(parts, 1)).DispatchTouch(new MotionEvent(a, x, y)); }); WaitIdle(); break;
                     case "fingerprint": FingerprintSensor = Arg(parts, 1) != "none"; FingerprintAccepted = parts[1] == "accept"; break;
                     case "nfc": NfcReader = true; NfcEnabled = Arg(parts, 1) == "on"; break;
                     case "nfctag": error = ReadNfcTag(Rest(parts)) ? null : "no app listens for an NFC tag"; break;
-                    default: error = "commands: screen, click TARGET, longclick TARGET, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, date YYYY-MM-DD, time HH:MM, fingerprint accept|reject|none, nfc on|off, nfctag TEXT, quit"; break;
+                    default: error = "commands: screen, click TARGET, longclick TARGET, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, sign ID, date YYYY-MM-DD, time HH:MM, fingerprint accept|reject|none, nfc on|off, nfctag TEXT, quit"; break;
                 }
             }
             catch (Exception ex) when (!(ex is ThreadInterruptedException))

@@ -787,7 +787,7 @@ namespace Briteria.UserInterface.Pages
                 _SelectedCategoryIds = data.GetIntArrayExtra("SelectSubject_SelectedCategoryIds").ToList();
             }
 
-            if (resultCode == Result.Ok)
+            if (resultCode == Result.Ok && data.HasExtra("ListPositionSelectSubject")) // the selection's answer; ActivityExecute answers OK too
             {
                 _SelectSubjects.Clear();
                 _SelectSubjects = data.GetIntegerArrayListExtra("ListPositionSelectSubject").ToList();

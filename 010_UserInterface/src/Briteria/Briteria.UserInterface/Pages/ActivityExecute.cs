@@ -266,7 +266,7 @@ namespace Briteria.UserInterface.Pages
 
             #region Se il measure esiste allora va valorizzato...
 
-            if (step.ValoreMassimo == null && step.ValoreMinimo == null)
+            // with or without a range (ValoreMinimo/ValoreMassimo) the step is set, its measure given
             {
                 EditText edit = stepView.View.FindViewById<EditText>(Resource.Id.misura_value);
                 if (!string.IsNullOrEmpty(stepView.View.FindViewById<TextView>(Resource.Id.misura_descrizione).Text))
