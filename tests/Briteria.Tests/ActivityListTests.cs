@@ -22,19 +22,19 @@ namespace Briteria.Tests
         [Fact]
         public void Pending_FilteredByRide_SortedByDateBothWays_ThenThisMonth_AndTheDetailsShowTheTool()
         {
-            // the weekly inspection is due this month; the boat check was due in 2024
+            // the weekly inspection is due this month; the boat check and the brake service were due in 2024
             var today = DateTime.Today;
             _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == 1).ExecutionDate = new DateTime(today.Year, today.Month, 1, 12, 0, 0, DateTimeKind.Utc);
             _device.SignInBehindLicenceCheck();
             Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning, 60000));
             Device.Click("navActivity");
             Device.Click("activities_pending");
-            Assert.Equal(new[] { "Weekly inspection", "Boat check" }, Names());
+            Assert.Equal(new[] { "Weekly inspection", "Boat check", "Brake service" }, Names());
 
             Device.Click("ActivitiesPending_ActivitiesFound_SortingDate");
-            Assert.Equal(new[] { "Boat check", "Weekly inspection" }, Names());
+            Assert.Equal(new[] { "Brake service", "Boat check", "Weekly inspection" }, Names());
             Device.Click("ActivitiesPending_ActivitiesFound_SortingDate");
-            Assert.Equal(new[] { "Weekly inspection", "Boat check" }, Names());
+            Assert.Equal(new[] { "Weekly inspection", "Boat check", "Brake service" }, Names());
 
             Tap(t => t == "Filter activities by:");
             Tap(t => t == "ALL");
