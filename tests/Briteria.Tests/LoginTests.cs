@@ -34,12 +34,25 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void EmptyUserWithPasswordConfig_OpensTheConfiguration()
+        public void EmptyUserWithPasswordConfig_OpensTheConfiguration_WhoseSavedServerTheNextStartUses()
         {
+            var config5 = System.IO.Path.Combine(Device.Folder("external", "Download"), "Config5.xml");
+            System.IO.File.WriteAllText(config5, System.IO.File.ReadAllText(config5).Replace(_device.Server.Url, "http://127.0.0.1:1/DeviceService.asmx"));
             _device.Start();
 
             _device.SignInOnLogin("", "config");
             Assert.Equal("Config", _device.Screen);
+            var server = _device.Server.Url.Replace("http://", "").Replace("/DeviceService.asmx", "");
+            Device.TypeText("editSainoEditText", server);
+            Device.TypeText("editSainoEditTextEstero", server);
+            Device.Click("radioOn");
+            Device.Click("buttonSizeAndSave");
+            Assert.Equal(new[] { "Data Saved Successfully !!" }, Device.TakeToasts());
+            Assert.Equal(AppDevice.Text("Msg_Login_opera_expired"), _device.SignInOnLogin("mrossi", "rossi2024"));
+
+            _device.Start();
+            Assert.True(App.Global.GetParkConfiguration(0).Compress);
+            Assert.Equal(AppDevice.Text("Msg_Login_opera_expired"), _device.SignInOnLogin("mrossi", "rossi2024"));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using Android;
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -26,7 +27,7 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void ServerUrlInTheDeviceConfig_GoesToLogin_ThroughThePermissionRequestAndWithPermissionsGranted()
+        public void ServerUrlInTheDeviceConfig_GoesToLogin_ThroughThePermissionRequestAndWithPermissionsGranted_NoParkOnToTheConfiguration()
         {
             using (var device = new AppDevice())
             {
@@ -36,6 +37,14 @@ namespace Briteria.Tests
 
                 device.Start(); // permissions already granted: OnCreate goes on by itself
                 Assert.Equal(new[] { "Login" }, Device.Activities.Select(a => a.GetType().Name));
+                Assert.Empty(Device.Crashes);
+            }
+            using (var device = new AppDevice())
+            {
+                var config5 = Path.Combine(Device.Folder("external", "Download"), "Config5.xml");
+                File.WriteAllText(config5, File.ReadAllText(config5).Replace("key=\"ParkName0\" value=\"Park\"", "key=\"ParkName0\" value=\"\""));
+                device.Start(); // no park in the configuration: Login opens the configuration page
+                Assert.Equal(new[] { "Login", "Config" }, Device.Activities.Select(a => a.GetType().Name));
                 Assert.Empty(Device.Crashes);
             }
         }

@@ -1,5 +1,6 @@
 // Stand-in for the Android.Widget layouts (Mono.Android): LinearLayout, RelativeLayout, FrameLayout, ScrollView,
-// TableLayout/TableRow and their LayoutParams, as plain view groups (no measuring).
+// TableLayout/TableRow and their LayoutParams, as plain view groups (no measuring); a RadioGroup keeps one of its
+// radio buttons checked.
 using Android.Content;
 using Android.Util;
 using Android.Views;
@@ -175,6 +176,19 @@ namespace Android.Widget
 
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+        }
+
+        /// <summary>Checking one of its radio buttons unchecks the others.</summary>
+        public override void AddView(View child, int index)
+        {
+            base.AddView(child, index);
+            if (child is RadioButton radio)
+                radio.CheckedChange += (s, e) =>
+                {
+                    foreach (var other in Children)
+                        if (e.IsChecked && other != radio && other is RadioButton r)
+                            r.Checked = false;
+                };
         }
     }
 

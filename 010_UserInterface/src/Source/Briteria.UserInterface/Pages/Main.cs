@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -96,7 +97,7 @@ namespace Briteria.UserInterface.Pages
 
                 if (!XLabs.Ioc.Resolver.IsSet) SetIoc(Android.App.Application.Context);
 
-                if (!Global.GetParkConfiguration(0).LocalWebServiceUrl.Equals("http://192.168.0.69:8089/DeviceService.asmx"))
+                if (Global.ParkConfigurations.FirstOrDefault()?.LocalWebServiceUrl.Equals("http://192.168.0.69:8089/DeviceService.asmx") != true)
                 {
                     Intent intent = new Intent(this, typeof(Login));
                     StartActivity(intent);
@@ -138,7 +139,7 @@ namespace Briteria.UserInterface.Pages
 
             if (!XLabs.Ioc.Resolver.IsSet) SetIoc(Android.App.Application.Context);
 
-            if (!Global.GetParkConfiguration(0).LocalWebServiceUrl.Equals("http://192.168.0.69:8089/DeviceService.asmx"))
+            if (Global.ParkConfigurations.FirstOrDefault()?.LocalWebServiceUrl.Equals("http://192.168.0.69:8089/DeviceService.asmx") != true)
             {
                 Intent intent = new Intent(this, typeof(Login));
                 StartActivity(intent);
@@ -198,7 +199,7 @@ namespace Briteria.UserInterface.Pages
                 {
                     if (!XLabs.Ioc.Resolver.IsSet) SetIoc(Android.App.Application.Context);
 
-                    if (!Global.GetParkConfiguration(0).LocalWebServiceUrl.Equals("http://192.168.0.69:8089/DeviceService.asmx"))
+                    if (Global.ParkConfigurations.FirstOrDefault()?.LocalWebServiceUrl.Equals("http://192.168.0.69:8089/DeviceService.asmx") != true)
                     {
                         Intent intent = new Intent(this, typeof(Login));
                         StartActivity(intent);

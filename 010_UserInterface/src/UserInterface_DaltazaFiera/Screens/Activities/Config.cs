@@ -98,7 +98,7 @@ namespace Briteria.UserInterface.Pages
                 FindViewById<TextView>(Resource.Id.editSainoEditText).Text = GetRemoteAndLocalUrl(dataPathConfig)[0].Replace("http://", "").Replace("/DeviceService.asmx", "");
                 FindViewById<TextView>(Resource.Id.editSainoEditTextEstero).Text = GetRemoteAndLocalUrl(dataPathConfig)[1].Replace("http://", "").Replace("/DeviceService.asmx", "");
 
-                if (GetCompressValue(dataPathConfig) == "Yes")
+                if (GetCompressValue(dataPathConfig) == "True")
                 {
                     FindViewById<RadioButton>(Resource.Id.radioOn).Checked = true;
                 }
@@ -117,11 +117,11 @@ namespace Briteria.UserInterface.Pages
                 string remoteUrl = FindViewById<TextView>(Resource.Id.editSainoEditTextEstero).Text;
                 if (FindViewById<RadioButton>(Resource.Id.radioOn).Checked)
                 {
-                    checkedText = "Yes";
+                    checkedText = "True";
                 }
                 else
                 {
-                    checkedText = "No";
+                    checkedText = "False";
                 }
 
                 if (localUrl == "" || remoteUrl == "" || (FindViewById<RadioButton>(Resource.Id.radioOn).Checked == false && FindViewById<RadioButton>(Resource.Id.radioOff).Checked == false))
@@ -131,11 +131,12 @@ namespace Briteria.UserInterface.Pages
                 }
 
                 string dataPathConfig = Path.Combine(Briteria.Common.App.Global.ConfigDataPath, "Config.xml");
-                string dataDownloadConfig = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, "Config.xml");
+                string dataDownloadConfig = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, "Config5.xml");
 
                 SaveXml(dataPathConfig, localUrl, remoteUrl, checkedText);
 
                 SaveXml(dataDownloadConfig, localUrl, remoteUrl, checkedText);
+                Briteria.Common.App.Global.ReloadConfigFile();
 
                 Toast.MakeText(this, "Data Saved Successfully !!", ToastLength.Long).Show();
 

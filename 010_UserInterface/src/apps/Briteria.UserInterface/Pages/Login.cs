@@ -122,7 +122,7 @@ namespace Briteria.UserInterface.Pages
 
             _domainLayout = FindViewById<LinearLayout>(Resource.Id.domainLayout);
             _domain = FindViewById<EditText>(Resource.Id.Domain);
-            _domain.Text = app.GetParkConfiguration(0).Domain + "\\";
+            _domain.Text = app.ParkConfigurations.FirstOrDefault()?.Domain + "\\";
             var domainImage = FindViewById<LinearLayout>(Resource.Id.linearLayoutImage);
             if (!string.IsNullOrEmpty(_domain.Text) && !_domain.Text.Equals("\\"))
             {
@@ -236,7 +236,7 @@ namespace Briteria.UserInterface.Pages
             var langContainer = this.FindViewById<LinearLayout>(Resource.Id.languageContainer);
             langContainer.Click += ViewLanguagePopup_Click;
 
-            if (app.GetParkConfiguration(0).LocalWebServiceUrl.Contains("http://192.168.0.69:8089/DeviceService.asmx"))
+            if (app.ParkConfigurations.FirstOrDefault()?.LocalWebServiceUrl.Contains("http://192.168.0.69:8089/DeviceService.asmx") == true)
             {
                 _companyCode = FindViewById<EditText>(Resource.Id.code);
                 _companyCode.Visibility = ViewStates.Visible;
