@@ -121,6 +121,19 @@ namespace Briteria.Tests
             Assert.Empty(Device.Crashes);
         }
 
+        [Fact]
+        public void MainMenu_VideoTutorial_OpensTheBrowserWithItsTitle_OnTheTutorialsUrl()
+        {
+            _device.SignInBehindLicenceCheck();
+            Device.Click("videotutorial_button");
+
+            Assert.Equal("Browser", _device.Screen);
+            Assert.Equal("https://videos.example/it/video-mobile", Device.Find<Android.Webkit.WebView>("BrowserWebView").Url);
+            Assert.NotNull(Device.Find(AppDevice.Text("MainMenu_Category_path_browser")));
+            Device.Back();
+            Assert.Equal("MainMenu", _device.Screen);
+        }
+
         static bool WaitFor(string screenText)
         {
             for (int i = 0; i < 300 && !Device.Describe().Contains(screenText); i++)

@@ -179,6 +179,7 @@ namespace Android
             if (v is ImageView i && (i.ImageResource != 0 || i.ImageSource != null))
                 line.Append(" image=").Append(i.ImageSource ?? NameOf("Drawable", i.ImageResource) ?? NameOf("Mipmap", i.ImageResource) ?? i.ImageResource.ToString());
             if (v is AdapterView a) line.Append(" (").Append(a.ChildCount).Append(" items)");
+            if (v is Android.Webkit.WebView w && w.Url != null) line.Append(" url=").Append(w.Url);
             if (v.Visibility != ViewStates.Visible) line.Append(' ').Append(v.Visibility.ToString().ToLowerInvariant());
             if (!v.Enabled) line.Append(" disabled");
             bool anonymousGroup = id == null && line.Length == 0 && prefix == "" && v is ViewGroup;

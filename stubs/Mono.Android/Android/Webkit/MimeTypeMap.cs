@@ -1,5 +1,5 @@
 // Stand-in for Android.Webkit MimeTypeMap and WebView (Mono.Android): MIME types by file extension
-// (the types the app opens), the browser's user agent.
+// (the types the app opens), the browser's user agent; a WebView keeps the URL it loads (nothing is fetched).
 using System.Collections.Generic;
 
 namespace Android.Webkit
@@ -28,6 +28,10 @@ namespace Android.Webkit
         public WebView(Android.Content.Context context) : base(context)
         {
         }
+
+        public virtual string Url { get; private set; }
+
+        public virtual void LoadUrl(string url) => Url = url;
 
         public static string GetDefaultUserAgent(Android.Content.Context context)
         {
