@@ -102,7 +102,6 @@ namespace Briteria.Tests
         [Fact]
         public void MainMenu_EachTile_OpensItsScreen_AndBackReturnsToTheMenu()
         {
-            _device.Server.Park.Data.Server.DeviceStatus = true; // the park's status tile is on
             _device.SignInBehindLicenceCheck();
 
             foreach (var (tile, screen) in new[] { ("navActivity", "MenuActivity"), ("navStatus", "MenuStatus"), ("navSpareParts", "NavigationInSpareParts"),
@@ -132,6 +131,22 @@ namespace Briteria.Tests
             Assert.NotNull(Device.Find(AppDevice.Text("MainMenu_Category_path_browser")));
             Device.Back();
             Assert.Equal("MainMenu", _device.Screen);
+        }
+
+        [Fact]
+        public void MainMenu_PushOfANewActivity_IsStored_LightsTheActivityIcon_AndItsNotificationOpensLogin()
+        {
+            Briteria.DataBuffer.NotificationStorage.clearActivityNotification();
+            _device.SignInBehindLicenceCheck();
+            Assert.Contains("#imgNewActivity image=NOTODO_icon\n", Device.Describe());
+
+            Device.Push(new[] { "ActivityIds=1", "message=New activity" });
+
+            Assert.True(Briteria.DataBuffer.NotificationStorage.AnyActivityNotification());
+            Assert.Contains("#imgNewActivity image=TODO_icon\n", Device.Describe());
+            Device.TapNotification();
+            Assert.Equal("Login", _device.Screen);
+            Briteria.DataBuffer.NotificationStorage.clearActivityNotification();
         }
 
         static bool WaitFor(string screenText)

@@ -14,11 +14,6 @@ namespace Briteria.Tests
     {
         readonly AppDevice _device = new AppDevice();
 
-        public PlcTests()
-        {
-            _device.Server.Park.Data.Server.DeviceStatus = true; // the park's status tile is on
-        }
-
         public void Dispose()
         {
             // the PLC pages poll the server until they are left

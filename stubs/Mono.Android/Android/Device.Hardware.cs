@@ -1,5 +1,12 @@
 // Stand-in: what the device's hardware, its file picker and Google Play services answer (not an Android API), set by the host or
-// a test. By default: no fingerprint sensor, nothing in front of the camera, no Play services.
+// a test. By default: no fingerprint sensor, nothing in front of the camera, no GPS fix, Play services present.
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.Locations;
+using Android.OS;
+
 namespace Android
 {
     public static partial class Device
@@ -21,7 +28,46 @@ namespace Android
         /// points when the camera returns Ok (ReturnFromOutside), then cleared.</summary>
         public static string CameraFile { get; set; }
 
-        /// <summary>The Google Play services token (GCM/Instance ID); null: Play services missing.</summary>
-        public static string PlayServicesToken { get; set; }
+        /// <summary>The device has Google Play services (GCM, Instance ID); false: missing.</summary>
+        public static bool PlayServices { get; set; } = true;
+
+        /// <summary>The notifications the app shows, oldest first (a tap: TapNotification).</summary>
+        public static List<Notification> Notifications { get; } = new List<Notification>();
+
+        /// <summary>The GPS receiver gets a fix: the app's location listeners hear of it.</summary>
+        public static void Gps(double latitude, double longitude)
+        {
+            Run(() => LocationManager.Fix(new Location { Latitude = latitude, Longitude = longitude }));
+            WaitIdle();
+        }
+
+        /// <summary>One GCM message with these data (KEY=VALUE each) comes in: Play services start the app's
+        /// GcmListenerService (its RECEIVE intent filter) with it.</summary>
+        public static void Push(IEnumerable<string> keyValues)
+        {
+            if (!PlayServices)
+                throw new InvalidOperationException("the device has no Google Play services");
+            var data = new Bundle();
+            foreach (var kv in keyValues)
+                data.PutString(kv.Split('=', 2)[0], kv.Contains('=') ? kv.Split('=', 2)[1] : "");
+            if (StartService(App, new Intent("com.google.android.c2dm.intent.RECEIVE").PutExtra("from", Android.Gms.Iid.InstanceID.Sender).PutExtra("data", data)) == null)
+                throw new InvalidOperationException("the app has no GCM listener");
+            WaitIdle();
+        }
+
+        /// <summary>A tap on the newest notification: its content intent starts (an auto-cancel one goes away).</summary>
+        public static void TapNotification()
+        {
+            Notification n;
+            lock (Notifications)
+            {
+                n = Notifications.Count > 0 ? Notifications[Notifications.Count - 1] : throw new InvalidOperationException("no notification");
+                if (n.AutoCancel)
+                    Notifications.Remove(n);
+            }
+            if (n.ContentIntent != null)
+                Run(() => App.StartActivity(n.ContentIntent.Intent));
+            WaitIdle();
+        }
     }
 }

@@ -3,6 +3,7 @@
 // press a dialog button, go back, start an activity. Each action runs on the UI thread, then waits until idle.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -220,7 +221,10 @@ namespace Android
                     case "pick": PickedFile = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : null; break;
                     case "camera": CameraFile = Arg(parts, 1) + (parts.Length > 2 ? " " + parts[2] : ""); error = ReturnFromOutside(Result.Ok) ? null : "no app waits for the camera"; WaitIdle(); break;
                     case "fingerprint": FingerprintSensor = Arg(parts, 1) != "none"; FingerprintAccepted = parts[1] == "accept"; break;
-                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, fingerprint accept|reject|none, quit"; break;
+                    case "gps": Gps(double.Parse(Arg(parts, 1), CultureInfo.InvariantCulture), double.Parse(Arg(parts, 2), CultureInfo.InvariantCulture)); break;
+                    case "push": Push(parts.Skip(1).SelectMany(p => p.Split(' ', StringSplitOptions.RemoveEmptyEntries))); break;
+                    case "notification": TapNotification(); break;
+                    default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, fingerprint accept|reject|none, gps LAT LON, push KEY=VALUE ..., notification, quit"; break;
                 }
             }
             catch (Exception ex) when (!(ex is ThreadInterruptedException))
@@ -240,6 +244,12 @@ namespace Android
             }
             foreach (var t in TakeToasts())
                 sb.Append("toast \"").Append(t).Append("\"\n");
+            lock (Notifications)
+                foreach (var n in Notifications.Where(n => !n.Shown))
+                {
+                    n.Shown = true;
+                    sb.Append("notification ").Append(n).Append('\n');
+                }
             foreach (var i in OutsideIntents.ToList())
                 sb.Append("intent ").Append(i).Append('\n');
             OutsideIntents.Clear();

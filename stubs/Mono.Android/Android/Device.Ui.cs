@@ -99,6 +99,9 @@ namespace Android
             _orphanDialogs.Clear();
             _outsideForResult = null;
             LifecycleCallbacks.Clear();
+            Android.Locations.LocationManager.Listeners.Clear();
+            lock (Notifications)
+                Notifications.Clear();
             Toasts.Clear();
             OutsideIntents.Clear();
             Crashes.Clear();

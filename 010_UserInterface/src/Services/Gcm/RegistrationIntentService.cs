@@ -1,8 +1,11 @@
 using Android.App;
 using Android.Content;
 using Android.Gms.Gcm;
+using Android.Gms.Iid;
 
 using Briteria.Common;
+using Briteria.Logger;
+using Briteria.WebServiceBKGround;
 
 namespace Briteria.UserInterface.Gcm
 {
@@ -15,6 +18,18 @@ namespace Briteria.UserInterface.Gcm
 
         protected override void OnHandleIntent(Intent intent)
         {
+            try
+            {
+                lock (Locker)
+                {
+                    var token = InstanceID.GetInstance(this).GetToken(AppSettings.GcmApplicationId, GoogleCloudMessaging.InstanceIdScope, null);
+                    AppSettings.GcmRegistrationRequired = !ApiManager.RegisterDeviceForGcmNotification(token);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                Logger.Logger.Default.Log("RegistrationIntentService - GCM registration failed", LogType.Error, ex);
+            }
         }
     }
 }

@@ -37,6 +37,11 @@ namespace Android.App
         {
             return new PendingIntent { Intent = intent };
         }
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            return new PendingIntent { Intent = intent };
+        }
     }
 
     public enum DialogFragmentStyle

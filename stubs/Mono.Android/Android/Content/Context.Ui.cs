@@ -69,6 +69,7 @@ namespace Android.Content
                 case VibratorService: return new Android.OS.NoVibrator();
                 case WifiService: return new Android.Net.Wifi.WifiManager();
                 case LocationService: return new Android.Locations.LocationManager();
+                case NotificationService: return new Android.App.NotificationManager();
                 default: return null;
             }
         }

@@ -1,5 +1,5 @@
 // Stand-in for Android.Content.Intent, IntentFilter, BroadcastReceiver and ActivityFlags (Mono.Android): a target
-// activity/service type or an action with data, and extras kept as .NET values.
+// activity/service type or an action with data, and extras kept as .NET values; a Bundle of strings.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,6 +92,13 @@ namespace Android.Content
         public virtual Intent PutIntegerArrayListExtra(string name, IList<Integer> value) => Put(name, value?.ToList());
         public virtual Intent PutStringArrayListExtra(string name, IList<string> value) => Put(name, value?.ToList());
 
+        public virtual Intent PutExtras(Intent src)
+        {
+            foreach (var e in src.Extras)
+                Extras[e.Key] = e.Value;
+            return this;
+        }
+
         public virtual bool HasExtra(string name) => Extras.ContainsKey(name);
 
         T Get<T>(string name, T defaultValue)
@@ -110,6 +117,7 @@ namespace Android.Content
         public virtual IList<Integer> GetIntegerArrayListExtra(string name) => Get<List<Integer>>(name, null);
         public virtual IList<string> GetStringArrayListExtra(string name) => Get<List<string>>(name, null);
         public virtual Java.Lang.Object GetParcelableExtra(string name) => Get<Java.Lang.Object>(name, null);
+        public virtual Bundle GetBundleExtra(string name) => Get<Bundle>(name, null);
 
         public override string ToString()
         {
@@ -177,5 +185,9 @@ namespace Android.OS
 
     public sealed class Bundle : Java.Lang.Object, IParcelable
     {
+        readonly Dictionary<string, string> _strings = new Dictionary<string, string>();
+
+        public void PutString(string key, string value) => _strings[key] = value;
+        public string GetString(string key) => _strings.TryGetValue(key, out var v) ? v : null;
     }
 }

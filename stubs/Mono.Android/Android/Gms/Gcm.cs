@@ -1,7 +1,8 @@
-// Stand-in for Google Play services GCM (Xamarin.GooglePlayServices.Gcm): the network manager runs the scheduled
-// tasks of a GcmTaskService (the service started on the device, the task on a worker thread; one-off after its
-// window start, periodic every period) while the device has Play services (Android.Device.PlayServicesToken);
-// without them nothing runs, as on a phone without them. Messages come only from Google: none arrive (no network calls to Google).
+// Stand-in for Google Play services GCM and Instance ID (Xamarin.GooglePlayServices.Gcm/Iid): the network manager runs the
+// scheduled tasks of a GcmTaskService (the service started on the device, the task on a worker thread; one-off after its
+// window start, periodic every period) while the device has Play services (Android.Device.PlayServices); without them
+// nothing runs, as on a phone without them. Instance ID's token is made from the device's id. Messages come from the
+// host (Android.Device.Push): the app's GcmListenerService gets each on a worker thread. Nothing calls Google.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -92,7 +93,7 @@ namespace Android.Gms.Gcm
 
         public virtual void Schedule(Task task)
         {
-            if (Device.PlayServicesToken == null)
+            if (!Device.PlayServices)
                 return;
             var key = (task.Service.Type, task.Tag);
             lock (_scheduled)
@@ -131,6 +132,25 @@ namespace Android.Gms.Gcm
     public abstract class GcmListenerService : Service
     {
         public virtual void OnMessageReceived(string from, Bundle data) { }
+
+        /// <summary>A message (extras "from", "data"): OnMessageReceived on a worker thread; the device is busy until it ends.</summary>
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            var ui = SynchronizationContext.Current;
+            ui?.OperationStarted();
+            System.Threading.Tasks.Task.Run(() => OnMessageReceived(intent.GetStringExtra("from"), intent.GetBundleExtra("data"))).ContinueWith(t =>
+            {
+                if (t.Exception != null)
+                    Device.Crashes.Add(t.Exception.InnerException);
+                ui?.OperationCompleted();
+            });
+            return StartCommandResult.NotSticky;
+        }
+    }
+
+    public class GoogleCloudMessaging : Java.Lang.Object
+    {
+        public const string InstanceIdScope = "GCM";
     }
 }
 
@@ -139,6 +159,24 @@ namespace Android.Gms.Iid
     public class InstanceIDListenerService : Android.App.Service
     {
         public virtual void OnTokenRefresh() { }
+    }
+
+    public class InstanceID : Java.Lang.Object
+    {
+        /// <summary>The sender the app last asked a token for (the "from" of the messages it gets).</summary>
+        internal static string Sender;
+
+        public static InstanceID GetInstance(Context context) => new InstanceID();
+
+        /// <summary>The registration token of this app on this device for the sender; without Play services the
+        /// call fails as on a phone (SERVICE_NOT_AVAILABLE).</summary>
+        public virtual string GetToken(string authorizedEntity, string scope, Bundle extras)
+        {
+            if (!Device.PlayServices)
+                throw new System.IO.IOException("SERVICE_NOT_AVAILABLE");
+            Sender = authorizedEntity;
+            return Device.DeviceId + ":" + scope + "-" + authorizedEntity;
+        }
     }
 }
 
@@ -150,12 +188,12 @@ namespace Android.Gms.Common
         public const int ServiceMissing = 1;
     }
 
-    /// <summary>Play services are there when the device has a token (Android.Device.PlayServicesToken).</summary>
+    /// <summary>Play services are there when the device has them (Android.Device.PlayServices).</summary>
     public class GoogleApiAvailability : Java.Lang.Object
     {
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
 
-        public virtual int IsGooglePlayServicesAvailable(Context context) => Device.PlayServicesToken != null ? ConnectionResult.Success : ConnectionResult.ServiceMissing;
+        public virtual int IsGooglePlayServicesAvailable(Context context) => Device.PlayServices ? ConnectionResult.Success : ConnectionResult.ServiceMissing;
 
         public bool IsUserResolvableError(int errorCode) => errorCode == ConnectionResult.ServiceMissing;
 

@@ -1,5 +1,6 @@
-// Stand-in for Android.Locations (Mono.Android): the device has no GPS fix (no last known location, no
-// address), so the app's location code takes its "no position" path.
+// Stand-in for Android.Locations (Mono.Android): the device has a GPS receiver, with no fix until the host gives
+// one (Android.Device.Gps): then the listeners the app registered get it on the UI thread, and it is the last
+// known location. Geocoding is an outside service: the Geocoder finds no address.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.Content;
@@ -54,11 +55,28 @@ namespace Android.Locations
         public const string GpsProvider = "gps";
         public const string NetworkProvider = "network";
 
-        public virtual IList<string> GetProviders(Criteria criteria, bool enabledOnly) => new List<string>();
-        public virtual Location GetLastKnownLocation(string provider) => null;
+        static Location _fix;
+        internal static readonly List<ILocationListener> Listeners = new List<ILocationListener>();
+
+        public virtual IList<string> GetProviders(Criteria criteria, bool enabledOnly) => new List<string> { GpsProvider };
+        public virtual Location GetLastKnownLocation(string provider) => provider == GpsProvider ? _fix : null;
         public virtual GpsStatus GetGpsStatus(GpsStatus status) => status ?? new GpsStatus();
-        public virtual void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener) { }
-        public virtual void RemoveUpdates(ILocationListener listener) { }
+
+        public virtual void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
+        {
+            if (provider == GpsProvider && !Listeners.Contains(listener))
+                Listeners.Add(listener);
+        }
+
+        public virtual void RemoveUpdates(ILocationListener listener) => Listeners.Remove(listener);
+
+        /// <summary>The GPS receiver's new fix (on the UI thread).</summary>
+        internal static void Fix(Location location)
+        {
+            _fix = location;
+            foreach (var listener in Listeners.ToArray())
+                listener.OnLocationChanged(location);
+        }
     }
 
     public sealed class Geocoder : Java.Lang.Object

@@ -1,7 +1,9 @@
 using Android.App;
 using Android.Content;
+using Briteria.DataBuffer;
 using Briteria.Logger;
 using Briteria.UserInterface.Pages;
+using Briteria.UserInterface.Services;
 
 namespace Briteria.UserInterface.Receivers
 {
@@ -16,7 +18,9 @@ namespace Briteria.UserInterface.Receivers
             if (_receiver == null)
             {
                 _receiver = new ConnectivityReceiver();
-                Application.Context.RegisterReceiver(_receiver, new IntentFilter(ServerConnectivityChangeAction));
+                var filter = new IntentFilter(ServerConnectivityChangeAction);
+                filter.AddAction(OperaNotificationService.NotificationAction);
+                Application.Context.RegisterReceiver(_receiver, filter);
             }
             UpdateReceiverContext(context);
         }
@@ -35,6 +39,25 @@ namespace Briteria.UserInterface.Receivers
 
             public override void OnReceive(Context context, Intent intent)
             {
+                if (intent.Action == OperaNotificationService.NotificationAction)
+                {
+                    // a push notification: the main menu, when on screen, lights its icons and counters
+                    var menu = CurrentContext as MainMenu;
+                    if (menu != null && intent.GetBooleanExtra("ActivityNotificationPresent", false))
+                    {
+                        menu.UpdateActivityIcon(true);
+                        menu.ReceivedNewActivityFromNotifier();
+                    }
+                    if (menu != null && intent.GetBooleanExtra("AlarmNotificationPresent", false))
+                    {
+                        menu.UpdatePlcAlarmIcon(true);
+                    }
+                    if (menu != null && intent.GetBooleanExtra("MessageNotificationPresent", false))
+                    {
+                        _ = menu.UpdateNewMessageCountIcon(NotificationStorage.AnyMessageNotification("MainMenu"));
+                    }
+                    return;
+                }
                 var connected = intent.GetBooleanExtra("ConnectionAvailable", false);
                 Logger.Logger.Default.Log("Server connection changed. Connection present " + connected, LogType.Info);
                 (CurrentContext as UActivity)?.RunOnUiThread(() => ((UActivity)CurrentContext).UpdateConnectionStatus(connected));
