@@ -17,7 +17,7 @@ namespace Briteria.Tests
         public void Dispose()
         {
             // the PLC pages poll the server until they are left
-            while (_device.Screen is "PlcStatusDetails" or "PlcStatus" or "PlcAlarm" or "PlcTest")
+            while (_device.Screen is "PlcStatusDetails" or "PlcStatus" or "PlcAlarm" or "PlcTest" or "PlcWakeUp")
                 Device.Back();
             _device.Dispose();
         }
@@ -89,6 +89,21 @@ namespace Briteria.Tests
             lock (park)
                 park.Data.RidePlcs[1].Plc.Enabled = false; // its PLC no longer polled: suspended
             WaitFor(() => Shown("plcFoundList", 1).Contains("image=ic_red_stop_icon"));
+        }
+
+        [Fact]
+        public void PlcWakeUp_ConnectsASuspendedRidesPlcOnTheServer()
+        {
+            var plc = _device.Server.Park.Data.RidePlcs[0].Plc; // Thunder Loop's
+            lock (_device.Server.Park)
+                plc.Enabled = false;
+            OpenFromStatusMenu("MenuStatus_wakeup_button", "PlcWakeUp");
+            Assert.Equal("Thunder Loop", Text(Row("GenericActivityWithListView_List__XMLTAG", 0), "SubSection_MachineWakeup_Description__XMLTAG"));
+
+            Tap(Row("GenericActivityWithListView_List__XMLTAG", 0), "Plc_WakeUp_ButtonConnection__XMLTAG");
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+            WaitFor(() => { lock (_device.Server.Park) return plc.Enabled == true; });
+            Assert.Empty(Device.Crashes);
         }
 
         [Fact]

@@ -114,9 +114,9 @@ namespace Briteria.UserInterface.Pages
 
             _TabButton.MutualExclusionChecked = true;
 
-            _TabButton.View.FindViewById<LinearLayout>(Resource.Id._TabButton_Button2__XMLTAG).PerformClick();
-            _TabButton.View.FindViewById<LinearLayout>(Resource.Id._TabButton_Button1__XMLTAG).Click += (s, arg) => { if (_TabButton.Button1IsClick) { ShowPLC = true; RefreshUI(); } };
-            _TabButton.View.FindViewById<LinearLayout>(Resource.Id._TabButton_Button2__XMLTAG).Click += (s, arg) => { if (_TabButton.Button2IsClick) { ShowPLC = false; RefreshUI(); } };
+            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).PerformClick();
+            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1).Click += (s, arg) => { if (_TabButton.Button1IsClick) { ShowPLC = true; RefreshUI(); } };
+            _TabButton.View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2).Click += (s, arg) => { if (_TabButton.Button2IsClick) { ShowPLC = false; RefreshUI(); } };
 
 
             var inflater = (LayoutInflater)this.ApplicationContext.GetSystemService(Context.LayoutInflaterService);

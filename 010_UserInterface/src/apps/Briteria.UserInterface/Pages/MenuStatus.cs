@@ -73,6 +73,17 @@ namespace Briteria.UserInterface.Pages
                 OverridePendingTransition(Resource.Animation.nav_default_enter_anim, Resource.Animation.activity_close_exit);
             };
 
+            // On click rides wake up
+            FindViewById<LinearLayout>(ID.MenuStatus_wakeup_button).Click += (sender, arg) =>
+            {
+                var intent = new Android.Content.Intent(this, typeof(PlcWakeUp));
+                intent.PutStringArrayListExtra("PlcWakeUpPath", new List<string> { AppResources.MenuStatus_path_rides_wakeup });
+                intent.PutExtra("PreviousPage", nameof(MenuStatus));
+
+                StartActivityForResult(intent, 0);
+                OverridePendingTransition(Resource.Animation.nav_default_enter_anim, Resource.Animation.activity_close_exit);
+            };
+
             // Remove test from briteria
             FindViewById<LinearLayout>(ID.MenuStatus_plc_test_button).Visibility = ViewStates.Gone;
 
