@@ -140,7 +140,7 @@ namespace Briteria.Tests
             _device.SignInBehindLicenceCheck();
             Assert.Contains("#imgNewActivity image=NOTODO_icon\n", Device.Describe());
 
-            Device.Push(new[] { "ActivityIds=1", "message=New activity" });
+            Device.Push("ActivityIds=1 message=New activity");
 
             Assert.True(Briteria.DataBuffer.NotificationStorage.AnyActivityNotification());
             Assert.Contains("#imgNewActivity image=TODO_icon\n", Device.Describe());

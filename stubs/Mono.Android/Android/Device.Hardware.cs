@@ -2,6 +2,7 @@
 // a test. By default: no fingerprint sensor, nothing in front of the camera, no GPS fix, Play services present.
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.Content;
 using Android.Locations;
@@ -41,14 +42,14 @@ namespace Android
             WaitIdle();
         }
 
-        /// <summary>One GCM message with these data (KEY=VALUE each) comes in: Play services start the app's
-        /// GcmListenerService (its RECEIVE intent filter) with it.</summary>
-        public static void Push(IEnumerable<string> keyValues)
+        /// <summary>One GCM message with these data ("KEY=VALUE KEY=VALUE ...", a value may hold spaces) comes in:
+        /// Play services start the app's GcmListenerService (its RECEIVE intent filter) with it.</summary>
+        public static void Push(string keyValues)
         {
             if (!PlayServices)
                 throw new InvalidOperationException("the device has no Google Play services");
             var data = new Bundle();
-            foreach (var kv in keyValues)
+            foreach (var kv in Regex.Split(keyValues.Trim(), @"\s+(?=[^\s=]+=)"))
                 data.PutString(kv.Split('=', 2)[0], kv.Contains('=') ? kv.Split('=', 2)[1] : "");
             if (StartService(App, new Intent("com.google.android.c2dm.intent.RECEIVE").PutExtra("from", Android.Gms.Iid.InstanceID.Sender).PutExtra("data", data)) == null)
                 throw new InvalidOperationException("the app has no GCM listener");

@@ -222,7 +222,7 @@ namespace Android
                     case "camera": CameraFile = Arg(parts, 1) + (parts.Length > 2 ? " " + parts[2] : ""); error = ReturnFromOutside(Result.Ok) ? null : "no app waits for the camera"; WaitIdle(); break;
                     case "fingerprint": FingerprintSensor = Arg(parts, 1) != "none"; FingerprintAccepted = parts[1] == "accept"; break;
                     case "gps": Gps(double.Parse(Arg(parts, 1), CultureInfo.InvariantCulture), double.Parse(Arg(parts, 2), CultureInfo.InvariantCulture)); break;
-                    case "push": Push(parts.Skip(1).SelectMany(p => p.Split(' ', StringSplitOptions.RemoveEmptyEntries))); break;
+                    case "push": Push(string.Join(" ", parts.Skip(1))); break;
                     case "notification": TapNotification(); break;
                     default: error = "commands: screen, click ID, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, fingerprint accept|reject|none, gps LAT LON, push KEY=VALUE ..., notification, quit"; break;
                 }
