@@ -136,9 +136,10 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void PhotoTakenWithTheCamera_IsSavedWithTheNewActivityAsItsImage()
+        public void PhotoTakenWithTheCamera_IsSavedWithTheNewActivityAsItsImage_WithTheGpsPositionOnIt()
         {
             _device.SignInBehindLicenceCheck();
+            Device.Gps(45, 9);
             var picture = Picked("shot.png", "");
             File.WriteAllBytes(picture, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
 
@@ -150,7 +151,9 @@ namespace Briteria.Tests
                 var photo = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == id);
                 Assert.Equal((4, true), (photo.ContentId, photo.ToUpload)); // ConstContent.Images
                 Assert.StartsWith("OperaPhoto_", photo.FileName);
-                Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(photo.FullFilePath));
+                var saved = File.ReadAllBytes(photo.FullFilePath);
+                Assert.Equal(File.ReadAllBytes(picture)[..33], saved[..33]); // the picture, with what the app writes on it
+                Assert.Contains("Latitude: 45", System.Text.Encoding.UTF8.GetString(saved));
             }
         }
 

@@ -1,6 +1,8 @@
 // Stand-in for Android.Graphics.Bitmap (Mono.Android): an image kept as its encoded bytes and its size (no pixels).
-// A new bitmap is a blank PNG of its size; scaling, rotating and compressing keep the encoded bytes (no re-encoding).
+// A new bitmap is a blank PNG of its size; scaling, rotating and compressing keep the encoded bytes (no re-encoding);
+// text drawn on it (Canvas.DrawText) is written into them as the image's text: PNG tEXt chunks, JPEG comments.
 using System.IO;
+using System.Linq;
 using System.IO.Compression;
 
 namespace Android.Graphics
@@ -15,6 +17,8 @@ namespace Android.Graphics
         }
 
         internal byte[] Data { get; }
+
+        internal readonly System.Collections.Generic.List<string> Texts = new System.Collections.Generic.List<string>();
 
         public int Width { get; set; }
 
@@ -34,10 +38,22 @@ namespace Android.Graphics
 
         public Bitmap Copy(Config config, bool isMutable) => new Bitmap(Data, Width, Height);
 
-        /// <summary>Writes the kept encoded image (whatever the format and quality asked).</summary>
+        /// <summary>Writes the kept encoded image (whatever the format and quality asked), with the text drawn on it
+        /// after a PNG's header or a JPEG's start marker.</summary>
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            stream.Write(Data, 0, Data.Length);
+            bool png = Data.Length > 33 && Data[1] == 0x50, jpeg = Data.Length > 2 && Data[0] == 0xff && Data[1] == 0xd8;
+            int at = Texts.Count == 0 ? Data.Length : png ? 33 : jpeg ? 2 : Data.Length;
+            stream.Write(Data, 0, at);
+            foreach (var text in Texts)
+            {
+                var bytes = System.Text.Encoding.UTF8.GetBytes(text);
+                if (png)
+                    Chunk(stream, "tEXt", System.Text.Encoding.ASCII.GetBytes("Comment\0").Concat(bytes).ToArray());
+                else if (jpeg)
+                    stream.Write(new byte[] { 0xff, 0xfe, (byte)((bytes.Length + 2) >> 8), (byte)(bytes.Length + 2) }.Concat(bytes).ToArray());
+            }
+            stream.Write(Data, at, Data.Length - at);
             return true;
         }
 
