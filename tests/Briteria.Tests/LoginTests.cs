@@ -37,12 +37,25 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void EmptyUserWithPasswordConfig_OpensTheConfiguration()
+        public void EmptyUserWithPasswordConfig_OpensTheConfiguration_WhoseSavedServerTheNextStartUses()
         {
+            var config5 = System.IO.Path.Combine(Device.Folder("external", "Download"), "Config5.xml");
+            System.IO.File.WriteAllText(config5, System.IO.File.ReadAllText(config5).Replace(_device.Server.Url, "http://127.0.0.1:1/DeviceService.asmx"));
             _device.Start();
 
             _device.SignInOnLogin("", "config");
             Assert.Equal("Config", _device.Screen);
+            var server = _device.Server.Url.Replace("http://", "").Replace("/DeviceService.asmx", "");
+            Device.TypeText("editSainoEditText", server);
+            Device.TypeText("editSainoEditTextEstero", server);
+            Device.Click("radioOn");
+            Device.Click("buttonSizeAndSave");
+            Assert.Equal(new[] { "Data Saved Successfully !!" }, Device.TakeToasts());
+            Assert.Equal(AppDevice.Text("Msg_Login_opera_expired"), _device.SignInOnLogin("mrossi", "rossi2024"));
+
+            _device.Start();
+            Assert.True(App.Global.GetParkConfiguration(0).Compress);
+            Assert.Equal(AppDevice.Text("Msg_Login_opera_expired"), _device.SignInOnLogin("mrossi", "rossi2024"));
         }
 
         [Fact]
@@ -92,7 +105,6 @@ namespace Briteria.Tests
         [Fact]
         public void MainMenu_EachTile_OpensItsScreen_AndBackReturnsToTheMenu()
         {
-            _device.Server.Park.Data.Server.DeviceStatus = true; // the park's status tile is on
             _device.SignInBehindLicenceCheck();
 
             foreach (var (tile, screen) in new[] { ("navActivity", "MenuActivity"), ("navStatus", "MenuStatus"), ("navSpareParts", "NavigationInSpareParts"),
@@ -114,6 +126,35 @@ namespace Briteria.Tests
             Assert.Equal("Thunder Loop", Device.Find<TextView>("description").Text);
             Assert.Empty(Device.TakeToasts());
             Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void MainMenu_VideoTutorial_OpensTheBrowserWithItsTitle_OnTheTutorialsUrl()
+        {
+            _device.SignInBehindLicenceCheck();
+            Device.Click("videotutorial_button");
+
+            Assert.Equal("Browser", _device.Screen);
+            Assert.Equal("https://videos.example/it/video-mobile", Device.Find<Android.Webkit.WebView>("BrowserWebView").Url);
+            Assert.NotNull(Device.Find(AppDevice.Text("MainMenu_Category_path_browser")));
+            Device.Back();
+            Assert.Equal("MainMenu", _device.Screen);
+        }
+
+        [Fact]
+        public void MainMenu_PushOfANewActivity_IsStored_LightsTheActivityIcon_AndItsNotificationOpensLogin()
+        {
+            Briteria.DataBuffer.NotificationStorage.clearActivityNotification();
+            _device.SignInBehindLicenceCheck();
+            Assert.Contains("#imgNewActivity image=NOTODO_icon\n", Device.Describe());
+
+            Device.Push("ActivityIds=1 message=New activity");
+
+            Assert.True(Briteria.DataBuffer.NotificationStorage.AnyActivityNotification());
+            Assert.Contains("#imgNewActivity image=TODO_icon\n", Device.Describe());
+            Device.TapNotification();
+            Assert.Equal("Login", _device.Screen);
+            Briteria.DataBuffer.NotificationStorage.clearActivityNotification();
         }
 
         static bool WaitFor(string screenText)

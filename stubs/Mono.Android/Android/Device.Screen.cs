@@ -291,6 +291,7 @@ namespace Android
             if (v is ImageView i && (i.ImageResource != 0 || i.ImageSource != null))
                 line.Append(" image=").Append(i.ImageSource ?? NameOf("Drawable", i.ImageResource) ?? NameOf("Mipmap", i.ImageResource) ?? i.ImageResource.ToString());
             if (v is AdapterView a) line.Append(" (").Append(a.ChildCount).Append(" items)");
+            if (v is Android.Webkit.WebView w && w.Url != null) line.Append(" url=").Append(w.Url);
             if (v.Visibility != ViewStates.Visible) line.Append(' ').Append(v.Visibility.ToString().ToLowerInvariant());
             if (!v.Enabled) line.Append(" disabled");
             bool anonymousGroup = id == null && line.Length == 0 && prefix == "" && v is ViewGroup;
@@ -337,7 +338,10 @@ namespace Android
                     case "fingerprint": FingerprintSensor = Arg(parts, 1) != "none"; FingerprintAccepted = parts[1] == "accept"; break;
                     case "nfc": NfcReader = true; NfcEnabled = Arg(parts, 1) == "on"; break;
                     case "nfctag": error = ReadNfcTag(Rest(parts)) ? null : "no app listens for an NFC tag"; break;
-                    default: error = "commands: screen, click TARGET, longclick TARGET, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, sign ID, date YYYY-MM-DD, time HH:MM, fingerprint accept|reject|none, nfc on|off, nfctag TEXT, quit"; break;
+                    case "gps": Gps(double.Parse(Arg(parts, 1), CultureInfo.InvariantCulture), double.Parse(Arg(parts, 2), CultureInfo.InvariantCulture)); break;
+                    case "push": Push(string.Join(" ", parts.Skip(1))); break;
+                    case "notification": TapNotification(); break;
+                    default: error = "commands: screen, click TARGET, longclick TARGET, type ID TEXT, item LIST POS, dialog BUTTON, back, wait [MS], start ACTIVITY, scan [TEXT], scanimage [FILE], pick [FILE], camera FILE, sign ID, date YYYY-MM-DD, time HH:MM, fingerprint accept|reject|none, nfc on|off, nfctag TEXT, gps LAT LON, push KEY=VALUE ..., notification, quit"; break;
                 }
             }
             catch (Exception ex) when (!(ex is ThreadInterruptedException))
@@ -357,6 +361,12 @@ namespace Android
             }
             foreach (var t in TakeToasts())
                 sb.Append("toast \"").Append(t).Append("\"\n");
+            lock (Notifications)
+                foreach (var n in Notifications.Where(n => !n.Shown))
+                {
+                    n.Shown = true;
+                    sb.Append("notification ").Append(n).Append('\n');
+                }
             foreach (var i in OutsideIntents.ToList())
                 sb.Append("intent ").Append(i).Append('\n');
             OutsideIntents.Clear();

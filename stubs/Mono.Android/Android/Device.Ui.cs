@@ -100,6 +100,9 @@ namespace Android
             _outsideForResult = null;
             NfcListener = null;
             LifecycleCallbacks.Clear();
+            Android.Locations.LocationManager.Listeners.Clear();
+            lock (Notifications)
+                Notifications.Clear();
             Toasts.Clear();
             OutsideIntents.Clear();
             Crashes.Clear();
