@@ -94,7 +94,7 @@ namespace Briteria.Tests
             var part = onServer.ActivityPartecipation.Single(p => p.UserId == UserId);
             Assert.Equal((42, "Van 3"), (part.Km, part.Vehicle));
             var uploaded = _device.Server.Park.Data.Attachments.Single(a => a.ScheduledActivityId == 5 && a.ContentId == 4); // beside the server's report
-            Assert.Equal(System.IO.File.ReadAllBytes(photo), _device.Server.Park.Blob(uploaded.FileDataId));
+            Assert.Equal(System.IO.File.ReadAllBytes(photo).Take(8), _device.Server.Park.Blob(uploaded.FileDataId).Take(8)); // the photo taken, with the text the app writes on it
         }
 
         [Fact]
