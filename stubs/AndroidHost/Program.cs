@@ -13,21 +13,16 @@ namespace AndroidHost
     {
         static int Main(string[] args)
         {
-            string data = null, app = null, assembly = "Briteria.UserInterface";
-            for (int i = 0; i + 1 < args.Length; i += 2)
+            string data = null;
+            if (args.Length == 2 && args[0] == "--data")
+                data = args[1];
+            else if (args.Length != 0)
             {
-                switch (args[i])
-                {
-                    case "--data": data = args[i + 1]; break;
-                    case "--app": app = args[i + 1]; break;
-                    case "--assembly": assembly = args[i + 1]; break;
-                    default:
-                        Console.Error.WriteLine("usage: AndroidHost [--data DIR] [--app APPFOLDER] [--assembly NAME|DLL]");
-                        return 2;
-                }
+                Console.Error.WriteLine("usage: AndroidHost [--data DIR]");
+                return 2;
             }
-            app = app ?? FindUp("010_UserInterface");
-            var asm = assembly.EndsWith(".dll") ? Assembly.LoadFrom(Path.GetFullPath(assembly)) : Assembly.Load(assembly);
+            var app = FindUp("010_UserInterface");
+            var asm = Assembly.Load("Briteria.UserInterface");
             if (data != null)
                 Device.Root = data;
             Device.ResourcesDir = Path.Combine(app, "Resources");

@@ -97,7 +97,7 @@ namespace Android
                     }
                     if (p.Parent is AdapterView list)
                     {
-                        int position = list.IndexOfChild(p);
+                        int position = list.Children.IndexOf(p);
                         if (!(longPress ? list.PerformItemLongClick(p, position, position) : list.TapItem(position)))
                             throw new InvalidOperationException((IdName(list.Id) ?? "the list") + " has no item click");
                         return;

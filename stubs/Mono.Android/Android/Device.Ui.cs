@@ -29,7 +29,6 @@ namespace Android
         static (Activity Caller, int RequestCode, Intent Intent)? _outsideForResult;
         static int _serviceStartId;
 
-        internal static readonly List<Application.IActivityLifecycleCallbacks> LifecycleCallbacks = new List<Application.IActivityLifecycleCallbacks>();
 
         /// <summary>The assembly holding the app's activities (default: the Resource class's).</summary>
         public static Assembly AppAssembly
@@ -99,7 +98,6 @@ namespace Android
             _orphanDialogs.Clear();
             _outsideForResult = null;
             NfcListener = null;
-            LifecycleCallbacks.Clear();
             Android.Locations.LocationManager.Listeners.Clear();
             lock (Notifications)
                 Notifications.Clear();
@@ -274,38 +272,27 @@ namespace Android
                 Pause(top);
             a.PerformCreate(null);
             a.LifeState = Activity.State.Created;
-            Callbacks(c => c.OnActivityCreated(a, null));
             if (!a.IsFinishing)
             {
                 a.PerformStart();
                 a.LifeState = Activity.State.Started;
-                Callbacks(c => c.OnActivityStarted(a));
                 a.PerformResume();
                 a.LifeState = Activity.State.Resumed;
-                Callbacks(c => c.OnActivityResumed(a));
             }
             if (top != null && top.LifeState == Activity.State.Paused && _stack.Contains(top))
                 Stop(top);
-        }
-
-        static void Callbacks(Action<Application.IActivityLifecycleCallbacks> call)
-        {
-            foreach (var c in LifecycleCallbacks.ToList())
-                call(c);
         }
 
         static void Pause(Activity a)
         {
             a.PerformPause();
             a.LifeState = Activity.State.Paused;
-            Callbacks(c => c.OnActivityPaused(a));
         }
 
         static void Stop(Activity a)
         {
             a.PerformStop();
             a.LifeState = Activity.State.Stopped;
-            Callbacks(c => c.OnActivityStopped(a));
         }
 
         static void ResumeTop()
@@ -316,13 +303,9 @@ namespace Android
             if (t.LifeState == Activity.State.Stopped)
                 t.PerformRestart();
             if (t.LifeState != Activity.State.Paused)
-            {
                 t.PerformStart();
-                Callbacks(c => c.OnActivityStarted(t));
-            }
             t.PerformResume();
             t.LifeState = Activity.State.Resumed;
-            Callbacks(c => c.OnActivityResumed(t));
         }
 
         internal static void Finish(Activity a)
@@ -370,7 +353,6 @@ namespace Android
                 Stop(a);
             a.PerformDestroy();
             a.LifeState = Activity.State.Destroyed;
-            Callbacks(c => c.OnActivityDestroyed(a));
             _stack.Remove(a);
             a.Dialogs.Clear();
             if (a.Caller != null && _stack.Contains(a.Caller))
@@ -456,11 +438,6 @@ namespace Android
         internal static void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             _receivers.Add((receiver, filter));
-        }
-
-        internal static void UnregisterReceiver(BroadcastReceiver receiver)
-        {
-            _receivers.RemoveAll(r => r.Receiver == receiver);
         }
 
         internal static void SendBroadcast(Context from, Intent intent)

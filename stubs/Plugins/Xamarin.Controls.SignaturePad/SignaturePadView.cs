@@ -32,7 +32,6 @@ namespace Xamarin.Controls
         public Android.Graphics.Color BackgroundColor { get; set; }
 
         public bool IsBlank => _strokes.All(s => s.Length == 0);
-        public PointF[][] Strokes => _strokes.ToArray();
 
         public void LoadStrokes(PointF[][] strokes)
         {

@@ -25,7 +25,6 @@ namespace Android.App
         public virtual Intent Intent { get; set; }
         public Application Application => Application.Context as Application;
         public bool IsFinishing { get; internal set; }
-        public bool IsDestroyed => LifeState == State.Destroyed;
         public virtual bool IsTaskRoot => Device.IsTaskRoot(this);
         string _title;
         public string Title { get => _title ?? (_title = (Attribute.GetCustomAttribute(GetType(), typeof(ActivityAttribute)) as ActivityAttribute)?.Label); set => _title = value; } // the manifest label by default

@@ -21,11 +21,6 @@ namespace Android.App
         {
         }
 
-        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
-        {
-            Device.LifecycleCallbacks.Add(callback);
-        }
-
         public interface IActivityLifecycleCallbacks
         {
             void OnActivityCreated(Activity activity, Android.OS.Bundle savedInstanceState);

@@ -26,7 +26,6 @@ namespace Android.App
         public virtual Window Window => _window ?? (_window = new Window(Context));
 
         public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
 
         public void SetTitle(string title) => Title = title;
         public virtual void SetCancelable(bool flag) => Cancelable = flag;
@@ -54,7 +53,6 @@ namespace Android.App
 
         public virtual void Cancel()
         {
-            CancelEvent?.Invoke(this, EventArgs.Empty);
             Dismiss();
         }
 

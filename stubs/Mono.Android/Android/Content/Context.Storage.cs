@@ -25,7 +25,6 @@ namespace Android.Content
         public virtual void GrantUriPermission(string toPackage, Android.Net.Uri uri, ActivityFlags modeFlags) { }
 
         /// <summary>/data/data/PACKAGE/files</summary>
-        public virtual Java.IO.File FilesDir => new Java.IO.File(Device.Folder("data", PackageName, "files"));
 
         /// <summary>/storage/emulated/0/Android/data/PACKAGE/files[/type], created when missing.</summary>
         public virtual Java.IO.File GetExternalFilesDir(string type)

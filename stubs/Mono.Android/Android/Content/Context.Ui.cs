@@ -46,11 +46,6 @@ namespace Android.Content
             return null;
         }
 
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver)
-        {
-            Device.UnregisterReceiver(receiver);
-        }
-
         public virtual void SendBroadcast(Intent intent)
         {
             Device.SendBroadcast(this, intent);

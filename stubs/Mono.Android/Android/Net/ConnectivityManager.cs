@@ -26,7 +26,6 @@ namespace Android.Net
         public virtual Network[] GetAllNetworks() => new[] { Wifi };
         public virtual NetworkInfo GetNetworkInfo(Network network) => new NetworkInfo();
         public virtual NetworkInfo[] GetAllNetworkInfo() => new[] { new NetworkInfo() };
-        public virtual NetworkInfo ActiveNetworkInfo => new NetworkInfo();
     }
 }
 

@@ -160,11 +160,5 @@ namespace Android.OS
             _looper.Post(action);
             return true;
         }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            _looper.Post(action, delayMillis);
-            return true;
-        }
     }
 }

@@ -26,7 +26,6 @@ namespace Android.Views
     public class View : Java.Lang.Object
     {
         public const int NoId = -1;
-        IOnClickListener _clickListener;
         IOnTouchListener _touchListener;
 
         public View(Context context)
@@ -74,18 +73,12 @@ namespace Android.Views
         public virtual View FindViewById(int id) => Id == id ? this : null;
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
-        public void SetOnClickListener(IOnClickListener l)
-        {
-            _clickListener = l;
-            Clickable = true;
-        }
         public virtual void SetOnTouchListener(IOnTouchListener l) => _touchListener = l;
 
         public virtual bool PerformClick()
         {
-            bool handled = _click != null || _clickListener != null;
+            bool handled = _click != null;
             _click?.Invoke(this, EventArgs.Empty);
-            _clickListener?.OnClick(this);
             return handled;
         }
 
@@ -232,7 +225,6 @@ namespace Android.Views
         }
 
         public virtual View GetChildAt(int index) => index >= 0 && index < Children.Count ? Children[index] : null;
-        public int IndexOfChild(View child) => Children.IndexOf(child);
 
         public virtual void AddView(View child) => AddView(child, -1);
 
@@ -262,7 +254,6 @@ namespace Android.Views
                 view.Parent = null;
         }
 
-        public virtual void RemoveViewAt(int index) => RemoveView(Children[index]);
 
         public virtual void RemoveAllViews()
         {

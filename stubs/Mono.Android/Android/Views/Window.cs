@@ -16,15 +16,6 @@ namespace Android.Views
         public SoftInput SoftInputMode { get; private set; }
 
         public virtual void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
-        public virtual void AddFlags(WindowManagerFlags flags) { }
-        public virtual void ClearFlags(WindowManagerFlags flags) { }
-    }
-
-    [Flags]
-    public enum WindowManagerFlags
-    {
-        KeepScreenOn = 128,
-        Fullscreen = 1024
     }
 
     public interface IWindowManager : Android.Runtime.IJavaObject

@@ -56,7 +56,6 @@ namespace Android.Widget
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual int GetItemViewType(int position) => 0;
-        public virtual int ViewTypeCount => 1;
         public virtual bool HasStableIds => false;
     }
 
@@ -85,7 +84,6 @@ namespace Android.Widget
         public override int Count => _objects.Count;
         public override long GetItemId(int position) => position;
 
-        public virtual void SetDropDownViewResource(int resource) { }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
@@ -389,7 +387,6 @@ namespace Android.Widget
 
         public virtual void SetSelection(int position) => SelectItem(position);
 
-        public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 ? GetItemAtPosition(SelectedItemPosition) : null;
 
         internal override bool TapItem(int position)
         {

@@ -108,13 +108,6 @@ namespace Android.Widget
         {
         }
 
-        public virtual bool FullScroll(FocusSearchDirection direction) => true;
-    }
-
-    public enum FocusSearchDirection
-    {
-        Up = 33,
-        Down = 130
     }
 
     public class HorizontalScrollView : FrameLayout
