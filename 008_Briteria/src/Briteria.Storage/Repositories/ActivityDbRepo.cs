@@ -743,6 +743,7 @@ LEFT JOIN Ride AS r ON r.RideId = a.RideId ";
             partecipation.LocalActivityPartecipationId = entity.LocalActivityPartecipationId;
             partecipation.ScheduledActivityId = entity.ScheduledActivityId;
             partecipation.LocalScheduledActivityId = entity.LocalScheduledActivityId;
+            partecipation.Date = entity.Date;
             partecipation.User = new UserForUI();
             partecipation.User.UserId = userId;
             var user = _db.Find<DB_User>(entity.UserId);

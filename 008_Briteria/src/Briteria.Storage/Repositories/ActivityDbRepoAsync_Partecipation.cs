@@ -58,6 +58,7 @@ namespace Briteria.Storage.Repositories
 
                         partecipation.ActivityPartecipationId = db_act.ActivityPartecipationId;
                         partecipation.LocalActivityPartecipationId = db_act.LocalActivityPartecipationId;
+                        partecipation.Date = db_act.Date;
 
                         partecipation.User = new UserForUI();
                         partecipation.User.UserId = userId;
