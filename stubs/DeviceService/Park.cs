@@ -66,6 +66,7 @@ namespace Briteria.DeviceService
             RegisterMessages2();
             RegisterPlc();
             RegisterActivity();
+            RegisterActions();
             RegisterDocuments();
         }
 

@@ -95,6 +95,11 @@ namespace Briteria.UserInterface.Datastore
 
         public FieldLinkMasterEntity(DB_ActivityData actData) : this() => DeserializeData(actData.ValueString);
 
+        public FieldLinkMasterEntity(FieldLinkMasterEntity entity) : this() => LinkedSteps.AddRange(entity?.LinkedSteps ?? new List<LinkedStepReference>());
+
+        // the custom step keeps a modified link control as its entity: it counts as modified
+        public static implicit operator bool(FieldLinkMasterEntity entity) => entity is not null;
+
         public void SetActivityData(ref DB_ActivityData activityData) => activityData.ValueString = this.LinkedStepsToString;
 
         private string SerializeData() => JsonConvert.SerializeObject(LinkedSteps);

@@ -23,6 +23,11 @@ namespace Briteria.UserInterface.Datastore
             DeserializeData(actData.ValueString);
         }
 
+        public FieldLinkSlaveEntity(FieldLinkSlaveEntity entity) => LinkedStepReference = entity?.LinkedStepReference;
+
+        // the custom step keeps a modified link control as its entity: it counts as modified
+        public static implicit operator bool(FieldLinkSlaveEntity entity) => entity is not null;
+
         public void SetActivityData(ref DB_ActivityData activityData)
         {
             activityData.ValueString = this.SerializeData();

@@ -64,7 +64,8 @@ namespace Android
                 return null;
             if (id == Android.Resource.Id.Text1)
                 return "text1";
-            return Names("Id").FirstOrDefault(p => p.Value == id).Key ?? _runtimeIds.FirstOrDefault(p => p.Value == id).Key;
+            // an id the code gives a view it makes (SetId / Id = n) goes by its number
+            return Names("Id").FirstOrDefault(p => p.Value == id).Key ?? _runtimeIds.FirstOrDefault(p => p.Value == id).Key ?? id.ToString();
         }
 
         internal static (string Type, string Name) ResourceName(int id)

@@ -356,6 +356,7 @@ namespace Briteria.UserInterface.Pages
                                                         customStepHeaderView.Click += (arg1, sender) =>
                                                         {
                                                             var intent = new Intent(this, typeof(ActivityCustomSteps));
+                                                            intent.PutExtra("SchedActivityId", _activity.ScheduledActivityId);
                                                             intent.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                                                             intent.PutExtra("StepName", item1.StepName);
                                                             intent.PutExtra("ExtendedResult", useExtendedResult);
@@ -379,6 +380,7 @@ namespace Briteria.UserInterface.Pages
                                                         listItemHeaderViewLayout.Click += (arg1, sender) =>
                                                         {
                                                             var intent = new Intent(this, typeof(ActivityCustomSteps));
+                                                            intent.PutExtra("SchedActivityId", _activity.ScheduledActivityId);
                                                             intent.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                                                             intent.PutExtra("StepName", item1.StepName);
                                                             intent.PutExtra("ExtendedResult", useExtendedResult);
@@ -447,6 +449,7 @@ namespace Briteria.UserInterface.Pages
                                             listItemViewField.Click += (arg1, sender) =>
                                             {
                                                 var intent = new Intent(this, typeof(ActivityCustomSteps));
+                                                intent.PutExtra("SchedActivityId", _activity.ScheduledActivityId);
                                                 intent.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                                                 intent.PutExtra("StepName", item1.StepName);
                                                 intent.PutExtra("ExtendedResult", useExtendedResult);
@@ -458,6 +461,7 @@ namespace Briteria.UserInterface.Pages
                                             stepImage.Click += (arg1, sender) =>
                                             {
                                                 var intent = new Intent(this, typeof(ActivityCustomSteps));
+                                                intent.PutExtra("SchedActivityId", _activity.ScheduledActivityId);
                                                 intent.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                                                 intent.PutExtra("StepName", item1.StepName);
                                                 intent.PutExtra("ExtendedResult", useExtendedResult);
@@ -524,6 +528,7 @@ namespace Briteria.UserInterface.Pages
                                         stepTitle.Click += (arg1, sender) =>
                                         {
                                             var intent = new Intent(this, typeof(ActivityCustomSteps));
+                                            intent.PutExtra("SchedActivityId", _activity.ScheduledActivityId);
                                             intent.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                                             intent.PutExtra("StepName", item.Name);
                                             intent.PutExtra("ExtendedResult", useExtendedResult);
@@ -534,6 +539,7 @@ namespace Briteria.UserInterface.Pages
                                         stepResultImage.Click += (arg1, sender) =>
                                         {
                                             var intent = new Intent(this, typeof(ActivityCustomSteps));
+                                            intent.PutExtra("SchedActivityId", _activity.ScheduledActivityId);
                                             intent.PutStringArrayListExtra("ActivityDetailsPath", Intent.GetStringArrayListExtra("ActivityExecutePath"));
                                             intent.PutExtra("StepName", item.Name);
                                             intent.PutExtra("ExtendedResult", useExtendedResult);

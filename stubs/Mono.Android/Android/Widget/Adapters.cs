@@ -241,6 +241,9 @@ namespace Android.Widget
                 _checked.Add(position);
             else
                 _checked.Remove(position);
+            for (int i = 0; i < ChildCount; i++) // checkable rows show their list's choice
+                if (GetChildAt(i) is CompoundButton row)
+                    row.Checked = _checked.Contains(i);
         }
 
         public bool IsItemChecked(int position) => _checked.Contains(position);
@@ -254,6 +257,7 @@ namespace Android.Widget
         }
 
         public long[] CheckedItemIds => GetCheckItemIds();
+        public int CheckedItemCount => _checked.Count;
 
         internal override bool TapItem(int position)
         {

@@ -72,6 +72,7 @@ namespace Android.Widget
         public DateTime DateTime { get; set; } = DateTime.Today;
         public virtual bool CalendarViewShown { get; set; }
         public virtual bool SpinnersShown { get; set; }
+        public ViewStates HeaderVisibility { get; set; } // the header (date title) above the calendar
     }
 
     public class TimePicker : FrameLayout

@@ -135,6 +135,18 @@ namespace Briteria.UserInterface.Pages
             return errors;
         }
 
+        // the entry chosen on ActivityCustomSteps: opened, or made new where the step is a list
+        private async void OpenChosenCustomStep(Intent data)
+        {
+            var stepName = data.GetStringExtra(Datastore.CustomStepData.KeyActivityStepName);
+            var db = App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId);
+            var customStepList = await new StepListDbRepoAsync(db).GetCustomStepList(_activity.ScheduledActivityId);
+            if (data.GetBooleanExtra(Datastore.CustomStepData.KeyNewStep, false))
+                ShowMessagePopupForAddStep(Datastore.Globals.ActivityDefClass.StepList.First(s => s.Name == stepName), false, customStepList, new ActivityDataDbRepoAsync(db));
+            else
+                IntentCustomStep(customStepList.First(s => s.StepName == stepName && s.StepIndex == data.GetIntExtra(Datastore.CustomStepData.KeyActivityCustomStepIndex, 0)));
+        }
+
         private void ShowScheduledActivitySelector(Context context, string scheduledName, bool onServer)
         {
             new AlertDialog.Builder(context)
@@ -194,11 +206,6 @@ namespace Briteria.UserInterface.Pages
     }
 
     // Screens that ActivityExecute starts and the first commit does not hold.
-    [Activity(Label = "Custom Steps")]
-    class ActivityCustomSteps : Android.App.Activity
-    {
-    }
-
     [Activity(Label = "Self Assignment Signature")]
     class SelfAssignmentSignature : Android.App.Activity
     {

@@ -47,7 +47,7 @@ namespace Briteria.UserInterface.Pages
             nextIntent.PutStringArrayListExtra("CustomStepDetailsPath", Intent.GetStringArrayListExtra("ActivityExecutePath").ToList());
             nextIntent.PutExtra("PreviousPage", "ActivityExecute");
             nextIntent.PutExtra("ActivityStepName", item.Name);
-            nextIntent.PutExtra("ActivityStepIndex", item.Order);
+            nextIntent.PutExtra("ActivityCustomStepIndex", item.Order);
             nextIntent.PutExtra("ActivityPictureRequired", false);
             nextIntent.PutExtra("SchedActivityId", _activity.ScheduledActivityId);
             nextIntent.PutExtra("LocalScheduledActivityId", _activity.LocalScheduledActivityId.HasValue ? _activity.LocalScheduledActivityId.Value.ToString() : "");

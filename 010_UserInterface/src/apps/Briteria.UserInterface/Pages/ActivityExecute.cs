@@ -378,6 +378,11 @@ namespace Briteria.UserInterface.Pages
                             }
 
                         case RESULT_FROM_CUSTOM_STEP:
+                            if (data.GetStringExtra("ReturnedPage") == nameof(ActivityCustomSteps))
+                            {
+                                OpenChosenCustomStep(data);
+                                break;
+                            }
                             try
                             {
                                 var hasChildReference = data.GetBooleanExtra("HasChildReferenceWithModification", false);

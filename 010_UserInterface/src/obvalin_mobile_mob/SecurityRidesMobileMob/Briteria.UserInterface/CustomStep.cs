@@ -111,6 +111,7 @@ namespace Briteria.UserInterface.Pages
                 View hyperlinkTaskUrlRef = taskTitleElement.FindViewById<Button>(Resource.Id.buttonHyperlinkParentCustom);
                 hyperlinkTaskUrlRef.SetBackgroundResource(Resource.Drawable.hyperlink_icon_36_44_4x4grid);
                 hyperlinkTaskUrlRef.Visibility = _enable ? ViewStates.Visible : ViewStates.Gone;
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                 hyperlinkTaskUrlRef.Click += (sender, e) =>
                 {
                     var taskTitleAct = new Intent(this, typeof(dynamicHyperlink));
@@ -121,6 +122,7 @@ namespace Briteria.UserInterface.Pages
                     taskTitleAct.PutExtra("TaskTitle", editTextTitle.Text);
                     StartActivity(taskTitleAct);
                 };
+#endif
 
                 LinearLayout.LayoutParams layoutparams_buttontaskname = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
                 TextView buttontaskname = new TextView(this);
@@ -810,6 +812,7 @@ namespace Briteria.UserInterface.Pages
                                     bool fieldEnabled = !fieldDef.AtDesignTime;
                                     Button btnImage = customImage.FindViewById<Button>(Resource.Id.button_addPhoto);
                                     btnImage.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                                     btnImage.Click += delegate
                                     {
                                         var siop = new Intent(this, typeof(MediaProvider));
@@ -828,6 +831,7 @@ namespace Briteria.UserInterface.Pages
 
                                         StartActivity(siop);
                                     };
+#endif
                                     if (isReadonly && imageState.HasPhoto == false)
                                     {
                                         btnImage.Visibility = ViewStates.Invisible;
@@ -904,6 +908,7 @@ namespace Briteria.UserInterface.Pages
                                     }
                                     Button btnFile = customImage.FindViewById<Button>(Resource.Id.button_addFile);
                                     btnFile.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                                     btnFile.Click += delegate
                                     {
                                         int numOfActivities = AttachmentHelper.NumberOfActivities;
@@ -951,6 +956,7 @@ namespace Briteria.UserInterface.Pages
                                             }
                                         }
                                     };
+#endif
                                     bool hasFile = att != null && !string.IsNullOrEmpty(att.FullFilePath);
                                     if (isReadonly && !hasFile)
                                     {
@@ -1028,6 +1034,7 @@ namespace Briteria.UserInterface.Pages
                                     }
                                     Button btnDoc = customImage.FindViewById<Button>(Resource.Id.button_addFile);
                                     btnDoc.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                                     btnDoc.Click += delegate
                                     {
                                         int numOfActivities = AttachmentHelper.NumberOfActivities;
@@ -1075,6 +1082,7 @@ namespace Briteria.UserInterface.Pages
                                             }
                                         }
                                     };
+#endif
                                     bool hasDoc = att != null && !string.IsNullOrEmpty(att.FullFilePath);
                                     if (isReadonly && !hasDoc)
                                     {
@@ -1127,6 +1135,7 @@ namespace Briteria.UserInterface.Pages
 
                                     Button rowButton = customDbRef.FindViewById<Button>(Resource.Id.buttonRows);
                                     rowButton.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                                     rowButton.Click += (s, arg) =>
                                     {
                                         var intentUsersList = new Intent(this, typeof(ListOfStepBrowser));
@@ -1142,6 +1151,7 @@ namespace Briteria.UserInterface.Pages
                                         intentUsersList.PutExtra("FieldName", fieldDef.Name);
                                         StartActivity(intentUsersList);
                                     };
+#endif
 
                                     if (!_enable)
                                     {

@@ -1,0 +1,287 @@
+// Written later: the names the obvalin piece of CustomStep (its OnCreate) calls under another product's framework,
+// each pointed at this code base's own equivalent (SaveForm, CallOperaAction, GoToStep, UAlertDialog's AlertDialog,
+// the session in AppSettings, the 008 repositories); what has none is written from its callers, with only the members called.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Views.InputMethods;
+using Android.Widget;
+using Briteria.Common;
+using Briteria.Storage.Repositories;
+using Briteria.UserInterface.Datastore;
+using Newtonsoft.Json;
+using rides.step.def;
+
+namespace Briteria.UserInterface.Pages
+{
+    public partial class CustomStep
+    {
+        private string AdditionalInfo => Intent.GetStringExtra("AdditionalInfo");
+        private int _activityId => Intent.GetIntExtra("ActivityId", -1);
+        private int ActivityID => _activityId;
+        private string jarray;
+        private readonly List<LinkedControlsDatastore> LinkedControlReferences = new List<LinkedControlsDatastore>();
+
+        // a choice of a pool list: its label turns "compiled" while one item is checked
+        private void atleastonechecked(ListView li, TextView label, FieldDef fieldDef, int widthscreen)
+        {
+            listModifiedControls[li.Id] = true;
+            if (li.CheckedItemCount > 0)
+                label.SetTextColor(_colorCompiled);
+            else
+                ApplyTextColor(fieldDef, label);
+        }
+
+        private void CloseKeyboardIfOpen()
+        {
+            if (CurrentFocus != null)
+                ((InputMethodManager)GetSystemService(InputMethodService)).HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
+        }
+
+        // read-only step: nothing to save, the caller gets the step back unchanged
+        private Task SaveTableFre()
+        {
+            SetResult(Result.Canceled);
+            return Task.CompletedTask;
+        }
+
+        private View GetChildFromList(ref View[] views) => views.FirstOrDefault(v => v != null);
+
+        // a linked step of a hyperlink field: saved first when asked, then opened (GoToStep)
+        private async void OpenReferenceEditor(LinkedStepReference reference, bool saveBeforeAdd)
+        {
+            if (reference == null || reference.IsEmpty)
+                return;
+            if (saveBeforeAdd)
+                await SaveLogic();
+            GoToStep(_scheduledActivityId, null, reference);
+        }
+
+        private static class TypeDefaultValues
+        {
+            public static readonly DateTime DefaultDate = DateTime.MinValue;
+        }
+
+        private class LinkedControlsDatastore
+        {
+            public LinearLayout layoutParent;
+        }
+
+        private enum APIResultEnum { OK, NotLogged }
+
+        private class APILoginResult
+        {
+            public APIResultEnum apiresult;
+            public string message;
+        }
+
+        // the session this code base keeps in AppSettings (SyncEngine logs in again when the server drops it)
+        private class CBSessionData
+        {
+            public CBSessionData(Context context, string username)
+            {
+            }
+
+            public APILoginResult ExpiredAPIToken(string agent) => AppSettings.SessionToken != Guid.Empty
+                ? new APILoginResult { apiresult = APIResultEnum.OK }
+                : new APILoginResult { apiresult = APIResultEnum.NotLogged, message = AppResources.Msg_MainMenu_session_closing };
+        }
+
+        // the action of an action button: CmdActionScript through SyncEngine (CallOperaAction), its answer shown
+        private class JavascriptResult
+        {
+            readonly CustomStep _page;
+
+            public JavascriptResult(CustomStep page)
+            {
+                _page = page;
+            }
+
+            public async void RunCustomJs(ActionButtonEntity entity, ImageView image, TextView text, View view, string url)
+            {
+                var fieldName = _page.listId[view.Id].Item1;
+                var fieldDef = _page._activityDef.StepList.SelectMany(s => s.Fields).First(f => f.Name == fieldName);
+                var result = await _page.CallOperaAction(fieldDef);
+                ((FieldActionButtonEntity)view.Tag).ActionButtonEntity = result;
+                _page.listModifiedControls[view.Id] = true;
+                text.Text = result.Result;
+                image.SetImageResource(result.IsError ? Resource.Drawable.svg_sync_problem : Resource.Drawable.svg_sync_success);
+            }
+        }
+
+        private class CustomAlertDialog
+        {
+            readonly AlertDialog.Builder _builder;
+            AlertDialog _dialog;
+
+            public CustomAlertDialog(Context context, string title, string message, ModalResult buttons = ModalResult.None)
+            {
+                _builder = new AlertDialog.Builder(context).SetTitle(title).SetMessage(message);
+                if (buttons == ModalResult.OK)
+                    _builder.SetNeutralButton(AppResources.ButtonGeneric_ok, delegate { });
+            }
+
+            public Button NewButton(ModalResult result, string text, EventHandler click)
+            {
+                var button = new Button(Application.Context) { Text = text };
+                button.Click += click;
+                return button;
+            }
+
+            public void SetButtons(Button[] buttons)
+            {
+                foreach (var button in buttons)
+                    _builder.SetNeutralButton(button.Text, delegate { button.CallOnClick(); });
+            }
+
+            public void ShowDialog(Activity activity)
+            {
+                _dialog = _builder.Create();
+                _dialog.Show();
+            }
+
+            public void Dismiss() => _dialog?.Dismiss();
+        }
+
+        private enum ModalResult { None, OK }
+
+        private class JsonPersistence
+        {
+            public string Export<T>(T value) => JsonConvert.SerializeObject(value);
+        }
+
+        // the step's pending attachments go into the activity's attachments (InsertCustomStepAtt)
+        private static class Attachment
+        {
+            public static async Task<string> SaveTmpFilesToDbFilesAsync(CustomStep page, int scheduledActivityId)
+            {
+                try
+                {
+                    if (page._listActivityDataAttachment.Any())
+                        await page.InsertCustomStepAtt(page._listActivityDataAttachment);
+                    page._listActivityDataAttachment = new List<ActivityDataAttachment>();
+                    return string.Empty;
+                }
+                catch (Exception ex)
+                {
+                    return ex.Message;
+                }
+            }
+        }
+
+        private static class GlobalData
+        {
+            public static string DbPath => App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId).DatabasePath;
+        }
+
+        // the activity of the step is marked to be committed by the next sync
+        private class ActivityDataDbRepo
+        {
+            public ActivityDataDbRepo(SQLite.SQLiteConnection db)
+            {
+            }
+
+            public Task Update(string username, int scheduledActivityId, string stepName, int stepIndex, Dictionary<int, Tuple<string, TypeDef>> ids, Dictionary<int, bool> modified)
+            {
+                return new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId)).MarkScheduledActivityToBeCommitted(scheduledActivityId);
+            }
+        }
+
+        private static class AttachmentHelper
+        {
+            public static void ShowAlertDialogRequestStop(Activity activity, bool stop)
+            {
+                new UserControls.UAlertDialog(activity, AppResources.Msg_MainMenu_session_closing);
+            }
+        }
+
+        // this code base commits the step on the next sync (SyncEngine): the form is saved and handed back (SaveForm)
+        private static class SyncHelper
+        {
+            public static bool IsLinkSteppingCapableFromCustomSteps(CustomStep page, int scheduledActivityId) => false;
+
+            public static void BackSynchroniseData(CustomStep page, string stepName, int stepIndex, string username, int scheduledActivityId,
+                int activityId, string timeout, bool isNewStep, bool isLinkedStep)
+            {
+                page.SaveForm(page.listId, page._stepName, page._stepIndex, true, page.listModifiedControls);
+            }
+        }
+
+        private static class SynchronizingSteps
+        {
+            public static void EventStepSaved(CustomStep page, int scheduledActivityId, int stepIndex, bool isNewStep)
+            {
+                Logger.Logger.Default.Log($"Custom step {page._stepName} [{stepIndex}] of activity {scheduledActivityId} saved");
+            }
+        }
+
+        private static class Constants
+        {
+            public static class Network
+            {
+                public const int QUICK_CALLBACK_TIMEOUT_MS = 5000;
+            }
+        }
+    }
+
+    public static class CustomStepJoins
+    {
+        // nothing is uploaded at once: the next sync commits the step's data
+        public static Task<rides.protocol.CommunicationResult> UploadActivityCustomStep(this ActivityDataDbRepoAsync repo, string username,
+            int scheduledActivityId, StepDef stepDef, List<int> listActivityDataId, int stepIndex)
+        {
+            return Task.FromResult(rides.protocol.CommunicationResult.OK);
+        }
+
+        // the child layouts of a layout, as the step form walks them
+        public static IEnumerator<LinearLayout> GetEnumerator(this LinearLayout layout)
+        {
+            for (int i = 0; i < layout.ChildCount; i++)
+                if (layout.GetChildAt(i) is LinearLayout child)
+                    yield return child;
+        }
+
+        public static List<View> GetAllChildren(this ViewGroup layout) => Enumerable.Range(0, layout.ChildCount).Select(layout.GetChildAt).ToList();
+
+        extension(App)
+        {
+            // SyncEngine renews the session on each command: the token is always fresh
+            public static DateTime ExpiringTimeToken => DateTime.UtcNow;
+
+            public static Utils.UserCreds CurrentUserCreds
+            {
+                get => _currentUserCreds;
+                set => _currentUserCreds = value;
+            }
+        }
+
+        static Utils.UserCreds _currentUserCreds;
+
+        extension(FieldLinkMasterEntity entity)
+        {
+            public LinkedStepReference Recovery => entity.LinkedSteps.FirstOrDefault();
+        }
+
+        extension(FieldLinkSlaveEntity entity)
+        {
+            public LinkedStepReference Recovery => entity.LinkedStepReference;
+        }
+    }
+}
+
+namespace Briteria.UserInterface.Utils
+{
+    public class UserCreds
+    {
+        public string User { get; set; }
+    }
+}
+
+namespace rides.protocol
+{
+    public enum CommunicationResult { OK, Error }
+}

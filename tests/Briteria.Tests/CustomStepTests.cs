@@ -1,0 +1,70 @@
+using Android;
+using Android.Widget;
+using Briteria.UserInterface;
+using Briteria.UserInterface.Sync;
+using rides.protocol;
+using System;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Briteria.Tests
+{
+    /// <summary>The custom step "Brake check" of the seeded weekly inspection, from ActivityExecute (its entries on
+    /// ActivityCustomSteps, the form on CustomStep) to the park server stand-in.</summary>
+    [Collection("Device")]
+    public class CustomStepTests : IDisposable
+    {
+        readonly AppDevice _device = new AppDevice();
+
+        public CustomStepTests()
+        {
+            _device.SignInBehindLicenceCheck();
+            Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning, 60000));
+            Device.Click("navActivity");
+            Device.Click("activities_pending");
+            Device.Click("gen_itemActivity_group_main"); // Weekly inspection
+            Device.Click("EXECUTE");
+            Device.PressDialogButton("YES");
+            Device.WaitIdle(30000);
+            Assert.Equal("ActivityExecute", _device.Screen);
+        }
+
+        public void Dispose() => _device.Dispose();
+
+        ScheduledActivity OnServer() => _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == 1);
+
+        // the form's field of this label (the view after it)
+        static T Field<T>(string label) where T : Android.Views.View => Device.Run(() =>
+        {
+            var form = Device.Find<LinearLayout>("lv_steps");
+            var at = Enumerable.Range(0, form.ChildCount).First(i => (form.GetChildAt(i) as TextView)?.Text?.Trim() == label
+                || (form.GetChildAt(i) as LinearLayout)?.GetChildAt(0) is TextView t && t.Text?.Trim() == label);
+            return Enumerable.Range(at, form.ChildCount - at).Select(form.GetChildAt).OfType<T>()
+                .Concat(Enumerable.Range(at, form.ChildCount - at).Select(form.GetChildAt).OfType<LinearLayout>().SelectMany(l => Enumerable.Range(0, l.ChildCount).Select(l.GetChildAt).OfType<T>()))
+                .First();
+        });
+
+        void OpenBrakeCheck()
+        {
+            Device.Click("customstepitem_steptitle");
+            Assert.Equal("ActivityCustomSteps", _device.Screen);
+            Device.Item("ActivityCustomSteps_List", 0);
+            Device.WaitIdle(30000);
+            Assert.Equal("CustomStep", _device.Screen);
+        }
+
+        [Fact]
+        public void ActionButton_TheServersAnswerUpdatesItsField()
+        {
+            OpenBrakeCheck();
+            Device.TypeText(Field<EditText>("AIR GAP (MM)").Id.ToString(), "2.5");
+            Device.TypeText(Field<EditText>("AIR GAP RIGHT (MM)").Id.ToString(), "3");
+            Device.Click("form_button");
+            Device.WaitIdle(30000);
+
+            Assert.Equal("5.5", Field<EditText>("TOTAL AIR GAP (MM)").Text);
+            Assert.Empty(Device.Crashes);
+        }
+    }
+}
