@@ -55,6 +55,23 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void CustomStep_FilledAndSaved_IsCommittedByTheSync()
+        {
+            OpenBrakeCheck();
+            Device.TypeText(Field<EditText>("INSPECTOR NOTES").Id.ToString(), "fins ok");
+            Device.Item(Field<ListView>("FIN CONDITION").Id.ToString(), 1);
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+
+            Assert.Equal("ActivityExecute", _device.Screen);
+            Assert.Empty(Device.Crashes);
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            var data = OnServer().ActivityDataList.Where(d => d.StepName == "Brakes" && d.StepIndex == 0).ToList();
+            Assert.Equal("fins ok", data.Single(d => d.FieldName == "Inspector").ValueString);
+            Assert.Equal("Worn", data.Single(d => d.FieldName == "Condition").ValueString);
+        }
+
+        [Fact]
         public void ActionButton_TheServersAnswerUpdatesItsField()
         {
             OpenBrakeCheck();
@@ -65,6 +82,25 @@ namespace Briteria.Tests
 
             Assert.Equal("5.5", Field<EditText>("TOTAL AIR GAP (MM)").Text);
             Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void Finish_WithTheRequiredAirGapEmpty_IsRefused_ThenAccepted()
+        {
+            Device.Click(AppDevice.Text("ButtonGeneric_finish")); // the activity's details, then back to the finish checks
+            Device.Back();
+            Device.WaitIdle(30000);
+            Assert.Contains("Brakes: Air gap (mm)", Device.Describe());
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_ok"));
+
+            OpenBrakeCheck();
+            Device.TypeText(Field<EditText>("AIR GAP (MM)").Id.ToString(), "2.5");
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+            Device.Click(AppDevice.Text("ButtonGeneric_finish"));
+            Device.Back();
+            Device.WaitIdle(30000);
+            Assert.Contains(AppDevice.Text("Msg_ActivityExecute_do_want_finish_activity"), Device.Describe());
         }
     }
 }

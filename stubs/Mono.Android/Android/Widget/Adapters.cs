@@ -63,7 +63,8 @@ namespace Android.Widget
     public abstract class BaseAdapter<T> : BaseAdapter
     {
         public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => this[position] as Java.Lang.Object;
+        // items that are no Java objects come wrapped, as Xamarin's JavaConvert does (a string as java.lang.String)
+        public override Java.Lang.Object GetItem(int position) => this[position] is string text ? new Java.Lang.String(text) : this[position] as Java.Lang.Object;
     }
 
     public class ArrayAdapter<T> : BaseAdapter<T>
