@@ -396,7 +396,7 @@ namespace Briteria.UserInterface.Pages
                                     var myl = await dbDataRepo.UpdateActivityDataControlId(checkbox.Id, _scheduledActivityId, _activityDataList.Where(p => p.FieldName.Equals(fieldDef.Name)).ToList());
                                     if (myl.Count > 0)
                                     {
-                                        checkbox.Checked = myl.FirstOrDefault().ValueBool.Value;
+                                        checkbox.Checked = myl.FirstOrDefault().ValueBool.GetValueOrDefault();
                                         label.SetTextColor(_colorCompiled);
                                     }
 
@@ -1601,7 +1601,7 @@ namespace Briteria.UserInterface.Pages
                                 {
                                     if (required_action_showed_message == false)
                                     {
-                                        CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
+                                        CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _stepName);
                                         customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                         {
                                             customAlertDialog.Dismiss();
@@ -1639,7 +1639,7 @@ namespace Briteria.UserInterface.Pages
                             }
                             if (required_action_showed_message == false)
                             {
-                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
+                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _stepName);
                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                 {
                                     customAlertDialog.Dismiss();
@@ -1678,7 +1678,7 @@ namespace Briteria.UserInterface.Pages
                                         {
                                             if (required_action_showed_message == false)
                                             {
-                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_image_required_message + " " + _activityDef.StepList[_stepIndex].Name);
+                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_image_required_message + " " + _stepName);
                                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                                 {
                                                     customAlertDialog.Dismiss();
@@ -1710,7 +1710,7 @@ namespace Briteria.UserInterface.Pages
                                         {
                                             if (required_action_showed_message == false)
                                             {
-                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
+                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _stepName);
                                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                                 {
                                                     customAlertDialog.Dismiss();
@@ -1762,7 +1762,7 @@ namespace Briteria.UserInterface.Pages
                     mm.Update(_username, _scheduledActivityId, _stepName, activityCustomStepIndex, listId, listModifiedControls);
 
                     var skipCallback = SyncHelper.IsLinkSteppingCapableFromCustomSteps(this, _scheduledActivityId);
-                    var res = await dbDataRepo.UploadActivityCustomStep(_username, _scheduledActivityId, _activityDef.StepList[_stepIndex], ListActivityDataId, activityCustomStepIndex);
+                    var res = await dbDataRepo.UploadActivityCustomStep(_username, _scheduledActivityId, _activityDef.StepList.First(s => s.Name == _stepName), ListActivityDataId, activityCustomStepIndex);
 
                     if (res == rides.protocol.CommunicationResult.OK)
                     {
