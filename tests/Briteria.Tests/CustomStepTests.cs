@@ -90,7 +90,7 @@ namespace Briteria.Tests
             Device.Click(AppDevice.Text("ButtonGeneric_finish")); // the activity's details, then back to the finish checks
             Device.Back();
             Device.WaitIdle(30000);
-            Assert.Contains("Brakes: Air gap (mm)", Device.Describe());
+            Assert.Contains("Brake check: Air gap (mm)", Device.Describe());
             Device.PressDialogButton(AppDevice.Text("ButtonGeneric_ok"));
 
             OpenBrakeCheck();

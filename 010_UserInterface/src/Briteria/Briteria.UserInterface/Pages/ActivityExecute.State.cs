@@ -113,23 +113,27 @@ namespace Briteria.UserInterface.Pages
             }).ToList();
         }
 
-        // One message per required field of the custom steps that has no value yet.
+        // One message per required field of each custom step entry that has no value yet.
         private async Task<List<string>> CheckAllStepsCustomArePopulated()
         {
             var errors = new List<string>();
             if (Datastore.Globals.ActivityDefClass == null)
                 return errors;
 
-            var repo = new ActivityDataDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId));
-            var data = await repo.GetListSteps(_activity.ScheduledActivityId);
+            var db = App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId);
+            var data = await new ActivityDataDbRepoAsync(db).GetListSteps(_activity.ScheduledActivityId);
+            var entries = await new StepListDbRepoAsync(db).GetCustomStepList(_activity.ScheduledActivityId);
             foreach (var step in Datastore.Globals.ActivityDefClass.StepList.OrderBy(s => s.Order))
             {
-                foreach (var field in step.Fields.Where(f => f.Required && f.AtExecTime))
+                foreach (var entry in entries.Where(e => e.StepName == step.Name).OrderBy(e => e.StepIndex))
                 {
-                    var values = data.Where(d => d.StepName == step.Name && d.FieldName == field.Name);
-                    if (!values.Any(d => d.ValueInt32 != null || d.ValueFloat != null || !string.IsNullOrEmpty(d.ValueString)
-                                         || d.ValueBool != null || d.ValueDateTime != null || d.AttachmentId != null))
-                        errors.Add($"{step.Name}: {field.Description ?? field.Name}");
+                    foreach (var field in step.Fields.Where(f => f.Required && f.AtExecTime))
+                    {
+                        var values = data.Where(d => d.StepName == step.Name && d.StepIndex == entry.StepIndex && d.FieldName == field.Name);
+                        if (!values.Any(d => d.ValueInt32 != null || d.ValueFloat != null || !string.IsNullOrEmpty(d.ValueString)
+                                             || d.ValueBool != null || d.ValueDateTime != null || d.AttachmentId != null))
+                            errors.Add($"{entry.StepTitle}: {field.Description ?? field.Name}");
+                    }
                 }
             }
             return errors;
