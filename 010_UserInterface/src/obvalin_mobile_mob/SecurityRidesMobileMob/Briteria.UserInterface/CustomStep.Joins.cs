@@ -20,9 +20,7 @@ namespace Briteria.UserInterface.Pages
 {
     public partial class CustomStep
     {
-        private string AdditionalInfo => Intent.GetStringExtra("AdditionalInfo");
-        private int _activityId => Intent.GetIntExtra("ActivityId", -1);
-        private int ActivityID => _activityId;
+        private int ActivityID => Intent.GetIntExtra("ActivityId", -1);
         private string jarray;
         private readonly List<LinkedControlsDatastore> LinkedControlReferences = new List<LinkedControlsDatastore>();
 
