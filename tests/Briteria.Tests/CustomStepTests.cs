@@ -3,7 +3,10 @@ using Android.Widget;
 using Briteria.UserInterface;
 using Briteria.UserInterface.Sync;
 using rides.protocol;
+using Briteria.Common;
+using Briteria.Storage.Entities;
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -101,6 +104,29 @@ namespace Briteria.Tests
             Device.Back();
             Device.WaitIdle(30000);
             Assert.Contains(AppDevice.Text("Msg_ActivityExecute_do_want_finish_activity"), Device.Describe());
+        }
+
+        [Fact]
+        public void ImageField_APhotoFromTheCamera_IsSavedAsTheFieldsAttachment()
+        {
+            var shot = Path.Combine(Path.GetTempPath(), "brake-fins.png");
+            File.WriteAllBytes(shot, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+            OpenBrakeCheck();
+            Device.TypeText(Field<EditText>("AIR GAP (MM)").Id.ToString(), "2.5");
+            Device.Click("button_addPhoto");
+            Device.CameraFile = shot;
+            Device.ReturnFromOutside(Android.App.Result.Ok);
+            Device.WaitIdle();
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+
+            Assert.Equal("ActivityExecute", _device.Screen);
+            using (var db = App.Storage.NewDbConnection(2))
+            {
+                var photo = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == 1 && a.FieldName == "Photo");
+                Assert.Equal(("Brakes", 0, 4, true), (photo.StepName, photo.StepIndex, photo.ContentId, photo.ToUpload)); // ConstContent.Images
+                Assert.Equal(File.ReadAllBytes(shot), File.ReadAllBytes(photo.FullFilePath));
+            }
         }
     }
 }

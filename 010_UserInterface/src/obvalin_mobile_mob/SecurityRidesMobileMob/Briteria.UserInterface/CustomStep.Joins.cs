@@ -21,6 +21,7 @@ namespace Briteria.UserInterface.Pages
     public partial class CustomStep
     {
         private int ActivityID => Intent.GetIntExtra("ActivityId", -1);
+        private string AdditionalInfo => Intent.GetStringExtra("AdditionalInfo");
         private string jarray;
         private readonly List<LinkedControlsDatastore> LinkedControlReferences = new List<LinkedControlsDatastore>();
 
@@ -57,6 +58,35 @@ namespace Briteria.UserInterface.Pages
             if (saveBeforeAdd)
                 await SaveLogic();
             GoToStep(_scheduledActivityId, null, reference);
+        }
+
+        // the photo of an image field: the device's camera answers this page (PICTURE_FROM_CAMERA, OnActivityResult)
+        private void TakeFieldPhoto(string fieldName)
+        {
+            _fieldName = fieldName;
+            _imageViewId = listId.First(p => p.Value.Item1 == fieldName && p.Value.Item2 == TypeDef.Image).Key;
+            _currentCameraPhoto = new ModifiedImageByCustomStep
+            {
+                CreationDate = DateTime.Now,
+                FileBasePath = App.Global.TempDataPath,
+                FileName = $"OperaPhoto_{DateTime.Now:yyyyMMdd_HHmmss}.jpg"
+            };
+            var camera = new Intent(Android.Provider.MediaStore.ActionImageCapture);
+            camera.PutExtra(Android.Provider.MediaStore.ExtraOutput, Android.Net.Uri.FromFile(new Java.IO.File(_currentCameraPhoto.FilePath)));
+            StartActivityForResult(camera, PICTURE_FROM_CAMERA);
+        }
+
+        // MediaProvider, the other product's photo screen, stands for the camera of the custom step that opens it
+        [Activity(Label = "Media Provider", Theme = "@style/Theme.NoTitle")]
+        public class MediaProvider : Activity
+        {
+            protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+            {
+                base.OnCreate(savedInstanceState);
+                var page = ((UnhandledExceptionApplication)Application).CurrentActivity as CustomStep;
+                Finish();
+                page?.TakeFieldPhoto(Intent.GetStringExtra("FieldName"));
+            }
         }
 
         private static class TypeDefaultValues

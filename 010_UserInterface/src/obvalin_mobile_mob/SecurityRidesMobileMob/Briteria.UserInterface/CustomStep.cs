@@ -812,7 +812,6 @@ namespace Briteria.UserInterface.Pages
                                     bool fieldEnabled = !fieldDef.AtDesignTime;
                                     Button btnImage = customImage.FindViewById<Button>(Resource.Id.button_addPhoto);
                                     btnImage.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
-#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                                     btnImage.Click += delegate
                                     {
                                         var siop = new Intent(this, typeof(MediaProvider));
@@ -831,7 +830,6 @@ namespace Briteria.UserInterface.Pages
 
                                         StartActivity(siop);
                                     };
-#endif
                                     if (isReadonly && imageState.HasPhoto == false)
                                     {
                                         btnImage.Visibility = ViewStates.Invisible;
