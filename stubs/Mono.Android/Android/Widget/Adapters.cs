@@ -62,7 +62,8 @@ namespace Android.Widget
     public abstract class BaseAdapter<T> : BaseAdapter
     {
         public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => this[position] as Java.Lang.Object;
+        // items that are no Java objects come wrapped, as Xamarin's JavaConvert does (a string as java.lang.String)
+        public override Java.Lang.Object GetItem(int position) => this[position] is string text ? new Java.Lang.String(text) : this[position] as Java.Lang.Object;
     }
 
     public class ArrayAdapter<T> : BaseAdapter<T>
@@ -239,6 +240,9 @@ namespace Android.Widget
                 _checked.Add(position);
             else
                 _checked.Remove(position);
+            for (int i = 0; i < ChildCount; i++) // checkable rows show their list's choice
+                if (GetChildAt(i) is CompoundButton row)
+                    row.Checked = _checked.Contains(i);
         }
 
         public bool IsItemChecked(int position) => _checked.Contains(position);
@@ -252,6 +256,7 @@ namespace Android.Widget
         }
 
         public long[] CheckedItemIds => GetCheckItemIds();
+        public int CheckedItemCount => _checked.Count;
 
         internal override bool TapItem(int position)
         {

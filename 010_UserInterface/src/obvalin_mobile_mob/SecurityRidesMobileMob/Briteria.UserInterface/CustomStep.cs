@@ -111,6 +111,7 @@ namespace Briteria.UserInterface.Pages
                 View hyperlinkTaskUrlRef = taskTitleElement.FindViewById<Button>(Resource.Id.buttonHyperlinkParentCustom);
                 hyperlinkTaskUrlRef.SetBackgroundResource(Resource.Drawable.hyperlink_icon_36_44_4x4grid);
                 hyperlinkTaskUrlRef.Visibility = _enable ? ViewStates.Visible : ViewStates.Gone;
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                 hyperlinkTaskUrlRef.Click += (sender, e) =>
                 {
                     var taskTitleAct = new Intent(this, typeof(dynamicHyperlink));
@@ -121,6 +122,7 @@ namespace Briteria.UserInterface.Pages
                     taskTitleAct.PutExtra("TaskTitle", editTextTitle.Text);
                     StartActivity(taskTitleAct);
                 };
+#endif
 
                 LinearLayout.LayoutParams layoutparams_buttontaskname = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
                 TextView buttontaskname = new TextView(this);
@@ -394,7 +396,7 @@ namespace Briteria.UserInterface.Pages
                                     var myl = await dbDataRepo.UpdateActivityDataControlId(checkbox.Id, _scheduledActivityId, _activityDataList.Where(p => p.FieldName.Equals(fieldDef.Name)).ToList());
                                     if (myl.Count > 0)
                                     {
-                                        checkbox.Checked = myl.FirstOrDefault().ValueBool.Value;
+                                        checkbox.Checked = myl.FirstOrDefault().ValueBool.GetValueOrDefault();
                                         label.SetTextColor(_colorCompiled);
                                     }
 
@@ -904,6 +906,7 @@ namespace Briteria.UserInterface.Pages
                                     }
                                     Button btnFile = customImage.FindViewById<Button>(Resource.Id.button_addFile);
                                     btnFile.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                                     btnFile.Click += delegate
                                     {
                                         int numOfActivities = AttachmentHelper.NumberOfActivities;
@@ -951,6 +954,7 @@ namespace Briteria.UserInterface.Pages
                                             }
                                         }
                                     };
+#endif
                                     bool hasFile = att != null && !string.IsNullOrEmpty(att.FullFilePath);
                                     if (isReadonly && !hasFile)
                                     {
@@ -1028,6 +1032,7 @@ namespace Briteria.UserInterface.Pages
                                     }
                                     Button btnDoc = customImage.FindViewById<Button>(Resource.Id.button_addFile);
                                     btnDoc.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                                     btnDoc.Click += delegate
                                     {
                                         int numOfActivities = AttachmentHelper.NumberOfActivities;
@@ -1075,6 +1080,7 @@ namespace Briteria.UserInterface.Pages
                                             }
                                         }
                                     };
+#endif
                                     bool hasDoc = att != null && !string.IsNullOrEmpty(att.FullFilePath);
                                     if (isReadonly && !hasDoc)
                                     {
@@ -1127,6 +1133,7 @@ namespace Briteria.UserInterface.Pages
 
                                     Button rowButton = customDbRef.FindViewById<Button>(Resource.Id.buttonRows);
                                     rowButton.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
+#if OTHER_PRODUCT_SCREENS // opens a screen of another product this code base does not have (see README)
                                     rowButton.Click += (s, arg) =>
                                     {
                                         var intentUsersList = new Intent(this, typeof(ListOfStepBrowser));
@@ -1142,6 +1149,7 @@ namespace Briteria.UserInterface.Pages
                                         intentUsersList.PutExtra("FieldName", fieldDef.Name);
                                         StartActivity(intentUsersList);
                                     };
+#endif
 
                                     if (!_enable)
                                     {
@@ -1591,7 +1599,7 @@ namespace Briteria.UserInterface.Pages
                                 {
                                     if (required_action_showed_message == false)
                                     {
-                                        CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
+                                        CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _stepName);
                                         customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                         {
                                             customAlertDialog.Dismiss();
@@ -1629,7 +1637,7 @@ namespace Briteria.UserInterface.Pages
                             }
                             if (required_action_showed_message == false)
                             {
-                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
+                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _stepName);
                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                 {
                                     customAlertDialog.Dismiss();
@@ -1668,7 +1676,7 @@ namespace Briteria.UserInterface.Pages
                                         {
                                             if (required_action_showed_message == false)
                                             {
-                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_image_required_message + " " + _activityDef.StepList[_stepIndex].Name);
+                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_image_required_message + " " + _stepName);
                                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                                 {
                                                     customAlertDialog.Dismiss();
@@ -1700,7 +1708,7 @@ namespace Briteria.UserInterface.Pages
                                         {
                                             if (required_action_showed_message == false)
                                             {
-                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _activityDef.StepList[_stepIndex].Name);
+                                                CustomAlertDialog customAlertDialog = new CustomAlertDialog(this, AppResources.Common_Error, AppResources.CustomStep_control_required_message + " " + _stepName);
                                                 customAlertDialog.SetButtons(new Button[] { customAlertDialog.NewButton(ModalResult.OK, AppResources.EditPropertiesDialog_Ok, async delegate
                                                 {
                                                     customAlertDialog.Dismiss();
@@ -1752,7 +1760,7 @@ namespace Briteria.UserInterface.Pages
                     mm.Update(_username, _scheduledActivityId, _stepName, activityCustomStepIndex, listId, listModifiedControls);
 
                     var skipCallback = SyncHelper.IsLinkSteppingCapableFromCustomSteps(this, _scheduledActivityId);
-                    var res = await dbDataRepo.UploadActivityCustomStep(_username, _scheduledActivityId, _activityDef.StepList[_stepIndex], ListActivityDataId, activityCustomStepIndex);
+                    var res = await dbDataRepo.UploadActivityCustomStep(_username, _scheduledActivityId, _activityDef.StepList.First(s => s.Name == _stepName), ListActivityDataId, activityCustomStepIndex);
 
                     if (res == rides.protocol.CommunicationResult.OK)
                     {

@@ -1,0 +1,132 @@
+using Android;
+using Android.Widget;
+using Briteria.UserInterface;
+using Briteria.UserInterface.Sync;
+using rides.protocol;
+using Briteria.Common;
+using Briteria.Storage.Entities;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Briteria.Tests
+{
+    /// <summary>The custom step "Brake check" of the seeded weekly inspection, from ActivityExecute (its entries on
+    /// ActivityCustomSteps, the form on CustomStep) to the park server stand-in.</summary>
+    [Collection("Device")]
+    public class CustomStepTests : IDisposable
+    {
+        readonly AppDevice _device = new AppDevice();
+
+        public CustomStepTests()
+        {
+            _device.SignInBehindLicenceCheck();
+            Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning, 60000));
+            Device.Click("navActivity");
+            Device.Click("activities_pending");
+            Device.Click("gen_itemActivity_group_main"); // Weekly inspection
+            Device.Click("EXECUTE");
+            Device.PressDialogButton("YES");
+            Device.WaitIdle(30000);
+            Assert.Equal("ActivityExecute", _device.Screen);
+        }
+
+        public void Dispose() => _device.Dispose();
+
+        ScheduledActivity OnServer() => _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == 1);
+
+        // the form's field of this label (the view after it)
+        static T Field<T>(string label) where T : Android.Views.View => Device.Run(() =>
+        {
+            var form = Device.Find<LinearLayout>("lv_steps");
+            var at = Enumerable.Range(0, form.ChildCount).First(i => (form.GetChildAt(i) as TextView)?.Text?.Trim() == label
+                || (form.GetChildAt(i) as LinearLayout)?.GetChildAt(0) is TextView t && t.Text?.Trim() == label);
+            return Enumerable.Range(at, form.ChildCount - at).Select(form.GetChildAt).OfType<T>()
+                .Concat(Enumerable.Range(at, form.ChildCount - at).Select(form.GetChildAt).OfType<LinearLayout>().SelectMany(l => Enumerable.Range(0, l.ChildCount).Select(l.GetChildAt).OfType<T>()))
+                .First();
+        });
+
+        void OpenBrakeCheck()
+        {
+            Device.Click("customstepitem_steptitle");
+            Assert.Equal("ActivityCustomSteps", _device.Screen);
+            Device.Item("ActivityCustomSteps_List", 0);
+            Device.WaitIdle(30000);
+            Assert.Equal("CustomStep", _device.Screen);
+        }
+
+        [Fact]
+        public void CustomStep_FilledAndSaved_IsCommittedByTheSync()
+        {
+            OpenBrakeCheck();
+            Device.TypeText(Field<EditText>("INSPECTOR NOTES").Id.ToString(), "fins ok");
+            Device.Item(Field<ListView>("FIN CONDITION").Id.ToString(), 1);
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+
+            Assert.Equal("ActivityExecute", _device.Screen);
+            Assert.Empty(Device.Crashes);
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            var data = OnServer().ActivityDataList.Where(d => d.StepName == "Brakes" && d.StepIndex == 0).ToList();
+            Assert.Equal("fins ok", data.Single(d => d.FieldName == "Inspector").ValueString);
+            Assert.Equal("Worn", data.Single(d => d.FieldName == "Condition").ValueString);
+        }
+
+        [Fact]
+        public void ActionButton_TheServersAnswerUpdatesItsField()
+        {
+            OpenBrakeCheck();
+            Device.TypeText(Field<EditText>("AIR GAP (MM)").Id.ToString(), "2.5");
+            Device.TypeText(Field<EditText>("AIR GAP RIGHT (MM)").Id.ToString(), "3");
+            Device.Click("form_button");
+            Device.WaitIdle(30000);
+
+            Assert.Equal("5.5", Field<EditText>("TOTAL AIR GAP (MM)").Text);
+            Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void Finish_WithTheRequiredAirGapEmpty_IsRefused_ThenAccepted()
+        {
+            Device.Click(AppDevice.Text("ButtonGeneric_finish")); // the activity's details, then back to the finish checks
+            Device.Back();
+            Device.WaitIdle(30000);
+            Assert.Contains("Brake check: Air gap (mm)", Device.Describe());
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_ok"));
+
+            OpenBrakeCheck();
+            Device.TypeText(Field<EditText>("AIR GAP (MM)").Id.ToString(), "2.5");
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+            Device.Click(AppDevice.Text("ButtonGeneric_finish"));
+            Device.Back();
+            Device.WaitIdle(30000);
+            Assert.Contains(AppDevice.Text("Msg_ActivityExecute_do_want_finish_activity"), Device.Describe());
+        }
+
+        [Fact]
+        public void ImageField_APhotoFromTheCamera_IsSavedAsTheFieldsAttachment()
+        {
+            var shot = Path.Combine(Path.GetTempPath(), "brake-fins.png");
+            File.WriteAllBytes(shot, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+            OpenBrakeCheck();
+            Device.TypeText(Field<EditText>("AIR GAP (MM)").Id.ToString(), "2.5");
+            Device.Click("button_addPhoto");
+            Device.CameraFile = shot;
+            Device.ReturnFromOutside(Android.App.Result.Ok);
+            Device.WaitIdle();
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+
+            Assert.Equal("ActivityExecute", _device.Screen);
+            using (var db = App.Storage.NewDbConnection(2))
+            {
+                var photo = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == 1 && a.FieldName == "Photo");
+                Assert.Equal(("Brakes", 0, 4, true), (photo.StepName, photo.StepIndex, photo.ContentId, photo.ToUpload)); // ConstContent.Images
+                Assert.Equal(File.ReadAllBytes(shot), File.ReadAllBytes(photo.FullFilePath));
+            }
+        }
+    }
+}
