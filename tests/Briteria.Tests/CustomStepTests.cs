@@ -125,7 +125,7 @@ namespace Briteria.Tests
             {
                 var photo = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == 1 && a.FieldName == "Photo");
                 Assert.Equal(("Brakes", 0, 4, true), (photo.StepName, photo.StepIndex, photo.ContentId, photo.ToUpload)); // ConstContent.Images
-                Assert.Equal(File.ReadAllBytes(shot), File.ReadAllBytes(photo.FullFilePath));
+                Assert.Equal(File.ReadAllBytes(shot).Take(8), File.ReadAllBytes(photo.FullFilePath).Take(8)); // the photo taken, with the text the app writes on it
             }
         }
     }

@@ -157,7 +157,7 @@ namespace Android
         {
             View view;
             if (layout == Android.Resource.Layout.SimpleListItemMultipleChoice || layout == Android.Resource.Layout.SimpleListItemSingleChoice)
-                view = new CheckBox(context) { Id = Android.Resource.Id.Text1 };
+                view = new CheckBox(context) { Id = Android.Resource.Id.Text1, Clickable = false }; // a CheckedTextView on a phone: the list takes the tap
             else if (layout == Android.Resource.Layout.SimpleSpinnerDropDownItem)
                 view = new TextView(context) { Id = Android.Resource.Id.Text1 };
             else
