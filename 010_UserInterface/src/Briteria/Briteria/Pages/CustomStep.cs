@@ -19,6 +19,7 @@ using Briteria.Logger;
 using Briteria.Storage;
 using Briteria.Storage.Repositories;
 using Briteria.UIEntities;
+using Briteria.UserInterface.MiscUtils;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 using rides.protocol;
@@ -364,7 +365,7 @@ namespace Briteria.UserInterface.Pages
                 dummy.RequestFocus();
             }
 
-            textRef.Text = fieldDef.Description;
+            textRef.Text = fieldDef.Title;
 
             editRef.TextChanged += (sender, e) =>
             {
@@ -551,7 +552,7 @@ namespace Briteria.UserInterface.Pages
             if (fieldEnabled)
             {
                 value2.SetTextSize(Android.Util.ComplexUnitType.Sp, UserCustomizations.FontSizeSmall);
-                value2.Text = string.IsNullOrEmpty(def.Description) ? def.Name : def.Description;
+                value2.Text = string.IsNullOrEmpty(def.Title) ? def.Name : def.Title;
 
                 customMaster.Click += (s, o) =>
                 {
@@ -752,7 +753,7 @@ namespace Briteria.UserInterface.Pages
             {
                 customMaster.Enabled = false;
                 value2.SetTextSize(Android.Util.ComplexUnitType.Sp, UserCustomizations.FontSizeSmall);
-                value2.Text = string.IsNullOrEmpty(def.Description) ? def.Name : def.Description;
+                value2.Text = string.IsNullOrEmpty(def.Title) ? def.Name : def.Title;
             }
         }
     }
