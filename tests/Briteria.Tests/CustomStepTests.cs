@@ -74,6 +74,37 @@ namespace Briteria.Tests
             Assert.Equal("Worn", data.Single(d => d.FieldName == "Condition").ValueString);
         }
 
+        // the linked-to field (query link, category) of this label: its view of name id
+        static Android.Views.View Linked(string label, string id) => Device.Run(() => ((Android.Views.View)Device.Find(label).Parent).FindViewById(Device.IdOf(id)));
+
+        static void OpenPicker(string label)
+        {
+            Device.Run(() => Linked(label, "os_link_imgbtn").PerformClick());
+            Device.PressDialogButton(AppDevice.Text("CustomOperation_dbref_add"));
+            Device.WaitIdle(30000);
+        }
+
+        [Fact]
+        public void QueryLinkAndCategoryPickers_AnswerIntoTheirFields_AndAreCommittedByTheSync()
+        {
+            OpenBrakeCheck();
+            OpenPicker("Tool used");
+            Device.Item("MAINPage_ListView", 2); // row 0 is the columns' header
+            OpenPicker("Ride area");
+            Device.Item("select_categories_list_cat", 4); // Water rides
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+            Assert.Equal(("2 - BF-12", "Water rides"), (((EditText)Linked("Tool used", "CustomStep_editText1")).Text, ((EditText)Linked("Ride area", "CustomStep_editText1")).Text));
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+
+            Assert.Empty(Device.Crashes);
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            var data = OnServer().ActivityDataList.Where(d => d.StepName == "Brakes" && d.StepIndex == 0).Select(d => (d.FieldName, d.ValueReferenceTable, d.ValueInt32, d.ValueString));
+            Assert.Contains(("Tool", "RideTools", (int?)2, "2 - BF-12"), data);
+            Assert.Contains(("Area", "Category", (int?)2, "Water rides"), data);
+        }
+
         [Fact]
         public void ActionButton_TheServersAnswerUpdatesItsField()
         {

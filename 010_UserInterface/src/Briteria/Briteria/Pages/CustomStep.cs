@@ -30,6 +30,7 @@ namespace Briteria.UserInterface.Pages
 {
     public partial class CustomStep : UActivity, View.IOnTouchListener
     {
+#if OTHER_PRODUCT_SCREENS // built on another product's attachment data (FieldProperty, _listAttachments, _mobileService, UCircleButton) (see README)
         void AddAttachment(FieldDef def, string fieldname, bool fieldEnabled)
         {
             TextView titleView;
@@ -318,6 +319,7 @@ namespace Briteria.UserInterface.Pages
                 }, null);
             };
         }
+#endif
 
         void AddLinkedToReference(FieldDef fieldDef, string fieldname, bool fieldEnabled)
         {
@@ -336,15 +338,17 @@ namespace Briteria.UserInterface.Pages
             customDbRef.Id = _imageViewId;
             customDbRef.Tag = new FieldDbEntity();
 
-            textRef = customDbRef.FindViewById<TextView>(Resource.Id.linked_to);
-            editRef = customDbRef.FindViewById<EditText>(Resource.Id.linked_to_value);
+            textRef = customDbRef.FindViewById<TextView>(Resource.Id.CustomStep_TextView1);
+            editRef = customDbRef.FindViewById<EditText>(Resource.Id.CustomStep_editText1);
             UImageButton btnRef = customDbRef.FindViewById<UImageButton>(Resource.Id.os_link_imgbtn);
+#if OTHER_PRODUCT_SCREENS // the other product's QR reader (QrCodeImageView, QRCodeListener, DoReadQRCode) (see README)
             QrCodeImageView btnQR = customDbRef.FindViewById<QrCodeImageView>(Resource.Id.qr_code_btn);
 
             btnQR.SetQrCodeListener(value =>
             {
                 DoReadQRCode(value, customDbRef, textRef, editRef);
             }, QRCodeListener.ExpectEnum.ExpectAny);
+#endif
 
             if (!fieldEnabled)
             {
@@ -352,9 +356,11 @@ namespace Briteria.UserInterface.Pages
                 btnRef.Enabled = false;
                 btnRef.Clickable = false;
 
+#if OTHER_PRODUCT_SCREENS // the other product's QR reader (QrCodeImageView, DoReadQRCode) (see README)
                 btnQR.Enabled = false;
                 btnQR.Visibility = ViewStates.Gone;
                 btnQR.Clickable = false;
+#endif
 
                 View dummy;
                 dummy = customDbRef.FindViewById(Resource.Id.dummy_key);
@@ -490,6 +496,7 @@ namespace Briteria.UserInterface.Pages
             };
         }
 
+#if OTHER_PRODUCT_SCREENS // built on another product's linked-step screens and data (LinkedStepsFragment, ScheduleDetailsBag, FieldPropertyObject, _mobileService) (see README)
         void AddMasterReference(FieldDef def, bool fieldEnabled, LinkedStepReference lsrRecursive = null)
         {
             View customMaster;
@@ -756,5 +763,6 @@ namespace Briteria.UserInterface.Pages
                 value2.Text = string.IsNullOrEmpty(def.Title) ? def.Name : def.Title;
             }
         }
+#endif
     }
 }

@@ -402,6 +402,8 @@ namespace Briteria.UserInterface.Pages
 					{
 						case TypeDef.SingleSource:
 						case TypeDef.MandatorySingleSource:
+						case TypeDef.TableReference:
+						case TypeDef.Parent:
 							var f = view.Tag as FieldDbEntity;
 							if (f != null && !f.IsEmpty)
 							{

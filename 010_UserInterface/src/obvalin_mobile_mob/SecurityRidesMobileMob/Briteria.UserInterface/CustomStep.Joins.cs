@@ -1,4 +1,4 @@
-// Written later: the names the obvalin piece of CustomStep (its OnCreate) calls under another product's framework,
+// Written later: the names the obvalin piece of CustomStep (its OnCreate) and the Briteria/Briteria piece call under another product's framework,
 // each pointed at this code base's own equivalent (SaveForm, CallOperaAction, GoToStep, UAlertDialog's AlertDialog,
 // the session in AppSettings, the 008 repositories); what has none is written from its callers, with only the members called.
 using System;
@@ -11,6 +11,7 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Briteria.Common;
+using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
 using Briteria.UserInterface.Datastore;
 using Newtonsoft.Json;
@@ -87,6 +88,62 @@ namespace Briteria.UserInterface.Pages
                 Finish();
                 page?.TakeFieldPhoto(Intent.GetStringExtra("FieldName"));
             }
+        }
+
+        // the Briteria piece (Briteria/Briteria/Pages/CustomStep.cs) builds its fields into the form, from the page's inflater
+        private LinearLayout dynamicContent => FindViewById<LinearLayout>(Resource.Id.lv_steps);
+        private LayoutInflater _layoutInflater => LayoutInflater;
+        private ActivityDbRepoAsync linkedToRepo => new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId));
+
+        // a query-link (TableReference) or category (Parent) field: the Briteria piece builds it (AddLinkedToReference),
+        // registered and filled from its stored value as the form's other fields; its picker answers in OnActivityResult
+        private async Task AddLinkedToField(FieldDef fieldDef, int id, ActivityDataDbRepoAsync dbDataRepo, List<DB_ActivityData> activityDataList)
+        {
+            _imageViewId = id;
+            listId.Add(id, Tuple.Create(fieldDef.Name, fieldDef.Type));
+            listModifiedControls.Add(id, false);
+            RequiredDic.Add(id, fieldDef.Required);
+            AddLinkedToReference(fieldDef, fieldDef.Name, !fieldDef.AtDesignTime);
+            var row = (await dbDataRepo.UpdateActivityDataControlId(id, _scheduledActivityId, activityDataList.Where(p => p.FieldName.Equals(fieldDef.Name)).ToList())).FirstOrDefault();
+            var field = FindViewById(id);
+            var modified = _isModified;
+            field.Tag = new FieldDbEntity(row);
+            field.FindViewById<EditText>(Resource.Id.CustomStep_editText1).Text = row?.ValueString;
+            listModifiedControls[id] = false;
+            _isModified = modified;
+        }
+
+        // a file field's button: the device's file picker (as the activity's attachments add a file), its file taken
+        // as the file selector's answer (FILE_FROM_SELECTOR: a pending attachment of the field, saved with the step)
+        private async void PickFieldFile(string fieldName, EditText editView)
+        {
+            var file = await Xamarin.Essentials.FilePicker.PickAsync();
+            if (file == null)
+                return;
+            _fieldName = fieldName;
+            _fileViewId = editView.Id;
+            OnActivityResult(FILE_FROM_SELECTOR, Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(file.FullPath))));
+        }
+
+        // the other product's pop-up of operations: a popup menu of the operations, the one tapped handed back
+        private static class ListItemPopup
+        {
+            public static void ShowListItemPopup(Activity activity, string title, List<OperationEnum> operations, Action<OperationItem> selected, View anchor)
+            {
+                var menu = new PopupMenu(activity, anchor ?? activity.CurrentFocus);
+                for (int i = 0; i < operations.Count; i++)
+                    menu.Menu.Add(0, i, i, Text(operations[i]));
+                menu.MenuItemClick += (s, e) => selected(new OperationItem { OperationType = operations[e.Item.ItemId], Description = e.Item.TitleFormatted.ToString() });
+                menu.Show();
+            }
+
+            static string Text(OperationEnum operation) => operation == OperationEnum.DbReferenceAdd ? AppResources.CustomOperation_dbref_add
+                : operation == OperationEnum.DbReferenceRemove ? AppResources.CustomOperation_dbref_remove : operation.ToString();
+        }
+
+        private static class Common
+        {
+            public static int DensityPixelsToPixels(int dp) => (int)(dp * Application.Context.Resources.DisplayMetrics.Density);
         }
 
         private static class TypeDefaultValues
@@ -294,9 +351,25 @@ namespace Briteria.UserInterface.Pages
             public LinkedStepReference Recovery => entity.LinkedSteps.FirstOrDefault();
         }
 
+        extension(FieldDef def)
+        {
+            public string Title => def.Description;
+        }
+
         extension(FieldLinkSlaveEntity entity)
         {
             public LinkedStepReference Recovery => entity.LinkedStepReference;
+        }
+    }
+}
+
+namespace Briteria.UserInterface.UserControls
+{
+    // the linked-to field's button (layout linked_to_reference): an image button
+    public class UImageButton : ImageButton
+    {
+        public UImageButton(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs)
+        {
         }
     }
 }
@@ -312,4 +385,9 @@ namespace Briteria.UserInterface.Utils
 namespace rides.protocol
 {
     public enum CommunicationResult { OK, Error }
+}
+
+// the Briteria piece names this namespace; this code base keeps nothing under it
+namespace Briteria.UserInterface.MiscUtils
+{
 }

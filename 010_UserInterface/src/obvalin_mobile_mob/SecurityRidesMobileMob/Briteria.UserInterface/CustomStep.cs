@@ -954,6 +954,8 @@ namespace Briteria.UserInterface.Pages
                                             }
                                         }
                                     };
+#else
+                                    btnFile.Click += delegate { PickFieldFile(fieldname, editView); };
 #endif
                                     bool hasFile = att != null && !string.IsNullOrEmpty(att.FullFilePath);
                                     if (isReadonly && !hasFile)
@@ -1080,6 +1082,8 @@ namespace Briteria.UserInterface.Pages
                                             }
                                         }
                                     };
+#else
+                                    btnDoc.Click += delegate { PickFieldFile(fieldname, editView); };
 #endif
                                     bool hasDoc = att != null && !string.IsNullOrEmpty(att.FullFilePath);
                                     if (isReadonly && !hasDoc)
@@ -1088,8 +1092,12 @@ namespace Briteria.UserInterface.Pages
                                     }
                                 }
 
+                                //A query link or a category: the Briteria piece's field (AddLinkedToReference)
+                                if (fieldDef.Type.Equals(TypeDef.TableReference) || fieldDef.Type.Equals(TypeDef.Parent))
+                                    await AddLinkedToField(fieldDef, count++, dbDataRepo, _activityDataList);
+
                                 //It is a reference to a database value
-                                if (fieldDef.Type.Equals(TypeDef.TableReference) || fieldDef.Type.Equals(TypeDef.DbReferenceList))
+                                if (fieldDef.Type.Equals(TypeDef.DbReferenceList))
                                 {
                                     View customDbRef = LayoutInflater.From(Android.App.Application.Context).Inflate(Resource.Layout.dynamic_db_ref_control, null);
 
