@@ -260,7 +260,14 @@ namespace Briteria.UserInterface.Pages
 
         private static class GlobalData
         {
-            public static string DbPath => App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId).DatabasePath;
+            public static string DbPath
+            {
+                get
+                {
+                    using (var db = App.Storage.NewDbConnection(AppSettings.CurrentUser.UserId))
+                        return db.DatabasePath;
+                }
+            }
         }
 
         // the activity of the step is marked to be committed by the next sync
