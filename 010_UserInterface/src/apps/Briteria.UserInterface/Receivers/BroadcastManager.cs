@@ -42,19 +42,21 @@ namespace Briteria.UserInterface.Receivers
                 if (intent.Action == OperaNotificationService.NotificationAction)
                 {
                     // a push notification: the main menu, when on screen, lights its icons and counters
-                    var menu = CurrentContext as MainMenu;
-                    if (menu != null && intent.GetBooleanExtra("ActivityNotificationPresent", false))
+                    if (CurrentContext is MainMenu menu)
                     {
-                        menu.UpdateActivityIcon(true);
-                        menu.ReceivedNewActivityFromNotifier();
-                    }
-                    if (menu != null && intent.GetBooleanExtra("AlarmNotificationPresent", false))
-                    {
-                        menu.UpdatePlcAlarmIcon(true);
-                    }
-                    if (menu != null && intent.GetBooleanExtra("MessageNotificationPresent", false))
-                    {
-                        _ = menu.UpdateNewMessageCountIcon(NotificationStorage.AnyMessageNotification("MainMenu"));
+                        if (intent.GetBooleanExtra("ActivityNotificationPresent", false))
+                        {
+                            menu.UpdateActivityIcon(true);
+                            menu.ReceivedNewActivityFromNotifier();
+                        }
+                        if (intent.GetBooleanExtra("AlarmNotificationPresent", false))
+                        {
+                            menu.UpdatePlcAlarmIcon(true);
+                        }
+                        if (intent.GetBooleanExtra("MessageNotificationPresent", false))
+                        {
+                            _ = menu.UpdateNewMessageCountIcon(NotificationStorage.AnyMessageNotification("MainMenu"));
+                        }
                     }
                     return;
                 }
