@@ -115,16 +115,23 @@ namespace Briteria.Tests
                 Device.Back();
                 Assert.Equal("MainMenu", _device.Screen);
             }
+            Device.ScanText = "[Park]-10-1"; // Thunder Loop's QR code pins the ride on the menu
+            Device.Click("nfcqrcode_layout");
+            Assert.Equal("Thunder Loop", Device.Find<TextView>("description").Text);
+            Assert.Empty(Device.TakeToasts());
+
+            Device.Click("nfcqrcode_layout"); // unpins
             Device.Command("nfc on"); // with an NFC reader, a long press on the QR tile opens the tag settings
             Device.LongClick("nfcqrcode_layout");
             Assert.Equal("EntityFilterCodePage", _device.Screen);
+            foreach (var view in new[] { "EnityFilterCodeNFCChecked", "ImageViewSearchAsset", "item_category_checkBox#5", "Save", "ImageViewSearchNFC" })
+                Device.Click(view); // River Rapids, its NFC tag read and linked
+            Device.Command("nfctag 0F12AB34");
+            Device.Click("ImageViewLinkUnlinkNFC");
             Device.Back();
-            Device.NfcReader = false;
-            Device.ScanText = "[Park]-10-1"; // Thunder Loop's QR code pins the ride on the menu
             Device.Click("nfcqrcode_layout");
-
-            Assert.Equal("Thunder Loop", Device.Find<TextView>("description").Text);
-            Assert.Empty(Device.TakeToasts());
+            Device.Command("nfctag 0F12AB34");
+            Assert.Equal("River Rapids", Device.Find<TextView>("description").Text);
             Assert.Empty(Device.Crashes);
         }
 

@@ -66,6 +66,13 @@ namespace Briteria.UserInterface.Pages
 
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+
+            CrossNFC.Current.OnMessageReceived -= Current_OnMessageReceived;
+        }
+
         private async void Init()
         {
             SetCultureLabels();
