@@ -8,7 +8,7 @@ using Xunit;
 namespace Briteria.Tests
 {
     /// <summary>The status menu and its PLC pages on the device stand-in against the park server stand-in
-    /// (seed: Thunder Loop = PLC 1 with an active alarm, River Rapids = PLC 2 in test phase, Mini Dragon without PLC).</summary>
+    /// (seed: Thunder Loop = PLC 1 with an active alarm, River Rapids = PLC 3 in test phase, Mini Dragon without PLC).</summary>
     [Collection("Device")]
     public class PlcTests : IDisposable
     {
@@ -63,7 +63,7 @@ namespace Briteria.Tests
             Assert.Contains("#blink image=status_error", Shown("plcFoundList", 0));           // active alarm
             Assert.Contains("#blink image=ic_green_stop_icon", Shown("plcFoundList", 1));     // in test phase
 
-            Tap(Row("plcFoundList", 1), "grid_background"); // River Rapids: ride 3, PLC 2
+            Tap(Row("plcFoundList", 1), "grid_background"); // River Rapids: ride 3, PLC 3
             Assert.Equal("PlcStatusDetails", _device.Screen);
             WaitFor(() => Row("PlcStatusDetails_Details", 0) is View r && Text(r, "Machine_Description") == "Main pump flow");
             Assert.Equal("120.00", Text(Row("PlcStatusDetails_Details", 0), "Machine_CurrentValue"));
@@ -92,7 +92,7 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void PlcWakeUp_ConnectsASuspendedRidesPlcOnTheServer()
+        public void PlcWakeUp_ConnectsASuspendedRidesPlc_AndDisconnectsARideInTest_OnTheServer()
         {
             var plc = _device.Server.Park.Data.RidePlcs[0].Plc; // Thunder Loop's
             lock (_device.Server.Park)
@@ -103,6 +103,14 @@ namespace Briteria.Tests
             Tap(Row("GenericActivityWithListView_List__XMLTAG", 0), "Plc_WakeUp_ButtonConnection__XMLTAG");
             Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
             WaitFor(() => { lock (_device.Server.Park) return plc.Enabled == true; });
+            WaitFor(() => Shown("GenericActivityWithListView_List__XMLTAG", 0).Contains("image=Power_48x48x32")); // polled: its alarm
+            Assert.Contains("image=Connection_Status_TestOn_32x32x16", Shown("GenericActivityWithListView_List__XMLTAG", 1)); // River Rapids
+
+            Tap(Row("GenericActivityWithListView_List__XMLTAG", 1), "Plc_WakeUp_ButtonConnection__XMLTAG");
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+            var data = _device.Server.Park.Data;
+            WaitFor(() => { lock (_device.Server.Park) return data.RidePlcs[1].Plc.Enabled == false; });
+            Assert.Equal(new[] { 3 }, data.RidesInTestPhase); // ride 3 kept in test, no other
             Assert.Empty(Device.Crashes);
         }
 
