@@ -145,8 +145,7 @@ namespace Briteria.Tests
             Assert.Equal("SparePartsDrawing", _device.Screen);
             Row("BF12-S"); // the tools of the drawing, with their product codes
             Assert.Equal("InputSpartePartUsages", _device.Screen);
-            Device.Item("spinnerWarehouse", 0); // Main store
-            Device.TypeText("editTextQuantity", "4");
+            Device.TypeText("editTextQuantity", "4"); // the warehouse spinner as it opens: Main store
             Device.Click(AppDevice.Text("ButtonGeneric_save"));
 
             Assert.Equal("SparePartsDrawing", _device.Screen);

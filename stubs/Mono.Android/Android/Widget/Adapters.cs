@@ -162,10 +162,19 @@ namespace Android.Widget
             return true;
         }
 
+        int _selectionTold = -1;
+
+        /// <summary>As on a phone, the selection is told at the next layout: once, for the item then selected.</summary>
         internal void SelectItem(int position)
         {
             SelectedItemPosition = position;
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, position));
+            Post(() =>
+            {
+                if (SelectedItemPosition == _selectionTold)
+                    return;
+                _selectionTold = SelectedItemPosition;
+                ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(_selectionTold), _selectionTold, _selectionTold));
+            });
         }
 
         /// <summary>The host's "item" command: a click on the item at this position.</summary>
