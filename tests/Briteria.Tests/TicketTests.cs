@@ -139,7 +139,7 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void AudioRecordedOnTheDevice_PlaysBack_AndIsSavedWithTheNewActivityAsItsAudio()
+        public void AudioRecordedOnTheDevice_PlaysBack_AndIsSavedWithTheNewActivityAsItsAudio_ThenUploaded()
         {
             _device.SignInBehindLicenceCheck();
 
@@ -155,11 +155,15 @@ namespace Briteria.Tests
             });
 
             var id = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Brake noise").ScheduledActivityId;
+            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
             using (var db = App.Storage.NewDbConnection(2))
             {
                 var audio = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == id);
-                Assert.Equal((7, true), (audio.ContentId, audio.ToUpload)); // ConstContent.Audios
+                Assert.Equal((7, false), (audio.ContentId, audio.ToUpload)); // ConstContent.Audios, uploaded
                 Assert.StartsWith("AudioRecord-", audio.FileName);
+                var uploaded = _device.Server.Park.Data.Attachments.Single(a => a.FileName == audio.FileName);
+                Assert.Equal(id, uploaded.ScheduledActivityId);
+                Assert.NotEmpty(_device.Server.Park.Blob(uploaded.FileDataId));
             }
         }
 
