@@ -295,7 +295,7 @@ namespace Briteria.DeviceService
             var part = sa.ActivityPartecipation.FirstOrDefault(p => p.UserId == userId);
             if (part == null)
             {
-                part = new ActivityPartecipation { ActivityPartecipationId = Next(Data.Activities.SelectMany(a => a.ActivityPartecipation).Select(p => p.ActivityPartecipationId)), UserId = userId, ScheduledActivityId = sa.ScheduledActivityId, Date = now, LastModify = now };
+                part = new ActivityPartecipation { ActivityPartecipationId = Next(Data.Activities.SelectMany(a => a.ActivityPartecipation).Select(p => p.ActivityPartecipationId)), UserId = userId, ScheduledActivityId = sa.ScheduledActivityId, Date = now, LastModify = now, Version = 1 };
                 sa.ActivityPartecipation.Add(part);
             }
             if (sent == null)
