@@ -80,6 +80,8 @@ namespace Briteria.Tests
             Tap(t => t == "1) Grease the wheels", "Gen_ListItemButton_Arrow");
             Assert.Equal("EditTextPage", _device.Screen);
             Assert.Contains("front wheels greased twice", Device.Describe());
+            Device.Back();
+            Assert.Equal("HistoryActivityDetails", _device.Screen);
             Assert.Empty(Device.Crashes);
         }
 

@@ -16,6 +16,7 @@ using Android.Util;
 using Briteria.DataBuffer;
 using Briteria.BusinessLogic;
 using Briteria.UserInterface.UserControls;
+using Briteria.UserInterface.Utils;
 using Briteria.Utils;
 using Briteria.UIEntities.Entities;
 using Briteria.UIEntities.Entities.Enum;
@@ -522,11 +523,12 @@ namespace Briteria.UserInterface.Pages
 
             if (data != null)
             {
-                if (data.GetStringExtra("Translation").CompareTo("TopToBottom") == 0)
+                GuiHelper.ExecuteTransition(this, data); // EditTextPage and ActivityAttachments answer an int "Transition", ActivityDetails a string "Translation"
+                if (data.GetStringExtra("Translation") == "TopToBottom")
                 {
                     this.OverridePendingTransition(Resource.Animation.slide_in_top, Resource.Animation.slide_out_bottom);
                 }
-                else if (data.GetStringExtra("Translation").CompareTo("LeftToRight") == 0)
+                else if (data.GetStringExtra("Translation") == "LeftToRight")
                 {
                     this.OverridePendingTransition(Resource.Animation.slide_in_left, Resource.Animation.slide_out_right);
                 }
