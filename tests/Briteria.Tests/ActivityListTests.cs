@@ -42,13 +42,13 @@ namespace Briteria.Tests
             Tap(t => t.Trim() == "River Rapids", "UGen_ListItemButton_FrameLayout");
             Device.Click(AppDevice.Text("ButtonGeneric_save"));
             Assert.Equal("ActivitiesPending", _device.Screen);
+            Assert.NotNull(Find(t => t == "CATEGORY/RIDE: 1subject"));
             Device.Click("Confirm");
             Assert.Equal(new[] { "Boat check" }, Names());
 
             Tap(t => t == "Filter activities by:");
             Device.Click("Reset to default");
             Device.Click("ViewSelectDateSelectPeriod");
-            Device.Click("UGen_SelectDate_CalendarMenuIconBackground");
             Device.PressDialogButton("This month");
             Assert.Equal("This month", Device.Find<TextView>("ViewSelectDateSelectPeriodText").Text);
             Assert.Equal(new[] { "Weekly inspection" }, Names());

@@ -211,7 +211,7 @@ namespace Briteria.UserInterface.Pages
             _endTime = DateTime.Today.AddDays(1);
 
 
-            LinearLayout ActivitiesPending_CalendarMenu = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.UGen_SelectDate_CalendarMenuIconBackground);
+            LinearLayout ActivitiesPending_CalendarMenu = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.ViewSelectDateSelectPeriod); // its click (after the control's) has the popup
             ActivitiesPending_CalendarMenu.Click += (s, arg) =>
             {
 
@@ -787,10 +787,10 @@ namespace Briteria.UserInterface.Pages
                 _SelectedCategoryIds = data.GetIntArrayExtra("SelectSubject_SelectedCategoryIds").ToList();
             }
 
-            if (resultCode == Result.Ok && data.HasExtra("ListPositionSelectSubject")) // the selection's answer; ActivityExecute answers OK too
+            if (resultCode == Result.Ok && data.HasExtra("SelectSubject_SelectedPositions")) // the selection's answer; ActivityExecute answers OK too
             {
                 _SelectSubjects.Clear();
-                _SelectSubjects = data.GetIntegerArrayListExtra("ListPositionSelectSubject").ToList();
+                _SelectSubjects = data.GetIntegerArrayListExtra("SelectSubject_SelectedPositions").ToList();
 
                 List<String> resStrList = data.GetStringArrayListExtra("SelectSubject_SelectedDescriptions").ToList();
 

@@ -117,7 +117,7 @@ namespace Briteria.UserInterface.Pages
             _startTime = today;
             _endTime = today;
 
-            FindViewById<LinearLayout>(Resource.Id.layoutHistoryActivities_dateSelector_menu_dropdown).Click += delegate (object sender, EventArgs arg)
+            FindViewById<LinearLayout>(Resource.Id.ViewSelectDateSelectPeriod).Click += delegate (object sender, EventArgs arg)
             {
                 _selectDateView.SelectPeriodPopupMenu.MenuItemClick += async (o, args) =>
                 {
