@@ -154,8 +154,8 @@ namespace Android
             WaitIdle();
         }
 
-        /// <summary>Sets the date picker dialog on screen to <paramref name="date"/> and confirms it, or else the
-        /// first date picker on screen.</summary>
+        /// <summary>Sets the date picker dialog on screen to <paramref name="date"/> and confirms it, or else scrolls the
+        /// first date picker on screen to it.</summary>
         public static void PickDate(DateTime date)
         {
             Run(() =>
@@ -166,7 +166,7 @@ namespace Android
                     d.Press((int)DialogButtonType.Positive);
                 }
                 else
-                    Picker<DatePicker>().DateTime = date;
+                    Picker<DatePicker>().Scroll(date);
             });
             WaitIdle();
         }

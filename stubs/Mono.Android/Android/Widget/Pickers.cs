@@ -73,6 +73,18 @@ namespace Android.Widget
         public virtual bool CalendarViewShown { get; set; }
         public virtual bool SpinnersShown { get; set; }
         public ViewStates HeaderVisibility { get; set; } // the header (date title) above the calendar
+        public event EventHandler<DateChangedEventArgs> DateChanged;
+
+        // a finger's scroll (or tap on the calendar): the picker shows the date and tells its listener
+        internal void Scroll(DateTime date)
+        {
+            DateTime = date;
+            DateChanged?.Invoke(this, new DateChangedEventArgs());
+        }
+
+        public class DateChangedEventArgs : EventArgs
+        {
+        }
     }
 
     public class TimePicker : FrameLayout
