@@ -170,7 +170,7 @@ namespace Briteria.Tests
         }
 
         [Fact]
-        public void ActivityToDo_TakingPartOnItsDetails_MakesItRunningOnTheServer_AndOpensItForExecution()
+        public void ActivityToDo_TakingPartOnItsDetails_MakesItRunningOnTheServer_AndOpensItForExecution_ANoteAfterItsCustomStepIsKept()
         {
             Row("Weekly inspection");
             Assert.Equal("ActivityDetails", _device.Screen);
@@ -182,7 +182,17 @@ namespace Briteria.Tests
             Assert.NotNull(Device.Find("Brake check")); // the custom step of the server's definition replaces the steps
             Assert.Equal(ActivityState.Running, OnServer(1).State);
             Assert.Contains(OnServer(1).ActivityPartecipation, p => p.UserId == UserId);
+            Device.Click("customstepitem_steptitle"); // the custom step's entry saved, then a note of the activity
+            Device.Item("ActivityCustomSteps_List", 0);
+            Device.WaitIdle(30000);
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+            Device.Click("table_txtview_body");
+            Device.TypeText("UI_GenericBody", "brakes fine");
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
             Assert.Empty(Device.Crashes);
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            Assert.Equal("brakes fine", OnServer(1).ActivityPartecipation.Single(p => p.UserId == UserId).Note);
         }
 
         [Fact]

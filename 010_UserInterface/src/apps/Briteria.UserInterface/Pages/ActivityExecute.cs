@@ -383,6 +383,9 @@ namespace Briteria.UserInterface.Pages
                                 OpenChosenCustomStep(data);
                                 break;
                             }
+                            // a custom step's save inserts the user's participation when there was none: the activity's notes go on that one
+                            _myPartecipation ??= (await new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(currentUserId))
+                                .GetScheduledActivity(_activity.ScheduledActivityId, _activity.LocalScheduledActivityId)).Partecipations.FirstOrDefault(p => p.User.UserId == currentUserId);
                             try
                             {
                                 var hasChildReference = data.GetBooleanExtra("HasChildReferenceWithModification", false);
