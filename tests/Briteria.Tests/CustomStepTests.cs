@@ -63,6 +63,11 @@ namespace Briteria.Tests
             OpenBrakeCheck();
             Device.TypeText(Field<EditText>("INSPECTOR NOTES").Id.ToString(), "fins ok");
             Device.Item(Field<ListView>("FIN CONDITION").Id.ToString(), 1);
+            Device.TypeText(Field<EditText>("FINS CHECKED").Id.ToString(), "12");
+            Device.Click(Field<EditText>("CHECKED ON").Id.ToString());
+            Device.PickDate(new DateTime(2025, 3, 1)); // the inline picker
+            Device.Click(Field<CheckBox>("LUBRICATED").Id.ToString());
+            Device.Item(Field<ListView>("Final step state").Id.ToString(), 0); // Passed
             Device.Click(AppDevice.Text("ButtonGeneric_save"));
             Device.WaitIdle(30000);
 
@@ -72,6 +77,8 @@ namespace Briteria.Tests
             var data = OnServer().ActivityDataList.Where(d => d.StepName == "Brakes" && d.StepIndex == 0).ToList();
             Assert.Equal("fins ok", data.Single(d => d.FieldName == "Inspector").ValueString);
             Assert.Equal("Worn", data.Single(d => d.FieldName == "Condition").ValueString);
+            Assert.Equal((12, new DateTime(2025, 3, 1), true, 1), (data.Single(d => d.FieldName == "FinCount").ValueInt32, data.Single(d => d.FieldName == "CheckedOn").ValueDateTime,
+                data.Single(d => d.FieldName == "Lubricated").ValueBool, data.Single(d => d.FieldName == "FinalStepState").ValueInt32));
         }
 
         // the linked-to field (query link, category) of this label: its view of name id

@@ -402,6 +402,7 @@ namespace Briteria.UserInterface.Pages
 
                                     checkbox.CheckedChange += (sender, e) =>
                                     {
+                                        listModifiedControls[checkbox.Id] = true;
                                         if (checkbox.Checked)
                                         {
                                             label.SetTextColor(_colorCompiled);
@@ -473,6 +474,7 @@ namespace Briteria.UserInterface.Pages
                                         }
                                     }
                                     editText.TextChanged += (sender, e) => {
+                                        listModifiedControls[editText.Id] = true;
                                         var ctrl = editText;
 
                                         Drawable customBorder = ContextCompat.GetDrawable(this, Resource.Drawable.custom_edittext_async);
@@ -549,8 +551,9 @@ namespace Briteria.UserInterface.Pages
                                             date.SpinnersShown = false;
                                             date.HeaderVisibility = ViewStates.Visible;
                                         };
-                                        date.Click += delegate
+                                        date.DateChanged += delegate
                                         {
+                                            listModifiedControls[editText.Id] = true;
                                             editText.Text = date.DateTime.ToShortDateString();
                                             editText.Visibility = ViewStates.Visible;
                                             date.Enabled = false;
@@ -1501,6 +1504,7 @@ namespace Briteria.UserInterface.Pages
 
                         li_final.ItemClick += (object sender, AdapterView.ItemClickEventArgs e) =>
                         {
+                            listModifiedControls[li_final.Id] = true;
                             CloseKeyboardIfOpen();
                         };
 
