@@ -138,6 +138,9 @@ namespace Briteria.Tests
             Device.TypeText(Field<EditText>("AIR GAP (MM)").Id.ToString(), "2.5");
             Device.Click(AppDevice.Text("ButtonGeneric_save"));
             Device.WaitIdle(30000);
+            OpenBrakeCheck(); // saved without a final state: it opens and saves again
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
             Device.Click(AppDevice.Text("ButtonGeneric_finish"));
             Device.Back();
             Device.WaitIdle(30000);

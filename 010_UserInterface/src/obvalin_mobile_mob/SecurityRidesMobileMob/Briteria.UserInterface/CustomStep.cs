@@ -1483,7 +1483,7 @@ namespace Briteria.UserInterface.Pages
                             if (item1.ValueInt32 != null)
                             {
                                 int index = item1.ValueInt32.GetValueOrDefault(0) - 1;
-                                if (index < li_final.Count)
+                                if (index >= 0 && index < li_final.Count)
                                 {
                                     _finalStepState = item1.ValueInt32.GetValueOrDefault(0);
                                     li_final.SetItemChecked(index, true);
