@@ -375,6 +375,7 @@ namespace Briteria.UserInterface.Pages
                             await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityPartecipation(Storage.CurrentScheduledActivity.ScheduledActivityId));
                             await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityStatus(rides.protocol.ActivityState.Running, Storage.CurrentScheduledActivity.State, Storage.CurrentScheduledActivity.ScheduledActivityId)); //(Running)
                             Storage.CurrentScheduledActivity.State = rides.protocol.ActivityState.Running;
+                            await DradeTo.Sync.StartAwaitableDbSync(Sync.DbSyncOptions.IgnoreHistory); // the participation taken part in online, on the device before ActivityExecute writes into it
                             Storage.ScheduledActivityList[_ScheduledActivityListPosition] = new KeyValuePair<int, int>(Storage.ScheduledActivityList[_ScheduledActivityListPosition].Key, (int)rides.protocol.ActivityState.Running);
                             Intent changePage = new Intent(this, typeof(ActivityExecute));
                             changePage.PutExtra("TranslationForNextPage", "BottomToTop");
