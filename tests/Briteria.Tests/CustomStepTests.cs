@@ -79,6 +79,13 @@ namespace Briteria.Tests
             Assert.Equal("Worn", data.Single(d => d.FieldName == "Condition").ValueString);
             Assert.Equal((12, new DateTime(2025, 3, 1), true, 1), (data.Single(d => d.FieldName == "FinCount").ValueInt32, data.Single(d => d.FieldName == "CheckedOn").ValueDateTime,
                 data.Single(d => d.FieldName == "Lubricated").ValueBool, data.Single(d => d.FieldName == "FinalStepState").ValueInt32));
+
+            OpenBrakeCheck(); // changed after the first sync: the next sync keeps and commits the change
+            Device.TypeText(Field<EditText>("INSPECTOR NOTES").Id.ToString(), "fins worn");
+            Device.Click(AppDevice.Text("ButtonGeneric_save"));
+            Device.WaitIdle(30000);
+            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            Assert.Equal("fins worn", OnServer().ActivityDataList.Single(d => d.StepName == "Brakes" && d.FieldName == "Inspector").ValueString);
         }
 
         // the linked-to field (query link, category) of this label: its view of name id

@@ -112,8 +112,8 @@ namespace Briteria.Storage.Repositories
               "AND StepName = ? " +
               "AND StepIndex = ? " +
               "AND FieldName = ? " +
-              "AND ValueInt32 = ? " +
-              "AND AttachmentId = ? ",
+              "AND ValueInt32 IS ? " +
+              "AND AttachmentId IS ? ",
               local.ScheduledActivityId, ad.StepName, ad.StepIndex, ad.FieldName, ad.ValueInt32, ad.AttachmentId)
               .FirstOrDefault();
 

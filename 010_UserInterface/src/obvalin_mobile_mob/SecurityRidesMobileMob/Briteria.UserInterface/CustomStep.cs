@@ -343,6 +343,7 @@ namespace Briteria.UserInterface.Pages
 
                                         editText.TextChanged += (sender, e) =>
                                         {
+                                            listModifiedControls[editText.Id] = true;
                                             var ctrl = editText;
 
                                             Drawable customBorder = ContextCompat.GetDrawable(this, Resource.Drawable.custom_edittext_async);
