@@ -221,7 +221,7 @@ namespace DatabaseManager.DB
             List<DB_ActivityPartecipation> deleteList = table.ToList();
             if (deleteList.Any())
             {
-                Database.DB.DeleteAllAsync<DB_ActivityPartecipation>(deleteList);
+                await Database.DB.DeleteAllAsync<DB_ActivityPartecipation>(deleteList);
             }
             var table2 = from t in await Database.DB.TableAsync<DB_ActivityStep>()
                          where t.ScheduledActivityId == scheduledActivityId
@@ -229,7 +229,7 @@ namespace DatabaseManager.DB
             List<DB_ActivityStep> def = table2.ToList();
             if (def.Any())
             {
-                Database.DB.DeleteAllAsync<DB_ActivityStep>(def);
+                await Database.DB.DeleteAllAsync<DB_ActivityStep>(def);
             }
             var table3 = from t in await Database.DB.TableAsync<DB_ActivityStepState>()
                          where t.ScheduledActivityId == scheduledActivityId
@@ -237,7 +237,7 @@ namespace DatabaseManager.DB
             List<DB_ActivityStepState> ghi = table3.ToList();
             if (ghi.Any())
             {
-                Database.DB.DeleteAllAsync<DB_ActivityStepState>(ghi);
+                await Database.DB.DeleteAllAsync<DB_ActivityStepState>(ghi);
             }
             var table4 = from t in await Database.DB.TableAsync<DB_Activity_Group>()
                          where t.ActivityId == scheduledActivityId
@@ -245,7 +245,7 @@ namespace DatabaseManager.DB
             List<DB_Activity_Group> jkl = table4.ToList();
             if (jkl.Any())
             {
-                Database.DB.DeleteAllAsync<DB_Activity_Group>(jkl);
+                await Database.DB.DeleteAllAsync<DB_Activity_Group>(jkl);
             }
             var table5 = from t in await Database.DB.TableAsync<DB_Attachment>()
                          where t.ScheduledActivityId == scheduledActivityId
@@ -264,7 +264,7 @@ namespace DatabaseManager.DB
                         System.IO.File.Delete(d.ThumbFilePath);
                     }
                 }
-                Database.DB.DeleteAllAsync<DB_Attachment>(mno);
+                await Database.DB.DeleteAllAsync<DB_Attachment>(mno);
             }
             var table6 = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User>()
                          where t.ScheduledActivityId == scheduledActivityId && t.UserId == AppSettings.CurrentUser.UserId
@@ -272,7 +272,7 @@ namespace DatabaseManager.DB
             List<DB_ScheduledActivity_User> pqr = table6.ToList();
             if (pqr.Any())
             {
-                Database.DB.DeleteAllAsync<DB_ScheduledActivity_User>(pqr);
+                await Database.DB.DeleteAllAsync<DB_ScheduledActivity_User>(pqr);
             }
             var table7 = from t in await Database.DB.TableAsync<DB_Tool>()
                          where t.ScheduledActivityId == scheduledActivityId
@@ -280,7 +280,7 @@ namespace DatabaseManager.DB
             List<DB_Tool> stu = table7.ToList();
             if (stu.Any())
             {
-                Database.DB.DeleteAllAsync<DB_Tool>(stu);
+                await Database.DB.DeleteAllAsync<DB_Tool>(stu);
             }
             var table8 = from t in await Database.DB.TableAsync<DB_ScheduledActivity>()
                          where t.ScheduledActivityId == scheduledActivityId
@@ -288,7 +288,7 @@ namespace DatabaseManager.DB
             List<DB_ScheduledActivity> vwx = table8.ToList();
             if (vwx.Any())
             {
-                Database.DB.DeleteAllAsync<DB_ScheduledActivity>(vwx);
+                await Database.DB.DeleteAllAsync<DB_ScheduledActivity>(vwx);
             }
             List<DB_ScheduledActivity_User_Permission> dbDel = (from t in await Database.DB.TableAsync<DB_ScheduledActivity_User_Permission>()
                                                                 where t.ScheduledActivityId == scheduledActivityId
@@ -296,7 +296,7 @@ namespace DatabaseManager.DB
                                                                 select t).ToList();
             if (dbDel.Any())
             {
-                Database.DB.DeleteAllAsync<DB_ScheduledActivity_User_Permission>(dbDel);
+                await Database.DB.DeleteAllAsync<DB_ScheduledActivity_User_Permission>(dbDel);
             }
         }
 
@@ -360,7 +360,7 @@ namespace DatabaseManager.DB
             List<DB_UTCdate> toBeDel = table1.ToList();
             if (toBeDel.Count > 0)
             {
-                Database.DB.DeleteAllAsync<DB_UTCdate>(toBeDel);
+                await Database.DB.DeleteAllAsync<DB_UTCdate>(toBeDel);
             }
             DB_UTCdate db_Activity = new DB_UTCdate();
             db_Activity.UTCdateId = 1;
@@ -390,7 +390,7 @@ namespace DatabaseManager.DB
                 List<DB_ScheduledActivity_User> toBeDelu1 = tableu.ToList();
                 if (toBeDelu1.Count > 0)
                 {
-                    Database.DB.DeleteAllAsync(toBeDelu1);
+                    await Database.DB.DeleteAllAsync(toBeDelu1);
                 }
 
                 if (scheduledActivity.Group != null)
@@ -415,7 +415,7 @@ namespace DatabaseManager.DB
                 List<DB_ActivityStep> toBeDel = table.ToList();
                 if (toBeDel.Count > 0)
                 {
-                    Database.DB.DeleteAllAsync<DB_ActivityStep>(toBeDel);
+                    await Database.DB.DeleteAllAsync<DB_ActivityStep>(toBeDel);
                 }
                 foreach (ActivityStep step in scheduledActivity.ActivitySteps)
                 {
@@ -441,7 +441,7 @@ namespace DatabaseManager.DB
                 List<DB_Tool> toBeDel3 = table3.ToList();
                 if (toBeDel3.Count > 0)
                 {
-                    Database.DB.DeleteAllAsync<DB_Tool>(toBeDel3);
+                    await Database.DB.DeleteAllAsync<DB_Tool>(toBeDel3);
 
                 }
                 List<Tool> tools = new List<Tool>();
@@ -476,7 +476,7 @@ namespace DatabaseManager.DB
                 List<DB_ActivityPartecipation> toBeDel4 = table4.ToList();
                 if (toBeDel4.Count > 0)
                 {
-                    Database.DB.DeleteAllAsync<DB_ActivityPartecipation>(toBeDel4);
+                    await Database.DB.DeleteAllAsync<DB_ActivityPartecipation>(toBeDel4);
                 }
                 foreach (ActivityPartecipation activityPart in scheduledActivity.ActivityPartecipation)
                 {
@@ -559,9 +559,13 @@ namespace DatabaseManager.DB
             }
             List<DB_ScheduledActivity> table6 = result.ToList();
 
-            var table7 = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User>()
+            var table7 = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User_Permission>()
                          select t;
-            List<DB_ScheduledActivity> activities = result.ToList();
+            List<DB_ScheduledActivity> activities = (from s in result
+                                                     from su in table7
+                                                     where s.ScheduledActivityId == su.ScheduledActivityId
+                                                     && su.UserId == UserId
+                                                     select s).ToList();
             List<ScheduledActivity> activitiesOut = new List<ScheduledActivity>();
             for (int i = 0; i < activities.Count; i++)
             {
@@ -767,9 +771,9 @@ namespace DatabaseManager.DB
                 foreach (DB_ScheduledActivity del in toBeDeleted)
                 {
                     List<DB_Attachment> delAtt = db_attachment.Where(t => t.ScheduledActivityId == del.ScheduledActivityId).ToList();
-                    Database.DB.DeleteAllAsync<DB_Attachment>(delAtt);
+                    await Database.DB.DeleteAllAsync<DB_Attachment>(delAtt);
                 }
-                Database.DB.DeleteAllAsync<DB_ScheduledActivity>(toBeDeleted);
+                await Database.DB.DeleteAllAsync<DB_ScheduledActivity>(toBeDeleted);
                 return true;
             }
             return true;
@@ -781,9 +785,9 @@ namespace DatabaseManager.DB
             List<DB_ActivityStep> db_actSteps = (from t in await Database.DB.TableAsync<DB_ActivityStep>() where t.ScheduledActivityId == scheduledActivity.ScheduledActivityId select t).ToList();
             if (db_actSteps.Count > 0)
             {
-                Database.DB.DeleteAllAsync<DB_ActivityStep>(db_actSteps);
+                await Database.DB.DeleteAllAsync<DB_ActivityStep>(db_actSteps);
             }
-            Database.DB.DeleteAsync(activity);
+            await Database.DB.DeleteAsync(activity);
             return true;
         }
 
