@@ -126,7 +126,7 @@ namespace DatabaseManager.DB
                                     oChangedStep.State = StepCheckState.Fail;
                                 }
                             }
-                            if (!String.IsNullOrEmpty(oChangedStep.Note))
+                            if (!String.IsNullOrEmpty(chksteps.Note))
                             {
                                 oChangedStep.Note += chksteps.Note;
                             }
