@@ -42,7 +42,7 @@ namespace DatabaseManager.DB
                 {
                     int destID = res.Id;
                     string filePath = LocAtt.FilePath;
-                    if (LocAtt.FilePath.Contains("content://"))
+                    if (LocAtt.FilePath.Contains("file://"))
                     {
                         filePath = LocAtt.FilePath.Remove(0, "file://".Length);
                     }
@@ -198,6 +198,7 @@ namespace DatabaseManager.DB
                         attClone.UserId = att.UserId;
                         attClone.RideId = att.RideId;
                         attClone.ToUpload = att.ToUpload;
+                        attClone.IsGenericSparePart = att.IsGenericSparePart;
                         await Database.DB.UpdateAsync(attClone);
 
                     }
