@@ -70,7 +70,7 @@ namespace Briteria.BusinessLogic.SystemConfiguration
                         {
                             String key = reader.GetAttribute(KEY);
                             String value = reader.GetAttribute(VALUE);
-                            appSettings.Add(key, value);
+                            if (key != null) appSettings[key] = value;
                         }
                     }
                 }
