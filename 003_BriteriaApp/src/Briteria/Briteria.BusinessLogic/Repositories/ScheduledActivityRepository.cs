@@ -619,8 +619,21 @@ namespace Briteria.BusinessLogic.Repositories
             _ScheduledActivity.ActivityShortDescr = ShortDescription;
             _ScheduledActivity.ActivityLongDescr = ShortDescription;
 
+            if (CategoryRideStructSelected.Type == CategoryRide.CategoryType.Ride)
+            {
+                _ScheduledActivity.Ride = new Ride();
+                _ScheduledActivity.Ride.RideId = CategoryRideStructSelected.CategoryRideID;
+            }
+            else if (CategoryRideStructSelected.Type == CategoryRide.CategoryType.Category)
+            {
+                _ScheduledActivity.Category = new Category();
+                _ScheduledActivity.Category.CategoryId = CategoryRideStructSelected.CategoryRideID;
+            }
+
             ScheduledActivity _ScheduledActivityId = 
                 await RepoRRManager.RRActivity.CreateScheduledActivity(_ScheduledActivity, _minutes);
+            if (_ScheduledActivityId == null)
+                return null;
 
             await RepoRRManager.RRActivity.SetSchedActivityPartecipation(_ScheduledActivityId.ScheduledActivityId, AppSettings.CurrentUser.UserId);
 
@@ -696,6 +709,7 @@ namespace Briteria.BusinessLogic.Repositories
         {
             ScheduledActivity _ScheduledActivity = new ScheduledActivity();
 
+            _ScheduledActivity.ScheduledActivityId = ScheduledActivityId;
             _ScheduledActivity.ActivityShortDescr = ShortDescription;
             _ScheduledActivity.ActivityLongDescr = ShortDescription;
 
@@ -714,6 +728,16 @@ namespace Briteria.BusinessLogic.Repositories
 
             _ScheduledActivity.UrgencyCode = Priority;
             _ScheduledActivity.ActivityType = Type;
+            if (SpecialToolNeeded == true)
+            {
+                _ScheduledActivity.Instrument = new List<Tool>();
+                _ScheduledActivity.Instrument.Add(new Tool());
+            }
+            if (SparePartsNeeded == true)
+            {
+                _ScheduledActivity.SpareParts = new List<Tool>();
+                _ScheduledActivity.SpareParts.Add(new Tool());
+            }
 
             bool? result = await RepoRRManager.RRActivity.ModifyScheduledActivity(_ScheduledActivity);
             return result;
