@@ -123,7 +123,7 @@ namespace Briteria.BusinessLogic.Repositories
 
         public async Task<string> GetThumbnailOnline(int InternalAttachmentId, AttachmentInfo AttInf = null)
         {
-            AttachmentInfo attI = (AttInf==null)? await GetAttachmentInfo(InternalAttachmentId) : AttInf;
+            AttachmentInfo attI = (AttInf==null)? await GetAttachmentInfoOnline(InternalAttachmentId) : AttInf;
             bool isCached = false;
             if (attI != null)
                 isCached = Cache.IsAttachmentInCache(attI.ID, attI.FileName, true);
