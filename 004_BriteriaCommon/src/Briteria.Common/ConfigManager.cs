@@ -85,6 +85,7 @@ namespace Briteria.Common {
                     }
                 }
             } else {
+                _appSettings[key] = value;
                 XmlAttribute keyAttribute = _document.CreateAttribute(Key);
                 keyAttribute.Value = key;
                 XmlAttribute valueAttribute = _document.CreateAttribute(Value);
