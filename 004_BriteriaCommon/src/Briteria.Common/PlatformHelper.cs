@@ -97,14 +97,16 @@ namespace Briteria.Common {
             // First decode with inJustDecodeBounds=true to check dimensions
             BitmapFactory.Options options = new BitmapFactory.Options();
             options.InJustDecodeBounds = true;
-            BitmapFactory.DecodeStream(context.ContentResolver.OpenInputStream(imageUri), null, options);
+            using (var boundsStream = context.ContentResolver.OpenInputStream(imageUri))
+                BitmapFactory.DecodeStream(boundsStream, null, options);
 
             // Calculate inSampleSize
             options.InSampleSize = CalculateInSampleSize(options, reqWidth, reqHeight);
 
             // Decode bitmap with inSampleSize set
             options.InJustDecodeBounds = false;
-            return BitmapFactory.DecodeStream(context.ContentResolver.OpenInputStream(imageUri), null, options);
+            using (var imageStream = context.ContentResolver.OpenInputStream(imageUri))
+                return BitmapFactory.DecodeStream(imageStream, null, options);
         }
 
         private static int CalculateInSampleSize(BitmapFactory.Options options, int reqWidth, int reqHeight) {
