@@ -132,8 +132,8 @@ namespace Briteria.Common
                 var contentFolder = System.IO.Path.GetFileName(Path.GetDirectoryName(sourceFile));
                 var filename = Path.GetFileName(sourceFile);
 
-                var uri = instanceDocumentFile.Uri.BuildUpon().AppendPath(contentFolder).AppendPath(filename).Build();
-                var documentFile = DocumentFile.FromTreeUri(Application.Context, uri);
+                var documentFolder = instanceDocumentFile.ListFiles().FirstOrDefault(f => f.Name.Equals(contentFolder, StringComparison.InvariantCultureIgnoreCase));
+                var documentFile = documentFolder?.ListFiles().FirstOrDefault(f => f.Name.Equals(filename, StringComparison.InvariantCultureIgnoreCase));
                 return documentFile != null;
             }
         }
@@ -192,12 +192,11 @@ namespace Briteria.Common
                     var contentFolder = System.IO.Path.GetFileName(Path.GetDirectoryName(att.FullFilePath));
                     var filename = Path.GetFileName(att.FullFilePath);
 
-                    var uri = instanceDocumentFile.Uri.BuildUpon().AppendPath(contentFolder).AppendPath(filename).Build();
-                    var documentFile = DocumentFile.FromTreeUri(Application.Context, uri);
+                    var documentFolder = instanceDocumentFile.ListFiles().FirstOrDefault(f => f.Name.Equals(contentFolder, StringComparison.InvariantCultureIgnoreCase));
+                    var documentFile = documentFolder?.ListFiles().FirstOrDefault(f => f.Name.Equals(filename, StringComparison.InvariantCultureIgnoreCase));
                     documentFile?.Delete();
                     if (removeSubFolder) {
-                        var uriFolder = instanceDocumentFile.Uri.BuildUpon().AppendPath(contentFolder).Build();
-                        var documentFileFolder = DocumentFile.FromTreeUri(Application.Context, uriFolder);
+                        var documentFileFolder = documentFolder;
                         documentFileFolder?.Delete();
                     }
                 }       
