@@ -270,7 +270,7 @@ namespace Briteria.DataBuffer.Cache
         public string ReadFromCache(int Id, bool isThumbnail)
         {
             string dirAndFilePath;
-            var cacheItem = Cache.Find(c => c.Id == Id);
+            var cacheItem = Cache.Find(c => c.Id == Id && c.fileName != null && Path.GetDirectoryName(c.fileName) == (isThumbnail ? Path.Combine(_FileAttachmentCachePATH, _ThumbnailFolderName, Id.ToString()) : Path.Combine(_FileAttachmentCachePATH, Id.ToString())));
             
             if (cacheItem.fileName != null)
             {
@@ -340,7 +340,7 @@ namespace Briteria.DataBuffer.Cache
 					}
                 }
             }
-			else
+			else if (Directory.Exists(rootFilePath))
 			{
 				List<string> files = Directory.GetFiles(rootFilePath).ToList();
 				if (files != null)
