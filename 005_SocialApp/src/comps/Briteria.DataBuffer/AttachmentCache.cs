@@ -86,14 +86,14 @@ namespace Briteria.DataBuffer
             {
                 return null;
             }
-            string attachmentFolder = isThumbnail ? Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), _ThumbnailFolderName , AttachmentIdPath.ToString()) : Path.Combine(_FileAttachmentCachePATH  , AttachmentIdPath.ToString());
+            string attachmentFolder = isThumbnail ? Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), _ThumbnailFolderName , AttachmentIdPath.ToString()) : Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), AttachmentIdPath.ToString());
 
             if (!Directory.Exists(attachmentFolder))
             {
                 Directory.CreateDirectory(attachmentFolder);
             }
 
-            string destFilePath = isThumbnail ? Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), _ThumbnailFolderName, AttachmentIdPath,fileName) : Path.Combine(_FileAttachmentCachePATH, AttachmentIdPath, fileName);
+            string destFilePath = isThumbnail ? Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), _ThumbnailFolderName, AttachmentIdPath,fileName) : Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), AttachmentIdPath, fileName);
             if (!IsInsideFolder(attachmentFolder, destFilePath))
             {
                 return null;
@@ -125,7 +125,7 @@ namespace Briteria.DataBuffer
                     cacheElement.LastAccess = DateTime.Now;
                     cacheElement.tempId = string.Empty;
 
-                    string attachmentFolder = isThumbnail ? Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), _ThumbnailFolderName, Id.ToString()) : Path.Combine(_FileAttachmentCachePATH, Id.ToString());
+                    string attachmentFolder = isThumbnail ? Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), _ThumbnailFolderName, Id.ToString()) : Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), Id.ToString());
 
                     cacheElement.FilePath = Path.Combine(attachmentFolder, fileName);
                     if (!IsInsideFolder(attachmentFolder, cacheElement.FilePath))
@@ -136,7 +136,7 @@ namespace Briteria.DataBuffer
                     Directory.CreateDirectory(attachmentFolder);
                     System.IO.File.Copy(c.FilePath, cacheElement.FilePath);
                     System.IO.File.Delete(c.FilePath);
-                    Directory.Delete(c.FilePath.Split('/')[((c.FilePath.Split('/').Length) - 2)]);
+                    Directory.Delete(Path.GetDirectoryName(c.FilePath));
                     Cache.Add(cacheElement);
                     Cache.Remove(c);
                     break;
@@ -346,9 +346,11 @@ namespace Briteria.DataBuffer
                             cacheElement.FilePath = filesDirectories[j];
                             cacheElement.tempId = string.Empty;                            
                             cacheElement.Size = new FileInfo(filesDirectories[j]).Length;
-                            cacheSize += cacheElement.Size;
                             if(!Cache.Exists(Ca => Ca.FilePath == cacheElement.FilePath))
+                            {
+                            cacheSize += cacheElement.Size;
                             Cache.Add(cacheElement);
+                            }
                         }
                     }
                 }
