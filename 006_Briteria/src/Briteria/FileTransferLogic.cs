@@ -51,7 +51,9 @@ namespace Briteria.DataLogic
                     System.IO.File.Copy(_destinationPath, _destinationPathTemp, true);
                     System.IO.File.Replace(_destinationPathTemp, _destinationPath, _destinationPathBkup, true);
                     System.IO.File.Delete(_destinationPathBkup);
-                    writer = new BinaryWriter(File.Open(_destinationPath, FileMode.Append));
+                    writer = new BinaryWriter(File.Open(_destinationPath, FileMode.Open, FileAccess.Write));
+                    writer.BaseStream.SetLength((long)from * maxSizeAttachmentChunkDownload);
+                    writer.Seek(0, SeekOrigin.End);
                 }
                 else
                 {
@@ -84,6 +86,7 @@ namespace Briteria.DataLogic
                         else
                         {
                             retrycount++;
+                            return null;
                         }
                     }
                     else
@@ -93,6 +96,10 @@ namespace Briteria.DataLogic
                         {
                             from++;
                             writer.Write(content);
+                        }
+                        else
+                        {
+                            return null;
                         }
                     }
 
@@ -328,6 +335,7 @@ namespace Briteria.DataLogic
                 if (retry == 0)
                 {
                     uploadToken = GetUploadAttachmentTransferId(_fileName, _scheduledActivityId, _contentId, lengthFile, fileObj.StepId, maxSizeAttachmentChunkUpload, token);
+                    fStream.Position = 0;
                 }
                 if (retry == -1)
                 {
@@ -355,8 +363,10 @@ namespace Briteria.DataLogic
                 }
                 else
                 {
-                    fStream.Read(chunk, 0, maxSizeAttachmentChunkUpload - lastChunkLength);
-                    resp = UploadAttachmentPart(i, uploadToken, chunk, token, minutes);
+                    int lastLength = lastChunkLength == 0 ? maxSizeAttachmentChunkUpload : lastChunkLength;
+                    byte[] lastChunk = new byte[lastLength];
+                    fStream.Read(lastChunk, 0, lastLength);
+                    resp = UploadAttachmentPart(i, uploadToken, lastChunk, token, minutes);
                 }
 
                 if (!resp.Success)
