@@ -64,7 +64,7 @@ namespace Briteria.Storage.Repositories
 			if (dbState.Version == state.ConfirmedVersion)
 			{
 				dbState.StepTitle = state.StepTitle;
-				dbState.Version = dbState.ConfirmedVersion;
+				dbState.ConfirmedVersion = state.ConfirmedVersion;
 				dbState.Dirty = false;
 				await UpdateAsync(dbState);
 			}
@@ -235,6 +235,7 @@ namespace Briteria.Storage.Repositories
 
 					var stepListIdsToDel =
 						from l in dbStepList
+						where l.ActivityPartecipationStepId == stepState.Id
 						select l.Id into s
 						where
 						!(from dbs in dbCustomStepListsToUpdate
@@ -270,8 +271,8 @@ namespace Briteria.Storage.Repositories
 					List<CustomStep> customStepsToInsert = null;
 					if (diff > 0)
 					{
-						customStepsToInsert = customStepListsToUpdate.GetRange(customStepListsToUpdate.ToList().Count - diff - 1, diff);
-						customStepListsToUpdate.RemoveRange(customStepListsToUpdate.ToList().Count - diff - 1, diff);
+						customStepsToInsert = customStepListsToUpdate.GetRange(customStepListsToUpdate.ToList().Count - diff, diff);
+						customStepListsToUpdate.RemoveRange(customStepListsToUpdate.ToList().Count - diff, diff);
 					}
 
 					dbCustomStepListsToUpdate = dbCustomStepListsToUpdate.OrderBy(l => l.StepTitle).ToList();
@@ -850,7 +851,7 @@ namespace Briteria.Storage.Repositories
 								Logger.Logger.Default.Log("choose: " +
 									candidates.First().Id.GetValueOrDefault().ToString());
 							}
-							dbStepStates = new List<DB_ActivityStepState>() { candidates.First() };
+							dbStepStates = candidates.Take(1).ToList();
 						}
 
 						if (dbStepStates.Count() == 0)
@@ -1045,7 +1046,7 @@ namespace Briteria.Storage.Repositories
 				{
 					var cleanRow =
 					  connection
-						  .Get<DB_ActivityData>(
+						  .Find<DB_ActivityData>(
 						  d =>
 						  d.ScheduledActivityId == activity.ScheduledActivityId
 						  && (activity.LocalScheduledActivityId == null || activity.LocalScheduledActivityId == d.LocalScheduledActivityId)
@@ -1076,7 +1077,7 @@ namespace Briteria.Storage.Repositories
 			using (var connection = DbConnectionFactory.GetRWConnection(DbFilename))
 			{
 				var adTmp = connection
-					.Get<DB_ActivityData>(
+					.Find<DB_ActivityData>(
 					d =>
 					d.ScheduledActivityId == activity.ScheduledActivityId
 					&& d.StepName == ad.StepName
@@ -1118,11 +1119,12 @@ namespace Briteria.Storage.Repositories
 			{
 				var dataList =
 					connection
-					  .Table<DB_ActivityData>().Where(ad => ad.ScheduledActivityId == activity.ScheduledActivityId);
+					  .Table<DB_ActivityData>().Where(ad => ad.ScheduledActivityId == activity.ScheduledActivityId).ToList();
 
 				foreach (var data in dataList)
 				{
 					data.LocalScheduledActivityId = activity.LocalScheduledActivityId;
+					connection.Update(data);
 				}
 			}
 		}
@@ -1172,6 +1174,7 @@ namespace Briteria.Storage.Repositories
 					if (actData.StepState > row.StepState)
 					{
 						row.StepState = actData.StepState;
+						connection.Update(row);
 
 						SetDbActivityData(actData, row);
 						return row.ActivityDataId.GetValueOrDefault();
