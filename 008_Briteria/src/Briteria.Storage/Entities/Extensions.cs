@@ -11,7 +11,7 @@ namespace Briteria.Storage {
         }
         public static Dictionary<string, int> FromJsonToDictionary(this string json) {
 
-            return json.Replace("{", string.Empty).Replace("}", string.Empty).Replace("\"", string.Empty).Split(new[] { ',' }).
+            return json.Replace("{", string.Empty).Replace("}", string.Empty).Replace("\"", string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).
                 ToDictionary(item => item.Split(new[] { ':' })[0], item => Convert.ToInt32(item.Split(new[] { ':' })[1]));
         }
 
