@@ -83,7 +83,7 @@ namespace Briteria.Storage {
         }
 
         public static List<DB_ActivityStep> GetListActivityStep_LocalExtended (SQLiteConnection connection, ScheduledActivityEx sched, bool useDirty = false) {
-            return GetListActivityStep_LocalExtended (connection, sched.LocalScheduledActivityId != null, sched.ScheduledActivityId, sched.LocalScheduledActivityId.GetValueOrDefault (), false);
+            return GetListActivityStep_LocalExtended (connection, sched.LocalScheduledActivityId != null, sched.ScheduledActivityId, sched.LocalScheduledActivityId.GetValueOrDefault (), useDirty);
         }
 
         public static List<DB_ActivityStep> GetListActivityStep_LocalExtended (SQLiteConnection connection, bool hasLocalId, int defaultValue, int localIdValue, bool useDirty = false) {
