@@ -21,7 +21,7 @@ namespace Briteria.Storage
             List<string> Result = new List<string>();
             
 
-            var regEx = "[@][a-z,A-Z][a-z,A-Z,0-9]*";
+            var regEx = "[@][a-zA-Z][a-zA-Z0-9]*";
 
             foreach (Match m in Regex.Matches(s, regEx))
             {
@@ -48,7 +48,7 @@ namespace Briteria.Storage
             Dictionary<int, string> Result = new Dictionary<int, string>();
 
 
-            var regEx = "[@][a-z,A-Z][a-z,A-Z,0-9]*";
+            var regEx = "[@][a-zA-Z][a-zA-Z0-9]*";
             int i = 0;
 
             foreach (Match m in Regex.Matches(s, regEx))
