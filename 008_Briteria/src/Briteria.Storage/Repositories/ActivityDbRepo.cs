@@ -144,11 +144,14 @@ WHERE p.UserId = ? ");
                 {
                     ScheduledActivityId = resultEntity.ScheduledActivityId,
                     LocalScheduledActivityId = resultEntity.LocalScheduledActivityId,
+                    ScheduledActivityName = resultEntity.ScheduledActivityName,
                     Conflicted = resultEntity.Conflicted,
                     HasConflicts1 = resultEntity.HasConflicts1,
                     HasConflicts2 = resultEntity.HasConflicts2,
                     ExecutionDate = resultEntity.ExecutionDate,
+                    State = (ActivityState)resultEntity.State,
                     StateLastModify = resultEntity.StateLastModify,
+                    Ticket = resultEntity.Ticket,
                 };
                 if(resultEntity.ConflictedState != null)
                 {
@@ -220,7 +223,7 @@ WHERE p.UserId = ? ");
                 args.Add("%" + activityName + "%");
             }
             if (states != null && states.Count > 0)
-                sb.AppendFormat("AND a.State IN ({0}) ",
+                sb.AppendFormat("AND COALESCE(a.ConflictedState, a.State) IN ({0}) ",
                     string.Join(", ", states.Select(s => (int)s)));
             if (priorities != null && priorities.Count > 0)
                 sb.AppendFormat("AND a.UrgencyCodeId IN ({0}) ",
@@ -551,7 +554,7 @@ LEFT JOIN Ride AS r ON r.RideId = a.RideId ";
                         var stateUserId = scheduled.ActivityPartecipation.FirstOrDefault(p =>
                             p.ActivityPartecipationId == state.ActivityPartecipationId).UserId;
 
-                        var stateEntity = oldStates.FirstOrDefault(p => p.StepId == state.ActivityStepId && p.UserId == userId);
+                        var stateEntity = oldStates.FirstOrDefault(p => p.StepId == state.ActivityStepId && p.UserId == stateUserId);
                         bool entityJustCreated = false;
                         if (stateEntity == null)
                         {
