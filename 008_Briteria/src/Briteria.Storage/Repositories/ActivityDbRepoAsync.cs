@@ -73,10 +73,11 @@ namespace Briteria.Storage.Repositories
           .Where(sa => sa.ActivityId == 0 && sa.LocalToken == activity.LocalToken).FirstOrDefault()
           is var contemporary && contemporary != null)
         {
+          oldId = contemporary.ScheduledActivityId;
           SetScheduledActivityFromServer(activity, userId, contemporary);
+          c.Execute("UPDATE ScheduledActivity SET ScheduledActivityId = ? WHERE ScheduledActivityId = ?", contemporary.ScheduledActivityId, oldId);
           c.Update(contemporary);
 
-          oldId = contemporary.ScheduledActivityId;
           if (contemporary.LocalScheduledActivityId.HasValue)
           {
             hasLocalId = true;
