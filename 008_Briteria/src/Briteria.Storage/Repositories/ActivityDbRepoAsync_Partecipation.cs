@@ -157,7 +157,7 @@ namespace Briteria.Storage.Repositories
 
         public Task<List<DB_ActivityQueryLinkedTo>> GetQueryLinkedTo(string queryReference)
         {
-            if (string.IsNullOrEmpty(queryReference)) return null;
+            if (string.IsNullOrEmpty(queryReference)) return Task.FromResult(new List<DB_ActivityQueryLinkedTo>());
 
             var query = " SELECT *" +
                         "  FROM ActivityQueryLinkedTo" +
