@@ -544,7 +544,10 @@ namespace Briteria.Storage.Repositories
                 {
                     foreach (var flatSparePartToolUsage in flatGroup)
                     {
-                        group.Tools.First(t => t.ToolId == flatSparePartToolUsage.ToolId).WarehouseUsageQuantity = new WarehouseUsageQuantity
+                        var tool = group.Tools.FirstOrDefault(t => t.ToolId == flatSparePartToolUsage.ToolId);
+                        if (tool == null)
+                            continue;
+                        tool.WarehouseUsageQuantity = new WarehouseUsageQuantity
                         {
                             WarehouseId = flatSparePartToolUsage.WarehouseId ?? -1,
                             Quantity = flatSparePartToolUsage.UsedQty
@@ -604,7 +607,10 @@ namespace Briteria.Storage.Repositories
                 {
                     foreach (var flatSparePartToolUsage in flatGroup)
                     {
-                        group.Tools.First(t => t.ToolId == flatSparePartToolUsage.ToolId).WarehouseUsageQuantity = new WarehouseUsageQuantity
+                        var tool = group.Tools.FirstOrDefault(t => t.ToolId == flatSparePartToolUsage.ToolId);
+                        if (tool == null)
+                            continue;
+                        tool.WarehouseUsageQuantity = new WarehouseUsageQuantity
                         {
                             WarehouseId = flatSparePartToolUsage.WarehouseId ?? -1,
                             Quantity = flatSparePartToolUsage.UsedQty
