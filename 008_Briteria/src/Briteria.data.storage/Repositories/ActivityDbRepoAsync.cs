@@ -57,6 +57,10 @@ namespace Briteria.Storage.Repositories
 
                 if (oldId != 0 && oldId != activity.ScheduledActivityId)
                 {
+                    if (!string.IsNullOrWhiteSpace(activity.XMLFile))
+                    {
+                        throw new ApplicationException($"SchedActId={activity.ScheduledActivityId}, OldId={oldId}. Ricevuta SchedActCustom creata su Android, funzione non implementata");
+                    }
                     conn.Delete<DB_ScheduledActivity>(oldId);
                 }
 
@@ -91,8 +95,8 @@ namespace Briteria.Storage.Repositories
                         else if (dbCustomStep.Dirty != null && dbCustomStep.Dirty == true)
                         {
                             // Prendo i passi massimi in locale e sul server, quello più elevato indica la condizione di shift
-                            var customStepMax = activity.StepList.Where(s => s.Critical == false && s.StepIndex != -1).Max(s => s.StepIndex) + 1;
-                            var stepListMax = allCustomStepList.Where(s => s.Critical == false && s.StepIndex != -1).Max(s => s.StepIndex) + 1;
+                            var customStepMax = activity.StepList.Where(s => s.Critical == false && s.StepIndex != -1).Select(s => s.StepIndex).DefaultIfEmpty(-1).Max() + 1;
+                            var stepListMax = allCustomStepList.Where(s => s.Critical == false && s.StepIndex != -1).Select(s => s.StepIndex).DefaultIfEmpty(-1).Max() + 1;
                             var localStepIndex = Math.Max(customStepMax, stepListMax);
 
                             var hasIsFixedIndex = activity.StepList.Any(c => c.IsFixedIndex == true);
