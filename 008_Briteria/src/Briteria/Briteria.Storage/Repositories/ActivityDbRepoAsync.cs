@@ -70,7 +70,7 @@ namespace Briteria.Storage.Repositories
                 {
                     if (idMap.ActivityPartecipationIds != null)
                     {
-                        c.Execute("UPDATE ActivityPartecipation_Usage SET ActivityPartecipationUsageId = ?, ActivityPartecipationId = ? WHERE ActivityPartecipationUsageId = ? AND ActivityPartecipationId = ?; ", usageIds.ServerId, idMap.ActivityPartecipationIds.ServerId, usageIds.ClientId, idMap.ActivityPartecipationIds.ClientId);
+                        c.Execute("UPDATE ActivityPartecipation_Usage SET ActivityPartecipationUsageId = ?, ActivityPartecipationId = ? WHERE ActivityPartecipationUsageId = ? AND ActivityPartecipationId = ?; ", usageIds.ServerId, idMap.ActivityPartecipationIds.ServerId, usageIds.ClientId, idMap.ActivityPartecipationIds.ServerId);
                     }
                     else
                     {
