@@ -292,7 +292,7 @@ namespace Briteria.Storage.Repositories
 				return spartMap.Values.ToList();
 
 			// Siamo durante il completamento di una attività
-			var query = " SELECT s.SP_TabRef, t.ToolId, ap.UserId, u.UsedQty" +
+			var query = " SELECT s.SP_TabRef, t.ToolId, ap.UserId, u.UsedQty, u.WarehouseId" +
 						"  FROM ActivityPartecipation as ap" +
 						" JOIN ActivityPartecipation_Usage as u ON ap.ActivityPartecipationId = u.ActivityPartecipationId" +
 						" JOIN Tool AS t ON t.ToolId = u.ToolId" +
@@ -311,7 +311,9 @@ namespace Briteria.Storage.Repositories
 				{
 					foreach (var flatSparePartToolUsage in usages)
 					{
-						var toolEx = group.Tools.First(t => t.ToolId == flatSparePartToolUsage.ToolId);
+						var toolEx = group.Tools.FirstOrDefault(t => t.ToolId == flatSparePartToolUsage.ToolId);
+						if (toolEx == null)
+							continue;
 						toolEx.WarehouseUsageQuantity = new WarehouseUsageQuantity()
 						{
 							WarehouseId = flatSparePartToolUsage.WarehouseId ?? -1,
@@ -705,7 +707,7 @@ namespace Briteria.Storage.Repositories
 				return spartMap.Values.ToList();
 
 			// Siamo durante il completamento di una attività
-			var query = " SELECT s.SP_TabRef, t.ToolId, ap.UserId, u.UsedQty" +
+			var query = " SELECT s.SP_TabRef, t.ToolId, ap.UserId, u.UsedQty, u.WarehouseId" +
 						"  FROM ActivityPartecipation as ap" +
 						" JOIN ActivityPartecipation_Usage as u ON ap.ActivityPartecipationId = u.ActivityPartecipationId" +
 						" JOIN Tool AS t ON t.ToolId = u.ToolId" +
@@ -724,7 +726,9 @@ namespace Briteria.Storage.Repositories
 				{
 					foreach (var flatSparePartToolUsage in usages)
 					{
-						var toolEx = group.Tools.First(t => t.ToolId == flatSparePartToolUsage.ToolId);
+						var toolEx = group.Tools.FirstOrDefault(t => t.ToolId == flatSparePartToolUsage.ToolId);
+						if (toolEx == null)
+							continue;
 						toolEx.WarehouseUsageQuantity = new WarehouseUsageQuantity()
 						{
 							WarehouseId = flatSparePartToolUsage.WarehouseId ?? -1,
