@@ -36,7 +36,7 @@ namespace Briteria.Storage.Repositories
         public async Task<List<DB_ActivityData>> GetFinalImageSQL(int scheduledactivityId, string img_name)
         {
             string sql = "SELECT * from ActivityData where ScheduledActivityId = ? " +
-                            "AND (FieldName = 'FinalStepState' || " +
+                            "AND (FieldName = 'FinalStepState' OR " +
                             "FieldName IN(?))";
             return await _db.QueryAsync<DB_ActivityData>(sql, scheduledactivityId, img_name);
         }
