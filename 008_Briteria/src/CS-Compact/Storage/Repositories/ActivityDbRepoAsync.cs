@@ -156,7 +156,7 @@ namespace Briteria.Storage.Repositories
 			}
 			else
 			{
-				queryBuilder.Append("AND 0 = 1");
+				queryBuilder.Append("AND 0 = 1 ");
 			}
 
 
@@ -496,7 +496,7 @@ namespace Briteria.Storage.Repositories
 	                     "  FROM StepList " +
 	                     " WHERE Dirty";
 	        
-	        var stepList = _db.QueryAsync<int>(query1).Result;
+	        var stepList = _db.QueryAsync<ScheduledActivityIndex>(query1).Result.Where(s => s.ScheduledActivityId.HasValue).Select(s => s.ScheduledActivityId.Value).ToList();
 	        if (!actStepState.Any() && !stepList.Any())
 		        return new List<DB_ScheduledActivity>();
 
@@ -523,7 +523,7 @@ namespace Briteria.Storage.Repositories
 		        var query2 = " SELECT ScheduledActivityId FROM ActivityStepState " +
 		                     "  WHERE ConflictedState IS NOT NULL";
 		        
-		        var conflicted = _db.QueryAsync<int>(query2).Result;
+		        var conflicted = _db.QueryAsync<ScheduledActivityIndex>(query2).Result.Where(s => s.ScheduledActivityId.HasValue).Select(s => s.ScheduledActivityId.Value).ToList();
 		        if (conflicted.Any())
 		        {
 			        stepList = stepList.Except(conflicted).ToList();
@@ -535,9 +535,9 @@ namespace Briteria.Storage.Repositories
 	        var filter = " WHERE SchedActPerm.UserId = " + userId;
 	        if (serverSchedActIndexes.Any() && localSchedActIndexes.Any())
 	        {
-		        filter += " AND SchedAct.ScheduledActivityId IN ( " + string.Join(",", serverSchedActIndexes) +
-		                  ") AND  SchedAct.LocalScheduledActivityId IN (" +
-		                  string.Join(",", localSchedActIndexes) + ")";
+		        filter += " AND (SchedAct.ScheduledActivityId IN ( " + string.Join(",", serverSchedActIndexes) +
+		                  ") OR SchedAct.LocalScheduledActivityId IN (" +
+		                  string.Join(",", localSchedActIndexes) + "))";
 	        }
 	        else if (serverSchedActIndexes.Any())
 	        {
