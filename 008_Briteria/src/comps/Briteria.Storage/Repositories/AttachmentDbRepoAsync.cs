@@ -166,19 +166,19 @@ namespace Briteria.Storage.Repositories
             return AsQueryable().ToListAsync();
         }
 
-        public Task<List<DB_Attachment>> GetScheduledActivityAttachments(ScheduledActivityEx scheduledActivity)
+        public async Task<List<DB_Attachment>> GetScheduledActivityAttachments(ScheduledActivityEx scheduledActivity)
         {
             if (scheduledActivity.LocalScheduledActivityId != null)
             {
                 int? schedId = scheduledActivity.ScheduledActivityId;
-                _db.RunInTransactionAsync(c =>
+                await _db.RunInTransactionAsync(c =>
                 {
                     schedId = LocalEntityHelper.GetScheduledActivityIdFromDb(c, scheduledActivity);
                 });
-                return AsQueryable().Where(a => a.ScheduledActivityId == schedId).ToListAsync();
+                return await AsQueryable().Where(a => a.ScheduledActivityId == schedId).ToListAsync();
             }
             else
-                return AsQueryable().Where(a => a.ScheduledActivityId == scheduledActivity.ScheduledActivityId).ToListAsync();
+                return await AsQueryable().Where(a => a.ScheduledActivityId == scheduledActivity.ScheduledActivityId).ToListAsync();
         }
 
         public Task<List<DB_Attachment>> GetScheduledActivityAttachments(int scheduledActivityId)
