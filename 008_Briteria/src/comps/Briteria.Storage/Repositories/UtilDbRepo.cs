@@ -185,7 +185,7 @@ namespace Briteria.Storage.Repositories
             List<DB_Category> allCategories = _db.Table<DB_Category>().ToList();
             List<DB_Ride> allRides = _db.Table<DB_Ride>().ToList();
 
-            List<DB_Ride_SparePart> sp = new List<DB_Ride_SparePart>();
+            List<DB_Ride_SparePart> sp = _db.Table<DB_Ride_SparePart>().ToList();
 
             rides.protocol.CategoryNode rootNode = new rides.protocol.CategoryNode();
             rootNode.ChildNodes = new List<rides.protocol.CategoryNode>();
