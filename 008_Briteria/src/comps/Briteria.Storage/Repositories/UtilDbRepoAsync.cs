@@ -392,7 +392,7 @@ namespace Briteria.Storage.Repositories
 
             foreach (var c in categories.OrderBy(o => o.Description))
             {
-                if ((qrCode.EntityCodeType == QrCodeEntityType.Category) && (qrCode.EntityId != c.CategoryId))
+                if ((parent == null) && (qrCode.EntityCodeType == QrCodeEntityType.Category) && (qrCode.EntityId != c.CategoryId))
                 {
                     continue;
                 }
