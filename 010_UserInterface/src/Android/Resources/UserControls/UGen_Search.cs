@@ -42,6 +42,8 @@ namespace Briteria.Resources.UserControls
 					_TextSearch.SetTypeface (Typeface.SansSerif, TypefaceStyle.Normal);
 			};
 			_TextSearch.KeyPress += delegate(object sender, View.KeyEventArgs args) {
+				if(args.Event.Action != KeyEventActions.Down)
+					return;
 				if(args.KeyCode == Keycode.Enter){
 					var inputManager =(InputMethodManager) _Activity.GetSystemService(Android.Content.Context.InputMethodService);
 					inputManager.HideSoftInputFromWindow (_Activity.CurrentFocus.WindowToken, HideSoftInputFlags.None);
@@ -51,6 +53,9 @@ namespace Briteria.Resources.UserControls
 					_Activity.OnBack(null);
 				}
 				else { 
+					if(args.Event.DisplayLabel == 0)
+						args.Handled = false;
+					else
 						_TextSearch.Text += args.Event.DisplayLabel;
 
 					_TextSearch.SetSelection (_TextSearch.Text.Length);
@@ -76,7 +81,8 @@ namespace Briteria.Resources.UserControls
 
 			this._ButtonSearch.Touch += delegate(object o, View.TouchEventArgs e) {
 
-				button.PerformClick();
+				if(e.Event.Action == MotionEventActions.Up)
+					button.PerformClick();
 
 			};
 		}
