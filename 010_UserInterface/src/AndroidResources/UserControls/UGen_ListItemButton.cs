@@ -131,7 +131,7 @@ namespace Briteria.Resources.UserControls
 
 		public void Hide()
 		{
-            _View.Dispose();
+            _View.Visibility = ViewStates.Gone;
         }
 
 
@@ -345,6 +345,7 @@ namespace Briteria.Resources.UserControls
 			_ImagesLayout.Visibility = ViewStates.Visible;
 			ShowMainInformation();
 
+			_ImagesLayout.RemoveAllViews();
 			_Images = new List<ImageView>();
 			var buttonParams = new LinearLayout.LayoutParams(ConvertDpToPixels(25), ConvertDpToPixels(25));
 			buttonParams.Gravity = GravityFlags.CenterVertical | GravityFlags.Left;
