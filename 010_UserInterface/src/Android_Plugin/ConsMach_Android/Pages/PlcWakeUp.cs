@@ -274,7 +274,7 @@ namespace Briteria.UserInterface.Pages
                         {
 
                         }
-                        var value2 = new KeyValuePair<int, int>(RideList[i].RideId, rst);
+                        var value2 = new KeyValuePair<int, int>(RideList[i].Plc != null ? RideList[i].Plc.PlcId : -1, rst);
                         enableModePlcUpdate.Add(value2);
 
                         var token3 = (CancellationToken)o;
@@ -292,7 +292,7 @@ namespace Briteria.UserInterface.Pages
                         {
 
                         }
-                        var value = new KeyValuePair<int, int>(RideList[i].RideId, rst);
+                        var value = new KeyValuePair<int, int>(RideList[i].Plc != null ? RideList[i].Plc.PlcId : -1, rst);
                         runModelPlcUpdate.Add(value);
                     }
 
@@ -355,6 +355,9 @@ namespace Briteria.UserInterface.Pages
             StopPollingAndWaitForCompletion();
 
             await UILockManager.Execute(RideRepository.SetRideEnableStatus(_PlcId, EnableStatus));
+
+            if (IsFinishing)
+                return;
 
             // Restart del polling di plc
             StartPolling();
@@ -648,9 +651,11 @@ namespace Briteria.UserInterface.Pages
                     {
                         case (int)ActivityStates_Enum.Run:
                             view.FindViewById<ImageView>(Resource.Id.SubSection_MachineWakeup_ModelStatus_RunImage__XMLTAG).SetImageResource(Resource.Drawable.Engine_on_64x32);
+                            view.FindViewById<ImageView>(Resource.Id.SubSection_MachineWakeup_ModelStatus_RunImage__XMLTAG).Visibility = ViewStates.Visible;
                             break;
                         case (int)ActivityStates_Enum.Stop:
                             view.FindViewById<ImageView>(Resource.Id.SubSection_MachineWakeup_ModelStatus_RunImage__XMLTAG).SetImageResource(Resource.Drawable.Engine_48x48x32);
+                            view.FindViewById<ImageView>(Resource.Id.SubSection_MachineWakeup_ModelStatus_RunImage__XMLTAG).Visibility = ViewStates.Visible;
                             break;
                         default:
                             view.FindViewById<ImageView>(Resource.Id.SubSection_MachineWakeup_ModelStatus_RunImage__XMLTAG).Visibility = ViewStates.Invisible;
