@@ -104,6 +104,8 @@ namespace Briteria.UserInterface.Datastore
             }
             set
             {
+                if (_currentActivitiesFoundData == null)
+                    _currentActivitiesFoundData = new ActivitiesFoundData();
                 _currentActivitiesFoundData.activitiesFound = value.activitiesFound;
             }
         }
@@ -191,6 +193,8 @@ namespace Briteria.UserInterface.Datastore
             }
             set
             {
+                if (_currentActivityAttachmentsData == null)
+                    _currentActivityAttachmentsData = new ActivityAttachmentsData();
                 _currentActivityAttachmentsData.documents = value.documents;
                 _currentActivityAttachmentsData.images = value.images;
             }
@@ -236,6 +240,8 @@ namespace Briteria.UserInterface.Datastore
             }
             set
             {
+                if (_currentAlarmAttachmentsData == null)
+                    _currentAlarmAttachmentsData = new ActivityAttachmentsData();
                 _currentAlarmAttachmentsData.documents = value.documents;
                 _currentAlarmAttachmentsData.images = value.images;
             }
@@ -261,6 +267,8 @@ namespace Briteria.UserInterface.Datastore
             }
             set
             {
+                if (_currentNewActivityData == null)
+                    _currentNewActivityData = new NewActivityData();
                 _currentNewActivityData.title_body = value.title_body;
                 _currentNewActivityData.comment_body = value.comment_body;
                 _currentNewActivityData.activityType_data = value.activityType_data;
@@ -312,6 +320,8 @@ namespace Briteria.UserInterface.Datastore
             }
             set
             {
+                if (_currentNewActivitySubjectData == null)
+                    _currentNewActivitySubjectData = new NewActivitySubjectData();
                 _currentNewActivitySubjectData.activitySubjectGroup_data = value.activitySubjectGroup_data;
             }
         }
