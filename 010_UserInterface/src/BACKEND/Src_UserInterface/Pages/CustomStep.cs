@@ -174,7 +174,13 @@ namespace Briteria.UserInterface.Pages
                             continue;
 
                         var view = FindViewById(item.Key);
-                        var activityData = datas.FirstOrDefault(p => p.FieldName.Equals(item.Value.Item1));
+                        var activityData = datas.FirstOrDefault(p =>
+                            p.StepName.Equals(_stepName)
+                            && p.StepIndex == _stepIndex
+                            && p.FieldName.Equals(item.Value.Item1));
+
+                        if (activityData == null)
+                            continue;
 
                         if (view is EditText textView)
                         {
