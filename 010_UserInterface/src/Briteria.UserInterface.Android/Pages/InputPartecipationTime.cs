@@ -106,6 +106,12 @@ namespace Briteria.UserInterface.Pages
                 int minute;
                 int.TryParse(editMinute.Text, out minute);
 
+                if (minute > 59)
+                {
+                    _timeSpan = new TimeSpan((int)_timeSpan.TotalHours, 59, 0);
+                    UpdateValue();
+                    return;
+                }
                 _timeSpan = new TimeSpan((int)_timeSpan.TotalHours, minute, 0);
             };
 
