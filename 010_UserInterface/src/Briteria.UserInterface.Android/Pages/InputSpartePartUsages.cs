@@ -216,14 +216,16 @@ namespace Briteria.UserInterface.Pages
 
         public NumericFilter(int digits, int decimals)
         {
-            _regex = "^[0-9]{"+ digits +"}([.,]{1}[0-9]{"+ decimals + "})?$";
+            _regex = "^[0-9]{0,"+ digits +"}([.,]{1}[0-9]{0,"+ decimals + "})?$";
         }
 
         public NumericFilter(int digits) : this(digits, 2) { }
 
         public Java.Lang.ICharSequence FilterFormatted(Java.Lang.ICharSequence source, int start, int end, ISpanned dest, int dstart, int dend)
         {
-            if (Regex.IsMatch(dest.ToString(), _regex))
+            var current = dest.ToString();
+            var result = current.Substring(0, dstart) + source.ToString().Substring(start, end - start) + current.Substring(dend);
+            if (!Regex.IsMatch(result, _regex))
             {
                 return new Java.Lang.String(string.Empty);
             }
