@@ -93,7 +93,8 @@ namespace Briteria.UserInterface.UserControls
             _editnotes = View.FindViewById<ImageView>(Resource.Id.editnotes);
             _takephoto = View.FindViewById<ImageView>(Resource.Id.takephoto);
 
-            _Arrow2 = View.FindViewById<ImageView>(Resource.Id.Gen_ListItemButton_Arrow);
+            _Arrow2 = View.FindViewById<ImageView>(Resource.Id.Gen_ListItemButton_Arrow2);
+            _windowManager = _context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
             _Image = View.FindViewById<ImageView>(Resource.Id.Gen_ListItemButton_Image);
             _Gen_ListItemButton_LayoutMargin = View.FindViewById<LinearLayout>(Resource.Id.Gen_ListItemButton_LayoutMargin);
         }
@@ -124,7 +125,7 @@ namespace Briteria.UserInterface.UserControls
 
         public void Hide()
         {
-            View.Dispose();
+            View.Visibility = ViewStates.Gone;
         }
 
         public void ShowBorder(bool showBorder)
