@@ -472,6 +472,9 @@ namespace Briteria.Resources.Pages
                             RunningActivityAdditionalInformation rBAAI = await UILockManager.Execute(RepoManager.ScheduledActivityRepository.GetRunningActivityAdditionalInformation(Storage.CurrentScheduledActivity.ActivityPartecipation));
                             Storage.CurrentRunningActivityAdditionalInformation = rBAAI;
 
+                            await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityStatus(ActivityState.aperta, Storage.CurrentScheduledActivity.State, Storage.CurrentScheduledActivity.ScheduledActivityId));
+                            Storage.CurrentScheduledActivity.State = ActivityState.aperta;
+
                             if ((Storage.CurrentScheduledActivity != null) && (Storage.CurrentRunningActivityAdditionalInformation != null))
                             {
                                 Android.Widget.Toast.MakeText(this.ApplicationContext, "Activity created!", ToastLength.Short).Show();
@@ -544,10 +547,13 @@ namespace Briteria.Resources.Pages
             }
             else if (Intent.GetIntExtra("RideId", -1) != -1)
             {
-                currentCRs = new CategoryRide();
-                currentCRs.CategoryRideDescription = PlcAlarmRide.Description;
-                currentCRs.CategoryRideID = PlcAlarmRide.RideId;
-                currentCRs.Type = CategoryRide.CategoryType.Ride;
+                if (PlcAlarmRide != null)
+                {
+                    currentCRs = new CategoryRide();
+                    currentCRs.CategoryRideDescription = PlcAlarmRide.Description;
+                    currentCRs.CategoryRideID = PlcAlarmRide.RideId;
+                    currentCRs.Type = CategoryRide.CategoryType.Ride;
+                }
             }
             else
             {
@@ -690,6 +696,13 @@ namespace Briteria.Resources.Pages
                 }
                 
 
+                //Priority
+                UrgencyCode selectedUrgencyCode = GetSelectedUrgencyCode(_Priority);
+                if ((selectedUrgencyCode != null) && ((Storage.CurrentScheduledActivity.Activity.UrgencyCode == null) || (Storage.CurrentScheduledActivity.Activity.UrgencyCode.UrgencyCodeId != selectedUrgencyCode.UrgencyCodeId)))
+                {
+                    NewActivityPriorityModified = true;
+                }
+
                 //Type
                 if (Storage.CurrentScheduledActivity.Activity.ActivityType.ActivityTypeId != GetSelectedActivityType(_Type).ActivityTypeId)
                 {
@@ -774,9 +787,9 @@ namespace Briteria.Resources.Pages
                 await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityPartecipation(Storage.CurrentScheduledActivity.ScheduledActivityId));                                
             }
 
-            if ((NewActivityTitleModified && _EditTitle != null) || NewActivityPriorityModified)
+            if ((NewActivityTitleModified && _EditTitle != null) || NewActivityPriorityModified || NewActivityCategoryModified)
             {                
-                await UILockManager.Execute(RepoManager.ScheduledActivityRepository.ModifyScheduledActivity(Storage.CurrentScheduledActivity.ScheduledActivityId, SelectedCategoryRide(), _EditTitle.GetBody(), GetSelectedUrgencyCode(_Priority), GetSelectedActivityType(_Type), null, null));
+                await UILockManager.Execute(RepoManager.ScheduledActivityRepository.ModifyScheduledActivity(Storage.CurrentScheduledActivity.ScheduledActivityId, SelectedCategoryRide(), GetActivityTitle(), GetSelectedUrgencyCode(_Priority), GetSelectedActivityType(_Type), null, null));
             }
 
             if (NewActivityMyNotesModified || NewActivityTimeSpentModified)
@@ -872,9 +885,9 @@ namespace Briteria.Resources.Pages
                         await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityPartecipation(Storage.CurrentScheduledActivity.ScheduledActivityId));
                     }
 
-                    if ((NewActivityTitleModified && _EditTitle != null) || NewActivityPriorityModified)
+                    if ((NewActivityTitleModified && _EditTitle != null) || NewActivityPriorityModified || NewActivityCategoryModified)
                     {                                          
-                        await UILockManager.Execute(RepoManager.ScheduledActivityRepository.ModifyScheduledActivity(Storage.CurrentScheduledActivity.ScheduledActivityId, SelectedCategoryRide(), _EditTitle.GetBody(), GetSelectedUrgencyCode(_Priority), GetSelectedActivityType(_Type), null, null));
+                        await UILockManager.Execute(RepoManager.ScheduledActivityRepository.ModifyScheduledActivity(Storage.CurrentScheduledActivity.ScheduledActivityId, SelectedCategoryRide(), GetActivityTitle(), GetSelectedUrgencyCode(_Priority), GetSelectedActivityType(_Type), null, null));
                     }
 
                     if (NewActivityMyNotesModified || NewActivityTimeSpentModified)
@@ -1287,7 +1300,7 @@ namespace Briteria.Resources.Pages
             crs = Storage.GetCategoryRideList();
 
 
-            foreach (CategoryRide cr in crs)
+            foreach (CategoryRide cr in crs ?? new List<CategoryRide>())
             {
                 subjects.Add(cr.CategoryRideIndentedDescription);
             }
@@ -1460,6 +1473,7 @@ namespace Briteria.Resources.Pages
 
                             await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityStatus(ActivityState.aperta, Storage.CurrentScheduledActivity.State, Storage.CurrentScheduledActivity.ScheduledActivityId));
                             Storage.CurrentScheduledActivity.State = ActivityState.aperta;
+                            await SaveActivityNewChanges(true);
                         }
                     }
                     else
@@ -1578,11 +1592,17 @@ namespace Briteria.Resources.Pages
 
                             await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityStatus(ActivityState.aperta, Storage.CurrentScheduledActivity.State, Storage.CurrentScheduledActivity.ScheduledActivityId));
                             Storage.CurrentScheduledActivity.State = ActivityState.aperta;
+                            await SaveActivityNewChanges(true);
                         }
                     }
                     else
                     {
                         await SaveActivityNewChanges(true);
+                    }
+
+                    if (Storage.CurrentScheduledActivity == null)
+                    {
+                        return;
                     }
 
                     await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityStatus(ActivityState.pausa, Storage.CurrentScheduledActivity.State, Storage.CurrentScheduledActivity.ScheduledActivityId));
