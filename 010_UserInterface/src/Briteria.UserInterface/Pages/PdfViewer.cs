@@ -80,7 +80,18 @@ namespace Briteria.UserInterface.Pages
                     r.PutExtra("PreviousPage", previousPage ?? Intent.GetStringExtra("PreviousPage"));
                     r.PutExtra("Transition", (int)GuiHelper.TransitionsEnum.SlideRight);
 
+                    PrepareTemporaryFile();
                     Stream stream = _pdfViewerControl.SaveDocument();
+                    if (stream.CanSeek)
+                    {
+                        stream.Position = 0;
+                    }
+                    using (var fs = new FileStream(_newPath, FileMode.Create, FileAccess.Write))
+                    {
+                        stream.CopyTo(fs);
+                        fs.Flush();
+                        _newFileLength = fs.Length;
+                    }
                     stream.Flush();
                     stream.Close();
 
