@@ -198,9 +198,10 @@ namespace Briteria.Resources.Pages
                 this.disc = await RepoManager.MessageRepository.GetMessageDetails(dscId);
                 if (disc != null)
                 {
+                    this.index += disc.Messages.Count - numMessage;
                     numMessage = disc.Messages.Count;
 
-                    for (index = 0; index < disc.Messages.Count; index++)
+                    for (int index = 0; index < disc.Messages.Count; index++)
                     {
                         var mess = disc.Messages[index];
                         if (mess.Read == false) 
@@ -219,7 +220,9 @@ namespace Briteria.Resources.Pages
                         }
                     }
                 }
-                adapter.addTop(msges);
+                if (adapter != null)
+                    adapter.addTop(msges);
+                msges.Clear();
             }
         }
 
@@ -265,6 +268,9 @@ namespace Briteria.Resources.Pages
                         msges.Add(boubble);
                         await RepoManager.MessageRepository.SetMessageRead(disc.Messages[i].MessageId);
                     }
+                    index += disc.Messages.Count - numMessage;
+                    numMessage = disc.Messages.Count;
+                    this.disc = disc;
                     adapter.addTop(msges);
                     adapter.NotifyDataSetChanged();
                 }
