@@ -16,7 +16,7 @@ namespace Briteria.Resources.Pages
         /// <param name="singleButton">одна кнопка</param>
         public void ChangeText(string body, Button singleButton)
         {
-            alertDialog.Dispose();
+            alertDialog = new AlertDialog.Builder(alertDialog.Context);
             alertDialog.SetMessage(body);
             alertDialog.SetNeutralButton(singleButton.Text, delegate { singleButton.CallOnClick(); });
             alertDialog.Show();
@@ -29,7 +29,7 @@ namespace Briteria.Resources.Pages
         /// <param name="rightButton">правая кнопка</param>
         public void ChangeText(string body, Button leftButton, Button rightButton)
         {
-            alertDialog.Dispose();
+            alertDialog = new AlertDialog.Builder(alertDialog.Context);
             alertDialog.SetMessage(body);
             alertDialog.SetNegativeButton(leftButton.Text, delegate { leftButton.CallOnClick(); });
             alertDialog.SetPositiveButton(rightButton.Text, delegate { rightButton.CallOnClick(); });
@@ -44,7 +44,7 @@ namespace Briteria.Resources.Pages
         /// <param name="rightButton">правая кнопка</param>
         public void ChangeText(string body, Button leftButton, Button centralButton, Button rightButton)
         {
-            alertDialog.Dispose();
+            alertDialog = new AlertDialog.Builder(alertDialog.Context);
             alertDialog.SetMessage(body);
             alertDialog.SetNegativeButton(leftButton.Text, delegate { leftButton.CallOnClick(); });
             alertDialog.SetNeutralButton(centralButton.Text, delegate { centralButton.CallOnClick(); });
@@ -59,7 +59,7 @@ namespace Briteria.Resources.Pages
         /// <param name="singleButton">одна кнопка</param>
         public void ChangeText(string title, string body, Button singleButton)
         {
-            alertDialog.Dispose();
+            alertDialog = new AlertDialog.Builder(alertDialog.Context);
             alertDialog.SetTitle(title);
             alertDialog.SetMessage(body);
             alertDialog.SetNeutralButton(singleButton.Text, delegate { singleButton.CallOnClick(); });
@@ -74,7 +74,7 @@ namespace Briteria.Resources.Pages
         /// <param name="rightButton">правая кнопка</param>
         public void ChangeText(string title, string body, Button leftButton, Button rightButton)
         {
-            alertDialog.Dispose();
+            alertDialog = new AlertDialog.Builder(alertDialog.Context);
             alertDialog.SetTitle(title);
             alertDialog.SetMessage(body);
             alertDialog.SetNegativeButton(leftButton.Text, delegate { leftButton.CallOnClick(); });
@@ -92,7 +92,7 @@ namespace Briteria.Resources.Pages
         public void ChangeText(string title, string body,
             Button leftButton, Button centralButton, Button rightButton)
         {
-            alertDialog.Dispose();
+            alertDialog = new AlertDialog.Builder(alertDialog.Context);
             alertDialog.SetTitle(title);
             alertDialog.SetMessage(body);
             alertDialog.SetNegativeButton(leftButton.Text, delegate { leftButton.CallOnClick(); });
@@ -109,7 +109,7 @@ namespace Briteria.Resources.Pages
         public UAlertDialog(Context context, string body,
             bool isModalDialog = false)
         {
-            AlertDialog.Builder builder = new AlertDialog.Builder(context);
+            AlertDialog.Builder builder = alertDialog = new AlertDialog.Builder(context);
             builder.SetCancelable(isModalDialog);
             builder.SetMessage(body);
             builder.Show();
@@ -124,7 +124,7 @@ namespace Briteria.Resources.Pages
         public UAlertDialog(Context context, string body, string title,
             bool isModalDialog = false)
         {
-            AlertDialog.Builder builder = new AlertDialog.Builder(context);
+            AlertDialog.Builder builder = alertDialog = new AlertDialog.Builder(context);
             builder.SetCancelable(isModalDialog);
             builder.SetMessage(body);
             builder.SetTitle(title);
@@ -139,7 +139,7 @@ namespace Briteria.Resources.Pages
         public UAlertDialog(Context context, SpannableString body,
             bool isModalDialog = false)
         {
-            AlertDialog.Builder builder = new AlertDialog.Builder(context);
+            AlertDialog.Builder builder = alertDialog = new AlertDialog.Builder(context);
             builder.SetCancelable(isModalDialog);
             builder.SetMessage(body);
             builder.Show();
@@ -156,7 +156,7 @@ namespace Briteria.Resources.Pages
             Button singleButton,
             bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetTitle(title);
             alert.SetMessage(body);
@@ -176,7 +176,7 @@ namespace Briteria.Resources.Pages
             Button leftButton, Button rightButton,
             bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetTitle(title);
             alert.SetMessage(body);
@@ -198,7 +198,7 @@ namespace Briteria.Resources.Pages
             Button leftButton, Button centralButton, Button rightButton,
             bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetTitle(title);
             alert.SetMessage(body);
@@ -218,7 +218,7 @@ namespace Briteria.Resources.Pages
         public UAlertDialog(Context context, int iconImage, string title,
         Button singleButton, bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetIcon(iconImage);
             alert.SetTitle(title);
@@ -237,7 +237,7 @@ namespace Briteria.Resources.Pages
         public UAlertDialog(Context context, int iconImage, string title,
         Button leftButton, Button rightButton, bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetIcon(iconImage);
             alert.SetTitle(title);
@@ -259,7 +259,7 @@ namespace Briteria.Resources.Pages
         Button leftButton, Button centralButton, Button rightButton,
         bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetIcon(iconImage);
             alert.SetTitle(title);
@@ -278,7 +278,7 @@ namespace Briteria.Resources.Pages
         public UAlertDialog(Context context, string body,
             Button singleButton, bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetMessage(body);
             alert.SetNeutralButton(singleButton.Text, delegate { singleButton.CallOnClick(); });
@@ -295,7 +295,7 @@ namespace Briteria.Resources.Pages
         public UAlertDialog(Context context, string body,
             Button leftButton, Button rightButton, bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetMessage(body);
             alert.SetNegativeButton(leftButton.Text, delegate { leftButton.CallOnClick(); });
@@ -315,7 +315,7 @@ namespace Briteria.Resources.Pages
             Button leftButton, Button centralButton, Button rightButton,
             bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetMessage(body);
             alert.SetNegativeButton(leftButton.Text, delegate { leftButton.CallOnClick(); });
@@ -335,7 +335,7 @@ namespace Briteria.Resources.Pages
         public UAlertDialog(Context context, int iconImage, string title,
             string body, Button singleButton, bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetIcon(iconImage);
             alert.SetTitle(title);
@@ -357,7 +357,7 @@ namespace Briteria.Resources.Pages
             string body, Button leftButton, Button rightButton,
             bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetIcon(iconImage);
             alert.SetTitle(title);
@@ -381,7 +381,7 @@ namespace Briteria.Resources.Pages
             string body, Button leftButton, Button centralButton,
             Button rightButton, bool isModalDialog = false)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(context);
+            AlertDialog.Builder alert = alertDialog = new AlertDialog.Builder(context);
             alert.SetCancelable(isModalDialog);
             alert.SetIcon(iconImage);
             alert.SetTitle(title);
