@@ -62,6 +62,7 @@ namespace Briteria.UserInterface.UserControls
             _alertDialog = builder.Create();
             if (view.FindViewById(Resource.Id.waiting_wait) is TextView textViewWaitingWait) textViewWaitingWait.Text = AppResources.Msg_AlertDialog_please_wait;
 
+            _ctx = ctx;
             _isCancelable = isCancelable;
             if (isCancelable && handler != null)
                 _alertDialog.SetButton(AppResources.ButtonGeneric_cancel, delegate { handler(); });
@@ -142,6 +143,8 @@ namespace Briteria.UserInterface.UserControls
         {
             if (isCancelable && !_isCancelable)
             {
+                _progressDialog?.Dismiss();
+                _progressDialog?.Dispose();
                 _progressDialog = new ProgressDialog(_ctx);
                 _progressDialog.SetCancelable(false);
                 _progressDialog.SetTitle(title);
