@@ -69,7 +69,7 @@ namespace Briteria.UserInterface.UserControls {
         }
 
         public void Hide() {
-            View.Dispose();
+            View.Visibility = ViewStates.Gone;
         }
 
         public void ShowBorder(bool showBorder) {
