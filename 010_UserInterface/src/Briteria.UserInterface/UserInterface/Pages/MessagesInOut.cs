@@ -272,7 +272,7 @@ namespace Briteria.UserInterface.Pages
 					var path = new List<string>();
 					path.Add(AppResources.MainMenu_Messages);
 					exchangeData.PutStringArrayListExtra("MessageViewPath", path);
-					exchangeData.PutIntegerArrayListExtra("MessageIdListForSwipe", DiscussionIds);
+					exchangeData.PutIntegerArrayListExtra("MessageIdListForSwipe", _TabButton.Button1IsClick ? DiscussionIds : ForumIds);
 					exchangeData.PutExtra("PreviousPage", "MessagesInOut");
 					exchangeData.PutExtra("MessageId", _TabButton.Button1IsClick ? discussUGenMessage[arg1.Position].MessageId : forumUGenMessage[arg1.Position].MessageId);
 					exchangeData.PutExtra("MessageType", _TabButton.Button1IsClick ? AppResources.MessagesInOut_button_discussions : AppResources.MessagesInOut_button_forum);
@@ -392,7 +392,7 @@ namespace Briteria.UserInterface.Pages
 				pages = new List<UIMessages>();
 				foreach (Discussion discussion in mailList)
 				{
-					string attachmentPath = await RepoManager.ActivityAttachmentRepository.GetThumbnail(discussion.DiscussionCreator.Photo.AttachmentId);
+					string attachmentPath = discussion.DiscussionCreator.Photo != null ? await RepoManager.ActivityAttachmentRepository.GetThumbnail(discussion.DiscussionCreator.Photo.AttachmentId) : null;
 					pages.Add(new UIMessages(
 						attachmentPath,
 						discussion.DiscussionCreator.Username,
@@ -411,7 +411,7 @@ namespace Briteria.UserInterface.Pages
 				pages = new List<UIMessages>();
 				foreach (Discussion discussion in topicList)
 				{
-					string attachmentPath = await RepoManager.ActivityAttachmentRepository.GetThumbnail(discussion.DiscussionCreator.Photo.AttachmentId);
+					string attachmentPath = discussion.DiscussionCreator.Photo != null ? await RepoManager.ActivityAttachmentRepository.GetThumbnail(discussion.DiscussionCreator.Photo.AttachmentId) : null;
 					pages.Add(new UIMessages(
 						attachmentPath,
 						discussion.DiscussionCreator.Username,
