@@ -115,6 +115,7 @@ namespace Briteria.UserInterface.UserControls
 		public UGen_ImageViewer (Context context): base(context)
 		{
 			_Context = context;
+			_ListImages = new List<Android.Net.Uri> ();
 			DisableOnFling = false;
 
 			Initialize ();
@@ -439,7 +440,7 @@ namespace Briteria.UserInterface.UserControls
 			//image could't be smaller than a certain scale.
 			if(GetScale() < mMinScale){
 
-				mMatrix.PostScale(mMinScale, mMinScale);
+				mMatrix.PostScale(mMinScale / GetScale(), mMinScale / GetScale());
 			}
 
 			ImageMatrix = mMatrix;
