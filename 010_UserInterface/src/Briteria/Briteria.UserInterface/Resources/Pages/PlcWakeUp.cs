@@ -39,7 +39,7 @@ namespace Briteria.Resources.Pages
 		private List<PlcForUI> PlcList;
 		private List<PlcForUI> NoPlcList;
 
-		private bool pollingStopped;
+		private volatile bool pollingStopped;
 		private CancellationTokenSource ctsPolling;
 
 		protected override int TopLayoutResourceId()
@@ -293,7 +293,7 @@ namespace Briteria.Resources.Pages
 						{
 						}
 						
-						var newValue = new KeyValuePair<int, int>(RideList[i].RideId, status);
+						var newValue = new KeyValuePair<int, int>(RideList[i].Plc != null ? RideList[i].Plc.PlcId : -1, status);
 						activityStatusDict.Add(newValue);
 
 						if (token.IsCancellationRequested)
@@ -309,7 +309,7 @@ namespace Briteria.Resources.Pages
 						{
 
 						}
-						var konnectionNewValue = new KeyValuePair<int, int>(RideList[i].RideId, status);
+						var konnectionNewValue = new KeyValuePair<int, int>(RideList[i].Plc != null ? RideList[i].Plc.PlcId : -1, status);
 						connectionStatusDict.Add(konnectionNewValue);
 					}
 
@@ -382,6 +382,7 @@ namespace Briteria.Resources.Pages
 				{
 					if (pollingStopped)
 						break;
+					Thread.Sleep(10);
 				}
 			}
 		}
