@@ -133,7 +133,7 @@ namespace Briteria.UserInterface.UserControls
 					Intent mediaScanIntent = new Intent (Intent.ActionMediaScannerScanFile);
 					
 					// Get's the URI from the path
-					uri = Uri.Parse (gridImagesAdapter.GetAbsoluteFilePath ());
+					uri = Uri.FromFile (new File (gridImagesAdapter.GetAbsoluteFilePath ()));
 					
 					mediaScanIntent.SetData (uri);
 					
@@ -360,6 +360,8 @@ namespace Briteria.UserInterface.UserControls
 										
 										IdsList.Clear ();
 										for (int i = 0; i < AttachmentInfoList.Count; i++) {
+											if (AttachmentInfoList [i] == null)
+												continue;
 											string filepath = await ActivityAttachmentRepository.GetThumbnail(AttachmentInfoList [i].ID , AttachmentInfoList [i]);
 											
 											IdsList.Add ((Java.Lang.Integer)AttachmentInfoList [i].ID);
