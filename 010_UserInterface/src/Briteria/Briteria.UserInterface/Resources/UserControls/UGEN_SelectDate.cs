@@ -125,9 +125,14 @@ namespace Briteria.Resources.UserControls
 				_View.FindViewById<LinearLayout> (Resource.Id.UGen_SelectDate_ViewRangeEndLabel).Visibility = Android.Views.ViewStates.Gone;
 			}
 			else if (selectPeriodNew.CompareTo ("LAST WEEK") == 0) {
+				int dayOfWeek = Convert.ToInt32(DateTime.Now.DayOfWeek);
+				if (dayOfWeek == 0)
+					dayOfWeek = 7;
+
 				_StartDate = new DateTime (DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
 				_EndDate = new DateTime (DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
-				_EndDate = _EndDate.AddDays(-7);
+				_StartDate = _StartDate.AddDays(-6 - dayOfWeek);
+				_EndDate = _EndDate.AddDays(-dayOfWeek);
 					
 				SetDate (_StartDate, _EndDate);
 				_ViewDateRangeStartDateButton.Clickable = false;
