@@ -106,7 +106,7 @@ namespace Briteria.UserInterface.UserControls
             Set("Load Older activities");
             _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_day).Visibility = ViewStates.Gone;
             _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_group).Visibility = ViewStates.Gone;
-            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Visibility = ViewStates.Gone;
+            _View.FindViewById<TextView>(Resource.Id.gen_itemActivity_text_name).Visibility = ViewStates.Visible;
         }
         public void SetGroup(string group)
         {
