@@ -26,6 +26,7 @@ namespace Briteria.Resources.UserControls
         {
             public LinearLayout _CellGroup;
             public LinearLayout _Cell;
+            public bool _ClickAttached;
             public TextView _Title { get; set; }
             public TextView _Body { get; set; }
             public ImageView _Image { get; set; }
@@ -201,17 +202,18 @@ namespace Briteria.Resources.UserControls
             string key = row + "|" + col;
             if (chechBox != null)
             {
+                bool wasChecked = _cells[key]._CheckBox.Checked;
                 _cells[key]._CheckBox.Checked = chechBox.Value;
 
                 if (!checkManually)
                 {
                     _cells[key]._Cell.Clickable = true;
 
-                    if (_cells[key]._CheckBox.Checked)
+                    if (_cells[key]._CheckBox.Checked && !wasChecked)
                     {
                         countChecked++;
                     }
-                    else
+                    else if (!_cells[key]._CheckBox.Checked && wasChecked)
                     {
                         countChecked--;
                     }
@@ -226,6 +228,9 @@ namespace Briteria.Resources.UserControls
                         countChecked = 1;
                     }
 
+                    if (!_cells[key]._ClickAttached)
+                    {
+                    _cells[key]._ClickAttached = true;
                     _cells[key]._Cell.Click += (o, e) =>
                     {
                         if (MutualExclusionChecked)
@@ -271,6 +276,7 @@ namespace Briteria.Resources.UserControls
                             }
                         }
                     };
+                    }
                 }
             }
             else
