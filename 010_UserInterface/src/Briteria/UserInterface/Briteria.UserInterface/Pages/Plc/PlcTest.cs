@@ -275,6 +275,7 @@ namespace Briteria.UserInterface.Pages
         {
 			StopPollingAndWaitForCompletion();
 			await UILockManager.Execute(RAP.RepoManager.RideRepository.SetTestStatus(plcId, runStatus));
+            StartPolling();
         }
 
         //**************************************************************
@@ -489,6 +490,8 @@ namespace Briteria.UserInterface.Pages
                 var Button1 = view.FindViewById<LinearLayout>(Resource.Id.PlcList_LayoutButton1);
                 var Button2 = view.FindViewById<LinearLayout>(Resource.Id.PlcList_LayoutButton2);
                 Button1.SetBackgroundResource(Resource.Drawable.CustomTransperentButton_1);
+                Button1.Visibility = ViewStates.Visible;
+                view.FindViewById<View>(Resource.Id.Plc_List_Link).Visibility = ViewStates.Visible;
                 Button2.Visibility = ViewStates.Visible;
                 Button2.SetBackgroundResource(Resource.Drawable.CustomPressButton_1);
             }
@@ -499,6 +502,8 @@ namespace Briteria.UserInterface.Pages
                 var Button1 = view.FindViewById<LinearLayout>(Resource.Id.PlcList_LayoutButton1);
                 var Button2 = view.FindViewById<LinearLayout>(Resource.Id.PlcList_LayoutButton2);
                 Button1.SetBackgroundResource(Resource.Drawable.CustomPressButton_1);
+                Button1.Visibility = ViewStates.Visible;
+                view.FindViewById<View>(Resource.Id.Plc_List_Link).Visibility = ViewStates.Visible;
                 Button2.Visibility = ViewStates.Visible;
                 Button2.SetBackgroundResource(Resource.Drawable.CustomTransperentButton_1);
             }
