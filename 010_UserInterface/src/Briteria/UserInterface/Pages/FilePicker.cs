@@ -50,7 +50,7 @@ class FilePickerListAdapter : BaseAdapter
                                    Where(s => (!File.GetAttributes(s).HasFlag(FileAttributes.Directory)) )
                                    select new FileInfo(s);
 
-                    if (!fileInfo.All(fileInfo => !_fileExtensions.Contains(fileInfo.Extension)))
+                    if (!fileInfo.All(fileInfo => !_fileExtensions.Contains(fileInfo.Extension, StringComparer.OrdinalIgnoreCase)))
                     {
                         var directoryInfo = new DirectoryInfo(fileSystemEntry);
                         directoryItem.FileName = directoryInfo.Name;
@@ -77,7 +77,7 @@ class FilePickerListAdapter : BaseAdapter
                     directoryItem.FileName = file.Name;
                     directoryItem.FileExtension = file.Extension;
 
-                    if (_fileExtensions.Contains(file.Extension))
+                    if (_fileExtensions.Contains(file.Extension, StringComparer.OrdinalIgnoreCase))
                     {
                         _items.Add(directoryItem);
                     }
