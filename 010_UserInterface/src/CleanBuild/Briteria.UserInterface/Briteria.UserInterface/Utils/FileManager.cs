@@ -497,7 +497,14 @@ namespace Briteria.UserInterface.Utils
             Globals.GetLastWriteTime = IOFile.GetLastWriteTime(newFilePath);
             Globals.GetMaxRevision = maxRevision;
 
-            ((Activity)context).StartActivityForResult(intent, attachmentId);
+            try
+            {
+                ((Activity)context).StartActivityForResult(intent, attachmentId);
+            }
+            catch (ActivityNotFoundException)
+            {
+                Toast.MakeText((Activity)context, NoApplicationForThisFileMessage, ToastLength.Short).Show();
+            }
         }
 
         private static string CreateNewInstance(string filePath, int maxRevision)
