@@ -106,7 +106,7 @@ namespace Briteria.UserInterface.Pages
 
 
         }
-        private async void UpdateModifiedStepTitle()
+        private async Task UpdateModifiedStepTitle()
         {
             if (!_modifiedStepTitle.Any())
             {
@@ -194,7 +194,7 @@ namespace Briteria.UserInterface.Pages
 						   await dbSchedRepoAsync.MarkScheduledActivityToBeCommitted(_scheduledActivityId);
 					   }
 
-					   UpdateModifiedStepTitle();
+					   await UpdateModifiedStepTitle();
 					   if (_listActivityDataAttachment.Any())
 					   {
 						   await InsertCustomStepAtt(_listActivityDataAttachment);
