@@ -119,7 +119,7 @@ namespace Briteria.Resources.Pages
                 newMail = (result as ResGetDiscussionsCounter).MessageCounter;
 
             CmdGetCounter.DiscussionType = DiscussionType.PUBLIC;
-            result = NotificationService.webService.StaticUserIWebService.execute(CmdGetCounter);
+            result = await NotificationService.webService.StaticUserIWebService.ExecuteTask(CmdGetCounter);
             if (result != null && !(result is ResException) && result is ResGetDiscussionsCounter)
                 newTopic = (result as ResGetDiscussionsCounter).MessageCounter;
 
