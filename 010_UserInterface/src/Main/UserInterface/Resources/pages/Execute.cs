@@ -1020,13 +1020,19 @@ namespace Briteria.Resources.Pages
                 _StepsChecked[position] = null;
             }
 
-            await UILockManager.Execute(RepoManager.ScheduledActivityRepository.UploadActivityExecute_SingleStepState(
+            bool UploadSingleStepStateRes = await UILockManager.Execute(RepoManager.ScheduledActivityRepository.UploadActivityExecute_SingleStepState(
                 Storage.CurrentScheduledActivity.ScheduledActivityId,
                 _StepsChecked[position],
                 Storage.CurrentScheduledActivity.Activity.ActivitySteps[position].ActivityStepId,
                 Storage.CurrentRunningActivityAdditionalInformation.ActivitySteps[position].Note,
                 GPSLocationManager.GPSLatitude(),
                 GPSLocationManager.GPSLongitude()));
+
+            if (!UploadSingleStepStateRes)
+            {
+                Toast.MakeText(this, "Error! Please retry", ToastLength.Short).Show();
+                return true;
+            }
 
             Storage.CurrentRunningActivityAdditionalInformation.ActivitySteps.Remove(SSL);
 
@@ -1050,7 +1056,7 @@ namespace Briteria.Resources.Pages
 
         private bool CheckAllStepsIsPopulated()
         {
-            if (_StepsChecked.All(step => step.HasValue))
+            if (_StepsChecked == null || _StepsChecked.All(step => step.HasValue))
             {
                 return true;
             };
@@ -1059,9 +1065,9 @@ namespace Briteria.Resources.Pages
 
         private int? CheckAllMandatoryPictureDone()
         {
-            foreach (var item in steps.Where(t => t.PictureRequired))
+            foreach (var item in (steps ?? new List<rides.protocol.ActivityStep>()).Where(t => t.PictureRequired))
             {
-                if (attachmentPresent.Where(t => t.stepId != null ).Count(t => t.stepId == item.ActivityStepId) == 0)
+                if (attachmentPresent.Where(t => t.stepId != null && !t.deleted).Count(t => t.stepId == item.ActivityStepId) == 0)
                     return item.Index;
             }
 
@@ -1116,7 +1122,7 @@ namespace Briteria.Resources.Pages
 
             if (ActivityExecuteAttachmentImagesModified)
             {
-                var listAttch = attachmentPresent.Where(t => t.type == ConstContent.Image && !t.uploaded).ToList();
+                var listAttch = attachmentPresent.Where(t => t.type == ConstContent.Image && !t.uploaded && !t.deleted).ToList();
                 for (var i = 0; i < listAttch.Count; i++)
                 {
                     StartAttachmentUploading(listAttch[i].path, Storage.CurrentScheduledActivity.ScheduledActivityId, 4, listAttch[i].stepId);
