@@ -212,6 +212,7 @@ namespace Briteria.UserInterface.Pages
                 disc = await RepoManager.MessageRepository.GetMessageDetails(dscId, false);
                 if (disc != null)
                 {
+                    Int32 loadedIndex = index + disc.Messages.Count - numMessage;
                     numMessage = disc.Messages.Count;
                     Int32 myUserId = AppSettings.CurrentUser.UserId;
 
@@ -241,8 +242,13 @@ namespace Briteria.UserInterface.Pages
 
                         index++;
                     }
+                    index = loadedIndex;
                 }
-                adapter.addTop(msges);
+                if (adapter != null)
+                {
+                    adapter.addTop(msges);
+                }
+                msges.Clear();
             }
 
         }
@@ -301,6 +307,9 @@ namespace Briteria.UserInterface.Pages
                                 msges.Add(boubble);
                                 await RepoManager.MessageRepository.SetMessageRead(disc.Messages[i].MessageId);
                             }
+                            index += disc.Messages.Count - numMessage;
+                            numMessage = disc.Messages.Count;
+                            this.disc = disc;
                             adapter.addTop(msges);
                             adapter.NotifyDataSetChanged();
                         }
