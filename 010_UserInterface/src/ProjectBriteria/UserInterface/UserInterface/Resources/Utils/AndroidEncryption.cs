@@ -139,8 +139,10 @@ namespace Briteria.UserInterface.Utils
 
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Logger.Default.Log(e.Message + e.StackTrace, LogType.Error);
+                throw;
             }
         }
 
