@@ -50,7 +50,7 @@ namespace Briteria.UserInterface.Resources.Utils
                     if (!String.IsNullOrEmpty(RRConfig.LocalWebServiceUrl))
                     {
                         EnvironmentParameters NewServiceEnv = new EnvironmentParameters();
-                        NewServiceEnv.NewServiceEnvObject(RRConfig.LocalWebServiceUrl, RRConfig.RemoteWebServiceUrl, RRConfig.SessionToken, RRConstants.ServiceFileRootFolderPath, RRConstants.DocumentsRootFolderPath, RRConstants.ConfigFolderPath, RRConstants.FileAttachmentCachePATH, RRConstants.MaxCacheSizeForAttachment, string.Empty, crypt.EncryptString(RRConfig.UserName), crypt.EncryptString(RRConfig.UserPW), crypt.EncryptString(RRConfig.UserDevice), RRConstants.NotificationPort);
+                        NewServiceEnv.NewServiceEnvObject(RRConfig.LocalWebServiceUrl, RRConfig.RemoteWebServiceUrl, RRConfig.SessionToken, RRConstants.ServiceFileRootFolderPath, RRConstants.DocumentsRootFolderPath, RRConstants.ConfigFolderPath, RRConstants.FileAttachmentCachePATH, RRConstants.MaxCacheSizeForAttachment, string.Empty, RRConfig.UserName, RRConfig.UserPW, RRConfig.UserDevice, RRConstants.NotificationPort);
                         return NewServiceEnv;
                     }
                     else
