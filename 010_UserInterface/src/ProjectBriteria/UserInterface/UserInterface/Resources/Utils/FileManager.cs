@@ -29,6 +29,7 @@ namespace Briteria.UserInterface.Resources.Utils
                     {
                         intent.SetClassName(resolved.ActivityInfo.PackageName, resolved.ActivityInfo.Name);
                         _Context.StartActivity(intent);
+                        return;
                     }
                 }
             }
