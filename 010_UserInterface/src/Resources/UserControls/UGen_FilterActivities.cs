@@ -74,7 +74,7 @@ namespace Briteria.UserInterface.Resources.usercontrols
 
         public void Hide()
         {
-            _View.Dispose();
+            _View.Visibility = ViewStates.Gone;
         }
 
         public void ShowBorder(bool showBorder)
