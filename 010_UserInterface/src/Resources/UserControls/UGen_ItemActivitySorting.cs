@@ -74,7 +74,7 @@ namespace Briteria.UserInterface.UserControls
             }
             else
             {
-                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Update).SetImageResource(Resource.Drawable.ReadyCircle);
+                _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).SetImageResource(Resource.Drawable.ReadyCircle);
                 _View.FindViewById<ImageView>(Resource.Id.UItemActivity_Status).Visibility = ViewStates.Gone;
             }
         }
