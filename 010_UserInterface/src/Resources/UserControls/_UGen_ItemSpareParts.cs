@@ -89,6 +89,8 @@ namespace Briteria.Resources.UserControls
 
         public int GetNumberItems()
         {
+            if (string.IsNullOrEmpty(_NumberItems.Text))
+                return 0;
             return Convert.ToInt32(_NumberItems.Text);
         }
 
