@@ -123,6 +123,9 @@ namespace Briteria.UserInterface.Utils
     {
         _currentLocation = location;
 
+        if (_locationText == null)
+            return;
+
         if (_currentLocation == null)
         {
             _locationText.Text = "Unable to determine your location.";
