@@ -475,7 +475,7 @@ namespace Briteria.UserInterface.Sync
             {
                 return;
             }
-            if (options != DbSyncOptions.All && options != DbSyncOptions.IgnoreCleanAttachment)
+            if (options != DbSyncOptions.All)
             {
                 return;
             }
