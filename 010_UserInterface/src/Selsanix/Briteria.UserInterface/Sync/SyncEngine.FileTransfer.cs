@@ -466,6 +466,10 @@ namespace Briteria.UserInterface.Sync
                         var file = filesToDownload.Dequeue();
                         try
                         {
+                            if (downloadedFileIds.Contains(file.FileDataId))
+                            {
+                                continue;
+                            }
                             if (!downloadableAttIds.Contains(file.AttachmentId) && !failedDownloadsFileDataId.Contains(file.FileDataId))
                             {
                                 await attRepo.MarkAttachmentFileMissing(file.FileDataId);
@@ -527,6 +531,14 @@ namespace Briteria.UserInterface.Sync
 
                                         await serviceRepo.MarkAttachmentDownloaded(park.Id, file.AttachmentId, file.FileDataId, destFile, file.ThumbFilePath);
                                     }
+                                    else
+                                    {
+                                        throw new Exception($"EncryptBigFileAsync error");
+                                    }
+                                }
+                                else
+                                {
+                                    throw new Exception($"DownloadAttachmentContent error");
                                 }
                             }
                         }
@@ -650,6 +662,7 @@ namespace Briteria.UserInterface.Sync
                     Logger.Logger.Default.Log($"Error checking if file exists on server for attachment: " + attIdsString, LogType.Error);
                     Logger.Logger.Default.Log($"Code: {excRes._dwec}", LogType.Error, excRes.Exception,
                                               new Logger.LogData("cmd", cmd));
+                    throw excRes.Exception;
                 }
             }
             catch (AggregateException ex)
@@ -658,10 +671,12 @@ namespace Briteria.UserInterface.Sync
                                           new Logger.LogData("cmd", cmd));
                 var bex = ex.GetBaseException();
                 Logger.Logger.Default.Log($"Exception: {bex}", LogType.Error);
+                throw;
             }
             catch (Exception ex)
             {
                 Logger.Logger.Default.Log($"Error checking if file exists on server for attachment: " + attIdsString, LogType.Error, ex, new Logger.LogData("cmd", cmd));
+                throw;
             }
             return new List<int>();
         }
