@@ -26,7 +26,7 @@ namespace Briteria.UserInterface.Sync
         private const int DefaultMaxItemsPerRequest = 10;
         private const string LastDbSyncInfoKey = "LastDbSyncInfo";
         private const string LastFileTransferInfoKey = "LastFileTransferInfo";
-        private const string LastFileSupportTransferInfoKey = "LastFileTransferInfo";
+        private const string LastFileSupportTransferInfoKey = "LastFileSupportTransferInfo";
 
         private readonly DeviceServiceClient _clientCommand = new DeviceServiceClient();
 
@@ -162,7 +162,7 @@ namespace Briteria.UserInterface.Sync
                 await Task.WhenAll(new[] { _taskDbSync, _continuationDbSync, _taskFileTransfer, _continuationFileTransfer }
                                        .Where(t => t != null).ToArray());
             }
-            catch (AggregateException)
+            catch (Exception)
             {
             }
         }
