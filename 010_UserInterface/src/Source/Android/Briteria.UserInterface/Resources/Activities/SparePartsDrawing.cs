@@ -221,8 +221,6 @@ namespace Briteria.Resources.Pages
                     }
 
 
-                    _Position.SetElement(0, 0, null, (_ImagesPosition + 1).ToString() + "/" + _Images.Count.ToString() + "   " + SparePartsDrawing_Position);
-
                     _SparePartsList.Insert(0, null);
 
                     if (_ListSparePartsFoundAdapter == null)
@@ -238,6 +236,13 @@ namespace Briteria.Resources.Pages
                     }
 
                 }
+                else if (_ListSparePartsFoundAdapter != null)
+                {
+                    _ListSparePartsFoundAdapter.ChangeData(new List<SpareParts>());
+                    _ListSparePartsFoundAdapter.NotifyDataSetChanged();
+                }
+
+                _Position.SetElement(0, 0, null, (_ImagesPosition + 1).ToString() + "/" + _Images.Count.ToString() + "   " + SparePartsDrawing_Position);
             }
 
 
@@ -336,9 +341,9 @@ namespace Briteria.Resources.Pages
                 {
                     _SparePartsDrawing._Image.DeleteImage();
                     _SparePartsDrawing._ImagesPosition--;
+                    _SparePartsDrawing.SparePartsDrawing_Position = _SparePartsDrawing._Images[_SparePartsDrawing._ImagesPosition].Split('/').Last();
                     _SparePartsDrawing.RefreshUI();
                     _SparePartsDrawing._Image.SetImagesURIFromSparePartsDrawing(_SparePartsDrawing._Images, _SparePartsDrawing._ImagesPosition);
-                    _SparePartsDrawing.SparePartsDrawing_Position = _SparePartsDrawing._Images[_SparePartsDrawing._ImagesPosition].Split('/').Last();
 
                     return true;
                 }
@@ -352,9 +357,9 @@ namespace Briteria.Resources.Pages
                 {
                     _SparePartsDrawing._Image.DeleteImage();
                     _SparePartsDrawing._ImagesPosition++;
+                    _SparePartsDrawing.SparePartsDrawing_Position = _SparePartsDrawing._Images[_SparePartsDrawing._ImagesPosition].Split('/').Last();
                     _SparePartsDrawing.RefreshUI();
                     _SparePartsDrawing._Image.SetImagesURIFromSparePartsDrawing(_SparePartsDrawing._Images, _SparePartsDrawing._ImagesPosition);
-                    _SparePartsDrawing.SparePartsDrawing_Position = _SparePartsDrawing._Images[_SparePartsDrawing._ImagesPosition].Split('/').Last();
 
 
                     return true;
@@ -412,7 +417,7 @@ namespace Briteria.Resources.Pages
 
                 if (position == 0)
                 {
-                    if (convertView == null || convertView.FindViewById<LinearLayout>(Resource.Id.ContentScrollView) == null)
+                    if (convertView == null || convertView.FindViewById<TextView>(Resource.Id.Managment_ThumbnailImage) == null)
                         view = ((LayoutInflater)_Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.ListViewSparePartFound_ColumnTitles, parent, false);
                     else
                         view = convertView;
