@@ -94,6 +94,7 @@ namespace Briteria.UserInterface.Pages
 			listViewMenu.Adapter = _adapter;
 			listViewMenu.ItemClick += delegate (object sender, AdapterView.ItemClickEventArgs e) {
 				GenericData rdd = (GenericData)_adapter.GetItem (e.Position);
+				if (rdd == null) return;
 				string displayWord;
                 object[] data = rdd.Values;
 				displayWord = ReplaceDataInPattern (data, this._outputParam);
