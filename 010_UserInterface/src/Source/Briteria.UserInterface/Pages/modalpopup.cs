@@ -162,9 +162,13 @@ namespace Briteria.UserInterface.Pages
                 }
                 else
                 {
-                    _currentAttachment = _currentAttachment + 1; // increment
-                    if (_currentAttachment.Value == _validAttachments.Count)
-                        _currentAttachment = 0; // return to first
+                    var start = _currentAttachment.Value;
+                    do
+                    {
+                        _currentAttachment = _currentAttachment + 1; // increment
+                        if (_currentAttachment.Value == _validAttachments.Count)
+                            _currentAttachment = 0; // return to first
+                    } while (_currentAttachment.Value != start && (_validAttachments[_currentAttachment.Value].DbAttachment == null || _validAttachments[_currentAttachment.Value].DbAttachment.ToDownload));
                 }
                 ViewAttachment(_validAttachments[_currentAttachment.Value]);
              };
