@@ -92,7 +92,9 @@ namespace Briteria.UserInterface.UserControls
 
 		public int GetNumberItems()
 		{
-			return Convert.ToInt32(_numberItems.Text);
+			int result;
+			int.TryParse(_numberItems.Text, out result);
+			return result;
 		}
 
 		public void SetNumberItems (int? numberItems)
