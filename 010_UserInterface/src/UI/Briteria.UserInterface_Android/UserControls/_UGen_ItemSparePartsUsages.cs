@@ -94,7 +94,7 @@ namespace Briteria.UserInterface.UserControls
 
 		public int GetNumberItems()
 		{
-			return Convert.ToInt32(_numberItems.Text);
+			return int.TryParse(_numberItems.Text, out int numberItems) ? numberItems : 0;
 		}
 
 		public void SetNumberItems(int? numberItems)
