@@ -33,7 +33,7 @@ namespace Briteria.Resources.Pages
 
 		private List<Ride> RideList = new List<Ride>();
 		
-		private bool pollingStopped;
+		private volatile bool pollingStopped;
 		private CancellationTokenSource ctsPolling;
 
 		List<PlcForUI> PlcList;
@@ -207,10 +207,10 @@ namespace Briteria.Resources.Pages
 
 		async void UpdatePlcStatusFromServer()
 		{
-			PlcList.Clear();
+			PlcList = new List<PlcForUI>();
 			await UILockManager.Execute(UpdatePlcStatusFromServerTask());
 			RefreshUI();
-			if (PlcList.Count > 0)
+			if (PlcList.Count > 0 && !IsFinishing)
 			{
 				StartPolling();
 			}
