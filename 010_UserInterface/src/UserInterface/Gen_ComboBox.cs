@@ -35,8 +35,8 @@ namespace Briteria.UserInterface.UserControls
 
             _BackgroundColor = Resource.Color.white;
 
-            _Gen_ComboBox_Button = _activity.FindViewById<LinearLayout>(Resource.Id.Gen_ComboBox_Button);
-            _Gen_ComboBox_List = _activity.FindViewById<LinearLayout>(Resource.Id.Gen_Combobox_List);
+            _Gen_ComboBox_Button = View.FindViewById<LinearLayout>(Resource.Id.Gen_ComboBox_Button);
+            _Gen_ComboBox_List = View.FindViewById<LinearLayout>(Resource.Id.Gen_Combobox_List);
         }
 
         public void SetButton(UGen_ListItemButton itemButton)
