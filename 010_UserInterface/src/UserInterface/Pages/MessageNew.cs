@@ -187,7 +187,7 @@ namespace Briteria.UserInterface.Pages
                     }
                 }
                 else if (
-                    (message != null
+                    (!string.IsNullOrEmpty(message)
                         && discussionId.HasValue
                         && await UILockManager.Execute(
                             MessageRepository.AddMessage(discussionId.Value, message)
