@@ -72,6 +72,29 @@ namespace Briteria.Resources.Pages
             return position;
         }
 
+        public override int ViewTypeCount
+        {
+            get
+            {
+                return 3;
+            }
+        }
+
+        public override int GetItemViewType(int position)
+        {
+            return this.FolderType(position);
+        }
+
+        private int FolderType(int position)
+        {
+            string[] rootListFile = new Java.IO.File(this.FolderList[position]).List();
+            if (rootListFile == null)
+            {
+                return 2;
+            }
+            return rootListFile.Any(c => c.CompareTo(RRConstants.SparePartsFolderName) == 0) ? 1 : 0;
+        }
+
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             View v = convertView;
