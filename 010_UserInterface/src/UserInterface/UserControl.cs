@@ -58,7 +58,7 @@ namespace Briteria.UserInterface.UserControls
         {
             if (View != null && _containerResourceId != 0)
             {
-                View.FindViewById<LinearLayout>(_containerResourceId).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
+                View.FindViewById<View>(_containerResourceId).SetPadding(ConvertDpToPixels(left), ConvertDpToPixels(top), ConvertDpToPixels(right), ConvertDpToPixels(bottom));
             }
         }
 
