@@ -24,6 +24,7 @@ namespace Briteria.UserInterface.UserControls
         {
             public LinearLayout _CellGroup;
             public LinearLayout _Cell;
+            public bool _ClickAttached;
             public TextView _Title { get; set; }
             public TextView _Body { get; set; }
             public ImageView _Image { get; set; }
@@ -234,6 +235,7 @@ namespace Briteria.UserInterface.UserControls
 
             if(chechBox != null)
             {
+                bool wasChecked = cell._CheckBox.Checked;
                 cell._CheckBox.Checked = chechBox ?? false;
 
                 if (!checkManually)
@@ -241,11 +243,11 @@ namespace Briteria.UserInterface.UserControls
                     cell._Cell.Clickable = true;
                     
 
-                    if(cell._CheckBox.Checked == true)
+                    if(cell._CheckBox.Checked && !wasChecked)
                     {
                         countChecked++;
                     }
-                    else
+                    else if(!cell._CheckBox.Checked && wasChecked)
                     {
                         countChecked--;
                     }
@@ -261,6 +263,9 @@ namespace Briteria.UserInterface.UserControls
                     }
 
 
+                    if (!cell._ClickAttached)
+                    {
+                    cell._ClickAttached = true;
                     cell._Cell.Click += (o, e) =>
                     {
                         if(MutualExclusionChecked)
@@ -309,6 +314,7 @@ namespace Briteria.UserInterface.UserControls
                             }
                         }
                     };
+                    }
 
                 }
             }
