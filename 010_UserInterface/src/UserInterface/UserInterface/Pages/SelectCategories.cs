@@ -452,12 +452,10 @@ namespace Briteria.UserInterface.Pages
                 if (node.CategoryId.HasValue)
                 {
                     if (!_checkedCategories.Contains(node.CategoryId.Value))
-                    {
                         _checkedCategories.Add(node.CategoryId.Value);
-                        foreach (CategoryNode child in node.ChildNodes)
-                        {
-                            InsertNodeAndChildAtPosition(child);
-                        }
+                    foreach (CategoryNode child in node.ChildNodes)
+                    {
+                        InsertNodeAndChildAtPosition(child);
                     }
                 }
                 else if (node.RideId.HasValue)
@@ -472,12 +470,10 @@ namespace Briteria.UserInterface.Pages
                 if (node.CategoryId.HasValue)
                 {
                     if (!_checkedCategories.Contains(node.CategoryId.Value))
-                    {
                         _checkedCategories.Add(node.CategoryId.Value);
-                        foreach (CategoryNode child in node.ChildNodes)
-                        {
-                            InsertNodeAndChildAtPosition(child);
-                        }
+                    foreach (CategoryNode child in node.ChildNodes)
+                    {
+                        InsertNodeAndChildAtPosition(child);
                     }
                 }
                 else if (node.RideId.HasValue)
