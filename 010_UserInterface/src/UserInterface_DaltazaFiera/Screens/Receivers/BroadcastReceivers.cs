@@ -51,7 +51,7 @@ namespace Briteria.UserInterface.Resources.Receivers
             {
                 int pos = messageReceiver.activities.FindIndex(s => s.Equals(ctxRef));
                 if (pos != (messageReceiver.activities.Count - 1))
-                    messageReceiver.activities.RemoveRange(pos + 1, 1);
+                    messageReceiver.activities.RemoveRange(pos + 1, messageReceiver.activities.Count - pos - 1);
             }
             else
             {
@@ -60,7 +60,7 @@ namespace Briteria.UserInterface.Resources.Receivers
 
         }
 
-        [BroadcastReceiver(Enabled = true, Exported = true), IntentFilter(new String[] { "com.google.android.c2dm.intent.REGISTRATION" },
+        [BroadcastReceiver(Enabled = true, Exported = true, Permission = "com.google.android.c2dm.permission.SEND"), IntentFilter(new String[] { "com.google.android.c2dm.intent.REGISTRATION" },
                     Categories = new String[] { "briteria.opera.amusement.trial" })]
         class NotificationReceiver : BroadcastReceiver
         {
@@ -82,7 +82,7 @@ namespace Briteria.UserInterface.Resources.Receivers
 
                         while (!isPresent)
                         {
-                            System.Threading.Thread.Sleep(500);
+                            await System.Threading.Tasks.Task.Delay(500);
                             isPresent = await StaticUserIWebService2.CheckActualConnectionTask();
                         }
                     }
@@ -136,19 +136,22 @@ namespace Briteria.UserInterface.Resources.Receivers
                                 ((Briteria.Resources.Pages.MessageView)activity._ctx).UpdateMessage(discussions);
                             }
                             activity = this.activities.Find(s => s.Equals("MainMenu"));
-                            ((Briteria.Resources.Pages.MainMenu)activity._ctx).UpdateMessageNewCounter();
+                            if (activity != null)
+                                ((Briteria.Resources.Pages.MainMenu)activity._ctx).UpdateMessageNewCounter();
                         }
                         if (activities.Count > 0)
                         {
                             NotificationStorage.AddActivityNotification();
                             activity = this.activities.Find(s => s.Equals("MainMenu"));
-                            ((Briteria.Resources.Pages.MainMenu)activity._ctx).UpdateActivityIcon(true);
+                            if (activity != null)
+                                ((Briteria.Resources.Pages.MainMenu)activity._ctx).UpdateActivityIcon(true);
                         }
                         if (alarms.Count > 0)
                         {
                             NotificationStorage.AddAlarmNotification();
                             activity = this.activities.Find(s => s.Equals("MainMenu"));
-                            ((Briteria.Resources.Pages.MainMenu)activity._ctx).UpdatePLCAlarmIcon(true);
+                            if (activity != null)
+                                ((Briteria.Resources.Pages.MainMenu)activity._ctx).UpdatePLCAlarmIcon(true);
                         }
                     }
                 }
