@@ -128,6 +128,11 @@ namespace Briteria.UserInterface.Pages
                 this.SetResult(Result.Ok, intent);
                 Finish();
             }
+            else
+            {
+                SetResult(Result.Canceled);
+                Finish();
+            }
         }
 
         protected override void OnResume()
@@ -145,6 +150,12 @@ namespace Briteria.UserInterface.Pages
         protected override void OnPause()
         {
             base.OnPause();
+            if (recording)
+            {
+                recording = false;
+                _cancel.Enabled = true;
+                FindViewById<ImageView>(Resource.Id.startRecordImage).SetImageResource(Resource.Drawable.Record);
+            }
             _player.Release();
             _recorder.Release();
             _player.Dispose();
