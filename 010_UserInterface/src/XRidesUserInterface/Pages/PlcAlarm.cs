@@ -268,8 +268,11 @@ namespace Briteria.UserInterface.Pages
                 if (data.GetStringExtra("PreviousPage") == "MainMenu")
                 {
                     OnBack("MainMenu");
+                    return;
                 }
             }
+            if (_pollingStopped && _plcList.Count > 0)
+                StartPolling();
         }
 
         public override bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e)
