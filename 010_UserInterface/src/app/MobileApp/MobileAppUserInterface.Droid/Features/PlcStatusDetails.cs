@@ -235,8 +235,7 @@ namespace Briteria.UserInterface.Pages
                     {
                         if (!plcParameterStatusRaw.Equals(_PlcParameterStatusRaw))
                         {
-                            _PlcParameterStatusRaw.Clear();
-                            _PlcParameterStatusRaw.AddRange(plcParameterStatusRaw);
+                            _PlcParameterStatusRaw = plcParameterStatusRaw;
                             shouldUpdateUI = true;
                         }
                     }
@@ -293,7 +292,7 @@ namespace Briteria.UserInterface.Pages
                     ctsPolling.Cancel();
                     ctsPolling.Dispose();
                     // Wait for acknowledge
-                    while (!pollingStopped);
+                    while (!pollingStopped) System.Threading.Thread.Yield();
                 }
             }
         }
@@ -324,7 +323,7 @@ namespace Briteria.UserInterface.Pages
         }
         #endregion
 
-        private bool pollingStopped = true;
+        private volatile bool pollingStopped = true;
         private System.Threading.CancellationTokenSource ctsPolling = null;
         int selectedPlcID;
 
