@@ -131,8 +131,8 @@ namespace Briteria.UserInterface.Datastore
                         source = rotateImage(source, 270);
                         break;
                     case (int)Orientation.Undefined:
-                        Logger.Logger.Default.Log("Rotate 90 degree");
-                        source = rotateImage(source, 90);
+                        // No rotation required
+                        Logger.Logger.Default.Log("No rotation required");
                         break;
                 }
 
@@ -191,7 +191,7 @@ namespace Briteria.UserInterface.Datastore
             canvas.DrawText(user, 10, 100, paint);
             canvas.DrawText(latitude, 10, 150, paint);
             canvas.DrawText(longitude, 10, 200, paint);
-            using (FileStream file = new FileStream(System.IO.Path.Combine(targetDirectory, System.IO.Path.GetFileName(imagePath)), FileMode.Open))
+            using (FileStream file = new FileStream(System.IO.Path.Combine(targetDirectory, System.IO.Path.GetFileName(imagePath)), FileMode.Create))
             {
                 if (!Briteria.Common.App.Global.GetParkConfiguration(parkindex).Compress)
                     bitmap.Compress(Bitmap.CompressFormat.Jpeg, 95, file);
