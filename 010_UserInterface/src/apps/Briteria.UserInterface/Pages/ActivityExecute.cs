@@ -543,7 +543,7 @@ namespace Briteria.UserInterface.Pages
                     // check is already present in _myStepStates
                     stepState = step.LocalStepId.HasValue ?
                         _myStepStates.FirstOrDefault(s => s.User.UserId == userId &&
-                                                           s.LocalStepId.Value == step.LocalStepId.Value) :
+                                                           s.LocalStepId == step.LocalStepId) :
                         _myStepStates.FirstOrDefault(s => s.User.UserId == userId &&
                                                            s.StepId == step.StepId);
                     if (stepState == null)
