@@ -182,12 +182,20 @@ namespace Briteria.UserInterface.Pages
             nfcCodeTextField.Text = "";
             qrcodeTextField.Text = "";
 
+            assetId = 0;
+
             SetNFCGui(false);
             SetQRCODEGui(false);
         }
 
         void LinkUnlinkNFC_Click(object sender, EventArgs e)
         {
+            if (assetTextField.Text == "")
+            {
+                Toast.MakeText(this, AppResources.NFCQRCODE_Select_Asset, ToastLength.Long).Show();
+                return;
+            }
+
             if (isNFCLinked)
             {
                 UnLinkNFC();
