@@ -55,6 +55,8 @@ namespace Briteria.UserInterface.Pages
         private LinearLayout _domainLayout;
         private TextView _txtLanguageDescr;
         private bool _loginInProgress;
+        private bool _fingerprintSetUpInCreate;
+        private bool _fingerprintClickSet;
         private readonly System.Threading.SemaphoreSlim _semaphoreLogin = new System.Threading.SemaphoreSlim(1, 1);
         private const int IntentCodeConfig = 0;
         private const int IntentCodePermission = 42;
@@ -92,7 +94,11 @@ namespace Briteria.UserInterface.Pages
         protected override void OnResume()
         {
             base.OnResume();
-            this.SetUpFingerPrint();
+            if (!_fingerprintSetUpInCreate)
+            {
+                this.SetUpFingerPrint();
+            }
+            _fingerprintSetUpInCreate = false;
         }
 
         protected override void OnCreate(Bundle bundle)
@@ -341,6 +347,7 @@ namespace Briteria.UserInterface.Pages
                 }
             }
             this.SetUpFingerPrint();
+            _fingerprintSetUpInCreate = true;
 
             _loginBtn = FindViewById<Button>(Resource.Id.loginBtn);
             FindViewById<Button>(Resource.Id.loginBtn).Click += async (sender, e) => {
@@ -383,18 +390,22 @@ namespace Briteria.UserInterface.Pages
                     
                 }
             }
-            ImageView.Click += async (object sender, EventArgs e) =>
+            if (!_fingerprintClickSet)
             {
-                if (await CrossFingerprint.Current.GetAvailabilityAsync() == FingerprintAvailability.NoFingerprint)
+                _fingerprintClickSet = true;
+                ImageView.Click += async (object sender, EventArgs e) =>
                 {
-                    Android.Widget.Toast.MakeText((Context)this, AppResources.Fingerprint_no_fingerprint, ToastLength.Short).Show();
-                    return;
-                }
-                else
-                {
-                    this.StartActivityForResult(typeof(Fingerprint), 0);
-                }
-            };
+                    if (await CrossFingerprint.Current.GetAvailabilityAsync() == FingerprintAvailability.NoFingerprint)
+                    {
+                        Android.Widget.Toast.MakeText((Context)this, AppResources.Fingerprint_no_fingerprint, ToastLength.Short).Show();
+                        return;
+                    }
+                    else
+                    {
+                        this.StartActivityForResult(typeof(Fingerprint), 0);
+                    }
+                };
+            }
         }
 
         private string GetCompanyDestinarionUrl(string companyCode)
