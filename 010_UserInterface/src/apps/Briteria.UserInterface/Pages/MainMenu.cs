@@ -951,7 +951,7 @@ namespace Briteria.UserInterface.Pages
                 operaInfosMenu.Menu.Add(2, 0, 5, AppResources.PopupMenu_send_log);
                 operaInfosMenu.MenuItemClick += async (o, e) =>
                 {
-                    if (e.Item.GroupId != 2 && e.Item.ItemId != 0)
+                    if (e.Item.GroupId != 2 || e.Item.ItemId != 0)
                     {
                         return;
                     }
