@@ -96,6 +96,12 @@ namespace Briteria.UserInterface.Pages
             RefreshNetworkStatus();
         }
 
+        protected override void OnDestroy()
+        {
+            StopPollingAndWaitForCompletion();
+            base.OnDestroy();
+        }
+
         protected override void OnCreate(Bundle bundle)
         {
             ((UnhandledExceptionApplication)this.Application).CurrentActivity = this;
@@ -193,7 +199,7 @@ namespace Briteria.UserInterface.Pages
         /// </summary>
         async void UpdatePlcStatusFromServer()
         {
-            _plcList.Clear();
+            _plcList = new List<PlcForUI>();
             await UILockManager.Execute(UpdatePlcStatusFromServerTask());
             RefreshUI();
 
@@ -236,6 +242,10 @@ namespace Briteria.UserInterface.Pages
 
         private void StartPolling()
         {
+            if (IsFinishing)
+            {
+                return;
+            }
             _pollingStopped = false;
             _ctsPolling = new CancellationTokenSource();
             ThreadPool.QueueUserWorkItem(RefreshingPolling, _ctsPolling.Token);
@@ -369,8 +379,6 @@ namespace Briteria.UserInterface.Pages
             {
                 _ctsPolling.Cancel();
                 _ctsPolling.Dispose();
-
-                while (!_pollingStopped) ;
             }
         }
 
