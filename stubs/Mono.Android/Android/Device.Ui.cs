@@ -272,6 +272,7 @@ namespace Android
                 Pause(top);
             a.PerformCreate(null);
             a.LifeState = Activity.State.Created;
+            App?.LifecycleCallbacks.ForEach(c => c.OnActivityCreated(a, null));
             if (!a.IsFinishing)
             {
                 a.PerformStart();

@@ -21,6 +21,11 @@ namespace Android.App
         {
         }
 
+        /// <summary>The host tells these of each activity it creates.</summary>
+        internal readonly System.Collections.Generic.List<IActivityLifecycleCallbacks> LifecycleCallbacks = new System.Collections.Generic.List<IActivityLifecycleCallbacks>();
+
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => LifecycleCallbacks.Add(callback);
+
         public interface IActivityLifecycleCallbacks
         {
             void OnActivityCreated(Activity activity, Android.OS.Bundle savedInstanceState);

@@ -29,6 +29,7 @@ namespace Briteria.UserInterface.Pages
         public override void OnCreate()
         {
             base.OnCreate();
+            RegisterActivityLifecycleCallbacks(this);
 
             // UI exception handling
             AndroidEnvironment.UnhandledExceptionRaiser += (sender, args) =>
