@@ -85,6 +85,7 @@ namespace Briteria.UserInterface.UserControls
             }
             else
             {
+                view.FindViewById<ImageView>(Resource.Id.Message_Icon).SetImageDrawable(null);
                 view.FindViewById<TextView>(Resource.Id.Message_Ride_Category).Text = item.Category;
             }
 
