@@ -53,7 +53,7 @@ namespace Briteria.UserInterface.UserControls
                     InputMethodManager imm = (InputMethodManager)_activity.GetSystemService(Context.InputMethodService);
                     imm.HideSoftInputFromWindow(_activity.CurrentFocus.WindowToken, 0);
                 }
-                else if (args.KeyCode == Keycode.Back)
+                else if (args.KeyCode == Keycode.Back && args.Event.Action == KeyEventActions.Up)
                 {
                     _activity.OnBack(null);
                 }
@@ -119,7 +119,10 @@ namespace Briteria.UserInterface.UserControls
         {
             _buttonSearch.Touch += (object o, View.TouchEventArgs e) =>
             {
-                button.PerformClick();
+                if (e.Event.Action == MotionEventActions.Up)
+                {
+                    button.PerformClick();
+                }
             };
         }
 
