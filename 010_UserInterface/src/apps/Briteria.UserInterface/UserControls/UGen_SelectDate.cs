@@ -124,7 +124,7 @@ namespace Briteria.UserInterface.UserControls
             }
             else if (period == FilterDatePeriod.ThisWeek)
             {
-                int dayOfWeek = Convert.ToInt32(today.DayOfWeek);
+                int dayOfWeek = (Convert.ToInt32(today.DayOfWeek) + 6) % 7 + 1;
                 StartDate = today.AddDays(1 - dayOfWeek);
                 EndDate = StartDate.AddDays(6);
                 SetDate(StartDate,EndDate);
