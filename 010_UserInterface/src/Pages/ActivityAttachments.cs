@@ -435,6 +435,7 @@ namespace Briteria.UserInterface.Pages
                                 string.Format(AppResources.TextGeneric_write_on_image_longitude, GPSManager?.LastKnownLongitudeStr ?? string.Empty),
                                 filepath, this, System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath, "Opera"),
                                 AppSettings.CurrentPark.ParkIndex);
+                            GPSManager.Dispose();
                             _unsavedAttachments.Add(attachmentAdded3);
                             _listAdapter.AddAttachment(attachmentAdded3);
                             _listAdapter.NotifyDataSetChanged();

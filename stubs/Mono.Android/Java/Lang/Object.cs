@@ -5,7 +5,9 @@ namespace Java.Lang
 {
     public partial class Object : IDisposable
     {
-        public virtual void Dispose()
+        public virtual void Dispose() => Dispose(true);
+
+        protected virtual void Dispose(bool disposing)
         {
         }
     }

@@ -67,6 +67,7 @@ class FirmaDigitale : UActivity
             Globals.WriteTextOnImage(string.Format(AppResources.TextGeneric_write_on_image_date, DateTime.Now),
                 string.Format(AppResources.TextGeneric_write_on_image_user, nameUser, ""), string.Format(AppResources.TextGeneric_write_on_image_latitude, gps.LastKnownLatitudeStr),
                 string.Format(AppResources.TextGeneric_write_on_image_longitude, gps.LastKnownLongitudeStr), System.IO.Path.Combine(targetDirectory, imageName + ".png"), this, targetDirectory, AppSettings.CurrentPark.ParkIndex, true);
+            gps.Dispose();
 
             Toast.MakeText(this, AppResources.Msg_FirmDigitale_signature_saved, ToastLength.Long).Show();
 

@@ -172,6 +172,7 @@ namespace Briteria.UserInterface.Pages
                                     string.Format(AppResources.TextGeneric_write_on_image_latitude, gpsCoords.LastKnownLatitudeStr),
                                     string.Format(AppResources.TextGeneric_write_on_image_longitude, gpsCoords.LastKnownLongitudeStr),
                                     filepath, this, App.Global.TempDataPath, AppSettings.CurrentPark.ParkIndex, false);
+                                gpsCoords.Dispose();
 
                                 _pendingAttImages.Add(stepPicAdded);
 

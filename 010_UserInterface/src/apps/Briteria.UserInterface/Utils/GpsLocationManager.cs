@@ -80,5 +80,14 @@ namespace Briteria.UserInterface.Utils
         public void OnStatusChanged(string provider, Availability status, Android.OS.Bundle extras)
         {
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _locationManager?.RemoveUpdates(this);
+            }
+            base.Dispose(disposing);
+        }
     }
 }

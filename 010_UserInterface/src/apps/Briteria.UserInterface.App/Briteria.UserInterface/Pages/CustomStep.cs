@@ -175,6 +175,7 @@ namespace Briteria.UserInterface.Pages
 											string.Format(AppResources.TextGeneric_write_on_image_latitude, gps.LastKnownLatitudeStr),
 											string.Format(AppResources.TextGeneric_write_on_image_longitude, gps.LastKnownLongitudeStr),
 											_currentCameraPhoto.FilePath, this, Briteria.Common.App.Global.TempDataPath, AppSettings.CurrentPark.ParkIndex);
+										gps.Dispose();
 
 
 										string filepathForDoc = Path.Combine(Briteria.Common.App.Global.TempDataPath, _currentCameraPhoto.FileName);
@@ -287,6 +288,7 @@ namespace Briteria.UserInterface.Pages
 									string.Format(AppResources.TextGeneric_write_on_image_latitude, gps.LastKnownLatitudeStr),
 									string.Format(AppResources.TextGeneric_write_on_image_longitude, gps.LastKnownLongitudeStr),
 									path, this, Briteria.Common.App.Global.TempDataPath, AppSettings.CurrentPark.ParkIndex);
+								gps.Dispose();
 
 								string filepathForDoc = Path.Combine(Briteria.Common.App.Global.TempDataPath, Path.GetFileName(path));
 
