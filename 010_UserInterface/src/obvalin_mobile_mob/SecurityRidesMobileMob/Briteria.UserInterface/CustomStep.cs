@@ -1585,7 +1585,7 @@ namespace Briteria.UserInterface.Pages
                         {
                             var lv = llb.GetChildAt(0) as ListView;
                             var tag = llb.GetChildAt(0).Tag != null ? llb.GetChildAt(0).Tag.ToString() : "";
-                            if (tag.Contains(CustomStepData.KeyFinalStepState) == false && (lv.CheckedItemIds.Length > 0))
+                            if (tag.Contains(CustomStepData.KeyFinalStepState) == false)
                             {
                                 if (RequiredDic[((View)children).Id] && (lv.CheckedItemIds.Length == 0))
                                 {
@@ -1595,8 +1595,9 @@ namespace Briteria.UserInterface.Pages
                                         customAlertDialog.Dismiss();
                                     }) });
                                     customAlertDialog.ShowDialog(this);
+                                    required_action_showed_message = true;
+                                    break;
                                 }
-                                break;
                             }
                             if (lv.Enabled == false)
                             {
@@ -1747,6 +1748,11 @@ namespace Briteria.UserInterface.Pages
                             }
                             continue;
                         }
+                    }
+
+                    if (required_action_showed_message)
+                    {
+                        return;
                     }
 
                     var find = listId.Where(p => p.Value.Item2.Equals(TypeDef.DateTime)).Select(p => p.Key).ToArray();
