@@ -297,7 +297,7 @@ namespace Briteria.UserInterface.Resources.Background
                     return false;
                 }
             }
-            return uploaded;
+            return uploaded || (part > 0 && part >= parts);
         }
 
         private int RetrieveExpectedPart(String uploadToken, byte[] data)
@@ -311,10 +311,14 @@ namespace Briteria.UserInterface.Resources.Background
             try
             {
                 ResUploadAttachmentPart resultObj = (ResUploadAttachmentPart)((DBSyncService)ctx)._BKGServiceAttUpload.execute(Command);
-                return 1;
+                return (resultObj != null && resultObj.Success) ? 1 : -1;
             }
             catch (System.Exception ex)
             {
+                if (!ex.Message.Contains("RunUploadAttachmentPart"))
+                {
+                    throw;
+                }
                 if (ex.Message.Contains("RunUploadAttachmentPart"))
                 {
                     List<String> spl = ex.Message.Split(' ').ToList();
@@ -346,13 +350,13 @@ namespace Briteria.UserInterface.Resources.Background
         private String GetUploadAttachmentTransferID(String fileName, int scheduledActivityId, int contentId, int fileSize, int? stepId)
         {
             CmdBase cmdGetAttachmentObj = new CmdUploadAttachment();
-            if (fileSize % ((DBSyncService)ctx).MaxSizeAttachmentChunkDownload == 0)
+            if (fileSize % ((DBSyncService)ctx).MaxSizeAttachmentChunkUpload == 0)
             {
-                ((CmdUploadAttachment)cmdGetAttachmentObj).TotalParts = fileSize / ((DBSyncService)ctx).MaxSizeAttachmentChunkDownload;
+                ((CmdUploadAttachment)cmdGetAttachmentObj).TotalParts = fileSize / ((DBSyncService)ctx).MaxSizeAttachmentChunkUpload;
             }
             else
             {
-                ((CmdUploadAttachment)cmdGetAttachmentObj).TotalParts = fileSize / ((DBSyncService)ctx).MaxSizeAttachmentChunkDownload + 1;
+                ((CmdUploadAttachment)cmdGetAttachmentObj).TotalParts = fileSize / ((DBSyncService)ctx).MaxSizeAttachmentChunkUpload + 1;
             }
             ((CmdUploadAttachment)cmdGetAttachmentObj).FileName = fileName;
             ((CmdUploadAttachment)cmdGetAttachmentObj).ScheduledActivityId = scheduledActivityId;
