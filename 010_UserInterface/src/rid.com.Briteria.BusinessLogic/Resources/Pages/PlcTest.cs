@@ -37,7 +37,7 @@ namespace Briteria.Resources.Pages
         private PlcTestSection _PlcTestSection;
 
         List<PlcForUI> PlcList;
-        bool pollingStopped;
+        volatile bool pollingStopped;
         CancellationTokenSource ctsPolling;
 
         #region UActivity virtual methods
@@ -246,7 +246,7 @@ namespace Briteria.Resources.Pages
 
                         }
 
-                        KeyValuePair<int, int> kvp = new KeyValuePair<int, int>(RideList[i].RideId, status);
+                        KeyValuePair<int, int> kvp = new KeyValuePair<int, int>(RideList[i].Plc != null ? RideList[i].Plc.PlcId : -1, status);
                         _active.Add(kvp);
 
                         if (token.IsCancellationRequested)
@@ -263,7 +263,7 @@ namespace Briteria.Resources.Pages
                         {
                         }
 
-                        KeyValuePair<int, int> kvp1 = new KeyValuePair<int, int>(RideList[i].RideId, status);
+                        KeyValuePair<int, int> kvp1 = new KeyValuePair<int, int>(RideList[i].Plc != null ? RideList[i].Plc.PlcId : -1, status);
                         _connected.Add(kvp1);
                     }
                     _active.ForEach(kvp =>
@@ -310,6 +310,7 @@ namespace Briteria.Resources.Pages
         {
             StopPollingAndWaitForCompletion();
             await UILockManager.Execute(RepoManager.RideRepository.SetTestStatus(_PlcId, RunStatus));
+            StartPolling();
         }
 
         public void StopPollingAndWaitForCompletion()
@@ -445,6 +446,7 @@ namespace Briteria.Resources.Pages
                 TextView desc = view.FindViewById<TextView>(Resource.Id.Section_DiscoveryStandby_Buttons_ItemDescription);
                 desc.Text = _PlcList[position]._Plc.Description;
 
+                view.FindViewById<ImageView>(Resource.Id.Section_DiscoveryTest_ItemIcon).Visibility = ViewStates.Visible;
                 switch (_PlcList[position].ActivityState_Value)
                 {
                     case (int)RideActivityState.Connected:
