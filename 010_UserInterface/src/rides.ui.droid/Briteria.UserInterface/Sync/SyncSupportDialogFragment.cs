@@ -102,6 +102,12 @@ namespace Briteria.UserInterface.Sync
                 if (DradeTo.Sync.IsDbSyncRunning || DradeTo.Sync.IsFileTransferRunning)
                 {
                     _state = CurrentState.Initialization;
+                    DradeTo.Sync.DbSyncStarted -= WaitInitOperation;
+                    DradeTo.Sync.DbSyncProgress -= WaitInitOperation;
+                    DradeTo.Sync.DbSyncCompleted -= WaitInitOperation;
+                    DradeTo.Sync.FileTransferStarted -= WaitInitOperation;
+                    DradeTo.Sync.FileTransferProgress -= WaitInitOperation;
+                    DradeTo.Sync.FileTransferCompleted -= WaitInitOperation;
                     DradeTo.Sync.DbSyncStarted += WaitInitOperation;
                     DradeTo.Sync.DbSyncProgress += WaitInitOperation;
                     DradeTo.Sync.DbSyncCompleted += WaitInitOperation;
