@@ -74,11 +74,14 @@ namespace Briteria.UserInterface.Sync
             catch (Exception ex)
             {
                 Console.WriteLine("Problem compressing " + ex.Message);
+                throw;
             }
-
-            // delete the old temp file if it exists
-            if (File.Exists(tempName))
-                File.Delete(tempName);
+            finally
+            {
+                // delete the old temp file if it exists
+                if (File.Exists(tempName))
+                    File.Delete(tempName);
+            }
         }
    
         /// <summary>
