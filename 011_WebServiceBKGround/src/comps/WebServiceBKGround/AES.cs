@@ -81,6 +81,7 @@ namespace Briteria.WebServiceBKGround
 				using (CryptoStream encStream = new CryptoStream(result, encryptor, CryptoStreamMode.Write)) {
 					encStream.Write(encrypted, 0, encrypted.Length);
 					encStream.FlushFinalBlock();
+					result = new MemoryStream(result.ToArray());
 				}
 			}
 			
@@ -117,7 +118,11 @@ namespace Briteria.WebServiceBKGround
                 {
 					using (CryptoStream decStream = new CryptoStream(ms, decryptor, CryptoStreamMode.Read)) {
 						byte[] result = new byte[count];
-						decStream.Read(result, 0, count);
+						int total = 0, read;
+						while (total < count && (read = decStream.Read(result, total, count - total)) > 0) {
+							total += read;
+						}
+						Array.Resize(ref result, total);
 						return result;
 					}
                 }
@@ -130,8 +135,11 @@ namespace Briteria.WebServiceBKGround
 			using (ICryptoTransform decryptor = _aes.CreateDecryptor(Key, _keyIV)) {
 				using (CryptoStream decStream = new CryptoStream(ms, decryptor, CryptoStreamMode.Read)) {
 					byte[] result = new byte[count];
-					decStream.Read(result, 0, count);
-					return new MemoryStream(result);
+					int total = 0, read;
+					while (total < count && (read = decStream.Read(result, total, count - total)) > 0) {
+						total += read;
+					}
+					return new MemoryStream(result, 0, total);
 				}
 			}
 		}
