@@ -1,5 +1,6 @@
 using Briteria.Common;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using rides.protocol;
 using System;
 using System.Net;
@@ -24,8 +25,25 @@ namespace Briteria.WebServiceBKGround
             TypeNameHandling = TypeNameHandling.Auto,
             TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
             MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead,
-            DateTimeZoneHandling = DateTimeZoneHandling.Utc
+            DateTimeZoneHandling = DateTimeZoneHandling.Utc,
+            SerializationBinder = new ProtocolBinder()
         };
+
+        // Resolves $type names only to types of the protocol assemblies.
+        private sealed class ProtocolBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var resName = typeof(ResBase).Assembly.GetName().Name;
+                var cmdName = typeof(CmdBase).Assembly.GetName().Name;
+                if (assemblyName != resName && assemblyName != cmdName)
+                    throw new JsonSerializationException("Type not allowed: " + typeName);
+                var type = base.BindToType(assemblyName, typeName);
+                if (type.Assembly != typeof(ResBase).Assembly && type.Assembly != typeof(CmdBase).Assembly)
+                    throw new JsonSerializationException("Type not allowed: " + typeName);
+                return type;
+            }
+        }
 
         private readonly HttpClient _http = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         private volatile string _url;
