@@ -80,6 +80,13 @@ namespace rides.protocol
         public ProtocolException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            errorCode = (ErrorCodes)info.GetInt32("errorCode");
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("errorCode", (int)errorCode);
         }
 
         public override string Message
