@@ -34,7 +34,7 @@ namespace rides.step.def
             if (dupStepList != null)
                 return new ModelException(ModelException.ErrorCodes.dupStepName) { data = dupStepList.Key };
             //duplicated field name check
-            var dupFieldList = StepList.Select(s => s.Fields.GroupBy(fieldDef => fieldDef.Name).FirstOrDefault(g => g.Count() > 1)).FirstOrDefault(g => g != null);
+            var dupFieldList = StepList.Where(s => s.Fields != null).Select(s => s.Fields.GroupBy(fieldDef => fieldDef.Name).FirstOrDefault(g => g.Count() > 1)).FirstOrDefault(g => g != null);
             if (dupFieldList != null)
                 return new ModelException(ModelException.ErrorCodes.dupFieldName) { data = dupFieldList.Key };
             //each step check
