@@ -122,7 +122,7 @@ namespace Briteria.Common {
 
                 foreach (XmlNode item in appSettingsNode.ChildNodes) {
                     if (item.Name.Equals(Add)) {
-                        appSettings.Add(item.Attributes[Key].Value, item.Attributes[Value].Value);
+                        appSettings[item.Attributes[Key].Value] = item.Attributes[Value].Value;
                     }
                 }
                 _document = document;
