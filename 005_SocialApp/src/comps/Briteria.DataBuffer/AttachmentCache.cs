@@ -291,7 +291,7 @@ namespace Briteria.DataBuffer
         {
 
             string PathTemp;
-            CacheElement cacheElement = Cache.Find(c => c.AttachmentId == Id);
+            CacheElement cacheElement = Cache.Find(c => c.AttachmentId == Id && c.FilePath != null && Path.GetDirectoryName(c.FilePath) == (isThumbnail ? Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), _ThumbnailFolderName, Id.ToString()) : Path.Combine(Path.Combine(_FileAttachmentCachePATH, _PARKNAME), Id.ToString())));
             if (cacheElement.FilePath != null) {
 
                 if (isThumbnail) {
@@ -356,7 +356,7 @@ namespace Briteria.DataBuffer
                 }
                 return;
             }
-            else
+            else if (Directory.Exists(rootFilePath))
             {
                 List<string> filesDirectories = Directory.GetFiles(rootFilePath).ToList();
                 if (filesDirectories != null)
