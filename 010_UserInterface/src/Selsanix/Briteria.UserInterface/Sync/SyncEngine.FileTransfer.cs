@@ -706,7 +706,9 @@ namespace Briteria.UserInterface.Sync
                         System.IO.File.Delete(fileCopyName);
                     }
                     catch { }
-                    writer = new BinaryWriter(System.IO.File.Open(tempFilePath, FileMode.Append));
+                    writer = new BinaryWriter(System.IO.File.Open(tempFilePath, FileMode.Open, FileAccess.Write));
+                    writer.BaseStream.SetLength((long)currChunkNumber * maxSizeAttachmentChunkDownload);
+                    writer.Seek(0, SeekOrigin.End);
                 }
                 else
                 {
