@@ -112,6 +112,23 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public async Task FileTransfer_ResumesADownloadThatStoppedBeforeItWasSaved_WithoutDoublingItsBytes()
+        {
+            await Engine.StartAwaitableFileTransfer(); // the one the sign-in started
+            // the category image came whole into its temp file, then the app stopped before saving it; it is asked again
+            var temp = Path.Combine(App.Global.TempDataPath, "coaster-map.png");
+            File.WriteAllBytes(temp, Server.Park.Blob(3));
+            var repo = new AttachmentDbRepoAsync(App.Storage.NewAsyncDbConnection(UserId));
+            await repo.MarkAttachmentDownloadStarted(3, temp);
+            await repo.MarkAttachmentsToDownload(new List<int> { 5 });
+
+            await Engine.StartAwaitableFileTransfer();
+
+            var image = CryptoHelper.DecryptAttachment(await repo.FindByAttachmentId(5));
+            Assert.Equal(Server.Park.Blob(3), File.ReadAllBytes(image.DestinationFile));
+        }
+
+        [Fact]
         public async Task SessionExpiredMidSync_SignsInAgainAndFinishes()
         {
             var expired = AppSettings.SessionToken;
