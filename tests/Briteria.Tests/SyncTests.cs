@@ -1,3 +1,4 @@
+using Briteria.BusinessLogic;
 using Briteria.Common;
 using Briteria.DeviceService;
 using Briteria.Storage;
@@ -176,6 +177,8 @@ namespace Briteria.Tests
                 Assert.DoesNotContain(3, db.Table<DB_Category>().Select(c => c.CategoryId));
                 Assert.Empty(db.Table<DB_ScheduledActivity_User_Permission>().Where(p => p.ScheduledActivityId == 2));
             }
+            var pending = await RepoManager.ScheduledActivityRepository.GetActivityPendingList(DateTime.MinValue, DateTime.MaxValue, true, true, true, null, null, null, null, null, null, null);
+            Assert.Equal(new[] { 1, 5 }, pending.Activities.Select(a => a.ScheduledActivityId).OrderBy(id => id));
         }
 
         [Fact]
