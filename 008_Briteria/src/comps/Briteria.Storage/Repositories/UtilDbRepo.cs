@@ -154,7 +154,7 @@ namespace Briteria.Storage.Repositories
 
             foreach (var x in allc.OrderBy(o => o.Description))
             {
-                if (qrCode.EntityCodeType == QrCodeEntityType.Category && qrCode.EntityId != x.CategoryId)
+                if (parent == null && qrCode.EntityCodeType == QrCodeEntityType.Category && qrCode.EntityId != x.CategoryId)
                     continue;
                 rides.protocol.CategoryNode n = new rides.protocol.CategoryNode(parent);
                 n.CategoryId = x.CategoryId;
