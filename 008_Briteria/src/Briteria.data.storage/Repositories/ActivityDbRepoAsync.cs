@@ -244,7 +244,7 @@ namespace Briteria.Storage.Repositories
                         var stateUserId = partecipation.UserId;
                         // PRIMA DI SOSTITUIRE, SI PUÒ PROVARE A TROVARE UN'EVENTUALE STEPSTATE GIA PRESENTE IN DB
                         bool newDbState = false;
-                        var dbStepState = listDbActivityStepStatesWithLocalActvityId.FirstOrDefault(ss => ss.StepId == state.ActivityStepId);
+                        var dbStepState = listDbActivityStepStatesWithLocalActvityId.FirstOrDefault(ss => ss.StepId == state.ActivityStepId && ss.UserId == stateUserId);
                         if (dbStepState == null && stepIdsMaps.Any(m => m.ClientId == state.ActivityStepId))
                         {
                             dbStepState = listDbActivityStepStatesWithLocalActvityId.FirstOrDefault(ss => ss.StepId == stepIdsMaps.FirstOrDefault(m => m.ClientId == state.ActivityStepId).ServerId);
