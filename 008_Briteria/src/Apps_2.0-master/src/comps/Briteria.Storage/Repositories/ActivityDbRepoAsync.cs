@@ -877,7 +877,7 @@ namespace Briteria.Storage.Repositories
 									Logger.Logger.Default.Log("choose: " +
 										candidates.First().Id.GetValueOrDefault().ToString());
 								}
-								dbStepStates = new List<DB_ActivityStepState>() { candidates.First() };
+								dbStepStates = candidates.Take(1).ToList();
 							}
 						}
 
