@@ -132,6 +132,25 @@ namespace Briteria.Tests
             Assert.Equal((StepCheckState.Pass, (StepCheckState?)StepCheckState.Fail), (newer.State, newer.ConflictedState));
         }
 
+        [Fact]
+        public void ServerStepStates_OfTwoUsersOnOneStep_StayEachUsersOnTheNextUpdate()
+        {
+            var activity = FromServer(503, ActivityState.Running);
+            activity.ActivityPartecipation.Add(new ActivityPartecipation { ActivityPartecipationId = 50301, UserId = 8, Date = Today });
+            activity.ActivityPartecipationSteps.Add(new ActivityPartecipationStep
+            {
+                ActivityPartecipationId = 50301, ActivityStepId = 5031, UserId = 8, State = StepCheckState.Fail, Version = 1, CheckedUtcDate = Today
+            });
+            Store(activity);
+            Store(activity);
+
+            using (var c = _storage.NewDbConnection(UserId))
+            {
+                var states = c.Table<Briteria.Storage.Entities.DB_ActivityStepState>().Where(s => s.StepId == 5031).ToList().OrderBy(s => s.UserId);
+                Assert.Equal(new[] { (UserId, StepCheckState.Pass), (8, StepCheckState.Fail) }, states.Select(s => (s.UserId, s.State)));
+            }
+        }
+
         [Theory]
         [InlineData(false, new[] { ActivityState.Running }, 0, new[] { 602 })]
         [InlineData(true, new[] { ActivityState.ToPerform, ActivityState.Running }, 0, new[] { 602 })]
