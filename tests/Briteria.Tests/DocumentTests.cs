@@ -139,5 +139,16 @@ namespace Briteria.Tests
             Assert.Empty(Names("ListContents", "row_content"));
             Assert.Equal(new[] { AppDevice.Text("Msg_NavigationInSparePart_empty_by_qrcode") }, Device.TakeToasts());
         }
+
+        [Fact]
+        public void QrCodeOfACategory_PinsDocumentsToThatCategory_WithItsSubcategories()
+        {
+            Device.ScanText = "[Park]-20-1"; // Roller coasters
+            Device.Click("nfcqrcode_layout");
+            Device.Click("navDocuments");
+            Assert.Equal(new[] { "Roller coasters", "Thunder Loop" }, Names("listViewFile", "Folder_Name"));
+            OpenFolder(0);
+            Assert.Equal(new[] { "Family coasters", "Thunder Loop", "Images" }, Names("listViewFile", "Folder_Name"));
+        }
     }
 }
