@@ -117,6 +117,33 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public async Task UsageOfAPartecipationMadeOnTheDevice_MovesToTheServerIds()
+        {
+            Store(FromServer(504, ActivityState.Running));
+            using (var c = _storage.NewDbConnection(UserId))
+            {
+                new ActivityDbRepo(c).InsertActivityPartecipationUsagesFromApp(new ActivityPartecipationUsagesEx
+                {
+                    ActivityPartecipationUsageId = -5, LocalActivityPartecipationUsageId = -5, ActivityPartecipationId = -50,
+                    LocalActivityPartecipationId = -50, ToolId = 2, UsedQty = 4
+                }, UserId);
+            }
+
+            await Repo.UpdateScheduledActivityIdMapping(new ActivityIdMap
+            {
+                ScheduledActivityIds = new IdMap(504, 504),
+                ActivityPartecipationIds = new IdMap(-50, 50400),
+                ActivityPartecipationUsageIds = new List<IdMap> { new IdMap(-5, 77) }
+            }, UserId);
+
+            using (var c = _storage.NewDbConnection(UserId))
+            {
+                var usage = c.Table<Briteria.Storage.Entities.DB_ActivityPartecipationUsage>().Single();
+                Assert.Equal((77, 50400), (usage.ActivityPartecipationUsageId, usage.ActivityPartecipationId));
+            }
+        }
+
+        [Fact]
         public async Task ServerStepState_ReplacesTheUsersOnlyWhenNewer_AndThenKeepsTheUsersAsConflict()
         {
             Store(FromServer(502, ActivityState.Running));
