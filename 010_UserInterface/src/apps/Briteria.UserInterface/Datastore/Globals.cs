@@ -149,7 +149,7 @@ namespace Briteria.UserInterface.Datastore
                 }
 
                 // override the existing file
-                using (FileStream output = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream output = new FileStream(path, FileMode.Create, FileAccess.Write))
                 {
                     source.Compress(compressFormat, 100, output);
                     output.Close();
