@@ -530,7 +530,7 @@ namespace Briteria.UserInterface.Pages
 
 		private void SaveImage(string directory, Bitmap bitmap)
 		{
-			using (var jpgStream = new FileStream(directory, FileMode.OpenOrCreate))
+			using (var jpgStream = new FileStream(directory, FileMode.Create))
 			{
 				var result = bitmap.Compress(Bitmap.CompressFormat.Jpeg, 95, jpgStream);
 			}
