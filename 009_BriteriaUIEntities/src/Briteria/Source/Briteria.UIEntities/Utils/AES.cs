@@ -65,7 +65,9 @@ namespace Briteria.Utils
             CryptoStream cs = new CryptoStream(new MemoryStream(value, offset, count),
                 enc, CryptoStreamMode.Read);
             byte[] dec=new byte[count];//la decifratura restituisce un array di dimensione uguale
-            cs.Read(dec, 0, count);
+            int total = 0, read;
+            while (total < count && (read = cs.Read(dec, total, count - total)) > 0)
+                total += read;
             return dec;
         }
 
