@@ -411,7 +411,12 @@ namespace Briteria.UserInterface.Sync
                                         {
                                             System.IO.File.Delete(destFile);
                                         }
+                                        throw;
                                     }
+                                }
+                                else
+                                {
+                                    throw new Exception($"EncryptBigFileAsync error");
                                 }
                             }
                             else
