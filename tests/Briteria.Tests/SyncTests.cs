@@ -130,6 +130,45 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public async Task FileTransfer_AFileTheServerNoLongerServesWhole_IsPostponed_NotTriedAgainForever()
+        {
+            await Engine.StartAwaitableFileTransfer();
+            using (var db = Db)
+            {
+                // the manual to download again, its row saying it is larger than the server's file: the last chunk is refused
+                File.Delete(db.Table<DB_Attachment>().Single(a => a.AttachmentId == 2).FullFilePath);
+                db.Execute("UPDATE Attachment SET FileLocalAvailable = 0, ToDownload = 1, FullFilePath = NULL, FileSize = 300000 WHERE AttachmentId = 2");
+            }
+
+            Assert.True(Engine.StartAwaitableFileTransfer().Wait(30000));
+
+            Assert.Contains(AppDevice.Text("SyncFile_MessageUpdatingPostponed"), Engine.LastFileTransferInfo.Warnings);
+        }
+
+        [Fact]
+        public async Task FileTransfer_WhenTheServerGoesAway_KeepsThePendingDownloadsToDownload()
+        {
+            await Engine.StartAwaitableFileTransfer();
+            var path = Path.Combine(App.Global.TempDataPath, "note.txt");
+            File.WriteAllText(path, "fins ok");
+            await new AttachmentDbRepoAsync(App.Storage.NewAsyncDbConnection(UserId)).InsertAttachmentsFromApp(new List<DB_Attachment>
+            {
+                new DB_Attachment { FileName = "note.txt", FullFilePath = path, FileSize = 7, ContentId = 1, ScheduledActivityId = 1, ToUpload = true, FileLocalAvailable = true }
+            });
+            using (var db = Db)
+            {
+                File.Delete(db.Table<DB_Attachment>().Single(a => a.AttachmentId == 2).FullFilePath);
+                db.Execute("UPDATE Attachment SET FileLocalAvailable = 0, ToDownload = 1, FullFilePath = NULL WHERE AttachmentId = 2");
+            }
+            _device.StopServer();
+
+            await Engine.StartAwaitableFileTransfer();
+
+            using (var db = Db)
+                Assert.True(db.Table<DB_Attachment>().Single(a => a.AttachmentId == 2).FileRemoteAvailable); // not marked missing on the server
+        }
+
+        [Fact]
         public async Task SessionExpiredMidSync_SignsInAgainAndFinishes()
         {
             var expired = AppSettings.SessionToken;
