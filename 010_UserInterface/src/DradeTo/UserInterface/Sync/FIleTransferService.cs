@@ -43,6 +43,8 @@ namespace Briteria.UserInterface.Sync
 
 		public override IBinder OnBind(Intent intent)
 		{
+			if (intent?.Action == "com.google.android.gms.gcm.ACTION_TASK_READY")
+				return base.OnBind(intent);
 			_binder = new FileTransferServiceBinder(this);
 			return _binder;
 		}
