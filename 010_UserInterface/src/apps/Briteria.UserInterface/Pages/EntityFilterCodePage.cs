@@ -208,6 +208,12 @@ namespace Briteria.UserInterface.Pages
 
         void LinkUnlinkQrcode_Click(object sender, EventArgs e)
         {
+            if (assetTextField.Text == "")
+            {
+                Toast.MakeText(this, AppResources.NFCQRCODE_Select_Asset, ToastLength.Long).Show();
+                return;
+            }
+
             if (isQRCODELinked)
             {
                 UnLinkQRCODE();
