@@ -155,7 +155,7 @@ class FilePickerListAdapter : BaseAdapter
             if (view.FindViewById<ImageView>(Resource.Id.FilePicker_FileItem_Icon).Drawable != null && ((Android.Graphics.Drawables.BitmapDrawable)view.FindViewById<ImageView>(Resource.Id.FilePicker_FileItem_Icon).Drawable).Bitmap != null)
                 ((Android.Graphics.Drawables.BitmapDrawable)view.FindViewById<ImageView>(Resource.Id.FilePicker_FileItem_Icon).Drawable).Bitmap.Dispose();
 
-            switch (_items[position].FileExtension)
+            switch (_items[position].FileExtension.ToLower())
             {
                 case ".avi":
                     view.FindViewById<ImageView>(Resource.Id.FilePicker_FileItem_Icon).SetImageResource(Resource.Drawable.filepicker_file_video);
