@@ -1527,6 +1527,7 @@ namespace Briteria.Resources.Pages
 
                                 await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityStatus(ActivityState.aperta, Storage.CurrentScheduledActivity.State, Storage.CurrentScheduledActivity.ScheduledActivityId));
                                 Storage.CurrentScheduledActivity.State = ActivityState.aperta;
+                                await SaveActivityNewChanges(true);
                             }
                         }
                         else
