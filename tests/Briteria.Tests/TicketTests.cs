@@ -168,6 +168,25 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void RecordingCutByAnotherScreen_RecordsAgainOnReturn()
+        {
+            _device.SignInBehindLicenceCheck();
+
+            Device.Click("navActivity");
+            Device.Click("new_activity");
+            AddAttachment("Audios");
+            Device.Click("startRecordImage");
+            Device.StartActivity("InputPartecipationTime"); // another screen over the recorder
+            Device.Back();
+            Device.Click("startRecordImage");
+            Device.Click("startRecordImage");
+            Device.Click("saveRecordButton");
+
+            Assert.Equal("ActivityAttachments", _device.Screen);
+            Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
         public void RecordingDeletedWithALongPress_IsNotSavedWithTheNewActivity()
         {
             _device.SignInBehindLicenceCheck();
