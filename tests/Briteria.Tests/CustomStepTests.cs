@@ -120,6 +120,17 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void QueryLinkPicker_ATapOnTheColumnsHeader_PicksNothing()
+        {
+            OpenBrakeCheck();
+            OpenPicker("Tool used");
+            Device.Item("MAINPage_ListView", 0);
+
+            Assert.Equal("SelectGenericQueryLink", _device.Screen);
+            Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
         public void ActionButton_TheServersAnswerUpdatesItsField()
         {
             OpenBrakeCheck();
