@@ -136,6 +136,25 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void TagSettings_ATagReadAfterClean_LeavesTheAssetsLink()
+        {
+            _device.SignInBehindLicenceCheck();
+            Device.Command("nfc on");
+            Device.LongClick("nfcqrcode_layout");
+            foreach (var view in new[] { "EnityFilterCodeNFCChecked", "ImageViewSearchAsset", "item_category_checkBox#5", "Save", "ImageViewSearchNFC" })
+                Device.Click(view); // River Rapids, its NFC tag read and linked
+            Device.Command("nfctag 0F12AB34");
+            Device.Click("ImageViewLinkUnlinkNFC");
+            Device.Click("CleanAllData");
+            Device.Command("nfctag 0F12AB35"); // another tag, with no asset chosen
+            Device.Back();
+
+            Device.Click("nfcqrcode_layout");
+            Device.Command("nfctag 0F12AB34");
+            Assert.Equal("River Rapids", Device.Find<TextView>("description").Text);
+        }
+
+        [Fact]
         public void MainMenu_VideoTutorial_OpensTheBrowserWithItsTitle_OnTheTutorialsUrl()
         {
             _device.SignInBehindLicenceCheck();
