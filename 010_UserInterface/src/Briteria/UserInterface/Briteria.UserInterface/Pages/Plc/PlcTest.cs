@@ -29,7 +29,7 @@ namespace Briteria.UserInterface.Pages
         private ListView _PlcFoundSection;
         private PlcTestSection _PlcTestSection;
         private List<PlcForUI> PlcList;
-        bool pollingStopped;
+        volatile bool pollingStopped;
         CancellationTokenSource ctsPolling;
         //**************************************************************
 
