@@ -39,7 +39,7 @@ namespace Briteria.Resources.Pages
 				ListView _PlcFoundSection;
 				PlcFoundSectionAdapter _PlcFoundSectionAdapter;
 
-				bool pollingStopped = false;
+				volatile bool pollingStopped = false;
 				CancellationTokenSource ctsPolling;
 
 				List<PlcForUI> PlcList;
