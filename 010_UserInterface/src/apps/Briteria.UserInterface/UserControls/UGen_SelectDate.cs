@@ -140,7 +140,7 @@ namespace Briteria.UserInterface.UserControls
             }
             else if (period == FilterDatePeriod.LastWeek)
             {
-                int dayOfWeek = Convert.ToInt32(today.DayOfWeek);
+                int dayOfWeek = (Convert.ToInt32(today.DayOfWeek) + 6) % 7 + 1;
                 EndDate = today.AddDays(-dayOfWeek);
                 StartDate = EndDate.AddDays(-6);
                 SetDate(StartDate, EndDate);
