@@ -31,8 +31,8 @@ namespace Briteria.Resources.UserControls
             _Container = Resource.Id.Gen_ComboBox_lt;
             _BackgroundColor = Resource.Color.Gen_ButtonGreenBackground;
             
-            _Gen_ComboBox_Button = _Activity.FindViewById<LinearLayout>(Resource.Id.Gen_ComboBox_Button);
-            _Gen_ComboBox_List = _Activity.FindViewById<LinearLayout>(Resource.Id.Gen_ComboBox_List);
+            _Gen_ComboBox_Button = _View.FindViewById<LinearLayout>(Resource.Id.Gen_ComboBox_Button);
+            _Gen_ComboBox_List = _View.FindViewById<LinearLayout>(Resource.Id.Gen_ComboBox_List);
             
         }
 
