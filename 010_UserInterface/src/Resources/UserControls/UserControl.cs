@@ -53,7 +53,7 @@ namespace Briteria.Resources.UserControls
         {
             if (_View != null && _Container != 0)
             {
-                _View.FindViewById<LinearLayout>(_Container).SetPadding(
+                _View.FindViewById<View>(_Container).SetPadding(
                     ConvertDpToPixels(left),
                     ConvertDpToPixels(top),
                     ConvertDpToPixels(right),
