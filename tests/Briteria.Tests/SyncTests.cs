@@ -251,5 +251,15 @@ namespace Briteria.Tests
             using (var zip = new System.IO.Compression.ZipArchive(new MemoryStream(Server.Park.SupportFiles.Values.First())))
                 Assert.NotEmpty(zip.Entries);
         }
+
+        [Fact]
+        public void InfoMenu_TheAppVersionEntry_DoesNotStartTheSendLog()
+        {
+            Device.Click("imgRemorBrand");
+            Device.PressDialogButton(string.Format(AppDevice.Text("PopupMenu_appversion"), App.Global.AppVersion));
+
+            Assert.Null(Device.Find("sync_support_operation_button_ok"));
+            Assert.Empty(Device.Dialogs);
+        }
     }
 }
