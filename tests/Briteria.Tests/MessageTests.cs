@@ -110,6 +110,24 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void TwoReplies_ShowOnTopOnceEach()
+        {
+            OpenMessages();
+            Device.Item("MessageList", 1);
+            Device.WaitIdle(30000);
+            foreach (var text in new[] { "Fin 4 replaced", "Fin 5 replaced" })
+            {
+                Device.Click("addComment");
+                Device.WaitIdle(30000);
+                Device.TypeText("MessageNew_MessageString", text);
+                Device.Click(AppDevice.Text("ButtonGeneric_send"));
+                Device.WaitIdle(30000);
+            }
+
+            Assert.Equal(new[] { "Fin 5 replaced", "Fin 4 replaced", "Replace it before opening" }, Items("bubbleListView", "textview3").Take(3));
+        }
+
+        [Fact]
         public void NewDiscussion_ToAPickedColleague_IsCreatedOnTheServer_AndListedOnTop_NotWithoutRecipients()
         {
             OpenMessages();
