@@ -115,6 +115,19 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void PlcWakeUp_ShowsThePolledStatus_OfAPlcWhoseIdIsNotItsRidesId()
+        {
+            var plc = _device.Server.Park.Data.RidePlcs[0].Plc; // Thunder Loop's (ride 1)
+            lock (_device.Server.Park)
+                (plc.PlcId, plc.Enabled) = (7, false);
+            OpenFromStatusMenu("MenuStatus_wakeup_button", "PlcWakeUp");
+
+            Tap(Row("GenericActivityWithListView_List__XMLTAG", 0), "Plc_WakeUp_ButtonConnection__XMLTAG");
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+            WaitFor(() => Shown("GenericActivityWithListView_List__XMLTAG", 0).Contains("image=Power_48x48x32")); // polled: its alarm
+        }
+
+        [Fact]
         public void StatusTile_IsOffWhenTheParkHasNoDeviceStatus()
         {
             _device.Server.Park.Data.Server.DeviceStatus = false;
