@@ -223,37 +223,37 @@ namespace DatabaseManager.DB
             {
                 await Database.DB.DeleteAllAsync<DB_ActivityPartecipation>(deleteList);
             }
-            var table2 = from t in await Database.DB.TableAsync<DB_ActivityStep>()
+            var stepsQuery = from t in await Database.DB.TableAsync<DB_ActivityStep>()
                          where t.ScheduledActivityId == scheduledActivityId
                          select t;
-            List<DB_ActivityStep> def = table2.ToList();
-            if (def.Any())
+            List<DB_ActivityStep> steps = stepsQuery.ToList();
+            if (steps.Any())
             {
-                await Database.DB.DeleteAllAsync<DB_ActivityStep>(def);
+                await Database.DB.DeleteAllAsync<DB_ActivityStep>(steps);
             }
-            var table3 = from t in await Database.DB.TableAsync<DB_ActivityStepState>()
+            var stepStatesQuery = from t in await Database.DB.TableAsync<DB_ActivityStepState>()
                          where t.ScheduledActivityId == scheduledActivityId
                          select t;
-            List<DB_ActivityStepState> ghi = table3.ToList();
-            if (ghi.Any())
+            List<DB_ActivityStepState> stepStates = stepStatesQuery.ToList();
+            if (stepStates.Any())
             {
-                await Database.DB.DeleteAllAsync<DB_ActivityStepState>(ghi);
+                await Database.DB.DeleteAllAsync<DB_ActivityStepState>(stepStates);
             }
-            var table4 = from t in await Database.DB.TableAsync<DB_Activity_Group>()
+            var groupsQuery = from t in await Database.DB.TableAsync<DB_Activity_Group>()
                          where t.ActivityId == scheduledActivityId
                          select t;
-            List<DB_Activity_Group> jkl = table4.ToList();
-            if (jkl.Any())
+            List<DB_Activity_Group> groups = groupsQuery.ToList();
+            if (groups.Any())
             {
-                await Database.DB.DeleteAllAsync<DB_Activity_Group>(jkl);
+                await Database.DB.DeleteAllAsync<DB_Activity_Group>(groups);
             }
-            var table5 = from t in await Database.DB.TableAsync<DB_Attachment>()
+            var attachmentsQuery = from t in await Database.DB.TableAsync<DB_Attachment>()
                          where t.ScheduledActivityId == scheduledActivityId
                          select t;
-            List<DB_Attachment> mno = table5.ToList();
-            if (mno.Any())
+            List<DB_Attachment> attachments = attachmentsQuery.ToList();
+            if (attachments.Any())
             {
-                foreach (DB_Attachment d in mno)
+                foreach (DB_Attachment d in attachments)
                 {
                     if ((d.FullFilePath != null) && (System.IO.File.Exists(d.FullFilePath)))
                     {
@@ -264,31 +264,31 @@ namespace DatabaseManager.DB
                         System.IO.File.Delete(d.ThumbFilePath);
                     }
                 }
-                await Database.DB.DeleteAllAsync<DB_Attachment>(mno);
+                await Database.DB.DeleteAllAsync<DB_Attachment>(attachments);
             }
-            var table6 = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User>()
+            var usersQuery = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User>()
                          where t.ScheduledActivityId == scheduledActivityId && t.UserId == AppSettings.CurrentUser.UserId
                          select t;
-            List<DB_ScheduledActivity_User> pqr = table6.ToList();
-            if (pqr.Any())
+            List<DB_ScheduledActivity_User> activityUsers = usersQuery.ToList();
+            if (activityUsers.Any())
             {
-                await Database.DB.DeleteAllAsync<DB_ScheduledActivity_User>(pqr);
+                await Database.DB.DeleteAllAsync<DB_ScheduledActivity_User>(activityUsers);
             }
-            var table7 = from t in await Database.DB.TableAsync<DB_Tool>()
+            var toolsQuery = from t in await Database.DB.TableAsync<DB_Tool>()
                          where t.ScheduledActivityId == scheduledActivityId
                          select t;
-            List<DB_Tool> stu = table7.ToList();
-            if (stu.Any())
+            List<DB_Tool> tools = toolsQuery.ToList();
+            if (tools.Any())
             {
-                await Database.DB.DeleteAllAsync<DB_Tool>(stu);
+                await Database.DB.DeleteAllAsync<DB_Tool>(tools);
             }
-            var table8 = from t in await Database.DB.TableAsync<DB_ScheduledActivity>()
+            var activitiesQuery = from t in await Database.DB.TableAsync<DB_ScheduledActivity>()
                          where t.ScheduledActivityId == scheduledActivityId
                          select t;
-            List<DB_ScheduledActivity> vwx = table8.ToList();
-            if (vwx.Any())
+            List<DB_ScheduledActivity> activities = activitiesQuery.ToList();
+            if (activities.Any())
             {
-                await Database.DB.DeleteAllAsync<DB_ScheduledActivity>(vwx);
+                await Database.DB.DeleteAllAsync<DB_ScheduledActivity>(activities);
             }
             List<DB_ScheduledActivity_User_Permission> dbDel = (from t in await Database.DB.TableAsync<DB_ScheduledActivity_User_Permission>()
                                                                 where t.ScheduledActivityId == scheduledActivityId
@@ -356,8 +356,8 @@ namespace DatabaseManager.DB
 
         public async void UpdateUTCdate(int minuti)
         {
-            var table1 = from t in await Database.DB.TableAsync<DB_UTCdate>() where t.UTCdateId == 1 select t;
-            List<DB_UTCdate> toBeDel = table1.ToList();
+            var utcDatesQuery = from t in await Database.DB.TableAsync<DB_UTCdate>() where t.UTCdateId == 1 select t;
+            List<DB_UTCdate> toBeDel = utcDatesQuery.ToList();
             if (toBeDel.Count > 0)
             {
                 await Database.DB.DeleteAllAsync<DB_UTCdate>(toBeDel);
@@ -384,13 +384,13 @@ namespace DatabaseManager.DB
                 List<DB_ActivityStep> db_actSteps = new List<DB_ActivityStep>();
                 List<DB_Tool> db_actTools = new List<DB_Tool>();
                 Database.DB.Insert(db_sched_NEW, true);
-                var tableu = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User>()
+                var usersQuery = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User>()
                              where t.ScheduledActivityId == db_sched_NEW.ScheduledActivityId
                              select t;
-                List<DB_ScheduledActivity_User> toBeDelu1 = tableu.ToList();
-                if (toBeDelu1.Count > 0)
+                List<DB_ScheduledActivity_User> usersToDelete = usersQuery.ToList();
+                if (usersToDelete.Count > 0)
                 {
-                    await Database.DB.DeleteAllAsync(toBeDelu1);
+                    await Database.DB.DeleteAllAsync(usersToDelete);
                 }
 
                 if (scheduledActivity.Group != null)
@@ -437,11 +437,11 @@ namespace DatabaseManager.DB
                     await Database.DB.InsertAsync(db_actStep, true);
                 }
 
-                var table3 = from t in await Database.DB.TableAsync<DB_Tool>() where t.ScheduledActivityId == db_sched_NEW.ScheduledActivityId select t;
-                List<DB_Tool> toBeDel3 = table3.ToList();
-                if (toBeDel3.Count > 0)
+                var toolsQuery = from t in await Database.DB.TableAsync<DB_Tool>() where t.ScheduledActivityId == db_sched_NEW.ScheduledActivityId select t;
+                List<DB_Tool> toolsToDelete = toolsQuery.ToList();
+                if (toolsToDelete.Count > 0)
                 {
-                    await Database.DB.DeleteAllAsync<DB_Tool>(toBeDel3);
+                    await Database.DB.DeleteAllAsync<DB_Tool>(toolsToDelete);
 
                 }
                 List<Tool> tools = new List<Tool>();
@@ -472,11 +472,11 @@ namespace DatabaseManager.DB
                     db_actTools.Add(db_t);
                 }
                 Database.DB.InsertAll(db_actTools, true);
-                var table4 = from t in await Database.DB.TableAsync<DB_ActivityPartecipation>() where t.ScheduledActivityId == db_sched_NEW.ScheduledActivityId select t;
-                List<DB_ActivityPartecipation> toBeDel4 = table4.ToList();
-                if (toBeDel4.Count > 0)
+                var partecipationsQuery = from t in await Database.DB.TableAsync<DB_ActivityPartecipation>() where t.ScheduledActivityId == db_sched_NEW.ScheduledActivityId select t;
+                List<DB_ActivityPartecipation> partecipationsToDelete = partecipationsQuery.ToList();
+                if (partecipationsToDelete.Count > 0)
                 {
-                    await Database.DB.DeleteAllAsync<DB_ActivityPartecipation>(toBeDel4);
+                    await Database.DB.DeleteAllAsync<DB_ActivityPartecipation>(partecipationsToDelete);
                 }
                 foreach (ActivityPartecipation activityPart in scheduledActivity.ActivityPartecipation)
                 {
@@ -581,14 +581,14 @@ namespace DatabaseManager.DB
             var table = from t in await Database.DB.TableAsync<DB_ScheduledActivity>()
                         where t.ActivityId == ActivityId
                         select t;
-            List<DB_ScheduledActivity> table1 = table.ToList();
+            List<DB_ScheduledActivity> dbActivities = table.ToList();
 
-            var table2 = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User>()
+            var usersQuery = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User>()
                          select t;
-            List<DB_ScheduledActivity_User> table3 = table2.ToList();
+            List<DB_ScheduledActivity_User> activityUsers = usersQuery.ToList();
 
-            var query = (from s in table1
-                         from su in table3
+            var query = (from s in dbActivities
+                         from su in activityUsers
                          where s.ScheduledActivityId == su.ScheduledActivityId
                          && su.UserId == UserId
                          select s).ToList();
@@ -607,11 +607,11 @@ namespace DatabaseManager.DB
         public async Task<int> GetUtcdate()
         {
             int utc = 0;
-            var table1 = from t in await Database.DB.TableAsync<DB_UTCdate>() where t.UTCdateId == 1 select t;
-            List<DB_UTCdate> table2 = table1.ToList();
-            if ((table2 != null) && (table2.Count > 0))
+            var utcDatesQuery = from t in await Database.DB.TableAsync<DB_UTCdate>() where t.UTCdateId == 1 select t;
+            List<DB_UTCdate> utcDates = utcDatesQuery.ToList();
+            if ((utcDates != null) && (utcDates.Count > 0))
             {
-                utc = table2[0].DiffMinuti;
+                utc = utcDates[0].DiffMinuti;
             }
             return utc;
         }
@@ -666,7 +666,7 @@ namespace DatabaseManager.DB
 
             List<DB_ActivityStep> db_actStep = db_actStep_temp.Where(t => t.ScheduledActivityId == ScheduledActivityId).ToList();
             List<DB_ActivityStepState> db_actStateStep = db_actStateStep_temp.Where(t => t.ScheduledActivityId == ScheduledActivityId).ToList();
-            List<StepState> sttaetSteps = new List<StepState>();
+            List<StepState> stepStates = new List<StepState>();
             foreach (DB_ActivityStep db_ss in db_actStep)
             {
                 StepState db_outState = new StepState();
@@ -702,9 +702,9 @@ namespace DatabaseManager.DB
                     db_outState.Note = null;
                     db_outState.State = StepCheckState.None;
                 }
-                sttaetSteps.Add(db_outState);
+                stepStates.Add(db_outState);
             }
-            return sttaetSteps;
+            return stepStates;
         }
 
         public async Task<List<StepState>> GetOtherStepState(int ScheduledActivityId, int UserId)
