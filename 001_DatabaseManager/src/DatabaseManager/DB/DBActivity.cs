@@ -508,7 +508,6 @@ namespace DatabaseManager.DB
                          where t.ExecutionDate.CompareTo(_fromDate) >= 0
                          && t.ExecutionDate.CompareTo(_toDate) <= 0
                          select t;
-            List<DB_ScheduledActivity> table1 = result.ToList();
 
             result = from t in result
                      where (_isPaused && t.State == ActivityState.Paused)
@@ -516,7 +515,6 @@ namespace DatabaseManager.DB
                      || (_isTopPerform && t.State == ActivityState.ToPerform)
                      || (_isFinished && (t.State == ActivityState.Finished || t.State == ActivityState.Approving || t.State == ActivityState.Rejected))
                      select t;
-            List<DB_ScheduledActivity> table2 = result.ToList();
 
             if (!string.IsNullOrEmpty(_activityName))
             {
@@ -524,7 +522,6 @@ namespace DatabaseManager.DB
                          where t.ShortDescr.Contains(_activityName)
                          select t;
             }
-            List<DB_ScheduledActivity> table3 = result.ToList();
 
             if (_priorityId != null && _priorityId.Count > 0)
             {
@@ -532,7 +529,6 @@ namespace DatabaseManager.DB
                          where _priorityId.Exists(tt => tt.UrgencyCodeId == t.UrgencyCodeId)
                          select t;
             }
-            List<DB_ScheduledActivity> table4 = result.ToList();
 
             if (_ridesList != null && _ridesList.Count > 0)
             {
@@ -540,7 +536,6 @@ namespace DatabaseManager.DB
                          where _ridesList.Exists(tt => tt == t.RideId)
                          select t;
             }
-            List<DB_ScheduledActivity> table5 = result.ToList();
 
             if (_categoriesList != null && _categoriesList.Count > 0)
             {
@@ -557,7 +552,6 @@ namespace DatabaseManager.DB
                              select t;
                 }
             }
-            List<DB_ScheduledActivity> table6 = result.ToList();
 
             var table7 = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User_Permission>()
                          select t;
