@@ -553,10 +553,10 @@ namespace DatabaseManager.DB
                 }
             }
 
-            var table7 = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User_Permission>()
+            var permissionsQuery = from t in await Database.DB.TableAsync<DB_ScheduledActivity_User_Permission>()
                          select t;
             List<DB_ScheduledActivity> activities = (from s in result
-                                                     from su in table7
+                                                     from su in permissionsQuery
                                                      where s.ScheduledActivityId == su.ScheduledActivityId
                                                      && su.UserId == UserId
                                                      select s).ToList();
