@@ -52,8 +52,7 @@ namespace Briteria.BusinessLogic.Repositories
                 {
                     if (!getOnlyNumberOfElement)
                     {
-                        var changeEvams = await RepoRRManager.RRActivity.GetActivityListTask(_fromDate, _toDate, _isPaused, _isRunning, _isTopPerform, _isFinished, _operatorName, _activityName, _priorityId, _type, _instrument, _spareParts, _ridesList, _categoriesList, distinct, pageNumber, null);
-                        return changeEvams;
+                        return await RepoRRManager.RRActivity.GetActivityListTask(_fromDate, _toDate, _isPaused, _isRunning, _isTopPerform, _isFinished, _operatorName, _activityName, _priorityId, _type, _instrument, _spareParts, _ridesList, _categoriesList, distinct, pageNumber, null);
                     }
                     else
                     {
