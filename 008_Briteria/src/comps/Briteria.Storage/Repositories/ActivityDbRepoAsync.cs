@@ -156,8 +156,8 @@ namespace Briteria.Storage.Repositories
 
             List<ScheduledActivityEx> res = new List<ScheduledActivityEx>();
 
-            var fintA = await _db.QueryAsync<VirtualActivity>(sql, args.ToArray());
-            foreach (var item in fintA)
+            var virtualActivities = await _db.QueryAsync<VirtualActivity>(sql, args.ToArray());
+            foreach (var item in virtualActivities)
             {
                 ScheduledActivityEx ac = new ScheduledActivityEx
                 {
@@ -529,9 +529,9 @@ namespace Briteria.Storage.Repositories
 
             List<ScheduledActivityEx> res = new List<ScheduledActivityEx>();
 
-            var fintA = await _db.QueryAsync<VirtualActivity>(sql, args.ToArray());
+            var virtualActivities = await _db.QueryAsync<VirtualActivity>(sql, args.ToArray());
 
-            foreach (var item in fintA)
+            foreach (var item in virtualActivities)
             {
                 ScheduledActivityEx ac = new ScheduledActivityEx
                 {
