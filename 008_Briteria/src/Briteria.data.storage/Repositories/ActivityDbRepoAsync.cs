@@ -268,16 +268,16 @@ namespace Briteria.Storage.Repositories
                     }
 
                     // Update delle permission degli utenti all'ActivityScheduled
-                    DB_ScheduledActivity_User_Permission sauPerBerth = conn.Find<DB_ScheduledActivity_User_Permission>(a => a.ScheduledActivityId == oldId && a.UserId == userId);
-                    if (sauPerBerth == null)
+                    DB_ScheduledActivity_User_Permission userPermission = conn.Find<DB_ScheduledActivity_User_Permission>(a => a.ScheduledActivityId == oldId && a.UserId == userId);
+                    if (userPermission == null)
                     {
-                        sauPerBerth = new DB_ScheduledActivity_User_Permission
+                        userPermission = new DB_ScheduledActivity_User_Permission
                         {
                             UserId = userId
                         };
                     }
-                    sauPerBerth.ScheduledActivityId = activity.ScheduledActivityId;
-                    conn.InsertOrReplace(sauPerBerth);
+                    userPermission.ScheduledActivityId = activity.ScheduledActivityId;
+                    conn.InsertOrReplace(userPermission);
 
 
                     var idmap = new ActivityIdMap
