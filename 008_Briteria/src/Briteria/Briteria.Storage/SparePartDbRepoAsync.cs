@@ -175,30 +175,30 @@ namespace Briteria.Storage.Repositories
 					foreach (var g in suggetedToolsGrouped)
 					{
 						var spFound = g.Key;
-						var spori = spartMap.ContainsKey(spFound) ? spartMap[spFound] : null;
-						if (spori == null)
+						var sparePart = spartMap.ContainsKey(spFound) ? spartMap[spFound] : null;
+						if (sparePart == null)
 							continue;
 
 						var sp = new SparePartEx()
 						{
-							SparePartId = spori.SparePartId,
-							SP_TabRef = spori.SP_TabRef,
-							FileDataId = spori.FileDataId,
-							FileDownloaded = spori.FileDownloaded,
-							Filename = spori.Filename,
-							FileNotFoundLocal = spori.FileNotFoundLocal,
-							FileNotFoundRemote = spori.FileNotFoundRemote,
-							FilePath = spori.FilePath,
+							SparePartId = sparePart.SparePartId,
+							SP_TabRef = sparePart.SP_TabRef,
+							FileDataId = sparePart.FileDataId,
+							FileDownloaded = sparePart.FileDownloaded,
+							Filename = sparePart.Filename,
+							FileNotFoundLocal = sparePart.FileNotFoundLocal,
+							FileNotFoundRemote = sparePart.FileNotFoundRemote,
+							FilePath = sparePart.FilePath,
 						};
 						spares.Add(sp);
 
 						foreach (var spt in g)
 						{
-							var sham = spori.Tools.FirstOrDefault(t => t.ToolId == spt.ToolId);
-							if (sham == null)
+							var tool = sparePart.Tools.FirstOrDefault(t => t.ToolId == spt.ToolId);
+							if (tool == null)
 								continue;
 
-							sp.Tools.Add(sham);
+							sp.Tools.Add(tool);
 							toolsAdded.Add(spt.ToolId);
 						}
 					}
@@ -234,20 +234,20 @@ namespace Briteria.Storage.Repositories
 					foreach (var g in suggetedToolsGrouped)
 					{
 						var spFound = g.Key;
-						var spori = spartMap.ContainsKey(spFound) ? spartMap[spFound] : null;
-						if (spori == null)
+						var sparePart = spartMap.ContainsKey(spFound) ? spartMap[spFound] : null;
+						if (sparePart == null)
 							continue;
 
 						var sp = new SparePartEx()
 						{
-							SparePartId = spori.SparePartId,
-							SP_TabRef = spori.SP_TabRef,
-							FileDataId = spori.FileDataId,
-							FileDownloaded = spori.FileDownloaded,
-							Filename = spori.Filename,
-							FileNotFoundLocal = spori.FileNotFoundLocal,
-							FileNotFoundRemote = spori.FileNotFoundRemote,
-							FilePath = spori.FilePath,
+							SparePartId = sparePart.SparePartId,
+							SP_TabRef = sparePart.SP_TabRef,
+							FileDataId = sparePart.FileDataId,
+							FileDownloaded = sparePart.FileDownloaded,
+							Filename = sparePart.Filename,
+							FileNotFoundLocal = sparePart.FileNotFoundLocal,
+							FileNotFoundRemote = sparePart.FileNotFoundRemote,
+							FilePath = sparePart.FilePath,
 						};
 
 						foreach (var spt in g)
@@ -256,11 +256,11 @@ namespace Briteria.Storage.Repositories
 								continue;
 
 
-							var sham = spori.Tools.FirstOrDefault(t => t.ToolId == spt.ToolId);
-							if (sham == null)
+							var tool = sparePart.Tools.FirstOrDefault(t => t.ToolId == spt.ToolId);
+							if (tool == null)
 								continue;
 
-							sp.Tools.Add(sham);
+							sp.Tools.Add(tool);
 
 						}
 
@@ -590,30 +590,30 @@ namespace Briteria.Storage.Repositories
 					foreach (var g in suggetedToolsGrouped)
 					{
 						var spFound = g.Key;
-						var spori = spartMap.ContainsKey(spFound) ? spartMap[spFound] : null;
-						if (spori == null)
+						var sparePart = spartMap.ContainsKey(spFound) ? spartMap[spFound] : null;
+						if (sparePart == null)
 							continue;
 
 						var sp = new SparePartEx()
 						{
-							SparePartId = spori.SparePartId,
-							SP_TabRef = spori.SP_TabRef,
-							FileDataId = spori.FileDataId,
-							FileDownloaded = spori.FileDownloaded,
-							Filename = spori.Filename,
-							FileNotFoundLocal = spori.FileNotFoundLocal,
-							FileNotFoundRemote = spori.FileNotFoundRemote,
-							FilePath = spori.FilePath,
+							SparePartId = sparePart.SparePartId,
+							SP_TabRef = sparePart.SP_TabRef,
+							FileDataId = sparePart.FileDataId,
+							FileDownloaded = sparePart.FileDownloaded,
+							Filename = sparePart.Filename,
+							FileNotFoundLocal = sparePart.FileNotFoundLocal,
+							FileNotFoundRemote = sparePart.FileNotFoundRemote,
+							FilePath = sparePart.FilePath,
 						};
 						spares.Add(sp);
 
 						foreach (var spt in g)
 						{
-							var sham = spori.Tools.FirstOrDefault(t => t.ToolId == spt.ToolId);
-							if (sham == null)
+							var tool = sparePart.Tools.FirstOrDefault(t => t.ToolId == spt.ToolId);
+							if (tool == null)
 								continue;
 
-							sp.Tools.Add(sham);
+							sp.Tools.Add(tool);
 							toolsAdded.Add(spt.ToolId);
 						}
 					}
@@ -649,20 +649,20 @@ namespace Briteria.Storage.Repositories
 					foreach (var g in suggetedToolsGrouped)
 					{
 						var spFound = g.Key;
-						var spori = spartMap.ContainsKey(spFound) ? spartMap[spFound] : null;
-						if (spori == null)
+						var sparePart = spartMap.ContainsKey(spFound) ? spartMap[spFound] : null;
+						if (sparePart == null)
 							continue;
 
 						var sp = new SparePartEx()
 						{
-							SparePartId = spori.SparePartId,
-							SP_TabRef = spori.SP_TabRef,
-							FileDataId = spori.FileDataId,
-							FileDownloaded = spori.FileDownloaded,
-							Filename = spori.Filename,
-							FileNotFoundLocal = spori.FileNotFoundLocal,
-							FileNotFoundRemote = spori.FileNotFoundRemote,
-							FilePath = spori.FilePath,
+							SparePartId = sparePart.SparePartId,
+							SP_TabRef = sparePart.SP_TabRef,
+							FileDataId = sparePart.FileDataId,
+							FileDownloaded = sparePart.FileDownloaded,
+							Filename = sparePart.Filename,
+							FileNotFoundLocal = sparePart.FileNotFoundLocal,
+							FileNotFoundRemote = sparePart.FileNotFoundRemote,
+							FilePath = sparePart.FilePath,
 						};
 
 						foreach (var spt in g)
@@ -671,11 +671,11 @@ namespace Briteria.Storage.Repositories
 								continue;
 
 
-							var sham = spori.Tools.FirstOrDefault(t => t.ToolId == spt.ToolId);
-							if (sham == null)
+							var tool = sparePart.Tools.FirstOrDefault(t => t.ToolId == spt.ToolId);
+							if (tool == null)
 								continue;
 
-							sp.Tools.Add(sham);
+							sp.Tools.Add(tool);
 
 						}
 
