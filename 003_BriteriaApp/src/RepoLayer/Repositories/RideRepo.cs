@@ -44,7 +44,7 @@ namespace Briteria.BusinessLogic.Repositories
         async Task<bool?> IsRideEnable(Ride R)
         {
             if (R.Plc != null)
-                return await RepoRRManager.RRRide.IsPlcRideEnable((int)R.Plc.PlcId);
+                return await RepoRRManager.RRRide.IsPlcRideEnable(R.Plc.PlcId);
             return null;
         }
 
@@ -67,7 +67,7 @@ namespace Briteria.BusinessLogic.Repositories
         async Task<bool?> IsRidePlcConnected(Ride R)
         {
             if (R.Plc != null)
-                return await RepoRRManager.RRRide.IsRidePlcConnected((int)R.Plc.PlcId);
+                return await RepoRRManager.RRRide.IsRidePlcConnected(R.Plc.PlcId);
             return null;
         }
 
@@ -75,7 +75,7 @@ namespace Briteria.BusinessLogic.Repositories
         async Task<int?> AreThereAnyAlarmsForRide(Ride R)
         {
             if (R.Plc != null)
-                return await RepoRRManager.RRRide.GetCurrentPlcAlarmCount((int)R.Plc.PlcId);
+                return await RepoRRManager.RRRide.GetCurrentPlcAlarmCount(R.Plc.PlcId);
             return null;
         }
         

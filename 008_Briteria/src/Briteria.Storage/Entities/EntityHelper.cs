@@ -342,7 +342,7 @@ namespace Briteria.Storage
 
         public static Dictionary<string, object> GetAttributesByName<T>()
         {
-            return typeof(T).GetProperty("Name").GetCustomAttributes(true).ToDictionary(a => a.GetType().Name, a => (object)a);
+            return typeof(T).GetProperty("Name").GetCustomAttributes(true).ToDictionary(a => a.GetType().Name, a => a);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Briteria.Storage
                 string name = p.Value.TrimStart('@');
                 if (string.Equals(name, "UserId", StringComparison.OrdinalIgnoreCase))
                 {
-                    return (object)userId;
+                    return userId;
                 }
                 PropertyInfo prop = activity == null ? null : typeof(ScheduledActivityEx).GetProperty(name,
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
