@@ -26,7 +26,7 @@ namespace Briteria.Tests
             var today = DateTime.Today;
             _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityId == 1).ExecutionDate = new DateTime(today.Year, today.Month, 1, 12, 0, 0, DateTimeKind.Utc);
             _device.SignInBehindLicenceCheck();
-            Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning, 60000));
+            Assert.True(SpinWait.SpinUntil(() => !AppServices.Sync.IsDbSyncRunning, 60000));
             Device.Click("navActivity");
             Device.Click("activities_pending");
             Assert.Equal(new[] { "Weekly inspection", "Boat check", "Brake service" }, Names());

@@ -26,7 +26,7 @@ namespace Briteria.Tests
         public ActivityTests()
         {
             _device.SignInBehindLicenceCheck();
-            Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning, 60000));
+            Assert.True(SpinWait.SpinUntil(() => !AppServices.Sync.IsDbSyncRunning, 60000));
             Device.Click("navActivity");
             Device.Click("activities_pending");
         }
@@ -60,7 +60,7 @@ namespace Briteria.Tests
                 Assert.Equal("belt 4 frayed", state.Note);
                 Assert.True(state.Dirty);
             }
-            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
             Assert.Equal("belt 4 frayed", OnServer(2).ActivityPartecipationSteps.Single(s => s.ActivityStepId == 202 && s.UserId == UserId).Note);
         }
 
@@ -86,7 +86,7 @@ namespace Briteria.Tests
             Device.Click(AppDevice.Text("ButtonGeneric_save"));
 
             EndOnDetailsAndSync("ButtonGeneric_finish");
-            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+            AppServices.Sync.StartAwaitableFileTransfer().Wait();
             var onServer = OnServer(5);
             Assert.Equal(ActivityState.Finished, onServer.State);
             Assert.Equal(StepCheckState.Pass, onServer.ActivityPartecipationSteps.Single(s => s.ActivityStepId == 501).State);
@@ -150,7 +150,7 @@ namespace Briteria.Tests
 
             Assert.Equal("SparePartsDrawing", _device.Screen);
             Assert.Empty(Device.Crashes);
-            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
             var usage = OnServer(5).ActivityPartecipation.Single(p => p.UserId == UserId).ActivityPartecipationUsages.Single();
             Assert.Equal((2, 4.0, 1), (usage.ToolId, usage.UsedQty, usage.WarehouseId));
         }
@@ -190,7 +190,7 @@ namespace Briteria.Tests
             Device.TypeText("UI_GenericBody", "brakes fine");
             Device.Click(AppDevice.Text("ButtonGeneric_save"));
             Assert.Empty(Device.Crashes);
-            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
             Assert.Equal("brakes fine", OnServer(1).ActivityPartecipation.Single(p => p.UserId == UserId).Note);
         }
 
@@ -234,7 +234,7 @@ namespace Briteria.Tests
             Device.Back();
             Assert.Equal("ActivitiesPending", _device.Screen);
             Assert.Empty(Device.Crashes);
-            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+            AppServices.Sync.StartAwaitableFileTransfer().Wait();
             var uploaded = _device.Server.Park.Data.Attachments.Single(a => a.FileName == Globals.SignatureName);
             Assert.Equal(2, uploaded.ScheduledActivityId);
             Assert.Equal(signed, _device.Server.Park.Blob(uploaded.FileDataId));
@@ -263,7 +263,7 @@ namespace Briteria.Tests
             Device.WaitIdle(30000);
             Assert.Equal("ActivitiesPending", _device.Screen);
             Assert.Empty(Device.Crashes);
-            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
         }
 
         /// <summary>A tap on the list row that shows this text (the row takes the tap).</summary>

@@ -98,9 +98,9 @@ namespace Briteria.Tests
             await CryptoHelper.ClearFolderAsync();
             if (!await utilDbRepo.IsDbInitialized())
             {
-                DradeTo.Sync.ResetCancel();
-                await DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.IgnoreUncompleted, 10);
-                Assert.False(DradeTo.Sync.LastDbSyncInfo.Error, "first sync: " + DradeTo.Sync.LastDbSyncInfo.ErrorCode);
+                AppServices.Sync.ResetCancel();
+                await AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.IgnoreUncompleted, 10);
+                Assert.False(AppServices.Sync.LastDbSyncInfo.Error, "first sync: " + AppServices.Sync.LastDbSyncInfo.ErrorCode);
                 await utilDbRepo.SetDbInitialized();
             }
             var customstepDbRepo = new CustomStepDbRepoAsync(db);

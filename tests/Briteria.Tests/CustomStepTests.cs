@@ -23,7 +23,7 @@ namespace Briteria.Tests
         public CustomStepTests()
         {
             _device.SignInBehindLicenceCheck();
-            Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning, 60000));
+            Assert.True(SpinWait.SpinUntil(() => !AppServices.Sync.IsDbSyncRunning, 60000));
             Device.Click("navActivity");
             Device.Click("activities_pending");
             Device.Click("gen_itemActivity_group_main"); // Weekly inspection
@@ -73,7 +73,7 @@ namespace Briteria.Tests
 
             Assert.Equal("ActivityExecute", _device.Screen);
             Assert.Empty(Device.Crashes);
-            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
             var data = OnServer().ActivityDataList.Where(d => d.StepName == "Brakes" && d.StepIndex == 0).ToList();
             Assert.Equal("fins ok", data.Single(d => d.FieldName == "Inspector").ValueString);
             Assert.Equal("Worn", data.Single(d => d.FieldName == "Condition").ValueString);
@@ -84,7 +84,7 @@ namespace Briteria.Tests
             Device.TypeText(Field<EditText>("INSPECTOR NOTES").Id.ToString(), "fins worn");
             Device.Click(AppDevice.Text("ButtonGeneric_save"));
             Device.WaitIdle(30000);
-            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
             Assert.Equal("fins worn", OnServer().ActivityDataList.Single(d => d.StepName == "Brakes" && d.FieldName == "Inspector").ValueString);
         }
 
@@ -113,7 +113,7 @@ namespace Briteria.Tests
             Device.WaitIdle(30000);
 
             Assert.Empty(Device.Crashes);
-            DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
+            AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.All, 10).Wait();
             var data = OnServer().ActivityDataList.Where(d => d.StepName == "Brakes" && d.StepIndex == 0).Select(d => (d.FieldName, d.ValueReferenceTable, d.ValueInt32, d.ValueString));
             Assert.Contains(("Tool", "RideTools", (int?)2, "2 - BF-12"), data);
             Assert.Contains(("Area", "Category", (int?)2, "Water rides"), data);

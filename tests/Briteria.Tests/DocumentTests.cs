@@ -32,7 +32,7 @@ namespace Briteria.Tests
             Briteria.Storage.QrCodeHelper.ClearCurrentQrCode();
         }
 
-        static void Idle() => Assert.True(SpinWait.SpinUntil(() => !DradeTo.Sync.IsDbSyncRunning && !DradeTo.Sync.IsFileTransferRunning, 60000));
+        static void Idle() => Assert.True(SpinWait.SpinUntil(() => !AppServices.Sync.IsDbSyncRunning && !AppServices.Sync.IsFileTransferRunning, 60000));
 
         /// <summary>A tap on the view <paramref name="id"/> of row <paramref name="position"/> of a list (the rows' own click).</summary>
         static void Tap(string list, int position, string id = null)

@@ -37,7 +37,7 @@ namespace Briteria.Tests
 
         public void Dispose() => _device.Dispose();
 
-        static SyncEngine Engine => DradeTo.Sync;
+        static SyncEngine Engine => AppServices.Sync;
 
         static void Idle() => Assert.True(SpinWait.SpinUntil(() => !Engine.IsDbSyncRunning && !Engine.IsFileTransferRunning, 60000));
 

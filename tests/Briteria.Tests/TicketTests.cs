@@ -89,7 +89,7 @@ namespace Briteria.Tests
             Device.Back();
             Device.Click("Create");
             Device.PressDialogButton("Yes");
-            Assert.True(SpinWait.SpinUntil(() => { Device.WaitIdle(); return !DradeTo.Sync.IsDbSyncRunning; }, 30000));
+            Assert.True(SpinWait.SpinUntil(() => { Device.WaitIdle(); return !AppServices.Sync.IsDbSyncRunning; }, 30000));
         }
 
         [Fact]
@@ -100,7 +100,7 @@ namespace Briteria.Tests
             var bytes = files.Select(File.ReadAllBytes).ToArray();
 
             CreateOnActivityNew("Loose bolt on car 2", files[0], secondFile: files[1]);
-            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+            AppServices.Sync.StartAwaitableFileTransfer().Wait();
 
             Assert.Equal(new[] { "Activity created." }, Device.TakeToasts());
             var onServer = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Loose bolt on car 2");
@@ -127,7 +127,7 @@ namespace Briteria.Tests
 
             CreateOnActivityNew("Squeaking wheel", Picked("wheel-noise.txt", "car 3"));
             Device.PressDialogButton("OK"); // "Ticket created."
-            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+            AppServices.Sync.StartAwaitableFileTransfer().Wait();
 
             Assert.Equal("MenuActivity", _device.Screen);
             var ticket = _device.Server.Park.Data.Tickets.Single();
@@ -155,7 +155,7 @@ namespace Briteria.Tests
             });
 
             var id = _device.Server.Park.Data.Activities.Single(a => a.ScheduledActivityName == "Brake noise").ScheduledActivityId;
-            DradeTo.Sync.StartAwaitableFileTransfer().Wait();
+            AppServices.Sync.StartAwaitableFileTransfer().Wait();
             using (var db = App.Storage.NewDbConnection(2))
             {
                 var audio = db.Table<DB_Attachment>().Single(a => a.ScheduledActivityId == id);

@@ -11,7 +11,7 @@ using Briteria.Storage.Entities;
 using Briteria.Storage.Repositories;
 using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
-using DradeTo = Briteria.UserInterface.DradeTo;
+using AppServices = Briteria.UserInterface.AppServices;
 using System.IO;
 
 namespace Briteria.UserInterface.Pages
@@ -126,7 +126,7 @@ namespace Briteria.UserInterface.Pages
         protected override void OnResume()
         {
             base.OnResume();
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
             
             RefreshNetworkStatus();
         }

@@ -18,7 +18,7 @@ using Briteria.UserInterface.UserControls;
 using Briteria.UserInterface.Utils;
 using rides.protocol;
 using Environment = System.Environment;
-using DradeTo = Briteria.UserInterface.DradeTo;
+using AppServices = Briteria.UserInterface.AppServices;
 using Color = Android.Graphics.Color;
 using Path = System.IO.Path;
 
@@ -67,7 +67,7 @@ namespace Briteria.UserInterface.Pages
         protected override void OnResume()
         {
             base.OnResume();
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
 
             RefreshNetworkStatus();
         }

@@ -432,7 +432,7 @@ namespace Briteria.UserInterface.Pages
                 // as the history's attachment list does: fetch the file, then open it when it has arrived
                 Toast.MakeText(_Context, AppResources.Msg_Generic_downloading_file, ToastLength.Short).Show();
                 await attachmentRepo.MarkAttachmentsToDownload(new List<int> { attachment.AttachmentId });
-                await DradeTo.Sync.StartAwaitableFileTransfer();
+                await AppServices.Sync.StartAwaitableFileTransfer();
                 var item = FolderList.First(i => i.Attachment == attachment);
                 item.Attachment = attachment = await attachmentRepo.FindByAttachmentId(attachment.AttachmentId);
                 item.FilePath = attachment.FullFilePath;

@@ -627,7 +627,7 @@ namespace Briteria.UserInterface.Pages
                     Toast.MakeText(_parent, AppResources.Msg_Generic_downloading_file, ToastLength.Short).Show();
                     view.FindViewById<ImageView>(Resource.Id.iv_media).SetImageDrawable(ContextCompat.GetDrawable(_parent, Resource.Drawable.ic_downloading));
                     await attachmentRepo.MarkAttachmentsToDownload(ids);
-                    DradeTo.Sync.StartFileTransfer(0);
+                    AppServices.Sync.StartFileTransfer(0);
                 }
                 else
                 {

@@ -53,7 +53,7 @@ namespace Briteria.UserInterface.Pages
         protected override void OnResume()
         {
             base.OnResume();
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
             RefreshNetworkStatus();
         }
 

@@ -72,7 +72,7 @@ namespace Briteria.UserInterface.Pages
         {
             base.OnResume();
 
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
             this.RefreshNetworkStatus();
         }
         #endregion .Ctor

@@ -77,26 +77,26 @@ namespace Briteria.UserInterface.Pages
                     Data = ConvertToActivityScript(datas)
                 };
 
-                if (!(await DradeTo.Sync.ExecuteActionCommandAsync(cmdActionScript, 180) is rides.protocol.ResActionScript response))
+                if (!(await AppServices.Sync.ExecuteActionCommandAsync(cmdActionScript, 180) is rides.protocol.ResActionScript response))
                 {
-                    action.Result = DradeTo.Sync.CommandErrorCode == Sync.TaskErrorCode.ApiError ? $"{DradeTo.Sync.CommandApiErrorCode}" : $"{DradeTo.Sync.CommandErrorCode}";
+                    action.Result = AppServices.Sync.CommandErrorCode == Sync.TaskErrorCode.ApiError ? $"{AppServices.Sync.CommandApiErrorCode}" : $"{AppServices.Sync.CommandErrorCode}";
                     action.IsError = true;
                     action.Running = false;
 
-                    switch (DradeTo.Sync.CommandErrorCode)
+                    switch (AppServices.Sync.CommandErrorCode)
                     {
                         case Sync.TaskErrorCode.OtherOperationRunning:
                             Toast.MakeText(this, AppResources.Msg_ActivitiesPending_sync_activities_pending, ToastLength.Long).Show();
                             break;
                         case Sync.TaskErrorCode.ApiError:
-                            Toast.MakeText(this, DradeTo.Sync.CommandApiErrorCode.ToString(), ToastLength.Long).Show();
+                            Toast.MakeText(this, AppServices.Sync.CommandApiErrorCode.ToString(), ToastLength.Long).Show();
                             break;
                         case Sync.TaskErrorCode.ConnectionUnavailable:
                             Toast.MakeText(this, AppResources.SyncronizationPopup_status_waiting_for_connection, ToastLength.Long).Show();
                             break;
                         case Sync.TaskErrorCode.OperationTimeout:
                         case Sync.TaskErrorCode.OtherActiveSession:
-                            Toast.MakeText(this, DradeTo.Sync.CommandErrorCode.ToString(), ToastLength.Long).Show();
+                            Toast.MakeText(this, AppServices.Sync.CommandErrorCode.ToString(), ToastLength.Long).Show();
                             break;
                         default:
                             break;

@@ -113,7 +113,7 @@ namespace Briteria.UserInterface.Pages
         {
             base.OnResume();
 
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
             this.RefreshNetworkStatus();
         }
 

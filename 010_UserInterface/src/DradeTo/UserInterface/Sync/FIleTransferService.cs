@@ -37,7 +37,7 @@ namespace Briteria.UserInterface.Sync
 					return GcmNetworkManager.ResultFailure;
 			}
 
-            DradeTo.Sync.StartFileTransfer();
+            AppServices.Sync.StartFileTransfer();
 			return GcmNetworkManager.ResultSuccess;
 		}
 

@@ -72,9 +72,9 @@ namespace Briteria.UserInterface.Sync
             };
 
             UpdateGuiSyncInfo(this, EventArgs.Empty);
-            DradeTo.Sync.DbSyncStarted += UpdateGuiSyncInfo;
-            DradeTo.Sync.DbSyncCompleted += UpdateGuiSyncInfo;
-            DradeTo.Sync.DbSyncProgress += UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncStarted += UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncCompleted += UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncProgress += UpdateGuiSyncInfo;
 
             Cancelable = false;
             return v;
@@ -82,16 +82,16 @@ namespace Briteria.UserInterface.Sync
 
         public override void OnDestroy()
         {
-            DradeTo.Sync.DbSyncStarted -= UpdateGuiSyncInfo;
-            DradeTo.Sync.DbSyncCompleted -= UpdateGuiSyncInfo;
-            DradeTo.Sync.DbSyncProgress -= UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncStarted -= UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncCompleted -= UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncProgress -= UpdateGuiSyncInfo;
             base.OnDestroy();
         }
 
         void UpdateGuiSyncInfo(object sender, EventArgs e)
         {
             Activity.RunOnUiThread(() => {
-                DbSyncInfo info = DradeTo.Sync.CurrDbSyncInfo;
+                DbSyncInfo info = AppServices.Sync.CurrDbSyncInfo;
                 if (info != null)
                 {
                     var currPhase = info.CurrPhase;

@@ -217,7 +217,7 @@ namespace Briteria.UserInterface.Sync
             {
                 return;
             }
-            if (DradeTo.Sync.LastDbSyncInfo?.SuccessEndTime <= DateTime.MinValue)
+            if (AppServices.Sync.LastDbSyncInfo?.SuccessEndTime <= DateTime.MinValue)
             {
                 // not yet synched
                 return;
@@ -386,7 +386,7 @@ namespace Briteria.UserInterface.Sync
             {
                 return;
             }
-            if (DradeTo.Sync.LastDbSyncInfo?.SuccessEndTime <= DateTime.MinValue)
+            if (AppServices.Sync.LastDbSyncInfo?.SuccessEndTime <= DateTime.MinValue)
             {
                 // not yet synched
                 return;
@@ -479,7 +479,7 @@ namespace Briteria.UserInterface.Sync
             {
                 return;
             }
-            if (DradeTo.Sync.LastDbSyncInfo?.SuccessEndTime <= DateTime.MinValue)
+            if (AppServices.Sync.LastDbSyncInfo?.SuccessEndTime <= DateTime.MinValue)
             {
                 // not yet synched
                 return;

@@ -375,7 +375,7 @@ namespace Briteria.UserInterface.Pages
                             await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityPartecipation(Storage.CurrentScheduledActivity.ScheduledActivityId));
                             await UILockManager.Execute(RepoManager.ScheduledActivityRepository.SetSchedActivityStatus(rides.protocol.ActivityState.Running, Storage.CurrentScheduledActivity.State, Storage.CurrentScheduledActivity.ScheduledActivityId)); //(Running)
                             Storage.CurrentScheduledActivity.State = rides.protocol.ActivityState.Running;
-                            await DradeTo.Sync.StartAwaitableDbSync(Sync.DbSyncOptions.IgnoreHistory); // the participation taken part in online, on the device before ActivityExecute writes into it
+                            await AppServices.Sync.StartAwaitableDbSync(Sync.DbSyncOptions.IgnoreHistory); // the participation taken part in online, on the device before ActivityExecute writes into it
                             Storage.ScheduledActivityList[_ScheduledActivityListPosition] = new KeyValuePair<int, int>(Storage.ScheduledActivityList[_ScheduledActivityListPosition].Key, (int)rides.protocol.ActivityState.Running);
                             Intent changePage = new Intent(this, typeof(ActivityExecute));
                             changePage.PutExtra("TranslationForNextPage", "BottomToTop");
@@ -439,7 +439,7 @@ namespace Briteria.UserInterface.Pages
         protected override void OnResume()
         {
             base.OnResume();
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
             RefreshNetworkStatus();
         }
 

@@ -42,7 +42,7 @@ namespace Briteria.UserInterface.Sync
                     return GcmTaskService.ResultFailure;
             }
 
-            DradeTo.Sync.StartDbSync(DbSyncOptions.All, 0);
+            AppServices.Sync.StartDbSync(DbSyncOptions.All, 0);
 
             return GcmTaskService.ResultSuccess;
         }

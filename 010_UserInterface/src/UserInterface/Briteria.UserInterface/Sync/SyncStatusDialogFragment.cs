@@ -8,7 +8,7 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using Briteria.UserInterface.Utils;
-using static Briteria.UserInterface.DradeTo;
+using static Briteria.UserInterface.AppServices;
 
 namespace Briteria.UserInterface.Sync
 {
@@ -145,12 +145,12 @@ namespace Briteria.UserInterface.Sync
             UpdateGuiSyncInfo(this, EventArgs.Empty);
 
             //subscribe to sync events
-            DradeTo.Sync.DbSyncStarted += UpdateGuiSyncInfo;
-            DradeTo.Sync.DbSyncCompleted += UpdateGuiSyncInfo;
-            DradeTo.Sync.DbSyncProgress += UpdateGuiSyncInfo;
-            DradeTo.Sync.FileTransferStarted += UpdateGuiSyncInfo;
-            DradeTo.Sync.FileTransferCompleted += UpdateGuiSyncInfo;
-            DradeTo.Sync.FileTransferProgress += UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncStarted += UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncCompleted += UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncProgress += UpdateGuiSyncInfo;
+            AppServices.Sync.FileTransferStarted += UpdateGuiSyncInfo;
+            AppServices.Sync.FileTransferCompleted += UpdateGuiSyncInfo;
+            AppServices.Sync.FileTransferProgress += UpdateGuiSyncInfo;
 
             return view;
         }
@@ -158,12 +158,12 @@ namespace Briteria.UserInterface.Sync
         public override void OnDestroy()
         {
             //unsubscribe sync events
-            DradeTo.Sync.DbSyncStarted -= UpdateGuiSyncInfo;
-            DradeTo.Sync.DbSyncCompleted -= UpdateGuiSyncInfo;
-            DradeTo.Sync.DbSyncProgress -= UpdateGuiSyncInfo;
-            DradeTo.Sync.FileTransferStarted -= UpdateGuiSyncInfo;
-            DradeTo.Sync.FileTransferCompleted -= UpdateGuiSyncInfo;
-            DradeTo.Sync.FileTransferProgress -= UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncStarted -= UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncCompleted -= UpdateGuiSyncInfo;
+            AppServices.Sync.DbSyncProgress -= UpdateGuiSyncInfo;
+            AppServices.Sync.FileTransferStarted -= UpdateGuiSyncInfo;
+            AppServices.Sync.FileTransferCompleted -= UpdateGuiSyncInfo;
+            AppServices.Sync.FileTransferProgress -= UpdateGuiSyncInfo;
 
             base.OnDestroy();
         }
@@ -180,8 +180,8 @@ namespace Briteria.UserInterface.Sync
                     //
                     // DATABASE SYNC SECTION
                     //
-                    DbSyncInfo dbSyncInfoCurr = DradeTo.Sync.CurrDbSyncInfo;
-                    DbSyncInfo dbSyncInfoLast = DradeTo.Sync.LastDbSyncInfo;
+                    DbSyncInfo dbSyncInfoCurr = AppServices.Sync.CurrDbSyncInfo;
+                    DbSyncInfo dbSyncInfoLast = AppServices.Sync.LastDbSyncInfo;
                     //last sync info
                     if (dbSyncInfoLast.EndTime != DateTime.MinValue)
                     {
@@ -239,8 +239,8 @@ namespace Briteria.UserInterface.Sync
                     //
                     // FILE TRANSFER SECTION
                     //
-                    FileTransferInfo fileTransferInfoCurr = DradeTo.Sync.CurrFileTransferInfo;
-                    FileTransferInfo fileTransferInfoLast = DradeTo.Sync.LastFileTransferInfo;
+                    FileTransferInfo fileTransferInfoCurr = AppServices.Sync.CurrFileTransferInfo;
+                    FileTransferInfo fileTransferInfoLast = AppServices.Sync.LastFileTransferInfo;
                     //last sync info
                     if (fileTransferInfoLast.EndTime != DateTime.MinValue)
                     {

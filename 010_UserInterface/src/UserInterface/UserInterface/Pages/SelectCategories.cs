@@ -95,7 +95,7 @@ namespace Briteria.UserInterface.Pages
         {
             base.OnResume();
 
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
 
             RefreshNetworkStatus();
         }

@@ -195,7 +195,7 @@ namespace Briteria.UserInterface.Pages
                                     return;
                                 }
 
-                                stepStateRepo.UpdateStepStateFromApp(stepState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);
+                                stepStateRepo.UpdateStepStateFromApp(stepState, AppServices.Location.LastKnownLatitude, AppServices.Location.LastKnownLongitude);
                                 SetStepPicNoteIcon(_selectedStepPosition, step.StepId, step.LocalStepId);
                                 var allImages = _attachments.Count(a => a.ContentId == (int)ConstContent.Images && !_deletedAttachmentIds.Contains(a.Id)) + _pendingAttImages.Count;
                                 _attachmentsView.SetImageNumber(0, 0, allImages.ToString(), Resource.Color.WhiteSmoke);
@@ -250,7 +250,7 @@ namespace Briteria.UserInterface.Pages
                                     {
                                         _stepNoteTexts[stepIndex].Text = notes;
                                         stepState.Note = notes;
-                                        stepStateRepo.UpdateStepStateFromApp(stepState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);
+                                        stepStateRepo.UpdateStepStateFromApp(stepState, AppServices.Location.LastKnownLatitude, AppServices.Location.LastKnownLongitude);
 
                                         SetStepPicNoteIcon(_selectedStepPosition, step.StepId, step.LocalStepId);
                                     }
@@ -508,7 +508,7 @@ namespace Briteria.UserInterface.Pages
             }
             catch (Exception ex)
             {
-                DradeTo.LogAndShow(this,
+                AppServices.LogAndShow(this,
                                  ex,
                                  new Briteria.Logger.LogData(requestCode, resultCode, data, _activity));
             }

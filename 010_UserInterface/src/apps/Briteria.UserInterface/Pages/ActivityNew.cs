@@ -140,7 +140,7 @@ namespace Briteria.UserInterface.Pages
 		override protected void OnResume()
 		{
 			base.OnResume ();
-			DradeTo.Broadcast.UpdateReceiverContext (this);
+			AppServices.Broadcast.UpdateReceiverContext (this);
 			RefreshNetworkStatus ();
 		}
 
@@ -577,7 +577,7 @@ namespace Briteria.UserInterface.Pages
                                     Finish();
                                 }
                                 if(DataBuffer.Storage.ConnectionPresent)
-                                    DradeTo.Sync.StartDbSync(DbSyncOptions.IgnoreHistory, 0);                                
+                                    AppServices.Sync.StartDbSync(DbSyncOptions.IgnoreHistory, 0);                                
                             }
                         };
                         var btnNo = new Button(this.ApplicationContext);
@@ -617,7 +617,7 @@ namespace Briteria.UserInterface.Pages
                                     Toast.MakeText(ApplicationContext, AppResources.Msg_ActivityNew_activity_created, ToastLength.Short).Show();
                                     Finish();
                                     if(DataBuffer.Storage.ConnectionPresent)
-                                        DradeTo.Sync.StartDbSync(DbSyncOptions.IgnoreHistory, 0);
+                                        AppServices.Sync.StartDbSync(DbSyncOptions.IgnoreHistory, 0);
                                 }
                             };
                             var btnNo = new Button(this.ApplicationContext);

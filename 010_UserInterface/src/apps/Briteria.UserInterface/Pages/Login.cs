@@ -519,7 +519,7 @@ namespace Briteria.UserInterface.Pages
                     }
                     catch (Exception ex)
                     {
-                        DradeTo.LogAndShow(this, AppResources.Msg_Login_unexpected_error, LogType.Error, ex);
+                        AppServices.LogAndShow(this, AppResources.Msg_Login_unexpected_error, LogType.Error, ex);
                     }
 
                     _semaphoreLogin.Wait(7000);
@@ -684,17 +684,17 @@ namespace Briteria.UserInterface.Pages
                                     var newFragment = FirstSetupDialogFragment.NewInstance(null);
                                     newFragment.Show(envoc, "FirstSetupDialogFragment");
 
-                                    DradeTo.Sync.ResetCancel();
-                                    await DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.IgnoreUncompleted, 10);
-                                    if (DradeTo.Sync.LastDbSyncInfo.Error)
+                                    AppServices.Sync.ResetCancel();
+                                    await AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.IgnoreUncompleted, 10);
+                                    if (AppServices.Sync.LastDbSyncInfo.Error)
                                     {
                                         await Task.Delay(7000);
-                                        await DradeTo.Sync.StartAwaitableDbSync(DbSyncOptions.IgnoreUncompleted, 10);
+                                        await AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.IgnoreUncompleted, 10);
                                     }
-                                    if (DradeTo.Sync.LastDbSyncInfo.Error)
+                                    if (AppServices.Sync.LastDbSyncInfo.Error)
                                     {
                                         newFragment.Dismiss();
-                                        DbSyncInfo info = DradeTo.Sync.LastDbSyncInfo;
+                                        DbSyncInfo info = AppServices.Sync.LastDbSyncInfo;
                                         string errorCode = info.ErrorCode == TaskErrorCode.ApiError
                                             ? info.ApiErrorCode.ToString()
                                             : info.ErrorCode.ToString();

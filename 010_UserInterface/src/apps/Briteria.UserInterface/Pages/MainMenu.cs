@@ -74,7 +74,7 @@ namespace Briteria.UserInterface.Pages
 
             InitNFC_QRCODE();
 
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
             
             UpdateActivityIcon(NotificationStorage.AnyActivityNotification());
             UpdatePlcAlarmIcon(NotificationStorage.AnyAlarmNotification());
@@ -84,10 +84,10 @@ namespace Briteria.UserInterface.Pages
             }
 
             UpdateGuiSyncOnOff(this, EventArgs.Empty);
-            DradeTo.Sync.DbSyncStarted += UpdateGuiSyncOnOff;
-            DradeTo.Sync.DbSyncCompleted += UpdateGuiSyncOnOff;
-            DradeTo.Sync.FileTransferStarted += UpdateGuiSyncOnOff;
-            DradeTo.Sync.FileTransferCompleted += UpdateGuiSyncOnOff;
+            AppServices.Sync.DbSyncStarted += UpdateGuiSyncOnOff;
+            AppServices.Sync.DbSyncCompleted += UpdateGuiSyncOnOff;
+            AppServices.Sync.FileTransferStarted += UpdateGuiSyncOnOff;
+            AppServices.Sync.FileTransferCompleted += UpdateGuiSyncOnOff;
 
             // Automatic sync
             bool bConnAndServerAvailable = Storage.ConnectionPresent;
@@ -97,7 +97,7 @@ namespace Briteria.UserInterface.Pages
             }
             if (bConnAndServerAvailable)
             {
-                DradeTo.Sync.StartAll();
+                AppServices.Sync.StartAll();
             }
 
             // NOTIFICATION MESSAGE - AUTO START 1st TIME AFTER LOADING CONFIG - ANDROID 5+6
@@ -110,10 +110,10 @@ namespace Briteria.UserInterface.Pages
         {
             base.OnPause();
 
-            DradeTo.Sync.DbSyncStarted -= UpdateGuiSyncOnOff;
-            DradeTo.Sync.DbSyncCompleted -= UpdateGuiSyncOnOff;
-            DradeTo.Sync.FileTransferStarted -= UpdateGuiSyncOnOff;
-            DradeTo.Sync.FileTransferCompleted -= UpdateGuiSyncOnOff;
+            AppServices.Sync.DbSyncStarted -= UpdateGuiSyncOnOff;
+            AppServices.Sync.DbSyncCompleted -= UpdateGuiSyncOnOff;
+            AppServices.Sync.FileTransferStarted -= UpdateGuiSyncOnOff;
+            AppServices.Sync.FileTransferCompleted -= UpdateGuiSyncOnOff;
 
             StopPolling();
         }
@@ -123,11 +123,11 @@ namespace Briteria.UserInterface.Pages
             RunOnUiThread(() =>
             {
                 int imgRes;
-                if (DradeTo.Sync.CurrDbSyncInfo.StartTime != DateTime.MinValue || DradeTo.Sync.CurrFileTransferInfo.StartTime != DateTime.MinValue)
+                if (AppServices.Sync.CurrDbSyncInfo.StartTime != DateTime.MinValue || AppServices.Sync.CurrFileTransferInfo.StartTime != DateTime.MinValue)
                 {
                     imgRes = Resource.Drawable.SYNC_icon;
                 }
-                else if (DradeTo.Sync.LastDbSyncInfo.Error || DradeTo.Sync.LastDbSyncInfo.Warnings.Any() || DradeTo.Sync.LastFileTransferInfo.Warnings.Any() || DradeTo.Sync.LastFileTransferInfo.Error)
+                else if (AppServices.Sync.LastDbSyncInfo.Error || AppServices.Sync.LastDbSyncInfo.Warnings.Any() || AppServices.Sync.LastFileTransferInfo.Warnings.Any() || AppServices.Sync.LastFileTransferInfo.Error)
                 {
                     imgRes = Resource.Drawable.SYNC_warn_2;
                 }
@@ -143,10 +143,10 @@ namespace Briteria.UserInterface.Pages
                     if (_uDialog == null ||
                         !_uDialog.IsShowing)
                     {
-                        bool outOfDate = (DradeTo.Sync.LastFileTransferInfo.ApiErrorCode == ProtocolException.ErrorCodes.clientOutOfDate ||
-                                          DradeTo.Sync.LastDbSyncInfo.ApiErrorCode == ProtocolException.ErrorCodes.clientOutOfDate);
-                        bool otherActiveSession = (DradeTo.Sync.LastFileTransferInfo.ErrorCode == TaskErrorCode.OtherActiveSession ||
-                                                   DradeTo.Sync.LastDbSyncInfo.ErrorCode == TaskErrorCode.OtherActiveSession);
+                        bool outOfDate = (AppServices.Sync.LastFileTransferInfo.ApiErrorCode == ProtocolException.ErrorCodes.clientOutOfDate ||
+                                          AppServices.Sync.LastDbSyncInfo.ApiErrorCode == ProtocolException.ErrorCodes.clientOutOfDate);
+                        bool otherActiveSession = (AppServices.Sync.LastFileTransferInfo.ErrorCode == TaskErrorCode.OtherActiveSession ||
+                                                   AppServices.Sync.LastDbSyncInfo.ErrorCode == TaskErrorCode.OtherActiveSession);
 
                         if (outOfDate || otherActiveSession)
                         {
@@ -200,7 +200,7 @@ namespace Briteria.UserInterface.Pages
 
                 StopService(new Intent(this, typeof(OperaNotificationService)));
 
-                DradeTo.Sync.CancellAll();
+                AppServices.Sync.CancellAll();
 
                 // Remove all user files
                 await CryptoHelper.ClearFolderAsync();
@@ -264,8 +264,8 @@ namespace Briteria.UserInterface.Pages
         {
             Task.Run(() =>
             {
-                if (DradeTo.Sync.IsDbSyncRunning) { return; }
-                DradeTo.Sync.StartAll();
+                if (AppServices.Sync.IsDbSyncRunning) { return; }
+                AppServices.Sync.StartAll();
             });
         }
 
@@ -807,11 +807,11 @@ namespace Briteria.UserInterface.Pages
 
             StartService(new Intent(this, typeof(OperaNotificationService)));
 
-            DradeTo.Broadcast.Init(this);
+            AppServices.Broadcast.Init(this);
 
             MobileBarcodeScanner.Initialize(Application);
 
-            DradeTo.Sync.Setup();
+            AppServices.Sync.Setup();
 
             LocalizeResources();
 
@@ -918,7 +918,7 @@ namespace Briteria.UserInterface.Pages
                     return;
                 }
 
-                DradeTo.Sync.StartAll();
+                AppServices.Sync.StartAll();
             };
 
             FindViewById<ImageView>(Resource.Id.btnMainVisitCard).Click += (object sender, EventArgs arg) =>
@@ -946,7 +946,7 @@ namespace Briteria.UserInterface.Pages
                 operaInfosMenu.Menu.Add(0, 2, 2, String.Format(AppResources.PopupMenu_Instance, AppSettings.CurrentPark.Configuration.ParkName));
                 operaInfosMenu.Menu.Add(0, 3, 3, AppSettings.CurrentWebServiceUrl);
                 
-                var address = await DradeTo.Location.GetAddress();
+                var address = await AppServices.Location.GetAddress();
                 operaInfosMenu.Menu.Add(1, 0, 4, address);
                 operaInfosMenu.Menu.Add(2, 0, 5, AppResources.PopupMenu_send_log);
                 operaInfosMenu.MenuItemClick += async (o, e) =>
@@ -1039,7 +1039,7 @@ namespace Briteria.UserInterface.Pages
             {
                 RunOnUiThread(() =>
                 {
-                    if (Storage.ConnectionPresent) DradeTo.Sync.StartAll();
+                    if (Storage.ConnectionPresent) AppServices.Sync.StartAll();
                     Intent intent = new Intent(this, typeof(MenuStatus));
                     List<string> menuPath = new List<string> { AppResources.MainMenu_Category_path_status };
                     intent.PutStringArrayListExtra("MenuStatusPath", menuPath);

@@ -44,7 +44,7 @@ namespace Briteria.UserInterface.Pages
         {
            
             base.OnResume();
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
             RefreshNetworkStatus();
         }
         protected override void OnCreate(Bundle bundle)

@@ -53,7 +53,7 @@ namespace Briteria.UserInterface.Sync
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View view = inflater.Inflate(Resource.Layout.syncsupportfile_fragment, container, false);
-            bool forcingOperation = DradeTo.Sync.IsDbSyncRunning || DradeTo.Sync.IsFileTransferRunning;
+            bool forcingOperation = AppServices.Sync.IsDbSyncRunning || AppServices.Sync.IsFileTransferRunning;
 
             _layoutSyncInit = view.FindViewById<LinearLayout>(Resource.Id.sync_support_initialization);
             _layoutSyncOperation = view.FindViewById<LinearLayout>(Resource.Id.sync_support_operation);
@@ -70,14 +70,14 @@ namespace Briteria.UserInterface.Sync
             {
                 _state = CurrentState.Initialization;
                 
-                if (DradeTo.Sync.IsDbSyncRunning || DradeTo.Sync.IsFileTransferRunning)
+                if (AppServices.Sync.IsDbSyncRunning || AppServices.Sync.IsFileTransferRunning)
                 {
-                    DradeTo.Sync.DbSyncStarted += WaitInitOperation;
-                    DradeTo.Sync.DbSyncProgress += WaitInitOperation;
-                    DradeTo.Sync.DbSyncCompleted += WaitInitOperation;
-                    DradeTo.Sync.FileTransferStarted += WaitInitOperation;
-                    DradeTo.Sync.FileTransferProgress += WaitInitOperation;
-                    DradeTo.Sync.FileTransferCompleted += WaitInitOperation;
+                    AppServices.Sync.DbSyncStarted += WaitInitOperation;
+                    AppServices.Sync.DbSyncProgress += WaitInitOperation;
+                    AppServices.Sync.DbSyncCompleted += WaitInitOperation;
+                    AppServices.Sync.FileTransferStarted += WaitInitOperation;
+                    AppServices.Sync.FileTransferProgress += WaitInitOperation;
+                    AppServices.Sync.FileTransferCompleted += WaitInitOperation;
                 }
                 
                 Button buttonInitOperationOk = view.FindViewById<Button>(Resource.Id.sync_support_button_operation_ok);
@@ -99,21 +99,21 @@ namespace Briteria.UserInterface.Sync
             buttonOk.Text = AppResources.ButtonGeneric_ok;
             buttonOk.Click += (s, e) =>
             {
-                if (DradeTo.Sync.IsDbSyncRunning || DradeTo.Sync.IsFileTransferRunning)
+                if (AppServices.Sync.IsDbSyncRunning || AppServices.Sync.IsFileTransferRunning)
                 {
                     _state = CurrentState.Initialization;
-                    DradeTo.Sync.DbSyncStarted -= WaitInitOperation;
-                    DradeTo.Sync.DbSyncProgress -= WaitInitOperation;
-                    DradeTo.Sync.DbSyncCompleted -= WaitInitOperation;
-                    DradeTo.Sync.FileTransferStarted -= WaitInitOperation;
-                    DradeTo.Sync.FileTransferProgress -= WaitInitOperation;
-                    DradeTo.Sync.FileTransferCompleted -= WaitInitOperation;
-                    DradeTo.Sync.DbSyncStarted += WaitInitOperation;
-                    DradeTo.Sync.DbSyncProgress += WaitInitOperation;
-                    DradeTo.Sync.DbSyncCompleted += WaitInitOperation;
-                    DradeTo.Sync.FileTransferStarted += WaitInitOperation;
-                    DradeTo.Sync.FileTransferProgress += WaitInitOperation;
-                    DradeTo.Sync.FileTransferCompleted += WaitInitOperation;
+                    AppServices.Sync.DbSyncStarted -= WaitInitOperation;
+                    AppServices.Sync.DbSyncProgress -= WaitInitOperation;
+                    AppServices.Sync.DbSyncCompleted -= WaitInitOperation;
+                    AppServices.Sync.FileTransferStarted -= WaitInitOperation;
+                    AppServices.Sync.FileTransferProgress -= WaitInitOperation;
+                    AppServices.Sync.FileTransferCompleted -= WaitInitOperation;
+                    AppServices.Sync.DbSyncStarted += WaitInitOperation;
+                    AppServices.Sync.DbSyncProgress += WaitInitOperation;
+                    AppServices.Sync.DbSyncCompleted += WaitInitOperation;
+                    AppServices.Sync.FileTransferStarted += WaitInitOperation;
+                    AppServices.Sync.FileTransferProgress += WaitInitOperation;
+                    AppServices.Sync.FileTransferCompleted += WaitInitOperation;
                 }
                 else
                 {
@@ -123,12 +123,12 @@ namespace Briteria.UserInterface.Sync
                     progressLayout.Visibility = ViewStates.Visible;
 
                     UpdateGuiSyncInfo(s, e);
-                    DradeTo.Sync.FileSupportPhaseProgress += UpdateGuiSyncInfo;
-                    DradeTo.Sync.FileSupportTransferStarted += UpdateGuiSyncInfo;
-                    DradeTo.Sync.FileSupportTransferProgress += UpdateGuiSyncInfo;
-                    DradeTo.Sync.FileSupportTransferCompleted += UpdateGuiSyncInfoForCompletion;
+                    AppServices.Sync.FileSupportPhaseProgress += UpdateGuiSyncInfo;
+                    AppServices.Sync.FileSupportTransferStarted += UpdateGuiSyncInfo;
+                    AppServices.Sync.FileSupportTransferProgress += UpdateGuiSyncInfo;
+                    AppServices.Sync.FileSupportTransferCompleted += UpdateGuiSyncInfoForCompletion;
 
-                    DradeTo.Sync.StartFileSupportTransfer(120);
+                    AppServices.Sync.StartFileSupportTransfer(120);
                 }
             };
 
@@ -202,22 +202,22 @@ namespace Briteria.UserInterface.Sync
         {
             try
             {
-                DradeTo.Sync.DbSyncStarted -= WaitInitOperation;
-                DradeTo.Sync.DbSyncProgress -= WaitInitOperation;
-                DradeTo.Sync.DbSyncCompleted -= WaitInitOperation;
-                DradeTo.Sync.FileTransferStarted -= WaitInitOperation;
-                DradeTo.Sync.FileTransferProgress -= WaitInitOperation;
-                DradeTo.Sync.FileTransferCompleted -= WaitInitOperation;
+                AppServices.Sync.DbSyncStarted -= WaitInitOperation;
+                AppServices.Sync.DbSyncProgress -= WaitInitOperation;
+                AppServices.Sync.DbSyncCompleted -= WaitInitOperation;
+                AppServices.Sync.FileTransferStarted -= WaitInitOperation;
+                AppServices.Sync.FileTransferProgress -= WaitInitOperation;
+                AppServices.Sync.FileTransferCompleted -= WaitInitOperation;
             }
             catch (Exception)
             { }
 
             try
             {
-                DradeTo.Sync.FileSupportPhaseProgress -= UpdateGuiSyncInfo;
-                DradeTo.Sync.FileSupportTransferStarted -= UpdateGuiSyncInfo;
-                DradeTo.Sync.FileSupportTransferProgress -= UpdateGuiSyncInfo;
-                DradeTo.Sync.FileSupportTransferCompleted -= UpdateGuiSyncInfoForCompletion;
+                AppServices.Sync.FileSupportPhaseProgress -= UpdateGuiSyncInfo;
+                AppServices.Sync.FileSupportTransferStarted -= UpdateGuiSyncInfo;
+                AppServices.Sync.FileSupportTransferProgress -= UpdateGuiSyncInfo;
+                AppServices.Sync.FileSupportTransferCompleted -= UpdateGuiSyncInfoForCompletion;
             }
             catch (Exception)
             { }
@@ -229,9 +229,9 @@ namespace Briteria.UserInterface.Sync
         {
             UpdateGuiSyncInfo(s, e);
             
-            if (DradeTo.Sync.IsDbSyncRunning)
+            if (AppServices.Sync.IsDbSyncRunning)
                 return;
-            else if(DradeTo.Sync.IsFileTransferRunning)
+            else if(AppServices.Sync.IsFileTransferRunning)
             {
                 if (!(e is SyncCompletedEventArgs ev) || (ev.IsFileSyncElseDb == false))
                     return;
@@ -266,7 +266,7 @@ namespace Briteria.UserInterface.Sync
                             _layoutSyncOperationProgress.Visibility = ViewStates.Gone;
                             _layoutSyncOperationCompletation.Visibility = ViewStates.Gone;
 
-                            if (DradeTo.Sync.IsDbSyncRunning)
+                            if (AppServices.Sync.IsDbSyncRunning)
                             {
                                 _progressBarDb.Visibility = ViewStates.Visible;
                                 _imageDbCompleted.Visibility = ViewStates.Gone;
@@ -282,7 +282,7 @@ namespace Briteria.UserInterface.Sync
                                 _dbWaitProcess.Text = AppResources.SyncSupportFile_db_complete;
                                 _progressBarDb.Visibility = ViewStates.Gone;
                                 _imageDbCompleted.Visibility = ViewStates.Visible;
-                                if (!DradeTo.Sync.ExistFileTransferTask || DradeTo.Sync.IsFileTransferRunning)
+                                if (!AppServices.Sync.ExistFileTransferTask || AppServices.Sync.IsFileTransferRunning)
                                 {
                                     _progressBarFile.Visibility = ViewStates.Visible;
                                     _imageFileCompleted.Visibility = ViewStates.Gone;
@@ -321,8 +321,8 @@ namespace Briteria.UserInterface.Sync
                             break;
                     }
 
-                    FileTransferInfo info = DradeTo.Sync.CurrFileSupportTransferInfo;
-                    FileSupportSyncInfo phaseInfo = DradeTo.Sync.CurrFileSupportPhaseInfo;
+                    FileTransferInfo info = AppServices.Sync.CurrFileSupportTransferInfo;
+                    FileSupportSyncInfo phaseInfo = AppServices.Sync.CurrFileSupportPhaseInfo;
                     if (phaseInfo != null)
                     {
                         if (phaseInfo.CurrPhase == DbSyncSupportPhase.Complete)

@@ -92,7 +92,7 @@ namespace Briteria.UserInterface.Pages
         {
             base.OnResume();
 
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
 
             RefreshNetworkStatus();
         }

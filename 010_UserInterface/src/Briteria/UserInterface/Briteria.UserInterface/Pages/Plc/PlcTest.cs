@@ -54,7 +54,7 @@ namespace Briteria.UserInterface.Pages
         protected override void OnResume()
         {
             base.OnResume();
-            DradeTo.Broadcast.UpdateReceiverContext(this);
+            AppServices.Broadcast.UpdateReceiverContext(this);
             RefreshNetworkStatus();
         }
 

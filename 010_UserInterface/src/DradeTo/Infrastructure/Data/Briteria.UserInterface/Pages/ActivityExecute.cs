@@ -169,7 +169,7 @@ namespace Briteria.UserInterface.Pages
 			var selectedState = globalStepState.MyServerState;
 
 			var stepState = FindMyStepState(globalStepState);
-			activityDbRepo.ResolveStepStateConflict(stepState, selectedState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);
+			activityDbRepo.ResolveStepStateConflict(stepState, selectedState, AppServices.Location.LastKnownLatitude, AppServices.Location.LastKnownLongitude);
 			stepState.State = selectedState;
 			stepState.ConflictedState = null;
 
@@ -182,7 +182,7 @@ namespace Briteria.UserInterface.Pages
 			var selectedState = globalStepState.MyDeviceState;
 
 			var stepState = FindMyStepState(globalStepState);
-			activityDbRepo.ResolveStepStateConflict(stepState, selectedState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);
+			activityDbRepo.ResolveStepStateConflict(stepState, selectedState, AppServices.Location.LastKnownLatitude, AppServices.Location.LastKnownLongitude);
 			stepState.State = selectedState;
 			stepState.ConflictedState = null;
 
@@ -195,7 +195,7 @@ namespace Briteria.UserInterface.Pages
 
 			var stepState = FindMyStepState(globalStepState);
 			stepState.State = selectedState;
-			activityDbRepo.UpdateStepStateFromApp(stepState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);
+			activityDbRepo.UpdateStepStateFromApp(stepState, AppServices.Location.LastKnownLatitude, AppServices.Location.LastKnownLongitude);
 
 			UpdateStepView(stepIndex);
 		}
@@ -222,7 +222,7 @@ namespace Briteria.UserInterface.Pages
 				state = StepCheckState.Fail;
 
 			stepState.State = state;
-			activityDbRepo.UpdateStepStateFromApp(stepState, DradeTo.Location.LastKnownLatitude, DradeTo.Location.LastKnownLongitude);
+			activityDbRepo.UpdateStepStateFromApp(stepState, AppServices.Location.LastKnownLatitude, AppServices.Location.LastKnownLongitude);
 			stepState.ValoreMisurato = GetMeaseureValue(stepView.View.FindViewById<EditText>(Resource.Id.misura_value));
 			if (stepState.ValoreMisurato.HasValue)
 				activityDbRepo.UpdateValoreMisurato(step.StepId, stepState.ValoreMisurato.Value, step.ScheduledActivityId, userId);

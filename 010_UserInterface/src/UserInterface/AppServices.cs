@@ -11,7 +11,7 @@ using System.Runtime.CompilerServices;
 
 namespace Briteria.UserInterface
 {
-    public static class DradeTo
+    public static class AppServices
     {
         public static GpsLocationManager Location => XLabs.Ioc.Resolver.Resolve<GpsLocationManager>();
 
