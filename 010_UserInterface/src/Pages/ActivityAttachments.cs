@@ -25,7 +25,6 @@ using Utils = Briteria.UserInterface.Utils.GuiHelper;
 using Briteria.Storage.Repositories;
 using File = Java.IO.File;
 using System.Security.Cryptography;
-using DradeTo = Briteria.Common.App;
 using AppSettings = Briteria.Common.AppSettings;
 using IO = Java.IO;
 using Java.Util;
