@@ -673,16 +673,16 @@ namespace Briteria.UserInterface.Pages
                                 if (!await utilDbRepo.IsDbInitialized())
                                 {
                                     PresentationManager.HideWaitDialog();
-                                    var envoc = this.SupportFragmentManager.BeginTransaction();
+                                    var transaction = this.SupportFragmentManager.BeginTransaction();
                                     var prev = this.SupportFragmentManager.FindFragmentByTag("FirstSetupDialogFragment");
                                     if (prev != null)
                                     {
-                                        envoc.Remove(prev);
+                                        transaction.Remove(prev);
                                     }
 
-                                    envoc.AddToBackStack(null);
+                                    transaction.AddToBackStack(null);
                                     var newFragment = FirstSetupDialogFragment.NewInstance(null);
-                                    newFragment.Show(envoc, "FirstSetupDialogFragment");
+                                    newFragment.Show(transaction, "FirstSetupDialogFragment");
 
                                     AppServices.Sync.ResetCancel();
                                     await AppServices.Sync.StartAwaitableDbSync(DbSyncOptions.IgnoreUncompleted, 10);
