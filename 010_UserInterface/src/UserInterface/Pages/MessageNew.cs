@@ -221,13 +221,13 @@ namespace Briteria.UserInterface.Pages
             };
             _GroupButtons.Set(btnSend);
 
-            var btnCani = new Button(this);
-            btnCani.Text = AppResources.ButtonGeneric_cancel;
-            btnCani.Click += (o, e) =>
+            var btnCancel = new Button(this);
+            btnCancel.Text = AppResources.ButtonGeneric_cancel;
+            btnCancel.Click += (o, e) =>
             {
                 OnBack();
             };
-            _GroupButtons.Set(btnCani);
+            _GroupButtons.Set(btnCancel);
 
             LocalizeResources();
         }
