@@ -751,18 +751,18 @@ namespace Briteria.UserInterface.Pages
                 //SOLO ORE VIAGGIO E SPESE
                 if (!isGuest)
                 {
-                    var legalRidesSummaryView = new UGen_ListItemButton(this);
-                    //Create a button for the legal rides summary
-                    legalRidesSummaryView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), false);
-                    legalRidesSummaryView.SetImageArrow(Resource.Drawable.right_arrow);
-                    legalRidesSummaryView.SetLogoImage(Resource.Drawable.coin);
-                    legalRidesSummaryView.Set(null, AppResources.ActivitiesExecute_hour_travel_expenses, true);
-                    legalRidesSummaryView.SetTextBold(true, true);
-                    legalRidesSummaryView.SetTextColor(Android.Graphics.Color.Black);
-                    legalRidesSummaryView.SetSeparatorSize(0.0, 0.0);
-                    legalRidesSummaryView.SetBorder(0, 0, 0, 0.5);
-                    var legalRidesSummaryViewLayout = (LinearLayout)legalRidesSummaryView.View;
-                    legalRidesSummaryViewLayout.Click += (sender, arg) =>
+                    var travelExpensesView = new UGen_ListItemButton(this);
+                    //Create a button for the travel hours and expenses
+                    travelExpensesView.Init(FindViewById<LinearLayout>(Resource.Id.layout_content), false);
+                    travelExpensesView.SetImageArrow(Resource.Drawable.right_arrow);
+                    travelExpensesView.SetLogoImage(Resource.Drawable.coin);
+                    travelExpensesView.Set(null, AppResources.ActivitiesExecute_hour_travel_expenses, true);
+                    travelExpensesView.SetTextBold(true, true);
+                    travelExpensesView.SetTextColor(Android.Graphics.Color.Black);
+                    travelExpensesView.SetSeparatorSize(0.0, 0.0);
+                    travelExpensesView.SetBorder(0, 0, 0, 0.5);
+                    var travelExpensesViewLayout = (LinearLayout)travelExpensesView.View;
+                    travelExpensesViewLayout.Click += (sender, arg) =>
                     {
                         Intent intent = new Intent(this, typeof(TravelDetails));
                         intent.PutStringArrayListExtra(TravelDetails.PathIntentName, Intent.GetStringArrayListExtra("ActivityExecutePath"));
@@ -773,7 +773,7 @@ namespace Briteria.UserInterface.Pages
                         StartActivityForResult(intent, RESULT_FROM_ACTIVITY_PARTECIPATION);
                         OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left); ;
                     };
-                    FindViewById<LinearLayout>(Resource.Id.layout_content).AddView(legalRidesSummaryView.View, pageLayoutParams);
+                    FindViewById<LinearLayout>(Resource.Id.layout_content).AddView(travelExpensesView.View, pageLayoutParams);
                 }
 
 
