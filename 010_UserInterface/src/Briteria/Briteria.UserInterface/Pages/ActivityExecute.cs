@@ -181,8 +181,8 @@ namespace Briteria.UserInterface.Pages
 
         private void ShowModalPopup(int position, ActivityStepEx step, UGen_ListItemButton stepView)
         {
-            bool isOfficialChecked = stepView.View.FindViewById<CheckBox>(Resource.Id.buttonCheck).Checked;
-            bool isPirateChecked = stepView.View.FindViewById<CheckBox>(Resource.Id.buttonPirateCheck).Checked;
+            bool isPassChecked = stepView.View.FindViewById<CheckBox>(Resource.Id.buttonCheck).Checked;
+            bool isFailChecked = stepView.View.FindViewById<CheckBox>(Resource.Id.buttonPirateCheck).Checked;
             string text = stepView.View.FindViewById<EditText>(Resource.Id.misura_value).Text;
 
             var intent = new Intent(this, typeof(ModalPopup));
@@ -191,7 +191,7 @@ namespace Briteria.UserInterface.Pages
             intent.PutExtra("step_long_descr", step.LongDescr);
             intent.PutExtra("step_measure_descr", !string.IsNullOrEmpty(step.DescrizioneMisura) ? step.DescrizioneMisura : "na");
             intent.PutExtra("step_measure_value", !string.IsNullOrEmpty(text) ? text : "na");
-            intent.PutExtra("step_checkbox", new bool[] { isOfficialChecked, isPirateChecked });
+            intent.PutExtra("step_checkbox", new bool[] { isPassChecked, isFailChecked });
             intent.PutExtra("step_atts", new string[]
             {
                 step.Attach1.HasValue ? ((int)step.Attach1).ToString() : "na",
