@@ -726,18 +726,18 @@ namespace Briteria.UserInterface.Pages
 
                             intent.PutExtra(Intent.ExtraUser, JsonConvert.SerializeObject(_user));
 
-                            var alsrs = _dbLogicManager.GetActivityDataAsync(_scheduledActivityId).Result;
-                            foreach (var alsr in alsrs)
+                            var activityDatas = _dbLogicManager.GetActivityDataAsync(_scheduledActivityId).Result;
+                            foreach (var activityData in activityDatas)
                             {
-                                alsr.HasFile = false;
-                                var atts = _dbLogicManager.GetActivityDataAttachmentAsync(alsr.ActivityDataId).Result;
+                                activityData.HasFile = false;
+                                var atts = _dbLogicManager.GetActivityDataAttachmentAsync(activityData.ActivityDataId).Result;
                                 if (atts != null && atts.Any())
-                                    alsr.HasFile = true;
+                                    activityData.HasFile = true;
                             }
 
                             intent.PutExtra(Intent.ExtraText, JsonConvert.SerializeObject(new ScheduleDetailsBag()
                             {
-                                Activities = alsrs,
+                                Activities = activityDatas,
                                 Schedule = _scheduledActivityView
                             }));
 
