@@ -320,7 +320,7 @@ namespace Briteria.UserInterface.Pages
         }
     }
 
-    public static class CustomStepJoins
+    public static class CustomStepExtensions
     {
         // nothing is uploaded at once: the next sync commits the step's data
         public static Task<rides.protocol.CommunicationResult> UploadActivityCustomStep(this ActivityDataDbRepoAsync repo, string username,
