@@ -388,7 +388,7 @@ namespace Briteria.UserInterface.Pages
 			List<UIMessages> pages = new List<UIMessages>();
 			if (IsDiscussion)
 			{
-				List<Discussion> mailList = await RepoManager.MessageRepository.GetMailList(fromDate: DateTime.MinValue, toDate: DateTime.MaxValue, discussPerPage: 10, pageNumber: discussUGenMessage.ActualPage());
+				List<Discussion> mailList = await RepoManager.MessageRepository.GetMailList(fromDate: DateTime.MinValue, toDate: DateTime.MaxValue, discussPerPage: RRConstants.MaxDiscussionsPerPage, pageNumber: discussUGenMessage.ActualPage());
 				pages = new List<UIMessages>();
 				foreach (Discussion discussion in mailList)
 				{
@@ -407,7 +407,7 @@ namespace Briteria.UserInterface.Pages
 			}
 			else
 			{
-				List<Discussion> topicList = await RepoManager.MessageRepository.GetTopicList(fromDate: DateTime.MinValue, toDate: DateTime.MaxValue, discussPerPage: 10, pageNumber: forumUGenMessage.ActualPage());
+				List<Discussion> topicList = await RepoManager.MessageRepository.GetTopicList(fromDate: DateTime.MinValue, toDate: DateTime.MaxValue, discussPerPage: RRConstants.MaxDiscussionsPerPage, pageNumber: forumUGenMessage.ActualPage());
 				pages = new List<UIMessages>();
 				foreach (Discussion discussion in topicList)
 				{
@@ -432,7 +432,7 @@ namespace Briteria.UserInterface.Pages
 			#region MailList
 			if (!AppSettings.CurrentUser.IsGuest)//check if user is not theguest
 			{
-				List<Discussion> MailList = await RepoManager.MessageRepository.GetMailList(DateTime.MinValue, DateTime.MaxValue, 10, 0); //get the messages from the db
+				List<Discussion> MailList = await RepoManager.MessageRepository.GetMailList(DateTime.MinValue, DateTime.MaxValue, RRConstants.MaxDiscussionsPerPage, 0); //get the messages from the db
 				for (int i = 0; i < MailList.Count; i++)                      //populate the listview
 				{
 					string attachmentPath = null;
@@ -454,7 +454,7 @@ namespace Briteria.UserInterface.Pages
 			#endregion
 
 			#region TopicList
-			List<Discussion> TopicList = await RepoManager.MessageRepository.GetTopicList(DateTime.MinValue, DateTime.MaxValue, 10, 0);
+			List<Discussion> TopicList = await RepoManager.MessageRepository.GetTopicList(DateTime.MinValue, DateTime.MaxValue, RRConstants.MaxDiscussionsPerPage, 0);
 			for (int i = 0; i < TopicList.Count; i++)									 //populate the listview
 			{
 				frmList.Add(new UIMessages(
