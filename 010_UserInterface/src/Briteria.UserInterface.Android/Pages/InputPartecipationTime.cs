@@ -48,28 +48,28 @@ namespace Briteria.UserInterface.Pages
             UpdateValue();
 
             //Hour +
-            var buttonHourUp = (ImageButton)FindViewById<ImageButton>(Resource.Id.imageButtonHourUp);
+            var buttonHourUp = FindViewById<ImageButton>(Resource.Id.imageButtonHourUp);
             buttonHourUp.Tag = (int)TimeOperation.HourUp;
             buttonHourUp.SetImageResource(Resource.Drawable.arrow_up);
             buttonHourUp.SetBackgroundResource(Resource.Drawable.style_imagebutton);
             buttonHourUp.Click += Button_Click;
 
             //Hour -
-            var buttonHourDown = (ImageButton)FindViewById<ImageButton>(Resource.Id.imageButtonHourDown);
+            var buttonHourDown = FindViewById<ImageButton>(Resource.Id.imageButtonHourDown);
             buttonHourDown.Tag = (int)TimeOperation.HourDown;
             buttonHourDown.SetImageResource(Resource.Drawable.arrow_down);
             buttonHourDown.SetBackgroundResource(Resource.Drawable.style_imagebutton);
             buttonHourDown.Click += Button_Click;
 
             //Minute +
-            var buttonMinuteUp = (ImageButton)FindViewById<ImageButton>(Resource.Id.imageButtonMinuteUp);
+            var buttonMinuteUp = FindViewById<ImageButton>(Resource.Id.imageButtonMinuteUp);
             buttonMinuteUp.Tag = (int)TimeOperation.MinuteUp;
             buttonMinuteUp.SetImageResource(Resource.Drawable.arrow_up);
             buttonMinuteUp.SetBackgroundResource(Resource.Drawable.style_imagebutton);
             buttonMinuteUp.Click += Button_Click;
 
             //Minute -
-            var buttonMinuteDown = (ImageButton)FindViewById<ImageButton>(Resource.Id.imageButtonMinuteDown);
+            var buttonMinuteDown = FindViewById<ImageButton>(Resource.Id.imageButtonMinuteDown);
             buttonMinuteDown.Tag = (int)TimeOperation.MinuteDown;
             buttonMinuteDown.SetImageResource(Resource.Drawable.arrow_down);
             buttonMinuteDown.SetBackgroundResource(Resource.Drawable.style_imagebutton);

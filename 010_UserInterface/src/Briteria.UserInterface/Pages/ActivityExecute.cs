@@ -598,7 +598,7 @@ namespace Briteria.UserInterface.Pages
                             TextView stepName = stepView.View.FindViewById<TextView>(Resource.Id.table_txtview_title);
                             TextView stepDesc = stepView.View.FindViewById<TextView>(Resource.Id.runningJob_textview_stepdescription);
                             TextView stepMisura = stepView.View.FindViewById<TextView>(Resource.Id.misura_descrizione);
-                            EditText stepMisuraValue = (EditText)stepView.View.FindViewById<EditText>(Resource.Id.misura_value);
+                            EditText stepMisuraValue = stepView.View.FindViewById<EditText>(Resource.Id.misura_value);
                             ImageView stepImgView = stepView.View.FindViewById<ImageView>(Resource.Id.rd_myarchivestep_stepimage);
                             ImageView photoBtn = stepView.View.FindViewById<ImageView>(Resource.Id.table_img_r);
                             ImageView noteBtn = stepView.View.FindViewById<ImageView>(Resource.Id.runningJob_btn_camera);

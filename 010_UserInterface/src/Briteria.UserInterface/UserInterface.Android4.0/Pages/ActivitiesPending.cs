@@ -149,7 +149,7 @@ namespace Briteria.UserInterface.Pages
             _TabButton.MutualExclusionChecked = false;
 
             //TAB
-            LinearLayout TabButton1 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
+            LinearLayout TabButton1 = _TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button1);
             TabButton1.Click += (s, arg) =>
             {
                 if (_TabButton.Button1IsClick && (_TabButton.Button2IsClick || _TabButton.Button3IsClick))
@@ -165,7 +165,7 @@ namespace Briteria.UserInterface.Pages
             };
 
 
-            LinearLayout TabButton2 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
+            LinearLayout TabButton2 = _TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button2);
             TabButton2.Click += (s, arg) =>
             {
 
@@ -181,7 +181,7 @@ namespace Briteria.UserInterface.Pages
                 }
             };
 
-            LinearLayout TabButton3 = (LinearLayout)_TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
+            LinearLayout TabButton3 = _TabButton._View.FindViewById<LinearLayout>(Resource.Id.UGen_TabButton_Button3);
             TabButton3.Click += (s, arg) =>
             {
 
@@ -211,7 +211,7 @@ namespace Briteria.UserInterface.Pages
             _endTime = DateTime.Today.AddDays(1);
 
 
-            LinearLayout ActivitiesPending_CalendarMenu = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.ViewSelectDateSelectPeriod); // its click (after the control's) has the popup
+            LinearLayout ActivitiesPending_CalendarMenu = FindViewById<LinearLayout>(Resource.Id.ViewSelectDateSelectPeriod); // its click (after the control's) has the popup
             ActivitiesPending_CalendarMenu.Click += (s, arg) =>
             {
 

@@ -1329,7 +1329,7 @@ namespace Briteria.UserInterface.Pages
 
                                     UpdateListViewSize(listView);
 
-                                    Button btnAddStepRef = (Button)customMaster.FindViewById<Button>(Resource.Id.buttonAddReference);
+                                    Button btnAddStepRef = customMaster.FindViewById<Button>(Resource.Id.buttonAddReference);
                                     btnAddStepRef.SetBackgroundResource(Resource.Drawable.addphoto_icon_36_44_4x4grid);
                                     btnAddStepRef.Click += delegate
                                     {

@@ -89,7 +89,7 @@ namespace Briteria.UserInterface.Pages
 
 			((Android.Views.View)FindViewById<ScrollView> (Resource.Id.MAINPage_ScrollView)).Visibility = ViewStates.Gone;
 
-			var listViewMenu = (ListView)FindViewById<ListView> (Resource.Id.MAINPage_ListView);
+			var listViewMenu = FindViewById<ListView> (Resource.Id.MAINPage_ListView);
 			listViewMenu.ChoiceMode = ChoiceMode.Single;
 			listViewMenu.Adapter = _adapter;
 			listViewMenu.ItemClick += delegate (object sender, AdapterView.ItemClickEventArgs e) {
