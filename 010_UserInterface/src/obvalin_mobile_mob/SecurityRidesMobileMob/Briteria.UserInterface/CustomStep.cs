@@ -226,7 +226,7 @@ namespace Briteria.UserInterface.Pages
                                         int listItemLayout = 0;
                                         if (fieldDef.MultiSelect)
                                         {
-                                            li.ChoiceMode = (ChoiceMode)(ChoiceMode.Multiple);
+                                            li.ChoiceMode = ChoiceMode.Multiple;
                                             listItemLayout = Android.Resource.Layout.SimpleListItemMultipleChoice;
                                         }
                                         else
@@ -1284,7 +1284,7 @@ namespace Briteria.UserInterface.Pages
                                     ListView listView = customMaster.FindViewById<ListView>(Resource.Id.lvRef);
 
                                     int masterItemLayout = Android.Resource.Layout.SimpleListItemMultipleChoice;
-                                    listView.ChoiceMode = (ChoiceMode)(ChoiceMode.Single);
+                                    listView.ChoiceMode = ChoiceMode.Single;
                                     var my = await dbDataRepo.UpdateActivityDataControlId(customMaster.Id, _scheduledActivityId, _activityDataList.Where(p => p.FieldName.Equals(fieldDef.Name)).ToList());
                                     var activityData = my.FirstOrDefault();
                                     var fms = new FieldLinkMasterEntity(activityData);
@@ -1456,7 +1456,7 @@ namespace Briteria.UserInterface.Pages
                         li_final.SetOnTouchListener(this);
 
                         int choice1 = Android.Resource.Layout.SimpleListItemMultipleChoice;
-                        li_final.ChoiceMode = (ChoiceMode)(ChoiceMode.Multiple);
+                        li_final.ChoiceMode = ChoiceMode.Multiple;
                         var sfs = new FinalStepStateDbRepoAsync(db);
                         var sl = await sfs.GetFinalStepStateList(true);
 
