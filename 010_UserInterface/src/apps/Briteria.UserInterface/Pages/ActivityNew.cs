@@ -325,10 +325,10 @@ namespace Briteria.UserInterface.Pages
 			{
 				_typeView.SetTableSize (1, 4, true);
 				_typeView.SetTextBold(0, 0, true, true);
-				_typeView.SetElement(0, 0, AppResources.ActivityNew_type, ((ActivityType)ActivityType.CheckAndMaintenance).GetDescription(this), Resource.Drawable.service_icon, null, false);
-				_typeView.SetElement(0, 1, string.Empty, ((ActivityType)ActivityType.Assistance).GetDescription(this), Resource.Drawable.maintenance_icon, null, false);
-				_typeView.SetElement(0, 2, string.Empty, ((ActivityType)ActivityType.Inspection).GetDescription (this), Resource.Drawable.inspection_icon, null, false);
-				_typeView.SetElement(0, 3, string.Empty, ((ActivityType)ActivityType.Generic).GetDescription(this), Resource.Drawable.service_icon, null, false);
+				_typeView.SetElement(0, 0, AppResources.ActivityNew_type, ActivityType.CheckAndMaintenance.GetDescription(this), Resource.Drawable.service_icon, null, false);
+				_typeView.SetElement(0, 1, string.Empty, ActivityType.Assistance.GetDescription(this), Resource.Drawable.maintenance_icon, null, false);
+				_typeView.SetElement(0, 2, string.Empty, ActivityType.Inspection.GetDescription (this), Resource.Drawable.inspection_icon, null, false);
+				_typeView.SetElement(0, 3, string.Empty, ActivityType.Generic.GetDescription(this), Resource.Drawable.service_icon, null, false);
 				_typeView.MinSelectedChecked = 1;
 				_typeView.MutualExclusionChecked = true;
 			}
@@ -336,7 +336,7 @@ namespace Briteria.UserInterface.Pages
 			{
 				_typeView.SetTableSize (1, 1);
 				_typeView.SetTextBold(0, 0, true, true);
-				_typeView.SetElement(0, 0, AppResources.ActivitiesDetail_type, ((ActivityType)ActivityType.Assistance).GetDescription(this), Resource.Drawable.service_icon, null, false);		
+				_typeView.SetElement(0, 0, AppResources.ActivitiesDetail_type, ActivityType.Assistance.GetDescription(this), Resource.Drawable.service_icon, null, false);		
 			}
 			else if(_activity != null)
 			{
