@@ -397,7 +397,7 @@ namespace Briteria.UserInterface.Pages
                 {
                     if (await CrossFingerprint.Current.GetAvailabilityAsync() == FingerprintAvailability.NoFingerprint)
                     {
-                        Android.Widget.Toast.MakeText((Context)this, AppResources.Fingerprint_no_fingerprint, ToastLength.Short).Show();
+                        Android.Widget.Toast.MakeText(this, AppResources.Fingerprint_no_fingerprint, ToastLength.Short).Show();
                         return;
                     }
                     else
