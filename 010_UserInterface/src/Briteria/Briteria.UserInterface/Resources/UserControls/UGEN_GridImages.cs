@@ -192,8 +192,8 @@ namespace Briteria.UserInterface.UserControls
 				AttachmentInfoList.Add(null);
 				_Background.Insert (2, backgroundColor);
 				
-				ImageView imageThumbnail = new ImageView (((_activity) as Activity));
-				imageThumbnail.SetImageBitmap(Bitmap.CreateScaledBitmap(Android.Provider.MediaStore.Images.Media.GetBitmap(((_activity) as Activity).ContentResolver, Uri.Parse(image)), size, size, false));
+				ImageView imageThumbnail = new ImageView (_activity);
+				imageThumbnail.SetImageBitmap(Bitmap.CreateScaledBitmap(Android.Provider.MediaStore.Images.Media.GetBitmap(_activity.ContentResolver, Uri.Parse(image)), size, size, false));
 				
 				imageThumbnail.SetBackgroundResource (backgroundColor);
 				
@@ -209,7 +209,7 @@ namespace Briteria.UserInterface.UserControls
 				_Background.Insert (0, backgroundColor);
 				AttachmentInfoList.Add (_attInf);
 				
-				ImageView imageThumbnail = new ImageView (((_activity) as Activity));
+				ImageView imageThumbnail = new ImageView (_activity);
 				imageThumbnail.SetImageBitmap(CryptoHelper.DecryptAndShrinkBitmap(image, size, size));
 				imageThumbnail.SetBackgroundResource (backgroundColor);
 				
@@ -226,7 +226,7 @@ namespace Briteria.UserInterface.UserControls
 				foreach (var sparePart in parameter.SpareParts)
 				{
 					_Images.Add (sparePart.FilePath);
-					ImageView imageThumbnail = new ImageView (((_activity) as Activity));
+					ImageView imageThumbnail = new ImageView (_activity);
 					if (sparePart.FileDownloaded && System.IO.File.Exists (sparePart.FilePath))
 						imageThumbnail.SetImageBitmap (CryptoHelper.DecryptAndShrinkBitmap (sparePart.FilePath, size, size));
 					_Thumbnail.Add (imageThumbnail);
@@ -265,7 +265,7 @@ namespace Briteria.UserInterface.UserControls
 			{
 				Intent intent = new Intent (Android.Provider.MediaStore.ActionImageCapture);
 				IList<ResolveInfo> availableActivities =
-					((_activity) as Context).PackageManager.QueryIntentActivities (intent, PackageInfoFlags.MatchDefaultOnly);
+					_activity.PackageManager.QueryIntentActivities (intent, PackageInfoFlags.MatchDefaultOnly);
 				return availableActivities != null && availableActivities.Count > 0;
 			}
 
@@ -285,7 +285,7 @@ namespace Briteria.UserInterface.UserControls
 
 				if (convertView == null)
 				{
-					imageView = new ImageView (((_activity) as Activity));
+					imageView = new ImageView (_activity);
 					
 					imageView.LayoutParameters = new AbsListView.LayoutParams (size, size);
 					imageView.SetScaleType (ImageView.ScaleType.FitCenter);
@@ -326,7 +326,7 @@ namespace Briteria.UserInterface.UserControls
 							_activity.OverridePendingTransition (Resource.Animation.notifications_sliding_in, Resource.Animation.notifications_sliding_out);
 
 						} else {
-							if (_Images [(int)imageView.Tag].CompareTo (Uri.Parse ("android.resource://" + ((_activity) as Context).Resources.GetResourcePackageName (Resource.Drawable.ImageTakeCamera) + '/' + ((_activity) as Context).Resources.GetResourceTypeName (Resource.Drawable.ImageTakeCamera) + '/' + ((_activity) as Context).Resources.GetResourceEntryName (Resource.Drawable.ImageTakeCamera)).ToString ()) == 0) {
+							if (_Images [(int)imageView.Tag].CompareTo (Uri.Parse ("android.resource://" + _activity.Resources.GetResourcePackageName (Resource.Drawable.ImageTakeCamera) + '/' + _activity.Resources.GetResourceTypeName (Resource.Drawable.ImageTakeCamera) + '/' + _activity.Resources.GetResourceEntryName (Resource.Drawable.ImageTakeCamera)).ToString ()) == 0) {
 
 								if (IsThereAnAppToTakePictures ()) {
 
@@ -342,7 +342,7 @@ namespace Briteria.UserInterface.UserControls
 
 								}
 							} else {
-								if (_Images [(int)imageView.Tag].CompareTo (Uri.Parse ("android.resource://" + ((_activity) as Context).Resources.GetResourcePackageName (Resource.Drawable.ImageGallery) + '/' + ((_activity) as Context).Resources.GetResourceTypeName (Resource.Drawable.ImageGallery) + '/' + ((_activity) as Context).Resources.GetResourceEntryName (Resource.Drawable.ImageGallery)).ToString ()) == 0) {
+								if (_Images [(int)imageView.Tag].CompareTo (Uri.Parse ("android.resource://" + _activity.Resources.GetResourcePackageName (Resource.Drawable.ImageGallery) + '/' + _activity.Resources.GetResourceTypeName (Resource.Drawable.ImageGallery) + '/' + _activity.Resources.GetResourceEntryName (Resource.Drawable.ImageGallery)).ToString ()) == 0) {
 
 									Intent intent = new Intent (Intent.ActionPick);
 									intent.SetType ("image/*");
@@ -350,7 +350,7 @@ namespace Briteria.UserInterface.UserControls
 									_activity.StartActivityForResult (Intent.CreateChooser (intent, "Select Picture"), TAKE_GALLERY);
 								}
 								else {
-									Intent exchangeData = new Intent (((_activity) as Activity), typeof(ImageFullScreen));
+									Intent exchangeData = new Intent (_activity, typeof(ImageFullScreen));
 									
 									if (ShowAddElement) {
 										exchangeData.PutStringArrayListExtra ("ImageViewerPath", _Images);
@@ -374,7 +374,7 @@ namespace Briteria.UserInterface.UserControls
 										exchangeData.PutExtra ("ImageViewerNumber", _Images.Count - (int)imageView.Tag - 1);
 
 									}
-									((_activity) as Activity).StartActivity (exchangeData);
+									_activity.StartActivity (exchangeData);
 								}
 							}
 						}
@@ -399,7 +399,7 @@ namespace Briteria.UserInterface.UserControls
 
 			private int ConvertDpToPixels(int dpValue)
 			{
-				float density = ((_activity) as Activity).Resources.DisplayMetrics.Density;
+				float density = _activity.Resources.DisplayMetrics.Density;
 
 				return (int)(dpValue * density);
 			}
