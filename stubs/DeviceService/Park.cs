@@ -63,7 +63,7 @@ namespace Briteria.DeviceService
             RegisterSync();
             RegisterMenu();
             RegisterMessages();
-            RegisterMessages2();
+            RegisterDiscussion();
             RegisterPlc();
             RegisterActivity();
             RegisterActions();

@@ -10,7 +10,7 @@ namespace Briteria.DeviceService
 {
     public partial class Park
     {
-        void RegisterMessages2()
+        void RegisterDiscussion()
         {
             On<CmdGetDiscussionsInfo>(DiscussionInfo);
             On<CmdSetMessageRead>(SetMessageRead);
