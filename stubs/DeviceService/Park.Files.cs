@@ -29,7 +29,7 @@ namespace Briteria.DeviceService
 
     public partial class Park
     {
-        const int ImageContentId = 4, DocumentContentId = 1;
+        const int DocumentContentId = 1;
 
         class Upload
         {
@@ -159,7 +159,7 @@ namespace Briteria.DeviceService
 
         ResBase DownloadChunk(CmdDownloadAttChunk c, Session s)
         {
-            var error = AttachmentFile(c.AttachmentId, out var a, out var blob);
+            var error = AttachmentFile(c.AttachmentId, out _, out var blob);
             if (error != null)
                 return error;
             if (c.Offset < 0 || c.Length <= 0 || c.Offset >= blob.Length)
