@@ -1,4 +1,4 @@
-// Stand-in for the phone: the device's owner and the program's start (DESIGN §3). Sets the device folder and
+// Stand-in for the phone: the device's owner and the program's start. Sets the device folder and
 // the app's Resources/, Assets/ and Resource class, starts the app's MainLauncher activity and then runs one
 // command per stdin line (Android.Device.Command), printing the screen, toasts, dialogs and outside intents.
 using System;

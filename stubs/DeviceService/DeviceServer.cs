@@ -1,5 +1,5 @@
 // Stand-in for the park server (DeviceService.asmx): HTTP on 127.0.0.1, one POSTed command in, one reply out,
-// both as Newtonsoft JSON of the 012 protocol classes (DESIGN §4); each reply computed by Park from its state.
+// both as Newtonsoft JSON of the 012 protocol classes; each reply computed by Park from its state.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using rides.protocol;

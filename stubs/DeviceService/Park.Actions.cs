@@ -1,5 +1,5 @@
 // Stand-in for the park server (DeviceService.asmx): the action scripts of the custom steps' action buttons
-// (CmdActionScript, notes/server-protocol.md §4). The park's actions are plain rules of its seed over the fields of
+// (CmdActionScript). The park's actions are plain rules of its seed over the fields of
 // the step the button sits in ("sum" of the source fields, or "copy" of the first one into the target field),
 // computed from the activity data the device sends.
 using rides.protocol;

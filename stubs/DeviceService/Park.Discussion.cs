@@ -1,6 +1,6 @@
-// Stand-in for the park server (DeviceService.asmx): what the message pages (MessageView, MessageNew) send
-// (notes/server-protocol.md §3.3, §4.4 "Messaging"): a discussion's messages with the caller's read flags, marking a
-// message read, replying, creating a discussion, and the users a discussion can be sent to.
+// Stand-in for the park server (DeviceService.asmx): what the message pages (MessageView, MessageNew) send:
+// a discussion's messages with the caller's read flags, marking a message read, replying, creating a discussion, and
+// the users a discussion can be sent to.
 using rides.protocol;
 using System.Collections.Generic;
 using System.Linq;

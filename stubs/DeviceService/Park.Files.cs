@@ -1,5 +1,5 @@
-// Stand-in for the park server (DeviceService.asmx): attachments and their files (notes/server-protocol.md §4.4
-// "File transfer" and "Support upload"): metadata sync, chunked upload/download, PNG thumbnails, PDF reports, support files.
+// Stand-in for the park server (DeviceService.asmx): attachments and their files:
+// metadata sync, chunked upload/download, PNG thumbnails, PDF reports, support files.
 using rides.protocol;
 using rides.protocol.Commands;
 using System;

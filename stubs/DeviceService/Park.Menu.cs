@@ -1,6 +1,5 @@
-// Stand-in for the park server (DeviceService.asmx): what the main menu's counters and its PLC poller ask
-// (notes/server-protocol.md §3.3, §3.4, §4.4 "Messaging" and "Rides / PLC"): unread discussions/messages of the
-// signed-in user, the rides with their PLC, and the PLC flags and alarm readings.
+// Stand-in for the park server (DeviceService.asmx): what the main menu's counters and its PLC poller ask:
+// unread discussions/messages of the signed-in user, the rides with their PLC, and the PLC flags and alarm readings.
 using rides.protocol;
 using System.Collections.Generic;
 using System.Linq;

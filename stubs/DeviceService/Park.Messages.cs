@@ -1,5 +1,5 @@
 // Stand-in for the park server (DeviceService.asmx): the discussions list the messages screen (MessagesInOut) opens
-// with (notes/server-protocol.md §4.4 "Messaging"), computed from the seed's discussions.
+// with, computed from the seed's discussions.
 using rides.protocol;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
-// Stand-in for the park server (DeviceService.asmx): what the PLC pages ask past the main menu (notes/server-protocol.md
-// §3.4, §4.4 "Rides / PLC"): a PLC with its alarms and parameters, the ride's alarm readings in a period, the newest
-// parameter readings, and the switches of a ride's test phase and of a PLC's polling. The rides' PLCs, test-phase flags
-// and alarm readings are the state of Park.Menu.cs.
+// Stand-in for the park server (DeviceService.asmx): what the PLC pages ask past the main menu: a PLC with its alarms
+// and parameters, the ride's alarm readings in a period, the newest parameter readings, and the switches of a ride's
+// test phase and of a PLC's polling. The rides' PLCs, test-phase flags and alarm readings are the state of Park.Menu.cs.
 using rides.protocol;
 using System.Collections.Generic;
 using System.Linq;

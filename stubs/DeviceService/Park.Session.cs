@@ -1,5 +1,4 @@
-// Stand-in for the park server (DeviceService.asmx): session and device registration commands
-// (notes/server-protocol.md §4.4 "Session" and "Registration").
+// Stand-in for the park server (DeviceService.asmx): session and device registration commands.
 using rides.protocol;
 using System;
 using System.Collections.Generic;
@@ -113,7 +112,7 @@ namespace Briteria.DeviceService
                 PlcPollingSeconds = cfg.PlcPollingSeconds,
                 MaximumActivityRunningDays = cfg.MaximumActivityRunningDays,
                 DiskSpaceIsRunningOut = cfg.DiskSpaceIsRunningOut,
-                // No licence to grant here (DESIGN §5): the session stays valid, the client stops at its expiry notice.
+                // No licence to grant here: the session stays valid, the client stops at its expiry notice.
                 OperaIsExpired = true
             };
         }

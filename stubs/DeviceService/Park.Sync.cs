@@ -1,5 +1,5 @@
-// Stand-in for the park server (DeviceService.asmx): the database sync commands (notes/server-protocol.md §4.4 "DB sync",
-// §5.1): keyset-paged CmdUpdate*, visibility checks, and the commits of activities and tickets with their id maps.
+// Stand-in for the park server (DeviceService.asmx): the database sync commands:
+// keyset-paged CmdUpdate*, visibility checks, and the commits of activities and tickets with their id maps.
 using Newtonsoft.Json;
 using rides.protocol;
 using rides.protocol.Commands;
