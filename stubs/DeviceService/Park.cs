@@ -34,7 +34,7 @@ namespace Briteria.DeviceService
         public List<int> UserIds { get; set; } = new List<int>();
     }
 
-    /// <summary>The seed file's content; the parts of the park later jobs serve are added here.</summary>
+    /// <summary>The seed file's content; each Park.*.cs piece adds the parts of the park it serves.</summary>
     public partial class ParkData
     {
         public ServerConfig Server { get; set; } = new ServerConfig();
