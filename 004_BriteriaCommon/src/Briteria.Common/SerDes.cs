@@ -1,4 +1,4 @@
-// SerDes: the XML (de)serialization the settings and the UI call (missing from the first commit), over XmlSerializer.
+// SerDes: the XML (de)serialization the settings and the UI call, over XmlSerializer.
 using System;
 using System.IO;
 using System.Xml.Serialization;

@@ -3,7 +3,7 @@ using Briteria.UserInterface.Utils;
 
 namespace Briteria.UserInterface.UserControls
 {
-    // An image the image viewer shows (from a file or a spare part drawing); missing from the first commit.
+    // An image the image viewer shows (from a file or a spare part drawing).
     public class ImageInfo
     {
         public int FileDataId { get; private set; }

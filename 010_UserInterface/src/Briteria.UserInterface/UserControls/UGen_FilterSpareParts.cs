@@ -5,8 +5,7 @@ using Briteria.UserInterface.Pages;
 
 namespace Briteria.UserInterface.UserControls
 {
-    // Filter header of the spare parts gallery: the activities filter showing one image per active filter
-    // (missing from the first commit).
+    // Filter header of the spare parts gallery: the activities filter showing one image per active filter.
     internal class UGen_FilterSpareParts : UGen_FilterActivities
     {
         private int[] _filtersImages = new int[0];

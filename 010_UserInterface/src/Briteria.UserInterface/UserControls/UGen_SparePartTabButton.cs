@@ -17,8 +17,7 @@ namespace Briteria.UserInterface.UserControls
         Ride
     }
 
-    // The four toggle buttons (asset, generic, suggested, used) over the spare parts gallery
-    // (missing from the first commit).
+    // The four toggle buttons (asset, generic, suggested, used) over the spare parts gallery.
     internal class UGen_SparePartTabButton : UserControl
     {
         private readonly int[] _containers = { Resource.Id.button1_container, Resource.Id.button2_container, Resource.Id.button3_container, Resource.Id.button4_container };

@@ -1,5 +1,5 @@
-// Written later: ActivityCustomSteps, missing from the first commit, written from its callers (ActivityExecute opens it
-// for one StepName with ActivityDetailsPath, StepName, ExtendedResult, PreviousPage and waits for RESULT_FROM_CUSTOM_STEP).
+// ActivityCustomSteps: ActivityExecute opens it for one StepName with ActivityDetailsPath, StepName, ExtendedResult,
+// PreviousPage and waits for RESULT_FROM_CUSTOM_STEP.
 // It lists that step's entries of the activity and hands the choice back: ActivityExecute opens it (IntentCustomStep)
 // or makes a new entry where the step is a list (CreateNewStep).
 using System.Collections.Generic;

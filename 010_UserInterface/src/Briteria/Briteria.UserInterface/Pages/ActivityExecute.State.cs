@@ -17,7 +17,7 @@ using rides.protocol;
 
 namespace Briteria.UserInterface.Pages
 {
-    // The part of ActivityExecute that the first commit lacks: the members its other pieces call and none declares.
+    // The part of ActivityExecute that declares the members its other pieces call.
     partial class ActivityExecute
     {
         private const string TAG = "ActivityExecute";

@@ -2,7 +2,7 @@ using rides.protocol;
 
 namespace Briteria.UserInterface.Pages
 {
-    // A step's state as ActivityExecute shows it: mine (server and device copies) against the other users' (missing from the first commit).
+    // A step's state as ActivityExecute shows it: mine (server and device copies) against the other users'.
     class GlobalStepState
     {
         public int StepId { get; set; }

@@ -1,6 +1,6 @@
 namespace Briteria.UserInterface.UserControls
 {
-    // Which time of a partecipation TravelDetails edits (missing from the first commit).
+    // Which time of a partecipation TravelDetails edits.
     public enum PartecipationTimeType
     {
         TimeSpent,

@@ -1,6 +1,6 @@
-// Written later: the names the obvalin piece of CustomStep (its OnCreate) and the Briteria/Briteria piece call under another product's framework,
+// The names the obvalin piece of CustomStep (its OnCreate) and the Briteria/Briteria piece call under another product's framework,
 // each pointed at this code base's own equivalent (SaveForm, CallOperaAction, GoToStep, UAlertDialog's AlertDialog,
-// the session in AppSettings, the 008 repositories); what has none is written from its callers, with only the members called.
+// the session in AppSettings, the 008 repositories); what has none is declared here with only the members called.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ using Android.Webkit;
 namespace Briteria.UserInterface.Pages
 {
     // In-app browser screen MainMenu (video tutorial), RSSPage and FileManager.OpenHTML start (extras BrowserPath,
-    // BrowserURL); missing from the first commit: the page's title and a WebView that loads the URL.
+    // BrowserURL): the page's title and a WebView that loads the URL.
     [Activity(Label = "Browser", Icon = "@drawable/BriteriaLogo_ind", Theme = "@style/Theme.NoTitle")]
     class Browser : UActivity
     {

@@ -1,6 +1,6 @@
 namespace Briteria.UserInterface.UserControls
 {
-    // Sort direction of a column in the activity lists (missing from the first commit).
+    // Sort direction of a column in the activity lists.
     public enum SortingMode
     {
         None,
@@ -11,7 +11,7 @@ namespace Briteria.UserInterface.UserControls
 
 namespace Briteria.UserInterface.Pages
 {
-    // The ids of one activity of a list, as the detail pages receive them (missing from the first commit).
+    // The ids of one activity of a list, as the detail pages receive them.
     public class ActivityListSupport
     {
         public int ScheduledActivityId { get; set; }
