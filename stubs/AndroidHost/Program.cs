@@ -21,7 +21,7 @@ namespace AndroidHost
                 Console.Error.WriteLine("usage: AndroidHost [--data DIR]");
                 return 2;
             }
-            var app = FindUp("010_UserInterface");
+            var app = FindUp("Briteria.UserInterface");
             var asm = Assembly.Load("Briteria.UserInterface");
             if (data != null)
                 Device.Root = data;

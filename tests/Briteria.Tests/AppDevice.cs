@@ -21,7 +21,7 @@ namespace Briteria.Tests
     /// on a free loopback port. Screen tests start it, or sign in behind the licence check and open MainMenu.</summary>
     public sealed class AppDevice : IDisposable
     {
-        static readonly string AppFolder = FindUp("010_UserInterface");
+        static readonly string AppFolder = FindUp("Briteria.UserInterface");
         static readonly ResourceManager Texts = new ResourceManager("Briteria.UserInterface.AppResources", typeof(Main).Assembly);
 
         public DeviceServer Server { get; } = DeviceServer.Start(0);
