@@ -1,4 +1,4 @@
-// Stand-in for TinyIoC's TinyIoCContainer (TinyIoC; its two enums are the project's own, in 005 Common/TinyIOC):
+// Stand-in for TinyIoC's TinyIoCContainer (TinyIoC; its two enums are the project's own, in Briteria.DataBuffer/src/TinyIoC):
 // instances registered by type and name, resolved, listed and injected into public properties.
 using System;
 using System.Collections.Generic;
