@@ -1,4 +1,4 @@
-// The names the obvalin piece of CustomStep (its OnCreate) and the Briteria/Briteria piece call under another product's framework,
+// The names the form piece of CustomStep (its OnCreate) and the references piece call under another product's framework,
 // each pointed at this code base's own equivalent (SaveForm, CallOperaAction, GoToStep, UAlertDialog's AlertDialog,
 // the session in AppSettings, the 008 repositories); what has none is declared here with only the members called.
 using System;
@@ -90,7 +90,7 @@ namespace Briteria.UserInterface.Pages
             }
         }
 
-        // the Briteria piece (Briteria/Briteria/Pages/CustomStep.cs) builds its fields into the form, from the page's inflater
+        // the references piece (Pages/CustomStep.References.cs) builds its fields into the form, from the page's inflater
         private LinearLayout dynamicContent => FindViewById<LinearLayout>(Resource.Id.lv_steps);
         private LayoutInflater _layoutInflater => LayoutInflater;
         private ActivityDbRepoAsync linkedToRepo => new ActivityDbRepoAsync(App.Storage.NewAsyncDbConnection(AppSettings.CurrentUser.UserId));
