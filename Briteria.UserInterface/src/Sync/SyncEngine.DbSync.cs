@@ -107,7 +107,7 @@ namespace Briteria.UserInterface.Sync
 
             }, operationTokenSource.Token);
 
-            _continuationDbSync = _taskDbSync.ContinueWith(t =>
+            _continuationDbSync = _taskDbSync.WaitAsync(operationTokenSource.Token).ContinueWith(t =>
             {
                 var args = new SyncCompletedEventArgs();
                 args.IsFileSyncElseDb = false;
