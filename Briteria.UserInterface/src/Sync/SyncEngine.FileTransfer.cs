@@ -98,7 +98,7 @@ namespace Briteria.UserInterface.Sync
                 await CleanTempFolder(user);
             }, operationTokenSource.Token);
 
-            _continuationFileTransfer = _taskFileTransfer.ContinueWith(t =>
+            _continuationFileTransfer = _taskFileTransfer.WaitAsync(operationTokenSource.Token).ContinueWith(t =>
             {
                 var args = new SyncCompletedEventArgs();
                 args.IsFileSyncElseDb = true;
