@@ -111,7 +111,7 @@ namespace Briteria.UserInterface.Sync
                 UpdateAndNotifyFileSupportPhase(DbSyncSupportPhase.Complete);
             }, operationTokenSource.Token);
 
-            _continuationFileSupportTransfer = _taskFileSupportTransfer.ContinueWith(t =>
+            _continuationFileSupportTransfer = _taskFileSupportTransfer.WaitAsync(operationTokenSource.Token).ContinueWith(t =>
             {
                 var args = new SyncCompletedEventArgs();
                 if (t.IsFaulted)
