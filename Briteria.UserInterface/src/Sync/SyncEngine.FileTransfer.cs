@@ -811,7 +811,7 @@ namespace Briteria.UserInterface.Sync
                 TokenGuid = AppSettings.SessionToken
             };
             var res = await ExecuteAndRetryIfExpiredSession(_clientFileTransfer, cmd);
-            if (res is ResDownloadAttChunk)
+            if (res is ResDownloadAttChunk && ((ResDownloadAttChunk)res).Data != null)
             {
                 return new Tuple<bool, byte[]>(true, ((ResDownloadAttChunk)res).Data);
             }
