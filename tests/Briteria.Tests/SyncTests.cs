@@ -253,6 +253,26 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void CancellAll_AsLogoutDoes_ReturnsOnlyOnceTheSendLogHasStopped()
+        {
+            var busy = new ManualResetEventSlim();
+            Engine.FileSupportPhaseProgress += (s, e) =>
+            {
+                if (!busy.IsSet)
+                {
+                    busy.Set();
+                    Thread.Sleep(1000); // still zipping the database
+                }
+            };
+            Engine.StartFileSupportTransfer(120);
+            Assert.True(busy.Wait(30000));
+
+            Engine.CancellAll();
+
+            Assert.False(Engine.IsFileSupportTransferRunning);
+        }
+
+        [Fact]
         public void InfoMenu_TheAppVersionEntry_DoesNotStartTheSendLog()
         {
             Device.Click("imgRemorBrand");

@@ -146,7 +146,8 @@ namespace Briteria.UserInterface.Sync
             _engineTokenSource.Cancel();
             try
             {
-                Task.WaitAll(new[] { _taskDbSync, _continuationDbSync, _taskFileTransfer, _continuationFileTransfer }
+                Task.WaitAll(new[] { _taskDbSync, _continuationDbSync, _taskFileTransfer, _continuationFileTransfer,
+                                     _taskFileSupportTransfer, _continuationFileSupportTransfer }
                                  .Where(t => t != null).ToArray());
             }
             catch (AggregateException)
