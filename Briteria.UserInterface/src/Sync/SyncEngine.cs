@@ -160,7 +160,8 @@ namespace Briteria.UserInterface.Sync
             _engineTokenSource.Cancel();
             try
             {
-                await Task.WhenAll(new[] { _taskDbSync, _continuationDbSync, _taskFileTransfer, _continuationFileTransfer }
+                await Task.WhenAll(new[] { _taskDbSync, _continuationDbSync, _taskFileTransfer, _continuationFileTransfer,
+                                           _taskFileSupportTransfer, _continuationFileSupportTransfer }
                                        .Where(t => t != null).ToArray());
             }
             catch (Exception)
