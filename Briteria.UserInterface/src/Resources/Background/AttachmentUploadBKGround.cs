@@ -163,6 +163,14 @@ namespace Briteria.UserInterface.Resources.Background
                                 
                                 ((DBSyncService)ctx).DBSyncServiceBrodcast(fileNames, DBSyncService.Action.UploadAtt,null,null,obj._fileName);
                             }
+                            else
+                            {
+                                // a refused upload leaves the queue, else it is tried again at once without end; its file stays
+                                lock (_uploadQueueList)
+                                {
+                                    _uploadQueueList.Remove(obj);
+                                }
+                            }
 
                         }
                         lock (_uploadQueueList)
