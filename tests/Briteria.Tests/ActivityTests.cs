@@ -253,6 +253,27 @@ namespace Briteria.Tests
             Assert.Equal("1", Device.Find<Android.Widget.TextView>("Control_GenFilter_Text_Number_R").Text);
         }
 
+        [Fact]
+        public void ExistingActivityOnActivityNew_ATimePicked_IsSavedOnBack()
+        {
+            Device.Run(() => Device.CurrentActivity.StartActivity(new Android.Content.Intent(Device.CurrentActivity, Device.FindAppType("ActivityNew"))
+                .PutStringArrayListExtra("ActivityNewPath", new System.Collections.Generic.List<string> { "Activity" })
+                .PutExtra("ActivityListIds", new[] { 1 }).PutExtra("ActivityListLocalIds", new[] { "" }).PutExtra("ActivityListPosition", 0)));
+            Device.WaitIdle(30000);
+            Device.Click("UGen_SelectTime_ButtonTime");
+            Device.PickTime(new TimeSpan(1, 30, 0));
+            Device.Back();
+            Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
+
+            Assert.Equal("ActivitiesPending", _device.Screen);
+            Assert.Empty(Device.Crashes);
+            using (var db = App.Storage.NewDbConnection(UserId))
+            {
+                var part = db.Table<DB_ActivityPartecipation>().Single(p => p.ScheduledActivityId == 1 && p.UserId == UserId);
+                Assert.Equal((1, 30), (part.Hour, part.Minute));
+            }
+        }
+
         /// <summary>Finish or Pause: the activity's details, back, Yes; back on the pending list, then the sync.</summary>
         void EndOnDetailsAndSync(string button)
         {

@@ -135,6 +135,7 @@ namespace Briteria.UserInterface.Pages
 		override protected void UpdateDateTimeDisplay()
 		{
 			FindViewById<TextView> (Resource.Id.top_bar_date).Text = string.Format ("{0:00}:{1:00}", _startTime.Hour, _startTime.Minute);
+			_selectTimeView.SetTime (_startTime);
 		}
 
 		override protected void OnResume()
@@ -384,6 +385,17 @@ namespace Briteria.UserInterface.Pages
 				OverridePendingTransition (Resource.Animation.pop_in, Resource.Animation.hold_still);
             };
 			FindViewById<LinearLayout> (Resource.Id.main_container).AddView (_myNotesView.View, containerLayoutParams);
+
+			if(_activity != null)
+			{
+				_selectTimeView = new UGen_SelectTime (this);
+				_selectTimeView.Init (FindViewById<LinearLayout> (Resource.Id.main_container), false);
+				_selectTimeView.SetTextBold (true, true);
+				_selectTimeView.SetText (AppResources.TravelDetails_time_spent);
+				_startTime = DateTime.Today.AddHours (_partecipation != null ? _partecipation.Hour.GetValueOrDefault() : 0).AddMinutes (_partecipation != null ? _partecipation.Minute.GetValueOrDefault() : 0);
+				_selectTimeView.SetTime (_startTime);
+				FindViewById<LinearLayout> (Resource.Id.main_container).AddView (_selectTimeView.View, containerLayoutParams);
+			}
 
             _attachmentsView = new UGen_TableButtons(ApplicationContext);
             _attachmentsView.Init(FindViewById<LinearLayout>(Resource.Id.main_container), false);
