@@ -166,6 +166,14 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void FileField_IsBuiltOnce()
+        {
+            OpenBrakeCheck();
+
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(Device.Describe(), "\"BRAKE REPORT\""));
+        }
+
+        [Fact]
         public void ImageField_APhotoFromTheCamera_IsSavedAsTheFieldsAttachment()
         {
             var shot = Path.Combine(Path.GetTempPath(), "brake-fins.png");

@@ -969,7 +969,7 @@ namespace Briteria.UserInterface.Pages
                                 }
 
                                 //Is it a document?
-                                if (fieldDef.Type.Equals(TypeDef.File))
+                                if (fieldDef.Type.Equals(TypeDef.Pdf))
                                 {
                                     LinearLayout.LayoutParams linparams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent,
                                                                                                         LinearLayout.LayoutParams.WrapContent);
