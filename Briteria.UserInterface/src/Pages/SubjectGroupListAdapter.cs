@@ -112,6 +112,11 @@ namespace Briteria.UserInterface.Pages
                     }
                 }
                 SetChildIsChecked(groupPosition, childPosition, !_ItemButton._View.FindViewById<CheckBox>(Resource.Id.CheckBox_RL).Checked);
+                //the data provider keeps the choice, as a search fills the list again from it
+                ActivitySubject chosen = (ActivitySubject)GetChild(groupPosition, childPosition);
+                foreach (ActivitySubjectGroup group in DataProvider.currentNewActivitySubjectData.activitySubjectGroup_data)
+                    foreach (ActivitySubject subject in group.subjects)
+                        subject.isChecked = chosen.isChecked && group.groupName == this._subjectGroupList[groupPosition].groupName && subject.name == chosen.name;
                 NotifyDataSetChanged();
             };
 
