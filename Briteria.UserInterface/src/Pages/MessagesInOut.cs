@@ -509,6 +509,9 @@ namespace Briteria.UserInterface.Pages
 					if (_SelectSubject_SelectedDescriptions.Count > 0 && _SelectSubject_SelectedDescriptions[0].Equals(AppResources.MessageCommon_select_all_subjects))
 					{
 						_SelectSubject.Set(AppResources.MessageCommon_select_all_subjects, AppResources.MessageCommon_select_subjects, true);
+						for (int i = 0; i < ((UGen_Message)_MessageList.Adapter).Count; i++)
+							((UGen_Message)_MessageList.Adapter)[i].Show = true;
+						((UGen_Message)_MessageList.Adapter).NotifyDataSetChanged();
 					}
 					else if (_SelectSubject_SelectedDescriptions != null && _SelectSubject_SelectedDescriptions.Count > 0)
 					{
