@@ -3,6 +3,7 @@ using Android.Views;
 using Android.Widget;
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using Xunit;
 
 namespace Briteria.Tests
@@ -151,6 +152,17 @@ namespace Briteria.Tests
             Device.PressDialogButton(AppDevice.Text("ButtonGeneric_yes"));
             Assert.Equal("ActivityNew", _device.Screen);
             Assert.Equal("River Rapids", Device.Find<TextView>("Gen_ListItemButton_Body").Text); // ride 3, not PLC 2's id
+        }
+
+        [Fact]
+        public void PlcAlarm_LeftByTheHomeButton_StopsPolling()
+        {
+            OpenFromStatusMenu("MenuStatus_notify_button", "PlcAlarm");
+            var page = Device.CurrentActivity;
+
+            Device.Click("Gen_Menu_HomeButton");
+            Assert.Equal("MainMenu", _device.Screen);
+            Assert.True((bool)page.GetType().GetField("_pollingStopped", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page));
         }
 
         [Fact]

@@ -57,6 +57,12 @@ namespace Briteria.UserInterface.Pages
             RefreshNetworkStatus();
         }
 
+        protected override void OnDestroy()
+        {
+            StopPollingAndWaitForCompletion();
+            base.OnDestroy();
+        }
+
         protected override void OnCreate(Bundle bundle)
         {
             ((UnhandledExceptionApplication)Application).CurrentActivity = this;
