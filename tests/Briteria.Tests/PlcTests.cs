@@ -154,15 +154,17 @@ namespace Briteria.Tests
             Assert.Equal("River Rapids", Device.Find<TextView>("Gen_ListItemButton_Body").Text); // ride 3, not PLC 2's id
         }
 
-        [Fact]
-        public void PlcAlarm_LeftByTheHomeButton_StopsPolling()
+        [Theory]
+        [InlineData("MenuStatus_notify_button", "PlcAlarm", "_pollingStopped")]
+        [InlineData("MenuStatus_wakeup_button", "PlcWakeUp", "pollingStopped")]
+        public void PlcPage_LeftByTheHomeButton_StopsPolling(string button, string screen, string stopped)
         {
-            OpenFromStatusMenu("MenuStatus_notify_button", "PlcAlarm");
+            OpenFromStatusMenu(button, screen);
             var page = Device.CurrentActivity;
 
             Device.Click("Gen_Menu_HomeButton");
             Assert.Equal("MainMenu", _device.Screen);
-            Assert.True((bool)page.GetType().GetField("_pollingStopped", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page));
+            Assert.True((bool)page.GetType().GetField(stopped, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page));
         }
 
         [Fact]

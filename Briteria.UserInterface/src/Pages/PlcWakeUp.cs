@@ -75,6 +75,12 @@ namespace Briteria.UserInterface.Pages
             AppServices.Broadcast.UpdateReceiverContext(this);
             this.RefreshNetworkStatus();
         }
+
+        protected override void OnDestroy()
+        {
+            StopPollingAndWaitForCompletion();
+            base.OnDestroy();
+        }
         #endregion .Ctor
         #region Activity Methods
 
