@@ -157,9 +157,12 @@ namespace Briteria.Tests
         [Theory]
         [InlineData("MenuStatus_notify_button", "PlcAlarm", "_pollingStopped")]
         [InlineData("MenuStatus_wakeup_button", "PlcWakeUp", "pollingStopped")]
+        [InlineData("MenuStatus_plc_status_button", "PlcStatus", "pollingStopped")] // and River Rapids' PlcStatusDetails
         public void PlcPage_LeftByTheHomeButton_StopsPolling(string button, string screen, string stopped)
         {
             OpenFromStatusMenu(button, screen);
+            if (screen == "PlcStatus")
+                Tap(Row("plcFoundList", 1), "grid_background");
             var page = Device.CurrentActivity;
 
             Device.Click("Gen_Menu_HomeButton");

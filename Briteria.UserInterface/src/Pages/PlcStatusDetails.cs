@@ -83,6 +83,12 @@ namespace Briteria.UserInterface.Pages
 
         }
 
+        protected override void OnDestroy()
+        {
+            this.StopPollingAndWaitForCompletion();
+            base.OnDestroy();
+        }
+
         protected override void OnCreate(Bundle bundle)
         {
             (Application as UnhandledExceptionApplication).CurrentActivity = this;
