@@ -59,6 +59,13 @@ namespace Briteria.UserInterface.Pages
         }
 
         //**************************************************************
+        protected override void OnDestroy()
+        {
+            StopPollingAndWaitForCompletion();
+            base.OnDestroy();
+        }
+
+        //**************************************************************
         protected override void OnCreate(Bundle bundle)
         {
             ((UnhandledExceptionApplication)Application).CurrentActivity = this;
