@@ -68,6 +68,11 @@ namespace Briteria.Resources.Pages
 			Briteria.UserInterface.Resources.Receivers.Receivers.BR.updateReceiverContext(this);
 			refreshNetworkStatus();
 		}
+		protected override void OnDestroy()
+		{
+			StopPollingAndWaitForCompletion();
+			base.OnDestroy();
+		}
 		protected override void OnCreate(Bundle bundle)
 		{
 			((Briteria.UserInterface.Resources.pages.UnhandledExceptionApplication)this.Application).CurrentActivity = this;
