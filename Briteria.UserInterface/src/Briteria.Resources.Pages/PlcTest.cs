@@ -73,6 +73,12 @@ namespace Briteria.Resources.Pages
             refreshNetworkStatus();
         }
 
+        protected override void OnDestroy()
+        {
+            StopPollingAndWaitForCompletion();
+            base.OnDestroy();
+        }
+
         #endregion
 
         #region activity methods & events
