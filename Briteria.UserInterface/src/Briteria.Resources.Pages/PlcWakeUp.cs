@@ -56,6 +56,12 @@ namespace Briteria.Resources.Pages
 			refreshNetworkStatus();
 		}
 
+		protected override void OnDestroy()
+		{
+			StopPollingAndWaitForCompletion();
+			base.OnDestroy();
+		}
+
 		protected override void OnCreate(Bundle bundle)
 		{
 			((UnhandledExceptionApplication)Application).CurrentActivity = this;
