@@ -210,8 +210,11 @@ namespace Briteria.Resources.Pages
 								//Go to main menu
 								if (data.GetStringExtra ("PreviousPage") == "MainMenu") {
 										OnBack ("MainMenu");
+										return;
 								}
 						}
+						if (pollingStopped && PlcList.Count > 0)
+								StartPolling();
 				}	
 				
                 public override bool OnKeyDown(Keycode keyCode, KeyEvent e)
