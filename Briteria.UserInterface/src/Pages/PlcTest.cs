@@ -429,6 +429,7 @@ namespace Briteria.UserInterface.Pages
 
                 view.FindViewById<RelativeLayout>(Resource.Id.Plc_List_Section).Tag = position;
                 view.FindViewById<TextView>(Resource.Id.Plc_State_Description).Text = _plcList[position].Plc.Description;
+                view.FindViewById<ImageView>(Resource.Id.Plc_State_Icon).SetImageResource(0);
 
                 switch ((short)_plcList[position].ConnectionState_Value)
                 {
