@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System.Text;
 
 namespace Briteria.WebServiceBKGround
@@ -153,6 +156,7 @@ namespace Briteria.WebServiceBKGround
 			T temp;
 			using (MemoryStream fStream = new MemoryStream(Decode(value, offset, count))) {
 				BinaryFormatter b = new BinaryFormatter();
+				b.Binder = new OwnTypesBinder();
 				temp = (T)b.Deserialize(fStream);
 				fStream.Close();
 			}
@@ -168,6 +172,30 @@ namespace Briteria.WebServiceBKGround
 			var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
 			byte[] temp = Decode(value, offset, count);
 			return JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(temp), settings);
+		}
+
+		// Binds only the project's own types (of its Briteria and Rides assemblies), and the plain values,
+		// arrays and generic collections of them that their members carry.
+		private sealed class OwnTypesBinder : DefaultSerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				var type = base.BindToType(assemblyName, typeName);
+				if (!IsOwn(type))
+					throw new SerializationException("Type not allowed: " + typeName);
+				return type;
+			}
+
+			private static bool IsOwn(Type type)
+			{
+				if (type.IsArray)
+					return IsOwn(type.GetElementType());
+				if (type.IsGenericType && type.Assembly == typeof(object).Assembly)
+					return type.GetGenericArguments().All(IsOwn);
+				var name = type.Assembly.GetName().Name;
+				return name.StartsWith("Briteria", StringComparison.OrdinalIgnoreCase) || name.StartsWith("Rides.", StringComparison.OrdinalIgnoreCase)
+					|| type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid);
+			}
 		}
 	}
 }
