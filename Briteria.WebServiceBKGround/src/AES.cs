@@ -169,7 +169,7 @@ namespace Briteria.WebServiceBKGround
 		}
 		public T DecodeJsonToObject<T>(byte[] value, int offset, int count)
 		{
-			var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+			var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, SerializationBinder = new OwnTypesBinder() };
 			byte[] temp = Decode(value, offset, count);
 			return JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(temp), settings);
 		}
