@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 namespace Briteria.Utils
 {
@@ -89,11 +91,34 @@ namespace Briteria.Utils
         {
             MemoryStream ms = new MemoryStream(dec(value, offset, count));
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new OwnTypesBinder();
             object obj = bf.Deserialize(ms);
             ms.Close();
             return obj;
         }
 
+        // Binds only the project's own types (of its Briteria and Rides assemblies), and the plain values,
+        // arrays and generic collections of them that their members carry.
+        private sealed class OwnTypesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsOwn(type))
+                    throw new SerializationException("Type not allowed: " + typeName);
+                return type;
+            }
 
+            private static bool IsOwn(Type type)
+            {
+                if (type.IsArray)
+                    return IsOwn(type.GetElementType());
+                if (type.IsGenericType && type.Assembly == typeof(object).Assembly)
+                    return type.GetGenericArguments().All(IsOwn);
+                string name = type.Assembly.GetName().Name;
+                return name.StartsWith("Briteria", StringComparison.OrdinalIgnoreCase) || name.StartsWith("Rides.", StringComparison.OrdinalIgnoreCase)
+                    || type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid);
+            }
+        }
     }
 }
