@@ -78,6 +78,19 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public void ActivityFromTheServer_StoresEachPartecipation_AlsoWithTheSameNote()
+        {
+            var activity = new ScheduledActivity { ScheduledActivityId = 12, ActivityId = 12 };
+            activity.ActivityPartecipation.Add(new ActivityPartecipation { ActivityPartecipationId = 121, User = new User { UserId = UserId } });
+            activity.ActivityPartecipation.Add(new ActivityPartecipation { ActivityPartecipationId = 122, User = new User { UserId = 3 } });
+
+            new DBActivity().InsertScheduledActivity(activity);
+
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => Briteria.DBManager.Database.Database.DB
+                .Table<Briteria.Storage.Entities.DB_ActivityPartecipation>().Count() == 2, 5000));
+        }
+
+        [Fact]
         public async Task ActivityAttachments_OnlyDownloadedFilesAreListed_TheOthersAreToDownload()
         {
             var content = new Content { ContentId = 3, Description = "Manuals" };

@@ -108,7 +108,7 @@ namespace DatabaseManager.DB
                         db_actPart.Vehicle = activityPart.Vehicle;
                         db_actPart.ScheduledActivityId = act.ScheduledActivityId;
                         db_actPart.UserId = activityPart.User.UserId;
-                        if (!await IfItemExist(act.ScheduledActivityId, activityPart.Note))
+                        if (!await IfItemExist(act.ScheduledActivityId, activityPart.ActivityPartecipationId))
                         {
                             Database.DB.Insert(db_actPart, true);
                         }
@@ -206,7 +206,7 @@ namespace DatabaseManager.DB
                 db_actPart.Vehicle = activityPart.Vehicle;
                 db_actPart.ScheduledActivityId = act.ScheduledActivityId;
                 db_actPart.UserId = activityPart.User.UserId;
-                if (!await IfItemExist(act.ScheduledActivityId, activityPart.Note))
+                if (!await IfItemExist(act.ScheduledActivityId, activityPart.ActivityPartecipationId))
                 {
                     await Database.DB.InsertAsync(db_actPart, true);
                 }
@@ -942,10 +942,10 @@ namespace DatabaseManager.DB
             db_sched.State = act.State;
             return db_sched;
         }
-        async Task<bool> IfItemExist(int ScheduledActivityId, string note)
+        async Task<bool> IfItemExist(int ScheduledActivityId, int activityPartecipationId)
         {
             var table = from t in await Database.DB.TableAsync<DB_ActivityPartecipation>()
-                        where t.ScheduledActivityId == ScheduledActivityId && t.Note == note
+                        where t.ScheduledActivityId == ScheduledActivityId && t.ActivityPartecipationId == activityPartecipationId
                         select t;
             return table.Any();
         }
