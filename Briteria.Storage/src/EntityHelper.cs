@@ -286,11 +286,10 @@ namespace Briteria.Storage
             if (!fromServer || (usage.Version > dbUsage.Version))
             {
                 dbUsage.ActivityPartecipationId = usage.ActivityPartecipationId;
+                dbUsage.ToolId = usage.ToolId;
+                dbUsage.WarehouseId = usage.WarehouseId;
+                dbUsage.UsedQty = usage.UsedQty;
             }
-                
-            dbUsage.ToolId = usage.ToolId;
-            dbUsage.WarehouseId = usage.WarehouseId;
-            dbUsage.UsedQty = usage.UsedQty;
 
             if (fromServer)
             {

@@ -144,6 +144,34 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public async Task ServerUsage_ReplacesTheUsersQuantityOnlyWhenNewer()
+        {
+            var activity = FromServer(505, ActivityState.Running);
+            activity.ActivityPartecipation[0].Version = 1;
+            Store(activity);
+            activity.ActivityPartecipation[0].ActivityPartecipationUsages.Add(new ActivityPartecipationUsage
+            {
+                ActivityPartecipationUsageId = 78, LocalActivityPartecipationUsageId = -6, ActivityPartecipationId = 50500,
+                ToolId = 2, WarehouseId = 1, UsedQty = 4, Version = 1
+            });
+            await Repo.UpdateActivityAsync(activity, UserId);
+            using (var c = _storage.NewDbConnection(UserId))
+            {
+                var id = c.Table<Briteria.Storage.Entities.DB_ActivityPartecipationUsage>().Single().Id.Value;
+                new ActivityDbRepo(c).UpdatePartecipationUsagesFromApp(new ActivityPartecipationUsagesEx { Id = id, UsedQty = 6, WarehouseId = 1 });
+            }
+
+            await Repo.UpdateActivityAsync(activity, UserId);
+            using (var c = _storage.NewDbConnection(UserId))
+                Assert.Equal(6, c.Table<Briteria.Storage.Entities.DB_ActivityPartecipationUsage>().Single().UsedQty);
+
+            activity.ActivityPartecipation[0].ActivityPartecipationUsages[0].Version = 2;
+            await Repo.UpdateActivityAsync(activity, UserId);
+            using (var c = _storage.NewDbConnection(UserId))
+                Assert.Equal(4, c.Table<Briteria.Storage.Entities.DB_ActivityPartecipationUsage>().Single().UsedQty);
+        }
+
+        [Fact]
         public async Task ServerStepState_ReplacesTheUsersOnlyWhenNewer_AndThenKeepsTheUsersAsConflict()
         {
             Store(FromServer(502, ActivityState.Running));
