@@ -114,6 +114,16 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public async Task LocalAttachment_WhoseFileCannotBeCopied_IsNotKeptToUpload()
+        {
+            var db = new DBAttachment();
+            var photo = new Attachment { FileName = "gone.jpg", FilePath = Path.Combine(_dir, "gone.jpg"), Content = new Content { ContentId = 1 } };
+
+            Assert.Equal(0, await db.InsertSchedActLocalAttachment(photo, 9));
+            Assert.Empty(await db.GetAttachmentsToUploadAsync());
+        }
+
+        [Fact]
         public async Task ServerTime_ComesFromTheServerThroughTheRRObjects()
         {
             Assert.Equal(LoginResult.Success, await ApiManager.LoginAsync());

@@ -68,6 +68,7 @@ namespace DatabaseManager.DB
                 }
                 catch (Exception)
                 {
+                    await Database.DB.DeleteAsync(db_att);
                 }
 
             return resAttId;
