@@ -189,9 +189,9 @@ namespace Briteria.DataBuffer
             };
             //non cancello se ho sotto i  maxsize mb
 
-            cacheSize += cacheElement.Size;
             lock (Cache)
             {
+                cacheSize += cacheElement.Size;
                 Cache.Add(cacheElement);
 
                 Briteria.Logger.Logger.Default.Log("CACHE - size: " + cacheSize + ", max size: " + Briteria.Common.App.Global.MaxFileCacheSize);
