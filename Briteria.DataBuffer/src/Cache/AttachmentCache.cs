@@ -75,10 +75,9 @@ namespace Briteria.DataBuffer.Cache
             e.LastAccess = DateTime.Now;
             e.fileName = path;
 			e.size = new FileInfo(path).Length;
-            cacheSize += e.size;
-
             lock (Cache)
             {
+                cacheSize += e.size;
 
                 Cache.Add(e);
 
@@ -169,9 +168,9 @@ namespace Briteria.DataBuffer.Cache
             e.LastAccess = DateTime.Now;
             e.fileName = path;
 			e.size = new FileInfo(path).Length;
-            cacheSize += e.size;
 			lock (Cache)
 			{
+                cacheSize += e.size;
 				Cache.Add(e);
                 Logger.logger.log("CACHE - size " + cacheSize + " max size _MaxCacheSizeForAttachment", LogType.DEBUG);
 
