@@ -91,6 +91,18 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public async Task ActivitiesUpdatedFromTheServer_AreAllStoredWhenTheUpdateEnds()
+        {
+            var activities = new[] { 13, 14 }.Select(id => new ScheduledActivity { ScheduledActivityId = id, ActivityId = id }).ToList();
+            activities.ForEach(a => a.ActivitySteps.Add(new ActivityStep { ActivityStepId = a.ScheduledActivityId * 10, ShortDescr = "Check" }));
+
+            await new DBActivity().UpdateScheduledActivities(activities);
+
+            var steps = Briteria.DBManager.Database.Database.DB.Table<Briteria.Storage.Entities.DB_ActivityStep>().ToList();
+            Assert.Equal(new[] { 130, 140 }, steps.Select(s => s.StepId).OrderBy(i => i));
+        }
+
+        [Fact]
         public async Task ActivityAttachments_OnlyDownloadedFilesAreListed_TheOthersAreToDownload()
         {
             var content = new Content { ContentId = 3, Description = "Manuals" };

@@ -368,15 +368,15 @@ namespace DatabaseManager.DB
             Database.DB.Insert(db_Activity, true);
         }
 
-        public void UpdateScheduledActivities(List<ScheduledActivity> scheduledActivities)
+        public async Task UpdateScheduledActivities(List<ScheduledActivity> scheduledActivities)
         {
             foreach (ScheduledActivity schedAct in scheduledActivities)
             {
-                UpdateScheduledActivity(schedAct);
+                await UpdateScheduledActivity(schedAct);
             }
         }
 
-        public async void UpdateScheduledActivity(ScheduledActivity scheduledActivity)
+        public async Task UpdateScheduledActivity(ScheduledActivity scheduledActivity)
         {
             if (scheduledActivity != null)
             {
