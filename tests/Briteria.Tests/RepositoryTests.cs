@@ -103,6 +103,18 @@ namespace Briteria.Tests
         }
 
         [Fact]
+        public async Task NotificationUpdates_DeletedOfOneType_AreGoneWhenTheDeleteEnds()
+        {
+            var db = new DBNotificationUpdates();
+            db.InsertUpdates(NotificationTypes.Activities, new List<int> { 5, 6 });
+
+            Assert.Equal(new[] { 5, 6 }, await db.GetItemsUpdated(NotificationTypes.Activities));
+            await db.DelItemsUpdated(NotificationTypes.Activities);
+
+            Assert.Empty(await db.GetItemsUpdated(NotificationTypes.Activities));
+        }
+
+        [Fact]
         public async Task ActivityAttachments_OnlyDownloadedFilesAreListed_TheOthersAreToDownload()
         {
             var content = new Content { ContentId = 3, Description = "Manuals" };

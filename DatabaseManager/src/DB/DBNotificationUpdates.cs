@@ -54,7 +54,7 @@ namespace DatabaseManager.DB
             return res;
         }
 
-		public async void DelItemsUpdated(NotificationTypes notType)
+		public async Task DelItemsUpdated(NotificationTypes notType)
 		{
 			List<DB_NotificationUpdate> oActUpds = (await Briteria.DBManager.Database.Database.DB.TableAsync<DB_NotificationUpdate>()).Where(tt => tt.NotificationType == notType).ToList();
 			await Briteria.DBManager.Database.Database.DB.DeleteAllAsync(oActUpds);
