@@ -308,7 +308,7 @@ namespace DatabaseManager.DB
 
         }
 
-        public void DeleteCommand(CommandDBObject cmd)
+        public Task DeleteCommand(CommandDBObject cmd)
         {
             byte[] oCommand = null;
             MemoryStream oStream = new MemoryStream();
@@ -324,7 +324,7 @@ namespace DatabaseManager.DB
                 TimeStamp = cmd.Time
             };
 
-            Briteria.DBManager.Database.Database.DB.DeleteAsync(toDeleteWritingCommand);
+            return Briteria.DBManager.Database.Database.DB.DeleteAsync(toDeleteWritingCommand);
         }
 
         public void SetCommandToErrorStatus(CommandDBObject cmd, string message)

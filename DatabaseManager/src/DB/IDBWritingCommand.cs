@@ -9,7 +9,7 @@ namespace DatabaseManager.DB
         void InsertWritingCommand(string CommandType, byte[] Command);
         Task<Boolean> InsertWritingCommand(string CommandType, Object Command);
         Task<List<CommandDBObject>> GetCommandFIFO();
-        void DeleteCommand(CommandDBObject cmd);
+        Task DeleteCommand(CommandDBObject cmd);
         void SetCommandToErrorStatus(CommandDBObject cmd, string message);
     }
 }
