@@ -73,7 +73,7 @@ namespace Briteria.UserInterface.Pages
                 FileName = $"OperaPhoto_{DateTime.Now:yyyyMMdd_HHmmss}.jpg"
             };
             var camera = new Intent(Android.Provider.MediaStore.ActionImageCapture);
-            camera.PutExtra(Android.Provider.MediaStore.ExtraOutput, Android.Net.Uri.FromFile(new Java.IO.File(_currentCameraPhoto.FilePath)));
+            camera.PutExtra(Android.Provider.MediaStore.ExtraOutput, Utils.FileManager.GetUriForFile(this, new Java.IO.File(_currentCameraPhoto.FilePath)));
             StartActivityForResult(camera, PICTURE_FROM_CAMERA);
         }
 
