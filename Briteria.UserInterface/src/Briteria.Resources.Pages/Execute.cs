@@ -564,7 +564,7 @@ namespace Briteria.Resources.Pages
                                     ActivityStepId = ThisStepValue.ActivityStepId;
                                     ActivityStepOrder = position;
                                     PicStepAdding = new LocalAttachmentManager(ConstContent.Image, _File.AbsolutePath, ThisStepValue.ActivityStepId,position);
-                                    intent.PutExtra(Android.Provider.MediaStore.ExtraOutput, Android.Net.Uri.FromFile(_File));
+                                    intent.PutExtra(Android.Provider.MediaStore.ExtraOutput, Briteria.UserInterface.Utils.FileManager.GetUriForFile(this, _File));
                                     StartActivityForResult(intent, PICTURE_FROM_STEP);
                                 };
 

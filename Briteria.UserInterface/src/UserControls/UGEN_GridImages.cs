@@ -336,7 +336,7 @@ namespace Briteria.UserInterface.UserControls
 
 									_File = new File (_Directory, string.Format ("OperaPhoto_{0}.jpg", Guid.NewGuid ()));
 
-									photoIntent.PutExtra (MediaStore.ExtraOutput, Uri.FromFile (_File));
+									photoIntent.PutExtra (MediaStore.ExtraOutput, FileManager.GetUriForFile (_activity, _File));
 	
 									_activity.StartActivityForResult (photoIntent, 0);
 
